@@ -1,0 +1,14 @@
+namespace Interfaces.CashValidator.Enums
+{
+    public enum PayoutAmountErrorCode
+    {
+        /// <summary>
+        /// First member with value 0, so default(PayoutAmountErrorCode) is NoError.
+        /// </summary>
+        NoError,
+        NotEnoughValueInDevice,
+        CannotPayExactAmount,
+        DeviceBusy,
+        DeviceDisabled
+    };
+}

@@ -1,0 +1,14 @@
+using System.ComponentModel;
+using Garvifen.BusinessObjects.Devices.Network;
+
+namespace Interfaces.Network
+{
+    /// <summary>
+    /// Raises PropertyChanged, so edits to Name or Priority can be observed.
+    /// </summary>
+    public interface INetworkInterfaceSetting : INotifyPropertyChanged
+    {
+        string Name { get; set; }
+        int Priority { get; set; }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace Interfaces.Printers.Enum
+{
+    /// <summary>
+    /// Bit values combine: AutoCutter together with AutoRecovery is 0x9. Zero means no bit is set.
+    /// </summary>
+    [Flags]
+    public enum ErrorType
+    {
+        ErrorTypeIndefinite = 0,
+        /// <summary>
+        /// Авторезак
+        /// </summary>
+        ErrorTypeAutoCutter = 0x01,
+        /// <summary>
+        /// Презентер (крепление для чека)
+        /// </summary>
+        ErrorTypePresenter = 0x02,
+        /// <summary>
+        /// Восстановление не возможно
+        /// </summary>
+        ErrorTypeUnrecoverable = 0x4,
+        /// <summary>
+        /// Автоматическое восстановление
+        /// </summary>
+        ErrorTypeAutoRecovery = 0x8
+    }
+}

@@ -1,0 +1,8 @@
+namespace Interfaces.UI
+{
+    public interface ICloseNotifiable
+    {
+        void WindowClosing();
+        void WindowClosed();
+    }
+}

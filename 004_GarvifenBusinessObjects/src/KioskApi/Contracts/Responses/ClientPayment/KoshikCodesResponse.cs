@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Garvifen.BusinessObjects.Client;
+
+namespace Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClientPayment
+{
+    public class KoshikCodesResponse : BaseApiResponse
+    {
+        /// <summary>
+        /// This is typed as IEnumerable, so consumers must not assume a list or indexed access.
+        /// </summary>
+        public IEnumerable<PaymentBatchCode> PaymentBatchCodes { get; set; }
+    }
+}

@@ -1,0 +1,179 @@
+using Interfaces.DB;
+using Interfaces.Language;
+using Garvifen.BusinessObjects;
+
+namespace Utilities
+{
+    /// <summary>
+    /// Локалізація назв параметрів платежу (детальна інформація по платежу).
+    /// </summary>
+    public static class ParameterLocalizer
+    {
+        private static ILanguageContext _languageContext;
+        private static IDBDetailsManager _detailsProvider;
+        /// <summary>
+        /// Dependencies are resolved on first use rather than during type initialisation.
+        /// </summary>
+        private static ILanguageContext LanguageContext 
+            => _languageContext ?? (_languageContext = DependencyManager.Resolve<ILanguageContext>());
+        private static IDBDetailsManager DetailsProvider 
+            => _detailsProvider ?? (_detailsProvider = DependencyManager.Resolve<IDBDetailsManager>());
+
+        /// <summary>
+        /// Повертає об’єкт із UID і назвою поля платежу для параметра з БД або для заданої назви параметра.
+        /// </summary>
+        /// <param name="stringValue">Назва/ключ параметра платежу.</param>
+        public static PaymentDetailsDictionaryInfo GetParameterInfo(string stringValue)
+        {
+            // A database entry takes precedence. The built-in keys below apply only when it
+            // returns null.
+            var catcher = DetailsProvider.GetUidForDetailsKey(stringValue);
+
+            if (catcher != null) return catcher;
+
+            catcher = new PaymentDetailsDictionaryInfo();
+            // Some keys share a UID, such as payer_name and payer_fio. Only the display-data keys
+            // and serv_name set Priority. No built-in case sets LocalizedUid, so
+            // GetLocalizedParameter translates the UID instead.
+            switch (stringValue)
+            {
+                case "tel_number":
+                    catcher.Uid = 1419;
+                    break;
+                case "acc_number":
+                    catcher.Uid = 1666;
+                    break;
+                case "tran_dest":
+                    catcher.Uid = 1007;
+                    break;
+                case "credit_mfo":
+                    catcher.Uid = 1005;
+                    break;
+                case "dest_okpo":
+                    catcher.Uid = 1004;
+                    break;
+                case "recipient_name":
+                    catcher.Uid = 1433;
+                    break;
+                case "recipient_inn":
+                    catcher.Uid = 1434;
+                    break;
+                case "credit_account_number":
+                    catcher.Uid = 1006;
+                    break;
+                case "dest_name":
+                    catcher.Uid = 1003;
+                    break;
+                case "payer_name":
+                case "payer_fio":
+                    catcher.Uid = 1002;
+                    break;
+                case "additional_parameter1":
+                    catcher.Uid = 1667;
+                    break;
+                case "date_from":
+                    catcher.Uid = 1313;
+                    break;
+                case "date_to":
+                    catcher.Uid = 1314;
+                    break;
+                case "bank_name":
+                    catcher.Uid = 10106;
+                    break;
+                case "card_number":
+                    catcher.Uid = 779;
+                    break;
+                case "receiver_phone":
+                case "dest_phone_number":
+                    catcher.Uid = 2363;
+                    break;
+                case "payer_phone_number":
+                case "sender_phone":
+                    catcher.Uid = 2362;
+                    break;
+                case "iban":
+                    catcher.Uid = 2364;
+                    break;
+                case "display_data_override":
+                    catcher.Uid = 2393;
+                    catcher.Priority = 100;
+                    break;
+                case "dest_bank_mfo":
+                    catcher.Uid = 2394;
+                    break;
+                case "dest_bank_name":
+                    catcher.Uid = 2395;
+                    break;
+                case "_dv_dest_account_number":
+                    catcher.Uid = 2396;
+                    break;
+                case "_display_data_":
+                    catcher.Uid = 2397;
+                    catcher.Priority = 100;
+                    break;
+                case "familnyj_message":
+                    catcher.Uid = 2398;
+                    catcher.Priority = 100;
+                    break;
+                case "unpaid_amount":
+                    catcher.Uid = 2435;
+                    break;
+                case "pay_id":
+                    catcher.Uid = 2434;
+                    break;
+                case "serv_name":
+                    catcher.Uid = 2436;
+                    catcher.Priority = 999;
+                    break;
+                default:
+                    // An unknown key gets no UID. Its label is the translation of the key, with
+                    // the key itself as fallback text.
+                    catcher.LocalizedUid = LanguageContext.Translate(stringValue, stringValue);
+                    break;
+            }
+
+            return catcher;
+        }
+
+        /// <summary>
+        /// Повертає об’єкт із UID і назвою поля платежу для параметра з БД або для заданої назви параметра.
+        /// </summary>
+        /// <param name="paramName">Назва/ключ параметра платежу.</param>
+        /// <param name="defaultParamName">Назва параметра за замовчуванням.</param>
+        /// <param name="uid">UID назви параметра.</param>
+        /// <returns>Об’єкт типу PaymentDetailsDictionaryInfo з назвою параметра і з UID.
+        /// Якщо вказано uid, повертає об’єкт у якому вказано вказаний UID і назву з локалізації для вказаного UID.
+        /// Якщо uid не вказано, повертається об’єкт у якому вказано назву defaultParamName і не вказано uid.
+        /// Якщо uid і defaultParamName не вказано, то повертається об’єкт з результатом методу 
+        /// GetParameterInfo(paramName)</returns>
+        public static PaymentDetailsDictionaryInfo GetLocalizedParameter(string paramName, string defaultParamName = null, int? uid = null)
+        {
+            var result = new PaymentDetailsDictionaryInfo();
+
+            // An explicit uid or default name skips the key lookup. With a uid, the label is its
+            // translation, falling back to defaultParamName, then paramName. Without a uid,
+            // defaultParamName is used as is: ("x", "Amount") gives Uid null and label "Amount".
+            if (uid.HasValue || !string.IsNullOrEmpty(defaultParamName))
+            {
+                result.Uid = uid;
+                result.LocalizedUid = uid.HasValue
+                    ? LanguageContext.TranslateWithDefault(uid.Value, defaultParamName ?? paramName)
+                    : defaultParamName ?? paramName;
+                return result;
+            }
+
+            // This point is reached with defaultParamName null or empty. An empty one is not null,
+            // so it, not paramName, becomes the fallback text below.
+            result = GetParameterInfo(paramName);
+            if (string.IsNullOrEmpty(result.LocalizedUid))
+            {
+                // The UID number is the translation key, so Uid 1419 looks up "1419". With no UID,
+                // the key is empty.
+                result.LocalizedUid = LanguageContext.Translate(result.Uid?.ToString() ?? string.Empty
+                    , defaultParamName ?? paramName);
+            }
+
+            return result;
+        }
+    }
+}

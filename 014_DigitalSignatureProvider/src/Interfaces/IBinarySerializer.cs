@@ -1,0 +1,7 @@
+namespace DigitalSignatureProvider.Interfaces
+{
+    public interface IBinarySerializer
+    {
+        byte[] GetBytes(object obj);
+    }
+}
