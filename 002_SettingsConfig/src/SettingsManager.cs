@@ -32,9 +32,10 @@ namespace SettingsConfig
         /// <summary>
         /// Root of the system drive plus a fixed folder: "C:\" + "Dispatcher\Config\" gives
         /// "C:\Dispatcher\Config\". It ends with a backslash, so file names are appended by plain
-        /// concatenation.
+        /// concatenation. Where there is no system directory (Mono off Windows), the temp folder
+        /// takes the drive root's place. A folder set here (ending with the separator) replaces it.
         /// </summary>
-        public static readonly String SettingsPath = Path.GetPathRoot(Environment.SystemDirectory) + @"Dispatcher\Config\";
+        public static String SettingsPath { get; set; } = (Environment.SystemDirectory.Length > 0 ? Path.GetPathRoot(Environment.SystemDirectory) : Path.GetTempPath()) + @"Dispatcher\Config\";
         private const String SettingsName = "garvifen.config";
         private const String SettingsNameBackup = "garvifen_backup.config";
         private const String SettingsNameTemporary = "garvifen_temporary.config";

@@ -13,6 +13,7 @@ namespace Garvifen.BusinessObjects
         /// <summary>
         /// Подключения к API киоска (arrow c#, winvent, квитанции)
         /// </summary>
-        KioskApi = 11
+        KioskApi = 11,
+        MainKioskApi = KioskApi
     }
 }

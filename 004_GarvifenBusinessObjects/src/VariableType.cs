@@ -22,6 +22,62 @@ namespace Garvifen.BusinessObjects
         [EnumMember]
         DisplayOnly,
         [EnumMember]
-        ValidateAndPayment
+        ValidateAndPayment,
+        [EnumMember]
+        Local,
+        [EnumMember]
+        Persistent,
+        [EnumMember]
+        Current,
+        [EnumMember]
+        Hidden,
+        [EnumMember]
+        ReadOnly,
+        [EnumMember]
+        Input,
+        [EnumMember]
+        Other,
+        [EnumMember]
+        System,
+        [EnumMember]
+        User,
+        [EnumMember]
+        Client,
+        [EnumMember]
+        ClientService,
+        [EnumMember]
+        ClientPays,
+        [EnumMember]
+        Context,
+        [EnumMember]
+        Dynamic,
+        [EnumMember]
+        Additional,
+        [EnumMember]
+        InternalVariable,
+        [EnumMember]
+        ValidateAndPaymentParam,
+        [EnumMember]
+        VariableBridge,
+        [EnumMember]
+        Web,
+        [EnumMember]
+        Signature,
+        [EnumMember]
+        ContractResult,
+        [EnumMember]
+        FinTechExtendedDetails,
+        [EnumMember]
+        DecimalGroup,
+        [EnumMember]
+        Boolean,
+        [EnumMember]
+        Int,
+        [EnumMember]
+        String,
+        [EnumMember]
+        Text,
+        [EnumMember]
+        VAR_CLOB_OUT
     }
 }

@@ -19,6 +19,7 @@ using Garvifen.BusinessObjects.Service;
 using Garvifen.BusinessObjects.Verification;
 using Utilities;
 using Utilities.ExtensionHelpers;
+using BusinessObjects = Garvifen.BusinessObjects;
 
 namespace ClientServices
 {

@@ -12,7 +12,6 @@ using log4net;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Common.BusinessObjects;
 using Garvifen.Terminal.Modules.Helper;
 using Utilities.ExtensionHelpers;
 

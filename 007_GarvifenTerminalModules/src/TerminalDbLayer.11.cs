@@ -7,25 +7,14 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.Account;
-using Garvifen.BusinessObjects.BankCard;
-using Garvifen.BusinessObjects.DAO;
-using Garvifen.BusinessObjects.KIS;
 using Garvifen.BusinessObjects.Media;
-using Garvifen.BusinessObjects.Resources.LocalResources;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.BusinessObjects.Traffic;
-using Garvifen.BusinessObjects.Users;
 using Interfaces;
-using Interfaces.BusinessLayer;
 using Interfaces.DB;
-using Interfaces.Diagnostics;
 using Interfaces.Repository;
 using log4net;
 using Garvifen.Terminal.Modules.Helper;
-using SettingsConfig.Translit;
 using Utilities;
-using Utilities.Encodings;
 using Utilities.ExtensionHelpers;
 
 namespace Garvifen.Terminal.Modules

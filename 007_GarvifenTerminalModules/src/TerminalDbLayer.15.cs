@@ -10,7 +10,6 @@ using Interfaces.DB;
 using Garvifen.BusinessObjects.Statistic;
 using Garvifen.BusinessObjects.Survey;
 using Garvifen.BusinessObjects.СustomerRatings;
-using Garvifen.Common.BusinessObjects;
 using Garvifen.Terminal.Modules.Helper;
 using Utilities.ExtensionHelpers;
 

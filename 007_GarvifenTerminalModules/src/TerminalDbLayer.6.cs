@@ -9,10 +9,8 @@ using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.Event;
 using Garvifen.BusinessObjects.Map;
 
-using Garvifen.Terminal.Modules.Db;
 using Garvifen.Terminal.Modules.Helper;
 
-using Garvifen.Terminal.Modules.Exceptions;
 using Utilities.ExtensionHelpers;
 using _Modules = Interfaces.Modules;
 using _DB = Interfaces.DB;

@@ -7,19 +7,14 @@ using System.Xml.Serialization;
 
 using log4net;
 
-using Garvifen.BusinessObjects.Device;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Create;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Interfaces.DB;
-using Garvifen.Interfaces.DB.Enums;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
 using Garvifen.Terminal.Modules.Helper;
 using Garvifen.BusinessObjects.Kiosk;
-using Garvifen.Terminal.Modules.Helper.DbConstants;
-using Garvifen.Terminal.Modules.Helper.DbConstants.Values;
 using Utilities.ExtensionHelpers;
-using Utilities.ReflectionHelpers;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Interfaces.CacheManager;
 using Interfaces.Certificates;
 using Interfaces.ClientService;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.Terminal.Modules.Helper;
-using Garvifen.Terminal.Modules.Infrastructure;
 using System.Data.SQLite;
 using Interfaces;
-using Interfaces.Autopayments;
 using Interfaces.DB;
-using Garvifen.BusinessObjects.ClientService;
 using Utilities.ExtensionHelpers;
 
 namespace Garvifen.Terminal.Modules

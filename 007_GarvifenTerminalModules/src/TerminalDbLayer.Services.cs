@@ -11,7 +11,6 @@ using Garvifen.BusinessObjects.Service;
 
 using log4net;
 
-using Garvifen.Terminal.Modules.ConstStrings;
 using Garvifen.Terminal.Modules.Helper;
 
 namespace Garvifen.Terminal.Modules

@@ -11,15 +11,9 @@ using Interfaces;
 using Interfaces.Authorizer;
 using Interfaces.ClientService;
 using Interfaces.DB;
-using Interfaces.Terminal.Modules;
 using Interfaces.Event;
 
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.DB;
-using Garvifen.BusinessObjects.LocalStorage;
-using Garvifen.BusinessObjects.ServicesMenu;
-using Garvifen.BusinessObjects.Payment;
-using Garvifen.Tools;
 using Garvifen.Terminal.Modules.Helper;
 
 namespace Garvifen.Terminal.Modules

@@ -6,15 +6,8 @@ using Interfaces.DB;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Service;
 using System.Data.SQLite;
-using Helper;
-using Interfaces.Terminal.Log;
 using Garvifen.Terminal.Modules.Helper;
-using BusinessObjects.KioskDevices;
-using BusinessObjects.Surveys;
-using BusinessObjects.Terminal;
-using BusinessObjects.TerminalLog;
 using log4net;
-using Garvifen.SettingsConfig.Kiosk.TerminalSetting;
 
 namespace Garvifen.Terminal.Modules
 {

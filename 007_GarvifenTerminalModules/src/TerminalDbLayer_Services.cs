@@ -11,14 +11,12 @@ using System.Reflection;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Common.BusinessObjects;
-using Garvifen.Interfaces.DB.Enums;
-using Garvifen.Interfaces.Repository;
+using Interfaces.DB.Enums;
+using Interfaces.Repository;
 using Garvifen.Terminal.Modules.Helper;
 using Garvifen.Terminal.Modules.SealedData;
-using Garvifen.Utilities.ExtensionHelpers;
 using Garvifen.BusinessObjects.Payments;
-using Garvifen.Interfaces;
+using Interfaces;
 
 #endregion
 

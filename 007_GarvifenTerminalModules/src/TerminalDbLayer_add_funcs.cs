@@ -1,9 +1,5 @@
 using log4net;
-using Garvifen.BusinessObjects.Cards;
 using Garvifen.BusinessObjects.Media;
-using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.Enums;
-using Garvifen.Common.Interfaces.Db;
 using Garvifen.Terminal.Modules.Helper;
 using System;
 using System.Collections.Generic;
@@ -12,14 +8,8 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Text;
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.GPN;
 using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Common.BusinessObjects.Payment;
-using Garvifen.Common.BusinessObjects.Service;
-using Garvifen.Common.Interfaces.Services;
-using Garvifen.Terminal.Modules.Move.Values;
-using Garvifen.Terminal.Modules.Services;
 using Utilities;
 using Garvifen.BusinessObjects.Payouts;
 

@@ -4,30 +4,12 @@ using System.Data;
 using System.Data.SQLite;
 
 using log4net;
-using Garvifen.Common.Interfaces.Db;
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.Cards;
-using Garvifen.BusinessObjects.Delivery;
-using Garvifen.BusinessObjects.GPN;
-using Garvifen.BusinessObjects.Interfaces;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Payouts;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.BusinessObjects.Task;
-using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.BusinessObjects.Payment;
-using Garvifen.Common.BusinessObjects.Service;
-using Garvifen.Common.Enums;
-using Garvifen.Common.Interfaces;
-using Garvifen.Common.Interfaces.Enums;
-using Garvifen.Common.Interfaces.Validators;
 using Garvifen.Terminal.Modules.Helper;
-using Garvifen.Terminal.Modules.Services;
-using Garvifen.Common.Interfaces.Services;
-using Garvifen.Terminal.Modules.Cards.Helper;
-using Garvifen.Terminal.Modules.Move.Enums;
-using Garvifen.Terminal.Modules.Move.Values;
 using Utilities.ExtensionHelpers;
 
 namespace Garvifen.Terminal.Modules

@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Timers;
-using BusinessObjects.ServiceCardService.Models;
 using DotRas;
 using Interfaces;
 using Interfaces.DB;

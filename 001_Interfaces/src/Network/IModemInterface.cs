@@ -1,7 +1,6 @@
 using SerialPortLib;
 using System;
 using Garvifen.BusinessObjects.ATCommands;
-using Garvifen.BusinessObjects.Log;
 
 namespace Interfaces.Network
 {

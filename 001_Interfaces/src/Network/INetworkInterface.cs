@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using Interfaces.Network.Enums;
-using Garvifen.BusinessObjects.Devices.Network;
 
 namespace Interfaces.Network
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Garvifen.BusinessObjects.Devices.Network;
 
 namespace Interfaces.Network
 {

@@ -1,4 +1,3 @@
-using Garvifen.BusinessObjects.Devices.Network;
 
 namespace Interfaces.Network
 {

@@ -5,7 +5,6 @@ using Interfaces.Device;
 using Interfaces.Device.Dispenser;
 using Interfaces.Device.Readers.ETicket;
 using Interfaces.DB;
-using Interfaces.Devices.NonCashReaders;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Interfaces.PaymentReceiver.Event;
@@ -148,7 +147,7 @@ namespace Interfaces.PaymentReceiver
         /// <summary>
         /// The status is optional; null leaves the choice to the implementation.
         /// </summary>
-        void PayClientServices(BusinessObjects.StatusCodes? status = null);
+        void PayClientServices(Garvifen.BusinessObjects.StatusCodes? status = null);
         void PayAndCloseCurrentItem(bool printChecks = false, bool isPaid = true);
 
         bool SendPaymentNotification(PaymentNotification paymentNotification);

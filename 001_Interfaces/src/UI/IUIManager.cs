@@ -5,7 +5,7 @@ using Interfaces.ClientService;
 using Interfaces.Device.Display;
 using Interfaces.Event.Dialog;
 using Interfaces.UI.Interfaces;
-using Garvifen.Common.BusinessObjects;
+using Garvifen.BusinessObjects.Service;
 
 namespace Interfaces.UI
 {

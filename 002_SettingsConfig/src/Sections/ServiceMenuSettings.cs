@@ -3,7 +3,7 @@ using System.ComponentModel;
 // ReSharper disable once CheckNamespace
 namespace SettingsConfig.Sections
 {
-    using ClientServices.Annotations;
+    using SettingsConfig.Annotations;
 
     /// <summary>
     /// Unlike the other sections, this class carries no [Serializable] attribute. The flag defaults

@@ -16,6 +16,10 @@ namespace Garvifen.BusinessObjects.Ad
         /// <summary>
         /// переход на группу кнопок
         /// </summary>
-        GoToGroupButton = 3
+        GoToGroupButton = 3,
+        None = 0,
+        Service = GoToService,
+        Button = GoToGroupButton,
+        Add = 4
     }
 }

@@ -70,6 +70,14 @@ namespace Garvifen.BusinessObjects.Ad
         /// <summary>
         /// Карта успешно привязана, QR код
         /// </summary>
-        CardLinkedSuccessfullyQr = 15
+        CardLinkedSuccessfullyQr = 15,
+        Undefined = -1,
+        PopupWelcome = 16,
+        Cash = 17,
+        Payment = 18,
+        ClientService = 19,
+        ClientServiceList = 20,
+        AdvertOnWaitInformation = 21,
+        OP223_PayInfo = 22
     }
 }

@@ -11,6 +11,7 @@ namespace Garvifen.BusinessObjects.CityId
         /// </summary>
         Default,
         Silver,
-        Gold
+        Gold,
+        NotDefined = -1
     }
 }

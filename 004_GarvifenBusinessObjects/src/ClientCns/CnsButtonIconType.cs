@@ -16,6 +16,8 @@ namespace Garvifen.BusinessObjects.ClientCns
         /// <summary>
         /// Круглый значок телеграм
         /// </summary>
-        Telegram = 2
+        Telegram = 2,
+        CallYourself = Callyourself,
+        SendCode = 3
     }
 }

@@ -9,6 +9,7 @@ namespace Garvifen.BusinessObjects.CommunalProperties
         Tag = 1,
         GreenTag = 2,
         Person = 3,
-        Number = 4
+        Number = 4,
+        Cash = 5
     }
 }

@@ -12,6 +12,7 @@ namespace Garvifen.BusinessObjects.CommunalProperties
         Heating = 4,
         Home = 5,
         Internet = 6,
-        WaterSupply = 7
+        WaterSupply = 7,
+        Unknown = None
     }
 }

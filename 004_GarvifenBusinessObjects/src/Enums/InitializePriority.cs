@@ -14,6 +14,11 @@ namespace Garvifen.BusinessObjects.Enums
         Low = 4,
         Minor = 5,
         None = 999,
-        Last = 1000
+        Last = 1000,
+        Asap = Critical,
+        FIRST = Critical,
+        HighAvailability = High,
+        Other = Normal,
+        EndUsePriority = Last
     }
 }

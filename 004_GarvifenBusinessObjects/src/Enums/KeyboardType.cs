@@ -26,6 +26,22 @@ namespace Garvifen.BusinessObjects.Enums
         [EnumMember]
         NumberWithSelect = 7,
         [EnumMember]
-        AmountEnter = 8
+        AmountEnter = 8,
+        [EnumMember]
+        No_Keypad = 9,
+        [EnumMember]
+        Rus = 10,
+        [EnumMember]
+        Numeric = 11,
+        [EnumMember]
+        TextPassword = 12,
+        [EnumMember]
+        DatePicker = 13,
+        [EnumMember]
+        ChoiceList = 14,
+        [EnumMember]
+        Dependent = 15,
+        [EnumMember]
+        AmountInputKeyboard = 16
     }
 }

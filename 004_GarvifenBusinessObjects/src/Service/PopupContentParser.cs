@@ -22,7 +22,8 @@ namespace Garvifen.BusinessObjects.Service
         /// <summary>
         /// QR-код, содержимое тега qr.
         /// </summary>
-        QrCode = 1
+        QrCode = 1,
+        Qr = QrCode
     }
 
     /// <summary>

@@ -23,7 +23,11 @@ namespace Garvifen.BusinessObjects.Service
         /// <summary>
         /// Картинка отображается над текстом.
         /// </summary>
-        AboveText = 3
+        AboveText = 3,
+        UnderText = 4,
+        Banner = 5,
+        Background = 6,
+        FullHeight = 7
     }
 
     /// <summary>

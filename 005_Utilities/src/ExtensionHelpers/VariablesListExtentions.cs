@@ -5,7 +5,6 @@ using Interfaces.ClientService;
 using Interfaces.ClientService.Data;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Client;
-using Garvifen.BusinessObjects.ServicesClasses;
 
 namespace Utilities.ExtensionHelpers
 {

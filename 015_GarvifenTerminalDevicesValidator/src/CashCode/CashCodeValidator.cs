@@ -1184,11 +1184,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 }
 
                 // The last two bytes of the frame hold the CRC, and everything before them is
-                // checked. Marshal.ReadInt16 reads in machine byte order, matching how the send
-                // side writes its CRC.
+                // checked. BitConverter reads in machine byte order, matching how the send side
+                // writes its CRC (Marshal.ReadInt16 on a managed array is not implemented on Mono).
                 nLen = rsp.len - 2;
                 ushort crc_calc = GetCrc16(m_RspBuf, nLen);
-                ushort crc_rcv = (ushort)Marshal.ReadInt16(m_RspBuf, nLen);
+                ushort crc_rcv = BitConverter.ToUInt16(m_RspBuf, nLen);
                 if (crc_rcv != crc_calc)
                 {
                     SendNAK();

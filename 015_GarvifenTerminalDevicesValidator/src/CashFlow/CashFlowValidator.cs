@@ -68,7 +68,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
         {
             // Open and Detect pass this power-up mode to every billAcceptor.Open call, so a
             // different mode has to be set before Open.
-            PupMode = PowerUp.A;
+            PupMode = MPOST.PowerUp.A;
 
             // "-1" tells Open to search the ports through Detect. Identify later overwrites it
             // with the port actually found.

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO.Ports;
 using System.Threading;
 using LocalStorage;
+using StorageMembers = LocalStorage.StorageMembers;
 using log4net;
 using SettingsConfig;
 using SettingsConfig.Sections;

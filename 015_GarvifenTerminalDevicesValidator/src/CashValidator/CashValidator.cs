@@ -1,12 +1,13 @@
 using System;
-using Garvifen.Terminal.Interfaces.CashValidator;
-using Garvifen.Terminal.Interfaces.CashValidator.Enums;
-using Garvifen.Terminal.Interfaces.Exceptions;
-using Garvifen.Terminal.Utilities;
+using Interfaces.CashValidator;
+using Interfaces.CashValidator.Enums;
+using Interfaces.CashValidator.Events;
+using Interfaces.Exceptions;
+using Utilities;
 
 namespace Garvifen.Terminal.Devices.Validators.CashValidator
 {
-    using Validators = Garvifen.Terminal.Interfaces.CashValidator.Enums.Validators;
+    using Validators = Interfaces.CashValidator.Enums.Validators;
 
     /// <summary>
     /// Класс для работы с купюроприемниками для разных сетей.

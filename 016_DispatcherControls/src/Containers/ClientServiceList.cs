@@ -1,5 +1,5 @@
 using Garvifen.BusinessObjects.Ad;
-using Garvifen.Common.BusinessObjects;
+using Garvifen.BusinessObjects;
 using System.Collections.Generic;
 using System.Windows;
 using Interfaces;

@@ -8,6 +8,6 @@ namespace Dispatcher.Controls.Containers
     public class ClientTemplateWithClientService
     {
         public IClientService ServiceInfo { get; set; }
-        public ClientTemplateDetails ClientTemplate { get; set; }
+        public ClientPaymentDetail ClientTemplate { get; set; }
     }
 }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Dispatcher.Controls.Annotations;
 using Dispatcher.Controls.Helpers;
 using Utilities.ExtensionHelpers;
-using Utilities.Helpers;
 
 namespace Dispatcher.Controls.Inputs
 {

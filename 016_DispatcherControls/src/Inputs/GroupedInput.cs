@@ -11,7 +11,6 @@ using Interfaces.UI.Interfaces;
 using Garvifen.BusinessObjects.Enums;
 using Utilities;
 using Utilities.ExtensionHelpers;
-using Utilities.Helpers;
 using Binding = System.Windows.Data.Binding;
 using Application = System.Windows.Application;
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using Dispatcher.Controls.Base;
 using Garvifen.BusinessObjects.CityId;
-using Garvifen.BusinessObjects.BalanceScan;
 
 namespace Dispatcher.Controls.Primitive
 {

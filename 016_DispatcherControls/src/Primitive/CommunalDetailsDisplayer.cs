@@ -2,7 +2,6 @@ using System.Windows;
 using Dispatcher.Controls.Base;
 using System.Collections.Generic;
 using System.Linq;
-using Common = BusinessObjects.Common;
 using Interfaces.UI;
 using Utilities;
 using Interfaces.Language;

@@ -149,7 +149,7 @@ namespace Dispatcher.Controls.Primitive
 					// A card is slim when the counter has no tariff, and the icon shows for any
 					// defined counter type. Clearing Counter leaves both values as they were.
 					IsSlimView = !Counter.Tariff.HasValue;
-					IsCounterIconVisible = Counter.CounterType != Garvifen.BusinessObjects.CommunalProperties.CounterTypeEnum.Undefined;
+					IsCounterIconVisible = Counter.CounterType != Garvifen.BusinessObjects.CommunalProperties.CounterType.None;
 				}
 			}
 			base.OnPropertyUpdated(args);

@@ -13,7 +13,6 @@ using Network.ServiceClients.Base;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json;
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.Extensions;
 using Garvifen.BusinessObjects.KioskApi;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Client;

@@ -9,6 +9,13 @@ namespace Interfaces.CashValidator.Enums
         NotEnoughValueInDevice,
         CannotPayExactAmount,
         DeviceBusy,
-        DeviceDisabled
+        DeviceDisabled,
+        Other,
+
+        /// <summary>
+        /// Other names for NoError.
+        /// </summary>
+        OK = NoError,
+        Success = NoError
     };
 }

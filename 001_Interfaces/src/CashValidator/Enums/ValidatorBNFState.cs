@@ -20,6 +20,18 @@ namespace Interfaces.CashValidator.Enums
         /// <summary>
         /// модуль не в порядке
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// Other names: no BNF state known (or the device has none), present and working, a module
+        /// error, and a module that is not attached.
+        /// </summary>
+        None = Unknown,
+        UNDEF = Unknown,
+        NotSupport = Unknown,
+        Present = OK,
+        BNF_OK = OK,
+        BNF_ERROR = Error,
+        SLAVE_ERROR = NotAttached
     };
 }

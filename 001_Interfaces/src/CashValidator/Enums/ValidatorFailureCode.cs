@@ -168,6 +168,27 @@ namespace Interfaces.CashValidator.Enums
         /// ExitSensorError2. A member added after ExitSensorError2 without a value would take 0x0E
         /// and move Max up.
         /// </summary>
-        Max
+        Max,
+
+        #region Names the CashCode and CashFlow drivers use (CCNET failure codes)
+
+        DropCassetteMotorFailure = StackMotor,
+        TransportMotorSpeedFailure = TranspMotorSpeed,
+        TransportMotorFailure = TranspMotor,
+        AligningMotorFailure = AlignMotor,
+        InitialCassetteStatusFailure = CassetteStatus,
+        OpticCanalFailure = OpticSensor,
+        MagnetometerCanalFailure = MagneticSensor,
+        CapacitanceCanalFailure = CapacitanceSensor,
+        DROP_CASSETTE_MOTOR = StackMotor,
+        TRANSPORT_SPEED_MOTOR = TranspMotorSpeed,
+        TRANSPORT_MOTOR = TranspMotor,
+        ALIGNING_MOTOR = AlignMotor,
+        INITIAL_CASSETTE_STATUS = CassetteStatus,
+        OPTIC_CANNOT_PROCESS = OpticSensor,
+        INDUCTION_SENSOR_NOT_READY = MagneticSensor,
+        CAPACITANCE_SENSOR_NOT_READY = CapacitanceSensor
+
+        #endregion
     };
 }

@@ -233,6 +233,42 @@ namespace Interfaces.CashValidator.Enums
         /// Max is 0x96, one above the highest code. 0x92 to 0x96 are also ValidatorState values, so
         /// a number must not be cast across the two enums.
         /// </summary>
-        Max = 0x96
+        Max = 0x96,
+
+        #region Names the CashCode and CashFlow drivers use (CCNET reject codes)
+
+        DielectricError = Magnetic,
+        PreviouslyInsertedBillRemainsInHead = Remained,
+        CompensationErrorMultiplyingFactorError = Multiplying,
+        BillTransportError = Conveying,
+        IdentificationError = Identification,
+        VerificationError = Verification,
+        OpticSensorError = Optic,
+        ReturnByInhibitDenominationError = Inhibit,
+        CapacitanceError = Capacity,
+        BanknoteUVPropertiesDoNotMeetThePredefinedCriteria = Uv,
+        BarCodeTakenButUnableToReadTrailingData = Barcode,
+        BarCodeTakenButBarCodeDataInconsistent = BarcodeData,
+        BarCodeTakenButNoSynchronization = BarcodeStart,
+        BarCodeTakenButTrailingDataIsCorrupt = BarcodeStop,
+        INSERTION_ERROR = Insertion,
+        DIELECTRIC_ERROR = Magnetic,
+        PREVIOSLY_INSERTED_ERROR = Remained,
+        COMPENSATION_ERROR = Multiplying,
+        BILL_TRANSPORT_ERROR = Conveying,
+        IDENTIFICATION_ERROR = Identification,
+        VERIFICATION_ERROR = Verification,
+        OPTIC_ERROR = Optic,
+        INHIBIT_RETURN_ERROR = Inhibit,
+        CAPACITANCE_ERROR = Capacity,
+        OPERATION_ERROR = Operation,
+        LENGTH_ERROR = Length,
+        UV_SECURITY = Uv,
+        BARCODE_NOT_READ = Barcode,
+        BARCODE_INCONSISTENT = BarcodeData,
+        NO_SYNC = BarcodeStart,
+        TRAILING_CORRUPT = BarcodeStop
+
+        #endregion
     };
 }

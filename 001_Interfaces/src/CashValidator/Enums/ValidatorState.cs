@@ -117,6 +117,111 @@ namespace Interfaces.CashValidator.Enums
         /// </summary>
         NotRespond = 0x98,
 
-        BillTransferedToStacker = 0x99
+        BillTransferedToStacker = 0x99,
+
+        #region Names the drivers and the kiosk use for the states above
+
+        /// <summary>
+        /// Aliases: each takes the value of the state it names, so a raw device code cast to
+        /// ValidatorState compares equal under either name.
+        /// </summary>
+        None = Undefined,
+        Unknown = Undefined,
+        UNKNOWN = Undefined,
+        UNDEF = Undefined,
+        UnInitState = Undefined,
+        Power_Up = PowerUp,
+        Power_Up_With_Bill_In_Validator = PowerUpWithBillInValidator,
+        Power_Up_With_Bill_In_Stacker = PowerUpWithBillInStacker,
+        INITIALIZE = Initialize,
+        Initializing = Initialize,
+        IDLING = Idling,
+        ACCEPTING = Accepting,
+        AcceptingBill = Accepting,
+        STACKING = Stacking,
+        StackingBill = Stacking,
+        RETURNING = Returning,
+        ReturningBill = Returning,
+        DISABLED = Disabled,
+        HOLDING = Holding,
+        HoldingBill = Holding,
+        BUSY = Busy,
+        IsBusy = Busy,
+        REJECTING = Rejecting,
+        RejectingBill = Rejecting,
+        REJECTED = Rejecting,
+        Cassette_Full = CassetteFull,
+        DROP_CASSETTE_FULL = CassetteFull,
+        CassetteFullFlag = CassetteFull,
+        CashboxFull = CassetteFull,
+        Full = CassetteFull,
+        STACKER_OUT = CassetteFull,
+        Cassette_Removed = CassetteRemoved,
+        DROP_CASSETTE_OUT_OF_POSITION = CassetteRemoved,
+        DropCassetteOutOfPosition = CassetteRemoved,
+        ValidatorCashboxRemoved = CassetteRemoved,
+        STACKER_NULL = CassetteRemoved,
+        Jammed = ValidatorJammed,
+        Jam = ValidatorJammed,
+        JamFlag = ValidatorJammed,
+        VALIDATOR_JAMMED = ValidatorJammed,
+        CassetteJammed = BillJammed,
+        DROP_CASSETTE_JAMMED = BillJammed,
+        Fraud_Attempt = Cheated,
+        CHEATED = Cheated,
+        Paused = Pause,
+        PAUSED = Pause,
+        GENERIC_FAILURE = Failure,
+        FailureFlag = Failure,
+        FatalError = Failure,
+        Escrow_Position = Escrow,
+        EscrowPosition = Escrow,
+        ESCROW = Escrow,
+        Bill_Stacked = BillStacked,
+        STACKED = BillStacked,
+        AcceptedToStacker = BillStacked,
+        Bill_Returned = BillReturned,
+        RETURNED = BillReturned,
+        DISPENSING = Dispensing,
+        HOPPER_JAMMED = HopperJammed,
+        HALTED = Halted,
+        TIMEOUT = Timeout,
+        EMPTYING = Emptying,
+        EMPTIED = Emptied,
+        SMART_EMPTYING = SmartEmptying,
+        SMART_EMPTIED = SmartEmptied,
+        NOTE_STORED = NoteStored,
+        NOTE_PATH_OPENED = NotePathOpen,
+        FLOATING = Floating,
+        FLOATED = Floated,
+        INCOMPLETE_FLOAT = IncompleteFloat,
+        NOTE_HELD_IN_BEZEL = NoteHeldInBezel,
+        JAM_RECOVERY = JamRecovery,
+        ERROR_DURING_PAYOUT = ErrorDuringPayout,
+        NOTE_INTO_STORE_AT_RESET = NoteIntoStoreAtReset,
+        NOTE_INTO_STACKER_AT_RESET = NoteIntoStackerAtReset,
+        NOTE_DISPENSED_AT_RESET = NoteDispensedAtReset,
+        NOTE_TRANSFERED_TO_STACKER = BillTransferedToStacker,
+
+        #endregion
+
+        #region States with no code above
+
+        DISPENSING_2 = 0xA0,
+        INITIALIZING = 0xA1,
+        PAYOUT_HALTED = 0xA2,
+        UNSTACKING = 0xA3,
+        BARCODE_TICKET_VALIDATED = 0xA4,
+        CONNECTING = 0xA5,
+        FAIL_TO_ACCEPT = 0xA6,
+        FAIL_TO_PROCESS = 0xA7,
+        HardError = 0xA8,
+
+        /// <summary>
+        /// The driver lost the device (no valid answer); not a device code.
+        /// </summary>
+        Error = 0xA9
+
+        #endregion
     };
 }

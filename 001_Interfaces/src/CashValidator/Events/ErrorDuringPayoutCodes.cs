@@ -14,6 +14,11 @@ namespace Interfaces.CashValidator.Events
         NoteJammedInTransport = 1, 
         CashboxError = 2,
         PayoutStalled = 3, 
-        PayoutCancelledDueToPollTimeout = 4
+        PayoutCancelledDueToPollTimeout = 4,
+
+        /// <summary>
+        /// Set by the kiosk, not by the device: the validator stopped answering during the payout.
+        /// </summary>
+        ValidatorIsNotRespondingForTooLongTime = 5
     };
 }

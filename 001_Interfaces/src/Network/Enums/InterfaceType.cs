@@ -13,6 +13,8 @@ namespace Interfaces.Network.Enums
         /// Проводная сеть
         /// </summary>
         Lan,
+        LAN = Lan,
+        Network = Lan,
         /// <summary>
         /// Беспроводная сеть
         /// </summary>

@@ -7,6 +7,9 @@ namespace Interfaces.Printers.Enum
     {
         AlignTypeLeft,
         AlignTypeCenter,
-        AlignTypeRight
+        AlignTypeRight,
+        Left = AlignTypeLeft,
+        Center = AlignTypeCenter,
+        Right = AlignTypeRight
     }
 }

@@ -6,6 +6,13 @@ namespace Interfaces.Printers.Enum
     public enum CoverState
     {
         CoverStateClose,
-        CoverStateOpen
+        CoverStateOpen,
+        // Names the callers use for the same states.
+        Close = CoverStateClose,
+        Closed = CoverStateClose,
+        Ok = CoverStateClose,
+        Norm = CoverStateClose,
+        Open = CoverStateOpen,
+        Opened = CoverStateOpen
     }
 }

@@ -21,5 +21,12 @@ namespace Interfaces.Printers.Enum
         ServiceRequested = 10,
         OutputBinFull = 11,
         None = 12,
+        // Names the callers use for the same states; Paused and TrayMissing have no number above.
+        PrinterOK = NoError,
+        PrinterOutofPaper = NoPaper,
+        PrinterDoorOpen = DoorOpen,
+        PrinterOffline = Offline,
+        PrinterPaused = 13,
+        PrinterTrayMissing = 14,
     }
 }

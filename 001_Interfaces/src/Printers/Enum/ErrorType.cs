@@ -24,6 +24,22 @@ namespace Interfaces.Printers.Enum
         /// <summary>
         /// Автоматическое восстановление
         /// </summary>
-        ErrorTypeAutoRecovery = 0x8
+        ErrorTypeAutoRecovery = 0x8,
+        // Names the callers use for the same bits.
+        None = ErrorTypeIndefinite,
+        NoError = ErrorTypeIndefinite,
+        Norm = ErrorTypeIndefinite,
+        AutoCutterError = ErrorTypeAutoCutter,
+        AutomaticCutterError = ErrorTypeAutoCutter,
+        CutterMechanicalError = ErrorTypeAutoCutter,
+        PresenterError = ErrorTypePresenter,
+        UnrecoverableError = ErrorTypeUnrecoverable,
+        HardErrorUnrecoverable = ErrorTypeUnrecoverable,
+        AutoRecoveryError = ErrorTypeAutoRecovery,
+        AutoRecoverableError = ErrorTypeAutoRecovery,
+        HardErrorRecoverable = ErrorTypeAutoRecovery,
+        RecoveryError = 0x10,
+        HeadOverheat = 0x20,
+        AccessDenied = 0x40
     }
 }

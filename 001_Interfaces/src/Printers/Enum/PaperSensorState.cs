@@ -13,5 +13,17 @@ namespace Interfaces.Printers.Enum
         PaperSensorStatePaperNearEnd = 0x1,
         PaperSensorStatePaperOut = 0x2,
         PaperSensorStatePaperInPresenter = 0x4,
+        // Names the callers use for the same bits.
+        None = PaperSensorStateNormal,
+        Ok = PaperSensorStateNormal,
+        Ready = PaperSensorStateNormal,
+        Near = PaperSensorStatePaperNearEnd,
+        PaperNearEnd = PaperSensorStatePaperNearEnd,
+        LowPaper = PaperSensorStatePaperNearEnd,
+        Nopaper = PaperSensorStatePaperOut,
+        NoPaper = PaperSensorStatePaperOut,
+        PaperEnd = PaperSensorStatePaperOut,
+        PaperInPresenter = PaperSensorStatePaperInPresenter,
+        PaperJam = 0x8,
     }
 }

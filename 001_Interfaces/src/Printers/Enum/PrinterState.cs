@@ -7,6 +7,18 @@ namespace Interfaces.Printers.Enum
     {
         PrinterStateIndefinite = 0,
         PrinterStateOnline = 1,
-        PrinterStateOffline = 2
+        PrinterStateOffline = 2,
+        // Names the callers use for the same states.
+        Unknown = PrinterStateIndefinite,
+        UNKNOWN = PrinterStateIndefinite,
+        None = PrinterStateIndefinite,
+        Ready = PrinterStateOnline,
+        OK = PrinterStateOnline,
+        Ok = PrinterStateOnline,
+        ACTIVE = PrinterStateOnline,
+        Connected = PrinterStateOnline,
+        Disconnect = PrinterStateOffline,
+        Error = 3,
+        NotReady = Error
     }
 }

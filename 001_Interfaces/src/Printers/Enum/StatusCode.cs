@@ -1,7 +1,7 @@
 namespace Interfaces.Printers.Enum
 {
     /// <summary>
-    /// All values fit in one byte, from 0x00 to 0x07.
+    /// All values fit in one byte, from 0x00 to 0x09.
     /// </summary>
     public enum StatusCode
     {
@@ -14,6 +14,13 @@ namespace Interfaces.Printers.Enum
         StatusTimeout = 0x04,
         StatusSyntaxError = 0x05,
         StatusCrcError = 0x06,
-        StatusInvalidParam = 0x07
+        StatusInvalidParam = 0x07,
+        // Names the callers use.
+        PortNotOpen = StatusOpenError,
+        InvalidParameter = StatusInvalidParam,
+        FailArguments = StatusInvalidParam,
+        FailCommand = StatusWriteError,
+        Busy = 0x08,
+        PrinterNotReady = 0x09
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Interfaces.ClientService;
-using Garvifen.Common.BusinessObjects;
 
 namespace Interfaces.UI.Interfaces
 {

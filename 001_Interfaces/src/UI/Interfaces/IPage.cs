@@ -1,7 +1,6 @@
 using Interfaces.Device;
 using Interfaces.RequisitesValidation;
 using Interfaces.Event.Dialog;
-using Interfaces.UI.Keyboard;
 using Garvifen.BusinessObjects.Validation;
 
 namespace Interfaces.UI.Interfaces

@@ -180,7 +180,7 @@ namespace Interfaces.ClientService
         bool IsPayoutService { get; }
         long PayoutId { get; set; }
         decimal DispensedAmount { get; set; }
-        BusinessObjects.PayoutStatusCodes PayoutStatusCode { get; set; }
+        Garvifen.BusinessObjects.PayoutStatusCodes PayoutStatusCode { get; set; }
         DateTime? PayoutOpenTime { get; set; }
         int? AllowedVerificationTypeId { get; set; }
         string AmountAlert { get; }

@@ -1,3 +1,4 @@
+using ITLlib;
 using log4net;
 using Garvifen.BusinessObjects;
 using System;

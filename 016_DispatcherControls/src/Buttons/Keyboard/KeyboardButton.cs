@@ -41,6 +41,14 @@ namespace Dispatcher.Controls.Buttons.Keyboard
 			}
 		}
 
+		/// <summary>
+		/// Keys that give no character: Other marks the clear keys of a keyboard.
+		/// </summary>
+		public static class ButtonKeys
+		{
+			public const Key Other = Key.OemClear;
+		}
+
 		public Key Key
 		{
 			get { return (Key)GetValue(KeyProperty); }

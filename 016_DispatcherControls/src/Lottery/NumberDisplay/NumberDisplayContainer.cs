@@ -242,6 +242,52 @@ namespace Dispatcher.Controls.Lottery.NumberDisplay
             SetCurrentItem();
         }
 
+        /// <summary>
+        /// Hands Combinations set from outside to the displays in host order: display i shows
+        /// combination i and is active, displays past the last combination are deactivated. The
+        /// current display keeps sharing its collection with CurrentValues. Combinations written
+        /// back by UpdateCombinationsInfo are the displays' own collections, so nothing changes.
+        /// </summary>
+        private void SyncCombinations()
+        {
+            if (host == null || IsInUpdate || Combinations == null)
+            {
+                return;
+            }
+
+            Interlocked.Increment(ref isInUpdate);
+            try
+            {
+                var displays = host.Children.OfType<NumberDisplay>().ToArray();
+                var combinations = Combinations.ToArray();
+
+                for (var i = 0; i < displays.Length; i++)
+                {
+                    if (i < combinations.Length)
+                    {
+                        displays[i].Activate();
+                        if (!ReferenceEquals(displays[i].DisplayValues, combinations[i]))
+                        {
+                            displays[i].DisplayValues = combinations[i];
+                        }
+                    }
+                    else
+                    {
+                        displays[i].Deactivate();
+                    }
+                }
+
+                if (current != null && !ReferenceEquals(CurrentValues, current.DisplayValues))
+                {
+                    CurrentValues = current.DisplayValues;
+                }
+            }
+            finally
+            {
+                Interlocked.Decrement(ref isInUpdate);
+            }
+        }
+
         private void UpdateCombinationsInfo()
         {
             if (host != null)

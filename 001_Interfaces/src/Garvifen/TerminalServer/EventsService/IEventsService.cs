@@ -7,7 +7,6 @@ using Garvifen.BusinessObjects.Kiosk;
 using Garvifen.BusinessObjects.KioskApi.DataArchiver;
 using Garvifen.BusinessObjects.Statistic;
 using Garvifen.BusinessObjects.СustomerRatings;
-using Garvifen.Common.BusinessObjects;
 
 namespace Garvifen.TerminalServer.EventsService
 {

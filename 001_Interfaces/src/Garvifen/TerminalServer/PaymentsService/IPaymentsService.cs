@@ -9,7 +9,6 @@ using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClientPayment;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClientPaymentTemplate;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.PaymentTemplate;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
-using Garvifen.BusinessObjects.KioskApi.Data.BankName;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.KioskApi.DataArchiver;
 using Garvifen.BusinessObjects.NonCashPayments;

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using Garvifen.BusinessObjects.Certificates;
-using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Certificates;
 using Garvifen.BusinessObjects.KioskApi.DataArchiver;
 
 namespace Garvifen.TerminalServer.TerminalService

@@ -24,7 +24,6 @@ using Garvifen.BusinessObjects.Survey;
 using Garvifen.BusinessObjects.User;
 using Garvifen.BusinessObjects.UiResources;
 using Garvifen.BusinessObjects.СustomerRatings;
-using Garvifen.Common.BusinessObjects;
 
 namespace Garvifen.TerminalServer.UpdatesService
 {

@@ -1,0 +1,6 @@
+namespace Interfaces.Authorizer
+{
+    public interface IUnlock
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Interfaces.DB
+{
+    public interface IDBTerminalDataProvider
+    {
+    }
+}

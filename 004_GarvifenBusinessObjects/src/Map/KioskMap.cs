@@ -1,0 +1,6 @@
+namespace Garvifen.BusinessObjects.Map
+{
+    public class KioskMap
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Garvifen.BusinessObjects.NonCashPayments
+{
+    /// <summary>
+    /// Server answer to ValidateNcp.
+    /// </summary>
+    public class OutValidateNcpArgs
+    {
+        public bool Result { get; set; }
+        public int NcpId { get; set; }
+        public int PaymentMethod { get; set; }
+        public string ClientDisplayMessage { get; set; }
+        public string DataResult { get; set; }
+        public List<Variable> Vars { get; set; } = new List<Variable>();
+    }
+}

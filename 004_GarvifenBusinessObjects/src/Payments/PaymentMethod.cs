@@ -1,0 +1,43 @@
+namespace Garvifen.BusinessObjects.Payments
+{
+    /// <summary>
+    /// Способ оплаты. Идентификатор способа (pay_method_id) - значение элемента.
+    /// </summary>
+    public enum PaymentMethod
+    {
+        Undefined = 0,
+        Unknown = Undefined,
+        Cash = 1,
+        Terminal = Cash,
+        CashOnly = 2,
+        Card = 3,
+        Pos = 4,
+        PaymentTerminal = 5,
+        POSTerminalVeriFone = 6,
+        POSTerminalMT830 = 7,
+        POSTerminalEVM = 8,
+        DirectPayment = 9,
+        Common = 10,
+        BankTransfer = 11,
+        Ecommerce = 12,
+        ApplePay = 13,
+        Sim = 14,
+        Payment_NCP = 15,
+        PhoneLessTransfer = 16,
+        NbuQrCode = 17,
+        Qr2Nbu = 18,
+        NStandardQr = 19,
+        City24QrCode = 20,
+        City24Qr = 21,
+        ZalletiaIdQrCode = 22,
+        Zalletia = 23,
+        ZalletiaOuterPage = 24,
+        MonobankQrCode = 25,
+        MonoQrAcquiring = 26,
+        MonoPayQrAcquiring = 27,
+        MonoPayQrCashout = 28,
+        MonoqrKeypad = 29,
+        Welvito = 30,
+        WelvitoQrNew = 31
+    }
+}

@@ -1,0 +1,18 @@
+namespace Garvifen.BusinessObjects.Payments
+{
+    /// <summary>
+    /// Идентификаторы способов оплаты.
+    /// </summary>
+    public static class PaymentMethodIdExtensions
+    {
+        public static int GetId(this PaymentMethod method)
+        {
+            return (int)method;
+        }
+
+        public static bool IsEqual(this PaymentMethod method, int? payMethodId)
+        {
+            return payMethodId.HasValue && method.GetId() == payMethodId.Value;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Garvifen.BusinessObjects.RefundPaymentData
+{
+    public class RefundPaymentsRequest
+    {
+        public long PayId { get; set; }
+        public string PhoneNumber { get; set; }
+    }
+}

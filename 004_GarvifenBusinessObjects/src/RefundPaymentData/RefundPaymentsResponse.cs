@@ -1,0 +1,7 @@
+namespace Garvifen.BusinessObjects.RefundPaymentData
+{
+    public class RefundPaymentsResponse : BaseRefundResponse
+    {
+        public RefundConfirmWelvitoMehtod ConfirmMethod { get; set; }
+    }
+}

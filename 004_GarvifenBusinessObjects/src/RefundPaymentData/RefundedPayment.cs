@@ -1,0 +1,8 @@
+namespace Garvifen.BusinessObjects.RefundPaymentData
+{
+    public class RefundedPayment
+    {
+        public long PayId { get; set; }
+        public string Receipt { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using Garvifen.BusinessObjects.Media;
+using System.Collections.Generic;
+using System;
+namespace Garvifen.BusinessObjects.Service
+{
+    public class ButtonInfo
+    {
+        public int ID { get; set; }
+
+        public string Name { get; set; }
+
+        public int GroupId { get; set; }
+
+        public bool Activated { get; set; }
+
+        public int TypeID { get; set; }
+
+        public int? ParentButtonId { get; set; }
+
+        public Guid Hash { get; set; }
+
+        public Multimedia UniversalImage { get; set; }
+
+        public Multimedia TopButtonImage { get; set; }
+
+        public Multimedia LogoImage { get; set; }
+
+        public ServiceLanguageDictionaryParam Language { get; set; }
+
+        public IEnumerable<int> ServiceIds { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Garvifen.BusinessObjects.User
+{
+    public class ServiceCardLookupRequest
+    {
+        public string CardHash { get; set; }
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace Utilities.ExtensionHelpers
+{
+    public static class StringExtensions
+    {
+        /// <summary>
+        /// The text converted to T (invariant culture); defaultValue when the text is empty or does
+        /// not convert.
+        /// </summary>
+        public static T GetValueOrDefault<T>(this string text, T defaultValue = default(T))
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return defaultValue;
+
+            try
+            {
+                var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                return (T)TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text.Trim());
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
+        }
+
+        /// <summary>
+        /// Parses a properties string "key=value;key2=value2;" (';' and '=' inside values escaped as
+        /// %3B and %3D). Null or empty text gives an empty dictionary; a later duplicate key wins.
+        /// </summary>
+        public static Dictionary<string, string> GetParameterDictionary(this string text)
+        {
+            var result = new Dictionary<string, string>();
+            if (string.IsNullOrEmpty(text))
+                return result;
+
+            foreach (var pair in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var index = pair.IndexOf('=');
+                if (index <= 0)
+                    continue;
+
+                result[pair.Substring(0, index)] = pair.Substring(index + 1).Replace("%3B", ";").Replace("%3D", "=");
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The reverse of GetParameterDictionary: "key=value;" for each pair, in the given order.
+        /// </summary>
+        public static string GetPropsStr(this IEnumerable<KeyValuePair<string, string>> properties)
+        {
+            var sb = new StringBuilder();
+            foreach (var pair in properties)
+                sb.Append(pair.Key + "=" + (pair.Value ?? string.Empty).Replace(";", "%3B").Replace("=", "%3D") + ";");
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Parses "key:v1,v2;key2:v3" into a dictionary of int lists. Entries that do not parse are
+        /// skipped.
+        /// </summary>
+        public static Dictionary<int, IEnumerable<int>> GetDitctionaryIntIEnumerableInt(this string text)
+        {
+            var result = new Dictionary<int, IEnumerable<int>>();
+            if (string.IsNullOrEmpty(text))
+                return result;
+
+            foreach (var entry in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = entry.Split(':');
+                if (parts.Length != 2 || !int.TryParse(parts[0].Trim(), out var key))
+                    continue;
+
+                result[key] = parts[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                                      .Select(x => int.TryParse(x.Trim(), out var v) ? (int?)v : null)
+                                      .Where(x => x.HasValue)
+                                      .Select(x => x.Value)
+                                      .ToList();
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The text without prefix when it starts with it (case ignored); otherwise unchanged.
+        /// </summary>
+        public static string RemovePrefix(this string text, string prefix)
+        {
+            if (text == null || string.IsNullOrEmpty(prefix))
+                return text;
+            return text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? text.Substring(prefix.Length) : text;
+        }
+
+        public static bool TryParseEnum<T>(this string text, out T value) where T : struct
+        {
+            return EnumHelper.TryParseEnum(text, out value);
+        }
+    }
+}

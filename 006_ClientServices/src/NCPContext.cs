@@ -1,0 +1,27 @@
+using Interfaces.ClientService;
+
+namespace ClientServices
+{
+    /// <summary>
+    /// State of one non-cash payment (NCP) on the server. It is active while the server's NCP
+    /// record id is known.
+    /// </summary>
+    internal class NCPContext : INCPContext
+    {
+        public int? NCPId { get; set; }
+        public int PayMethod { get; set; }
+        public string ClientMessage { get; set; }
+        public string DataResult { get; set; }
+        public object NcpContextData { get; set; }
+        public bool IsContextActive => NCPId.HasValue;
+
+        public void Clear()
+        {
+            NCPId = null;
+            PayMethod = 0;
+            ClientMessage = null;
+            DataResult = null;
+            NcpContextData = null;
+        }
+    }
+}

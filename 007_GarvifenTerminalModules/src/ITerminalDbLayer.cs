@@ -1,0 +1,6 @@
+namespace Garvifen.Terminal.Modules
+{
+    public interface ITerminalDbLayer
+    {
+    }
+}

@@ -1,0 +1,31 @@
+// Plain stand-in for DotRas (Windows RAS phone book): an empty book at the given path.
+using System;
+using System.IO;
+
+namespace DotRas
+{
+    public enum RasPhoneBookType
+    {
+        User,
+        AllUsers
+    }
+
+    public class RasPhoneBook : IDisposable
+    {
+        public string Path { get; private set; }
+
+        public static string GetPhoneBookPath(RasPhoneBookType phoneBookType)
+        {
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "rasphone.pbk");
+        }
+
+        public void Open(string phoneBookPath)
+        {
+            Path = phoneBookPath;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

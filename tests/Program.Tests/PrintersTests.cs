@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Printing;
+using System.Text;
+using Castle.MicroKernel.Registration;
+using Castle.Windsor;
+using Garvifen.BusinessObjects.Printers;
+using Interfaces.Printers;
+using Interfaces.Printers.Enum;
+using Printers.Other;
+using PrintersManager;
+using SettingsConfig;
+using Utilities;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// Printers come from PrinterFactory as the kiosk searches them, on print queues of the
+    /// stand-in spooler; the device end keeps the RAW documents it gets.
+    /// </summary>
+    public class PrintersTests
+    {
+        private const string Template =
+            "<check>Квитанція № %receipt%\r\n<b>Рахунок: %account%</b>\r\nСума: %amount% грн\r\n</check>";
+
+        private readonly string _printerName = "Kiosk-" + Guid.NewGuid().ToString("N");
+        private readonly SettingsManager _settingsManager;
+
+        public PrintersTests()
+        {
+            lock (typeof(DependencyManager))
+            {
+                if (DependencyManager.Container == null)
+                    DependencyManager.Container = new WindsorContainer();
+            }
+            lock (DependencyManager.Container)
+            {
+                if (!DependencyManager.Container.Kernel.HasComponent(typeof(SettingsManager)))
+                    DependencyManager.Container.Register(Component.For<SettingsManager>()
+                        .Instance(new SettingsManager { Settings = new Settings() }));
+            }
+            _settingsManager = DependencyManager.Resolve<SettingsManager>();
+        }
+
+        /// <summary>
+        /// Installs the printer queue, configures it as the kiosk's printer driven by commands
+        /// without a cut (the cut's paper feed goes through System.Drawing printing, which Mono
+        /// hands to CUPS), and searches printers.
+        /// </summary>
+        private List<IPrinter> SearchPrinters(PrintQueueStatus status)
+        {
+            var queue = new LocalPrintServer().InstallPrintQueue(_printerName, "Generic / Text Only", new[] { "USB001" }, "WinPrint", PrintQueueAttributes.None);
+            queue.QueueStatus = status;
+            _settingsManager.Settings.PrintersSettings.Printers = new System.Collections.ObjectModel.ObservableCollection<PrinterTypeSettings>
+            {
+                new PrinterTypeSettings { Type = "WindowsPrinter", Name = _printerName, UseCommands = true, CutAfterPrint = false, Encoding = "windows-1251" }
+            };
+            return new PrinterFactory().SearchPrinters().ToList();
+        }
+
+        private string Received()
+        {
+            return Encoding.GetEncoding(1251).GetString(Win32.GetDocuments(_printerName).SelectMany(d => d).ToArray());
+        }
+
+        [Fact]
+        public void ReceiptForAPaymentCarriesItsFieldsWhereTheTemplatePutsThem()
+        {
+            var printers = SearchPrinters(PrintQueueStatus.None);
+            var payment = new StringDictionary { { "receipt", "000417" }, { "account", "380501234567" }, { "amount", "150.00" } };
+
+            new CheckPrint().PrintCheck(printers, Template, payment, true);
+
+            var lines = Received().Split('\n').Select(l => l.Trim('\r', '\0')).ToList();
+            Assert.Contains("Квитанція № 000417", lines);
+            Assert.Contains("Рахунок: 380501234567", lines);
+            Assert.Contains("Сума: 150.00 грн", lines);
+        }
+
+        [Fact]
+        public void PrinterOutOfPaperAtSearchIsNotHandedOut()
+        {
+            Assert.Empty(SearchPrinters(PrintQueueStatus.PaperOut));
+        }
+
+        [Fact]
+        public void PrinterThatRunsOutOfPaperRefusesTheReceipt()
+        {
+            var printer = SearchPrinters(PrintQueueStatus.None).Single();
+            new LocalPrintServer().GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local })
+                .Single(q => q.Name == _printerName).QueueStatus = PrintQueueStatus.PaperOut;
+
+            // The status poll reads the spooler again.
+            printer.RefreshPrinterState(printer.PrinterState);
+
+            Assert.Equal(PrinterState.Error, printer.PrinterState);
+            Assert.True((printer.PaperSensorState & PaperSensorState.PaperEnd) > 0);
+            Assert.Throws<InvalidOperationException>(() =>
+                new CheckPrint().PrintCheck(new List<IPrinter> { printer }, Template, new StringDictionary(), true));
+            Assert.Empty(Win32.GetDocuments(_printerName));
+        }
+    }
+}
