@@ -13,7 +13,7 @@ namespace Utilities
         /// </summary>
         /// <param name="displayPattern">Патерн.</param>
         /// <param name="defaultMaskChar">Дефолтний символ.</param>
-        public static char GetPatternChar(string displayPattern, char defaultMaskChar = '•')
+        public static char GetPatternChar(this string displayPattern, char defaultMaskChar = '•')
         {
             if (string.IsNullOrEmpty(displayPattern))
                 return defaultMaskChar;

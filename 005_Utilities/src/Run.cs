@@ -66,11 +66,12 @@ namespace Utilities
         }
 
         /// <summary>
-        /// Runs the action once, after the delay.
+        /// Runs the action once, after the delay, on a thread of its own (so it may run long
+        /// whatever the options say).
         /// </summary>
         public static void OnBackgroundThread(Action action, TimeSpan delay, TaskCreationOptions options, ThreadPriority priority = ThreadPriority.Normal)
         {
-            Task.Delay(delay).ContinueWith(t => OnBackgroundThread(action, 0, priority), options);
+            Task.Delay(delay).ContinueWith(t => OnBackgroundThread(action, 0, priority));
         }
 
         public static Task OnBackgroundTask(this Action action, TaskCreationOptions options = TaskCreationOptions.None)
@@ -87,7 +88,7 @@ namespace Utilities
             if (dispatcher == null || dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.Invoke(action, priority);
+                dispatcher.Invoke(priority, action);
         }
 
         public static void InvokeOnUiThread(object owner, Action action, DispatcherPriority priority = DispatcherPriority.Normal)
@@ -104,7 +105,7 @@ namespace Utilities
             if (dispatcher == null)
                 action();
             else
-                dispatcher.BeginInvoke(action, priority);
+                dispatcher.BeginInvoke(priority, action);
         }
 
         private static Dispatcher GetDispatcher(object owner)

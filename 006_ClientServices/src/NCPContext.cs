@@ -15,10 +15,13 @@ namespace ClientServices
         public object NcpContextData { get; set; }
         public bool IsContextActive => NCPId.HasValue;
 
-        public void Clear()
+        /// <summary>
+        /// Ends the NCP; the context keeps the payment method given.
+        /// </summary>
+        public void Clear(int payMethod = 0)
         {
             NCPId = null;
-            PayMethod = 0;
+            PayMethod = payMethod;
             ClientMessage = null;
             DataResult = null;
             NcpContextData = null;

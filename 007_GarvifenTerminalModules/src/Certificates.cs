@@ -17,7 +17,7 @@ namespace Garvifen.Terminal.Modules
     {
         private const string KeyDerivationText = "Garvifen.Terminal.Modules.Certificates";
 
-        public static event EventHandler TerminalCertificateChanged;
+        public static event EventHandler<Events.TerminalCertificateChangedEventArgs> TerminalCertificateChanged;
 
         public static X509Certificate2 Current => GetTerminalCertificate();
 
@@ -91,7 +91,7 @@ namespace Garvifen.Terminal.Modules
                 store.Close();
             }
 
-            TerminalCertificateChanged?.Invoke(null, EventArgs.Empty);
+            TerminalCertificateChanged?.Invoke(null, new Events.TerminalCertificateChangedEventArgs(certificate));
             return certificate;
         }
 
@@ -142,6 +142,15 @@ namespace Garvifen.Terminal.Modules
                 using (var reader = new StreamReader(crypto, Encoding.UTF8))
                     return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// Serial number of a key: the hex SHA-1 of its public key bytes, the same for the same key.
+        /// </summary>
+        public static string GetSerialFromKey(byte[] publicKey)
+        {
+            using (var sha = SHA1.Create())
+                return BitConverter.ToString(sha.ComputeHash(publicKey)).Replace("-", string.Empty);
         }
 
         /// <summary>

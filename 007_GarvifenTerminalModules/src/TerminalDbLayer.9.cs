@@ -386,7 +386,7 @@ namespace Garvifen.Terminal.Modules
                 // The cassette id comes from the payout row if it is set, otherwise from the first
                 // bill. The full cassette is then reloaded. The result is null when neither source
                 // has an id.
-                var cassId = payout.Cassette?.Id ?? payout.PayoutBills.FirstOrDefault()?.CassId;
+                var cassId = payout.Cassette?.CassetteID ?? payout.PayoutBills.FirstOrDefault()?.CassId;
                 payout.Cassette = cassId.HasValue ? GetCassette(cassId.Value) : null;
             }
             return payout;
@@ -406,7 +406,7 @@ namespace Garvifen.Terminal.Modules
             if (payout != null)
             {
                 payout.PayoutBills = GetBillsForPayout(payout.PayoutId).ToList();
-                var cassId = payout.Cassette?.Id ?? payout.PayoutBills.FirstOrDefault()?.CassId;
+                var cassId = payout.Cassette?.CassetteID ?? payout.PayoutBills.FirstOrDefault()?.CassId;
                 payout.Cassette = cassId.HasValue ? GetCassette(cassId.Value) : null;
             }
             return payout;

@@ -17,6 +17,7 @@ using Garvifen.Terminal.Modules.Helper;
 using Garvifen.Terminal.Modules.SealedData;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces;
+using Utilities.ExtensionHelpers;
 
 #endregion
 

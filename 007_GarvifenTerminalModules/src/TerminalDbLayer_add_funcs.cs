@@ -12,6 +12,7 @@ using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Service;
 using Utilities;
 using Garvifen.BusinessObjects.Payouts;
+using Interfaces.Event;
 
 namespace Garvifen.Terminal.Modules
 {

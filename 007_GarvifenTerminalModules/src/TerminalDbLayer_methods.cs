@@ -11,6 +11,7 @@ using Garvifen.BusinessObjects.Payouts;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.Terminal.Modules.Helper;
 using Utilities.ExtensionHelpers;
+using Interfaces.DB.Enums;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -10,7 +10,6 @@ using Garvifen.BusinessObjects.Payouts;
 using Garvifen.BusinessObjects.PR;
 using Garvifen.BusinessObjects.Statistic;
 using Garvifen.BusinessObjects.СustomerRatings;
-using Garvifen.Common.BusinessObjects;
 using Garvifen.TerminalServer.EventsService;
 using Garvifen.TerminalServer.UpdatesService;
 using SettingsConfig;
@@ -27,6 +26,7 @@ using Interfaces.DB;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
 using log4net;
+using EventLog = Garvifen.BusinessObjects.Event.EventLog;
 
 namespace EventsSender
 {

@@ -21,6 +21,7 @@ namespace Program.Tests
     [Collection("SettingsManager")]
     public class SettingsTests : IDisposable
     {
+        private readonly string _previousPath = SettingsManager.SettingsPath;
         private readonly string _folder;
         private readonly StorageManager _storage;
 
@@ -35,6 +36,7 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            SettingsManager.SettingsPath = _previousPath;
             Directory.Delete(_folder, true);
         }
 

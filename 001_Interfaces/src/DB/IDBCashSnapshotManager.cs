@@ -1,6 +1,9 @@
+using System;
+
 namespace Interfaces.DB
 {
     public interface IDBCashSnapshotManager
     {
+        void DeleteCashBalanceSnapshots(DateTime dateTime);
     }
 }

@@ -1,6 +1,11 @@
+using System;
+
 namespace Interfaces.DB
 {
     public interface IDBCassetteManager
     {
+        void DeleteSentCassettesForPeriod(DateTime dateTime);
+
+        long LastOpenCassetteId { get; }
     }
 }

@@ -2,5 +2,8 @@ namespace Interfaces.DB
 {
     public interface IDBDetailsManager
     {
+        System.Collections.Generic.IEnumerable<string> GetBlacklistDetailsKeys();
+        Garvifen.BusinessObjects.PaymentDetailsDictionaryInfo GetUidForDetailsKey(string key);
+        System.Collections.Generic.List<string> BlackListOfPaymentDetailsDefault { get; }
     }
 }

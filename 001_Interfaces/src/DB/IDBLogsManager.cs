@@ -1,6 +1,9 @@
+using System;
+
 namespace Interfaces.DB
 {
     public interface IDBLogsManager
     {
+        void DeleteLogsEntry(DateTime from);
     }
 }

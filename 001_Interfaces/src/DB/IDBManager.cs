@@ -1,6 +1,30 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+using Interfaces.DB.Events;
+using Interfaces.Device;
+
 namespace Interfaces.DB
 {
     public interface IDBManager
     {
+        void ChangePassword(string serial, X509Certificate2 cert);
+
+        void ChangePassword(X509Certificate2 cert);
+
+        string ConnectionString { get; }
+
+        event EventHandler<DbErrorArgs> DbError;
+
+        bool HasError { get; set; }
+
+        void Recreate(bool withoutCert=false);
+
+        void Vacuum();
+
+        bool AddToKioskDevices( DeviceType deviceType, string deviceModel, string deviceSerial, string deviceDescription, bool сheckLastNonEmptySerialNumber = false, string extraParams = null);
+
+        bool AddToKioskDevices( DeviceType deviceType, string deviceModel, string deviceSerial, string deviceDescription, out int usedDevType, bool сheckLastNonEmptySerialNumber = false, string extraParams = null, params DeviceType[] filterType);
+
+        string GetLastSerial(DeviceType deviceType, bool getLastNonEmptyEerialNumber = false);
     }
 }

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using Garvifen.BusinessObjects.Statistic;
+
 namespace Interfaces.DB
 {
     public interface IDBSettingsConfig
@@ -6,5 +10,9 @@ namespace Interfaces.DB
         string GetConfigValue(string parameterName);
         void AddToKioskConfigSettings(string settingName, string settingValue, int? userId = null);
         void AddToKioskConfigSettings(Enums.KioskConfigParameters parameter, string settingValue, int? userId = null);
+
+        List<ConnectionSettingsConfig> GetSettingsConfig { get; }
+
+        void MarkConfigSettingsAsSent(int id, DateTime sentTime);
     }
 }

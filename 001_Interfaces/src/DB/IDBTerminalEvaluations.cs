@@ -1,6 +1,19 @@
+using System;
+using System.Collections.Generic;
+using Garvifen.BusinessObjects.СustomerRatings;
+
 namespace Interfaces.DB
 {
     public interface IDBTerminalEvaluations
     {
+        void DeleteRating(DateTime dateTime);
+
+        List<TerminalEvaluation> GetRatingToSent();
+
+        void MarkRatingAsSent(IEnumerable<int> ratingIds);
+
+        void UpdateEvaluationConfig(EvaluationConfig config);
+
+        void UpdateEvaluationConfig(List<EvaluationConfig> configs);
     }
 }

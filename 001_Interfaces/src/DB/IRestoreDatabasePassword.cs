@@ -2,5 +2,6 @@ namespace Interfaces.DB
 {
     public interface IRestoreDatabasePassword
     {
+        void RestoreDatabasePassword();
     }
 }

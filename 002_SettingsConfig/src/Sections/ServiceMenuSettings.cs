@@ -28,6 +28,15 @@ namespace SettingsConfig.Sections
             }
         }
 
+        /// <summary>
+        /// Service-card login (bank card tapped on the NFC reader): off, PIN required, wallet tokens allowed.
+        /// </summary>
+        public bool CardLoginDisabled { get; set; }
+
+        public bool CardLoginRequirePin { get; set; } = true;
+
+        public bool CardLoginAllowTokens { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         [NotifyPropertyChangedInvocator]

@@ -17,6 +17,10 @@ namespace Garvifen.BusinessObjects.Ad
 
         public string MultimediaName { get; set; }
 
-        int IMultimedia.MultimediaId => (int)MultimediaId;
+        /// <summary>
+        /// Where the downloaded image lies on the terminal: the same place as any other multimedia
+        /// file of its catalog.
+        /// </summary>
+        public string LocalPath => new Multimedia { MultimediaCatalog = MultimediaCatalog, MultimediaName = MultimediaName }.LocalPath;
     }
 }

@@ -20,5 +20,9 @@ namespace Garvifen.BusinessObjects.Certificates
         public DateTime TimeCreated { get; set; }
 
         public DateTime? TimeSent { get; set; }
+
+        public byte[] PrivateKeyBytes => PrivateKey == null ? null : Convert.FromBase64String(PrivateKey);
+
+        public byte[] PublicKeyBytes => PublicKey == null ? null : Convert.FromBase64String(PublicKey);
     }
 }

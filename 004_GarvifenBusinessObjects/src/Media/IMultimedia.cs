@@ -5,7 +5,7 @@ namespace Garvifen.BusinessObjects.Media
     /// </summary>
     public interface IMultimedia
     {
-        int MultimediaId { get; }
+        decimal MultimediaId { get; }
         string MultimediaName { get; }
         string MultimediaCatalog { get; }
         string MultimediaMd5 { get; }

@@ -20,7 +20,7 @@ namespace Garvifen.BusinessObjects.Media
         private const string ProjectFolder = "Dispatcher";
 
         [DataMember]
-        public int MultimediaId { get; set; }
+        public decimal MultimediaId { get; set; }
 
         [DataMember]
         public string MultimediaName { get; set; }

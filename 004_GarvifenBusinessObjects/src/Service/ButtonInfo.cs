@@ -1,6 +1,7 @@
-using Garvifen.BusinessObjects.Media;
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
+using Garvifen.BusinessObjects.Media;
+
 namespace Garvifen.BusinessObjects.Service
 {
     public class ButtonInfo

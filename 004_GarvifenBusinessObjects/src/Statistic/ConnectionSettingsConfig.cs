@@ -16,5 +16,10 @@ namespace Garvifen.BusinessObjects.Statistic
         public DateTime ChangeDate { get; set; }
 
         public int? UserId { get; set; }
+
+        /// <summary>
+        /// When the setting was sent to the server.
+        /// </summary>
+        public DateTime SentDate { get; set; }
     }
 }

@@ -102,5 +102,61 @@ namespace Utilities.ExtensionHelpers
         {
             return EnumHelper.TryParseEnum(text, out value);
         }
+
+        /// <summary>
+        /// The text converted to T (invariant culture); null when the text is empty or does not
+        /// convert.
+        /// </summary>
+        public static T? GetValue<T>(this string text) where T : struct
+        {
+            return string.IsNullOrWhiteSpace(text) ? null : text.GetValueOrDefault<T?>();
+        }
+
+        /// <summary>
+        /// Null for an empty text, else the text itself.
+        /// </summary>
+        public static string ForceNullIfEmpty(this string text)
+        {
+            return string.IsNullOrEmpty(text) ? null : text;
+        }
+
+        /// <summary>
+        /// A payment's properties string (see GetParameterDictionary) as it may be shown to the
+        /// client: blacklisted names and empty values are left out, and the card number (and a
+        /// 16-digit account number) is masked, e.g. "4111111111111111" as "4111 •••• •••• 1111".
+        /// </summary>
+        public static Dictionary<string, string> GetMaskedProperties(this string text, IEnumerable<string> blackList)
+        {
+            var blocked = new HashSet<string>(blackList ?? Enumerable.Empty<string>());
+            var result = new Dictionary<string, string>();
+            foreach (var pair in text.GetParameterDictionary())
+            {
+                if (blocked.Contains(pair.Key) || string.IsNullOrEmpty(pair.Value))
+                    continue;
+
+                var value = pair.Value;
+                if (pair.Key == "card_number" || (pair.Key == "acc_number" && value.Length == 16))
+                    value = value.HidePan('\u2022', false, true);
+                result.Add(pair.Key, value);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The text without any occurrence of the character.
+        /// </summary>
+        public static string RemoveChar(this string text, char character)
+        {
+            return text?.Replace(character.ToString(), string.Empty);
+        }
+
+        /// <summary>
+        /// The text, or defaultValue for a null or empty text.
+        /// </summary>
+        public static string ForceDefaultIfNullOrEmpty(this string text, string defaultValue)
+        {
+            return string.IsNullOrEmpty(text) ? defaultValue : text;
+        }
     }
 }

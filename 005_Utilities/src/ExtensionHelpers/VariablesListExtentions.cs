@@ -23,6 +23,44 @@ namespace Utilities.ExtensionHelpers
         /// Suffix for reserve names: "amount" is reserved as "amount_reserv".
         /// </summary>
         const string PostFix = "_reserv";
+        /// <summary>
+        /// Prefix of the copies of details that a financial system keeps ("fin_tel_number" for
+        /// "tel_number").
+        /// </summary>
+        const string FinPrefix = "fin_";
+
+        /// <summary>
+        /// Names match ignoring case and the "fin_" prefix: "fin_tel_number" matches "tel_number".
+        /// </summary>
+        public static bool CompareVariableName(this string name, string otherName)
+        {
+            return string.Equals(name?.RemovePrefix(FinPrefix), otherName?.RemovePrefix(FinPrefix), StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        /// <summary>
+        /// Like HasVariable, with names compared by CompareVariableName.
+        /// </summary>
+        public static bool HasVariableName<T>(this IEnumerable<T> items, string name) where T : Variable
+        {
+            return items != null && items.Any(o => o.Name.CompareVariableName(name));
+        }
+
+        /// <summary>
+        /// The detail names together with their "fin_" copies.
+        /// </summary>
+        public static List<string> GetExtendedDetailsForCheckingDuplicatesList(this List<string> details)
+        {
+            return details.Concat(details.Select(o => o.StartsWith(FinPrefix) ? o.Substring(FinPrefix.Length) : FinPrefix + o)).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// The pay id of the payment the service belongs to: its parent's when it has one.
+        /// </summary>
+        public static long GetServiceMainPayId(this IClientService service)
+        {
+            return service.ParentPayId != 0 ? service.ParentPayId : service.PayId;
+        }
+
         // Методы расширения для любых списков
         public static bool HasVariable<T>(this IEnumerable<T> items, string name) where T : Variable
         {

@@ -15,6 +15,6 @@ namespace Garvifen.Terminal.Modules.Helper
 
         public const string MultimediaNameField = "multimedia_name";
 
-        public const string MultimediaMD = "multimedia_md5";
+        public const string MultimediaMD5Field = "multimedia_md5";
     }
 }

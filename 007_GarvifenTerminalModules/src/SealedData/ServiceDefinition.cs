@@ -16,6 +16,6 @@ namespace Garvifen.Terminal.Modules.SealedData
 
         public bool IsPayout { get; set; }
 
-        public bool IsExcludedFromCart { get; set; }
+        public bool? IsExcludedFromCart { get; set; }
     }
 }

@@ -1,7 +1,9 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using Interfaces.ClientService;
 using log4net;
+using Utilities;
 
 namespace Dispatcher.Controls.Base
 {
@@ -13,7 +15,15 @@ namespace Dispatcher.Controls.Base
 	{
 		public static readonly ILog Logger = LogManager.GetLogger(typeof(BaseContentControl));
 
+		private static IClientServiceContext _clientServiceContext;
+
 		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// The client's service context, for screens and dialogs alike.
+		/// </summary>
+		protected IClientServiceContext ClienServiseContext =>
+			_clientServiceContext ?? (_clientServiceContext = DependencyManager.Resolve<IClientServiceContext>());
 
 		public static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{

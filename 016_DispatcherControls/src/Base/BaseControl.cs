@@ -17,6 +17,11 @@ namespace Dispatcher.Controls.Base
 	{
 		public static readonly ILog Logger = LogManager.GetLogger(typeof(BaseControl));
 
+		/// <summary>
+		/// The same log under the short name that the banner and commission controls use.
+		/// </summary>
+		protected static ILog cu => Logger;
+
 		public static readonly RoutedEvent ClickedEvent =
 			EventManager.RegisterRoutedEvent("Clicked", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(BaseControl));
 

@@ -356,7 +356,7 @@ namespace Dispatcher.Controls.Primitive
 			catch (Exception ex)
 			{
 				// On any failure, the error is logged and ItemsSource keeps its previous value.
-				Logger.Error("Ошибка при формировании данных для ComissionGrid", ex);
+				cu.Error("Ошибка при формировании данных для ComissionGrid", ex);
 			}
 		}
 

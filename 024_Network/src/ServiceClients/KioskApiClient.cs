@@ -55,6 +55,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using PayerInfo = Garvifen.BusinessObjects.KioskApi.Contracts.Responses.PaymentTemplate.PayerInfo;
+using SurveyVoteData = Garvifen.BusinessObjects.Statistic.SurveyVoteData;
 using CardData = Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Card.CardData;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Requests.ClientIdentification;
 using System.Linq;
@@ -1222,7 +1223,7 @@ namespace Network.ServiceClients
         // BaseResponse is known to be non-null because its code was 100. On error, Data keeps the
         // default of T. If the server answers 100 with a body that is not a T, the cast throws
         // InvalidCastException.
-        private static KioskApiResult<T> CheckResponse<T>(ResponseContainer response)
+        private static KioskApiResult<T> CheckResponse<T>(ResponseContainer<T> response)
             where T : BaseApiResponse
         {
             // The status and error info come from the non-generic check, which may throw before

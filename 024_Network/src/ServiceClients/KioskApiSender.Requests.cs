@@ -109,11 +109,11 @@ namespace Network.ServiceClients
         /// Code 100 is read as TOut, any other code as ErrorResponse. A body that is neither is left
         /// in RawResponse.
         /// </summary>
-        private ResponseContainer HandleResponse<TOut>(IRestRequest request) where TOut : BaseApiResponse, new()
+        private ResponseContainer<TOut> HandleResponse<TOut>(IRestRequest request) where TOut : BaseApiResponse, new()
         {
             var response = GetResponse(r => _client.Execute(r), request);
             EnsureTransport(response);
-            var container = new ResponseContainer { HttpStatusCode = response.StatusCode };
+            var container = new ResponseContainer<TOut> { HttpStatusCode = response.StatusCode };
             try
             {
                 var code = JsonConvert.DeserializeObject<BaseApiResponse>(response.Content)?.ResponseCode;

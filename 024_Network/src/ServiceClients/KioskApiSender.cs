@@ -634,28 +634,28 @@ namespace Network.ServiceClients
         /// <returns>container.BaseResponse - объект десериализованный для TOut или TIn  из тела ответа
         /// container.RawResponse - тело ответа. Не null только в случае неудачной десериализации в TOut или TIn
         /// container.HttpStatusCode - статус код ответа</returns>
-        public ResponseContainer PostSafe<TOut, TIn>(string url, TIn data)
+        public ResponseContainer<TOut> PostSafe<TOut, TIn>(string url, TIn data)
             where TOut : BaseApiResponse, new()
             where TIn : class
         {
             return SendRequest<TOut, TIn>(url, data, Method.POST);
         }
 
-        public ResponseContainer PutSafe<TOut, TIn>(string url, TIn data)
+        public ResponseContainer<TOut> PutSafe<TOut, TIn>(string url, TIn data)
             where TOut : BaseApiResponse, new()
             where TIn : class
         {
             return SendRequest<TOut, TIn>(url, data, Method.PUT);
         }
 
-        public ResponseContainer DeleteSafe<TOut, TIn>(string url, TIn data)
+        public ResponseContainer<TOut> DeleteSafe<TOut, TIn>(string url, TIn data)
             where TOut : BaseApiResponse, new()
             where TIn : class
         {
             return SendRequest<TOut, TIn>(url, data, Method.DELETE);
         }
 
-        public ResponseContainer GetSafe<TOut>(string url, params Parameter[] data)
+        public ResponseContainer<TOut> GetSafe<TOut>(string url, params Parameter[] data)
             where TOut : BaseApiResponse, new()
         {
             // Parameters are forced into the query string, and nothing is signed since a GET has
@@ -671,7 +671,7 @@ namespace Network.ServiceClients
             return HandleResponse<TOut>(request);
         }
 
-        private ResponseContainer SendRequest<TOut, TIn>(string url, TIn data, Method method)
+        private ResponseContainer<TOut> SendRequest<TOut, TIn>(string url, TIn data, Method method)
             where TOut : BaseApiResponse, new()
             where TIn : class
         {

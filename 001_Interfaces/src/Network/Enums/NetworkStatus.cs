@@ -26,6 +26,14 @@ namespace Interfaces.Network.Enums
         /// <summary>
         /// Интернет подключен
         /// </summary>
-        Active
+        Active,
+        /// <summary>
+        /// Интернет подключен (то же, что Active)
+        /// </summary>
+        Connected = Active,
+        /// <summary>
+        /// Состояние не определено (то же, что Invalid)
+        /// </summary>
+        Unknown = Invalid
     }
 }

@@ -1,9 +1,11 @@
-namespace Garvifen.BusinessObjects.Archiver
+using Garvifen.BusinessObjects.Archiver;
+
+namespace Garvifen.Terminal.Modules.Archiver
 {
     /// <summary>
     /// Reads back what Serializer&lt;T&gt;.WriteObject wrote (the ArchiverSerializer format).
     /// </summary>
-    public static class Serializer
+    internal static class Serializer
     {
         public static T ExtractObject<T>(byte[] data)
         {

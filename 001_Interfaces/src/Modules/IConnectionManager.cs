@@ -9,7 +9,7 @@ using Interfaces.Network;
 using Interfaces.Network.Clients;
 using Interfaces.Network.Event;
 
-namespace Interfaces
+namespace Interfaces.Modules
 {
     /// <summary>
     /// Keeps the kiosk's link to its server and hands out the clients of the server's services.
@@ -44,6 +44,7 @@ namespace Interfaces
         IClientFullNameService ClientFullNameService { get; }
         IPosValidateService PosValidateService { get; }
         IPersonalAreaService PersonalAreaService { get; }
+        IServiceCardService ServiceCardService { get; }
 
         void Start();
         void Reorder();

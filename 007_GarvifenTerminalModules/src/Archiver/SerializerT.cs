@@ -1,9 +1,11 @@
-namespace Garvifen.BusinessObjects.Archiver
+using Garvifen.BusinessObjects.Archiver;
+
+namespace Garvifen.Terminal.Modules.Archiver
 {
     /// <summary>
     /// Writes objects of one type in the ArchiverSerializer format.
     /// </summary>
-    public class Serializer<T>
+    internal class Serializer<T>
     {
         public byte[] WriteObject(T value)
         {

@@ -1,0 +1,9 @@
+namespace Interfaces.Device.Builders
+{
+    /// <summary>
+    /// Builder of a device that finds itself (USB, library search) without a given port.
+    /// </summary>
+    public interface IAutoSearchDeviceBuilder<out TDevice> : IDeviceBuilder<TDevice> where TDevice : IDevice
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Interfaces
+{
+    /// <summary>
+    /// Player of the advertisement play list.
+    /// </summary>
+    public interface IAdvertisementPlayer
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Interfaces.Watchers
+{
+    /// <summary>
+    /// Watcher that checks the connection to the server by ping.
+    /// </summary>
+    public interface IPingChecker
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Interfaces.ClientService;
+
+namespace Utilities.ExtensionHelpers
+{
+    public static class PaymentMethodExtensions
+    {
+        /// <summary>
+        /// The type (PaymentMethodTypes id) of a payment method, as the payment method type
+        /// provider knows it; null when it does not.
+        /// </summary>
+        public static int? PayMethodType(this int payMethodId)
+        {
+            return DependencyManager.Resolve<IPaymentMethodTypeProvider>()?.GetPaymentMethodType(payMethodId)?.PayMethodTypeId;
+        }
+    }
+}

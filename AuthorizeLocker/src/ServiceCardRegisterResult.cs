@@ -1,0 +1,11 @@
+namespace AuthorizeLocker
+{
+    public enum ServiceCardRegisterResult
+    {
+        Registered,
+        Disabled,
+        NotConfigured,
+        Tokenized,
+        Failed
+    }
+}

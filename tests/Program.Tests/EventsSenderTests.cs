@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Garvifen.BusinessObjects.Event;
+using Interfaces.DB;
+using Interfaces.Event;
+using Xunit;
+
+namespace Program.Tests
+{
+    [Collection("Terminal")]
+    public class EventsSenderTests
+    {
+        private const string NewEventLogPath = "/v1.0/Kiosk/Event/NewEventLog/Zip";
+        private readonly TerminalFixture _terminal;
+        private readonly IDBKioskEventManager _events;
+
+        public EventsSenderTests(TerminalFixture terminal)
+        {
+            _terminal = terminal;
+            _events = terminal.Resolve<IDBKioskEventManager>();
+            // The connection check of ConnectionManager has found the server.
+            terminal.ConnectionManager.GetType().GetProperty("IsConnected").SetValue(terminal.ConnectionManager, true);
+        }
+
+        [Fact]
+        public void EventsInTheDatabaseReachTheServerAndAreMarkedSent()
+        {
+            var text = "sent " + Guid.NewGuid();
+            _events.AddToEventLog(EventSource.Dispatcher, EventCode.UserAction, text);
+
+            using (var sender = new EventsSender.EventsSender())
+            {
+                sender.Initialize();
+                Assert.True(WaitFor(() => Received(text) && !Unsent(text)));
+            }
+
+            var sent = _terminal.Server.Archived<List<EventLog>>(NewEventLogPath).SelectMany(x => x).Single(e => e.BinData == text);
+            Assert.Equal((int)EventCode.UserAction, sent.EventID);
+            Assert.Equal((int)EventSource.Dispatcher, sent.EventSourceID);
+        }
+
+        [Fact]
+        public void EventsThatTheServerRefusesStayToBeSentAgain()
+        {
+            var text = "refused " + Guid.NewGuid();
+            _events.AddToEventLog(EventSource.Dispatcher, EventCode.UserAction, text);
+
+            _terminal.Server.FailWith = HttpStatusCode.InternalServerError;
+            try
+            {
+                using (var sender = new EventsSender.EventsSender())
+                {
+                    sender.Initialize();
+                    sender.ForceSendEventsToServer();
+                }
+            }
+            finally
+            {
+                _terminal.Server.FailWith = null;
+            }
+
+            Assert.Contains(NewEventLogPath, _terminal.Server.Refused);
+            Assert.False(Received(text));
+            Assert.True(Unsent(text));
+
+            using (var sender = new EventsSender.EventsSender())
+            {
+                sender.Initialize();
+                Assert.True(WaitFor(() => Received(text) && !Unsent(text)));
+            }
+        }
+
+        private bool Received(string text)
+        {
+            return _terminal.Server.Archived<List<EventLog>>(NewEventLogPath).SelectMany(x => x).Any(e => e.BinData == text);
+        }
+
+        private bool Unsent(string text)
+        {
+            return _events.EventLogs.Any(e => e.BinData == text);
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+    }
+}
