@@ -1,0 +1,6 @@
+namespace AuthorizeLocker
+{
+    public class ActionThrottler : IActionThrottler
+    {
+    }
+}
