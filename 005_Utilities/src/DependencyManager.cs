@@ -11,9 +11,12 @@ namespace Utilities
     {
         public static IWindsorContainer Container { get; set; }
 
+        /// <summary>
+        /// The component registered for T; default (null) when none is registered, which callers test for.
+        /// </summary>
         public static T Resolve<T>()
         {
-            return Container.Resolve<T>();
+            return Container.Kernel.HasComponent(typeof(T)) ? Container.Resolve<T>() : default(T);
         }
 
         /// <summary>

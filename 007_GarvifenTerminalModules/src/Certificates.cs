@@ -8,10 +8,10 @@ using System.Text;
 namespace Garvifen.Terminal.Modules
 {
     /// <summary>
-    /// The terminal certificate: a certificate with a private key in the "My" store (current user
-    /// first, then local machine) whose subject CN is the terminal id. With several, the newest one
-    /// counts. Texts the terminal keeps secret are AES-encrypted with a key that only this
-    /// certificate's private key yields.
+    /// The terminal certificate: a certificate in the "My" store (current user first, then local
+    /// machine) whose subject CN is the terminal id. With several, the newest one counts. Texts the
+    /// terminal keeps secret are AES-encrypted with a key that only this certificate's private key
+    /// yields.
     /// </summary>
     public static class Certificates
     {
@@ -41,7 +41,7 @@ namespace Garvifen.Terminal.Modules
                     store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
                     var certificate = store.Certificates
                                            .Cast<X509Certificate2>()
-                                           .Where(c => c.HasPrivateKey && GetTerminalID(c) > 0)
+                                           .Where(c => GetTerminalID(c) > 0)
                                            .OrderByDescending(c => c.NotBefore)
                                            .FirstOrDefault();
                     if (certificate != null)

@@ -424,8 +424,9 @@ namespace Garvifen.Terminal.Modules
 
         public TerminalDbLayer()
         {
-            // The database lives under the system drive's root, in ProjectName\Database.
-            var dbFolderName = Path.GetPathRoot(Environment.SystemDirectory);
+            // The database lives under the system drive's root, in ProjectName\Database; where
+            // there is no system directory (Mono on Linux), under the temporary folder.
+            var dbFolderName = Environment.SystemDirectory.Length > 0 ? Path.GetPathRoot(Environment.SystemDirectory) : Path.GetTempPath();
             _dirName = Path.Combine(Path.Combine(dbFolderName, ProjectName), "Database");
             _fullName = Path.Combine(_dirName, FileName);
             
@@ -581,6 +582,13 @@ namespace Garvifen.Terminal.Modules
                 // This is rebuilt only after a successful rekey, so later connections use the new
                 // key.
                 _connectionString = $"Data Source={_fullName};PRAGMA cache_size={Settings.DbCachePages};FailIfMissing=True;Password={password}";
+                // The cipher salts the file anew on every rekey, so a connection opened before it
+                // can no longer read the file; the next access opens a new one.
+                if (_connection != null)
+                {
+                    _connection.Dispose();
+                    _connection = null;
+                }
             }
             catch (SQLiteException ex)
             {

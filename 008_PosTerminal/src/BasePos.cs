@@ -565,7 +565,7 @@ namespace PosTerminal
                 return paymentInfo;
             }
 
-            foreach (var key in DataKeys.PosDataKeys.PaymentInfoKeys)
+            foreach (var key in Garvifen.BusinessObjects.DataKeys.PosDataKeys.PaymentInfoKeys)
             {
                 if (string.IsNullOrEmpty(cardInfo.Value(key)))
                 {

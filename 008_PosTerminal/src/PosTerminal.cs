@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Interfaces.Device;
 using Interfaces.PosTerminal;

@@ -57,8 +57,6 @@ namespace Program.Tests
             var container = new WindsorContainer();
             DependencyManager.Container = container;
             container.Register(Component.For<SettingsManager>().Instance(Settings));
-            // The services cache is not part of these tests.
-            container.Register(Component.For<Interfaces.Repository.IServicesCacheManager>().Instance(Fake.Of<Interfaces.Repository.IServicesCacheManager>()));
             var dbLayer = typeof(Certificates).Assembly.GetType("Garvifen.Terminal.Modules.TerminalDbLayer", true);
             container.Register(Component.For(dbLayer.GetInterfaces()).ImplementedBy(dbLayer));
 

@@ -22,6 +22,7 @@ namespace Program.Tests
     /// The CashCode driver runs its own CCNET code over a pseudo-terminal; on the other end a
     /// small device answers that protocol (frames, CRC16, bill table, poll states).
     /// </summary>
+    [Collection("DependencyManager")]
     public class ValidatorTests
     {
         private const byte Idling = 0x14, Accepting = 0x15, Rejecting = 0x1C, CassetteRemoved = 0x42, Escrow = 0x80;
@@ -29,8 +30,11 @@ namespace Program.Tests
 
         public ValidatorTests()
         {
-            if (DependencyManager.Container == null)
-                DependencyManager.Container = new WindsorContainer();
+            lock (typeof(DependencyManager))
+            {
+                if (DependencyManager.Container == null)
+                    DependencyManager.Container = new WindsorContainer();
+            }
             lock (DependencyManager.Container)
             {
                 if (!DependencyManager.Container.Kernel.HasComponent(typeof(SettingsManager)))
@@ -100,7 +104,19 @@ namespace Program.Tests
 
             public ValidatorRun(CcnetDevice device)
             {
-                Validator = new PtyCashCodeValidator(device.SlavePath);
+                // The driver posts its events to the SynchronizationContext it is built on. xunit's
+                // own context waits for every operation started on it to complete, and the driver's
+                // lasts as long as the driver, so it is built on none: events go to the thread pool.
+                var testContext = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                try
+                {
+                    Validator = new PtyCashCodeValidator(device.SlavePath);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(testContext);
+                }
                 Validator.Disabled += (s, e) => Log.Enqueue("disabled");
                 Validator.Idling += (s, e) => Log.Enqueue("idling");
                 Validator.EscrowBill += (s, e) => Log.Enqueue($"escrow {e.Denomination} {e.ValidatorCurrency}");

@@ -45,6 +45,7 @@ namespace Interfaces.Modules
         IPosValidateService PosValidateService { get; }
         IPersonalAreaService PersonalAreaService { get; }
         IServiceCardService ServiceCardService { get; }
+        IDownloadImageService ImageService { get; }
 
         void Start();
         void Reorder();

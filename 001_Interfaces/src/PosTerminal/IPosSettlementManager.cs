@@ -8,7 +8,7 @@ namespace Interfaces.PosTerminal
         /// <summary>
         /// A null merchantId is allowed; an explicit id is a byte, 0–255.
         /// </summary>
-        SettlementOperationResult Settlement(byte? merchantId);
+        SettlementOperationResult Settlement(byte? merchantId = null);
         void ForceSettlement(string reason);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Garvifen.BusinessObjects.Ad
 {
@@ -19,6 +20,11 @@ namespace Garvifen.BusinessObjects.Ad
         public bool IsActive { get; set; }
 
         public string Tags { get; set; }
+
+        /// <summary>
+        /// Tags split on ';' without empty entries; empty when Tags is empty.
+        /// </summary>
+        public List<string> TagsList => (Tags ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
         public List<AdData> Data { get; set; }
 

@@ -12,5 +12,19 @@ namespace Garvifen.BusinessObjects.PlayList
         public int? ImageDisplayDuration { get; set; }
 
         public int? SortOrder { get; set; }
+
+        /// <summary>
+        /// The same PLAYLIST row, so an item read again from the database matches the one read
+        /// before.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is PlayListItem other && other.PlayListId == PlayListId;
+        }
+
+        public override int GetHashCode()
+        {
+            return PlayListId;
+        }
     }
 }

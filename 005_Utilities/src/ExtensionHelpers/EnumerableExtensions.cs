@@ -42,6 +42,14 @@ namespace Utilities.ExtensionHelpers
         }
 
         /// <summary>
+        /// The number of items; 0 for null.
+        /// </summary>
+        public static int SafeCount<T>(this IEnumerable<T> items)
+        {
+            return items?.Count() ?? 0;
+        }
+
+        /// <summary>
         /// Removes every item that matches; returns how many were removed.
         /// </summary>
         public static int RemoveWhere<T>(this ICollection<T> items, Func<T, bool> predicate)

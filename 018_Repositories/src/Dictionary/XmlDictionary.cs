@@ -5,7 +5,7 @@ namespace Repositories.Dictionary
     using Interfaces.ClientService.Data;
     using Interfaces.DB;
     using Garvifen.BusinessObjects.Client;
-    using Garvifen.Repositories;
+    using Repositories;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

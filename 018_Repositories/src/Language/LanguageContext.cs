@@ -1,5 +1,6 @@
 using Interfaces.ClientService;
 using Interfaces.DB;
+using Interfaces.DB.Enums;
 using Interfaces.Language;
 using log4net;
 using SettingsConfig;

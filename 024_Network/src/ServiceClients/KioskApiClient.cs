@@ -1228,7 +1228,7 @@ namespace Network.ServiceClients
         {
             // The status and error info come from the non-generic check, which may throw before
             // Data is touched.
-            var result = new KioskApiResult<T>(CheckResponse(response));
+            var result = new KioskApiResult<T>(CheckResponse((ResponseContainer)response));
             if (!result.Error)
             {
                 // A direct cast, not "as", so a wrong response type fails loudly here instead of

@@ -5,5 +5,9 @@ namespace Interfaces.Device.Builders
     /// </summary>
     public interface IAutoSearchDeviceBuilder<out TDevice> : IDeviceBuilder<TDevice> where TDevice : IDevice
     {
+        /// <summary>
+        /// Looks for the device by itself and opens it; true when found.
+        /// </summary>
+        bool Search();
     }
 }

@@ -5,5 +5,9 @@ namespace Interfaces.Device.Builders
     /// </summary>
     public interface IComPortDeviceBuilder<out TDevice> : IDeviceBuilder<TDevice> where TDevice : IDevice
     {
+        /// <summary>
+        /// Opens the device on the given port ("COM3"); on success that port is kept for later opens.
+        /// </summary>
+        bool Open(string portName, bool needPing);
     }
 }

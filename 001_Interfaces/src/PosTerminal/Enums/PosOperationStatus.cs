@@ -79,6 +79,11 @@ namespace Interfaces.PosTerminal.Enums
         /// <summary>
         ///  Нажата кнопка цифровой клавиатуры в PIN input mode
         /// </summary>
-        PinInputKeyPressed = 14
+        PinInputKeyPressed = 14,
+
+        /// <summary>
+        /// Транзакция одобрена и ждет проверки перед подтверждением (pre-confirm)
+        /// </summary>
+        ReadyToPreConfirm = 15
     }
 }

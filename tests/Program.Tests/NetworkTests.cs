@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Castle.DynamicProxy;
+using Castle.MicroKernel.Registration;
+using Castle.Windsor;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.KioskApi;
+using Garvifen.BusinessObjects.KioskApi.Contracts.Requests.Client;
+using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Client;
+using Interfaces;
+using Interfaces.DB;
+using Interfaces.Network;
+using Interfaces.PaymentReceiver;
+using Network;
+using Network.ServiceClients;
+using Network.ServiceClients.Model;
+using Newtonsoft.Json.Linq;
+using SettingsConfig;
+using Utilities;
+using Xunit;
+
+namespace Program.Tests
+{
+    [Collection("DependencyManager")]
+    public class NetworkTests
+    {
+        private const string TokenJson = "{\"AccessToken\":\"6f1c2a9e-0000-4000-8000-000000000001\"}";
+
+        [Fact]
+        public void ConnectionManager_with_a_lan_interface_reports_established_then_broken_when_the_server_goes_away()
+        {
+            using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token") ? (200, TokenJson) : (200, "1")))
+            {
+                TestEnvironment.Create(server.BaseUrl);
+                var manager = new ConnectionManager(new PersonalAreaSession(), TestEnvironment.RemoteController);
+                var established = new ManualResetEventSlim();
+                var broken = new ManualResetEventSlim();
+
+                manager.Initialize();
+                Assert.True(manager.InitializationHandle.WaitOne(TimeSpan.FromSeconds(60)));
+                Assert.Contains(manager.Interfaces, o => o.Interface is Network.NetworkInterfaces.LanInterface);
+                manager.ConnectionEstablished += (s, e) => established.Set();
+                manager.ConnectionBroken += (s, e) => broken.Set();
+                manager.Start();
+
+                Assert.True(established.Wait(TimeSpan.FromSeconds(30)));
+                Assert.True(SpinWait.SpinUntil(() => manager.IsConnected, 5000));
+                Assert.Contains(server.Requests, r => r.Path == "/api/v1.0/Kiosk/Update/Ping");
+
+                server.Dispose();
+                Assert.True(broken.Wait(TimeSpan.FromSeconds(30)));
+                Assert.True(SpinWait.SpinUntil(() => !manager.IsConnected, 5000));
+                manager.Uninitialize();
+            }
+        }
+
+        [Fact]
+        public void Login_through_KioskApiClient_sends_the_built_body_and_reads_the_answer_as_contract()
+        {
+            using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token")
+                       ? (200, TokenJson)
+                       : (200, "{\"ResponseCode\":100,\"SessionGuid\":\"s-42\",\"ClientId\":7}")))
+            {
+                TestEnvironment.Create(server.BaseUrl);
+                var session = new PersonalAreaSession();
+                var client = TestEnvironment.CreateClient(session, 1001);
+
+                var result = client.Login(new LoginRequest { PhoneNumber = "380501112233", Password = "secret" });
+
+                Assert.False(result.Error);
+                var data = ((KioskApiResult<SessionResponse>)result).Data;
+                Assert.Equal("s-42", data.SessionGuid);
+                Assert.Equal(7, data.ClientId);
+                Assert.Equal("s-42", session.Token);
+                var request = server.Requests.Single(r => r.Path == "/api/v1.0/kiosk/client/login");
+                var body = JObject.Parse(request.Body);
+                Assert.Equal("380501112233", (string)body["PhoneNumber"]);
+                Assert.Equal("secret", (string)body["Password"]);
+                Assert.Equal("1001", request.Headers["KioskId"]);
+                Assert.Equal("6f1c2a9e-0000-4000-8000-000000000001", request.Headers["City24Auth"]);
+            }
+        }
+
+        [Fact]
+        public void An_error_answer_becomes_an_error_result_and_keeps_the_session()
+        {
+            using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token")
+                       ? (200, TokenJson)
+                       : (400, "{\"ResponseCode\":1001,\"Message\":\"Wrong password\"}")))
+            {
+                TestEnvironment.Create(server.BaseUrl);
+                var session = new PersonalAreaSession();
+                var client = TestEnvironment.CreateClient(session, 1001);
+
+                var result = client.Login(new LoginRequest { PhoneNumber = "380501112233", Password = "bad" });
+
+                Assert.True(result.Error);
+                Assert.Equal("Wrong password", result.ErrorInfo.Message);
+                Assert.Equal(ApiStatusCode.GENERAL_INVALID_PARAMETERS_VALUE, result.ErrorInfo.StatusCode);
+                Assert.True(string.IsNullOrEmpty(session.Token));
+            }
+        }
+
+        [Fact]
+        public void A_failing_first_address_is_marked_unreachable_and_the_request_is_retried_on_the_next()
+        {
+            using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token") ? (200, TokenJson) : (200, "1")))
+            {
+                var dead = new Address(1, "dead", "http://127.0.0.1:" + StandInKioskApi.FreePort() + "/api", ServiceTypes.MainKioskApi, null, null, 1, null);
+                var live = new Address(2, "live", server.BaseUrl, ServiceTypes.MainKioskApi, null, null, 2, null);
+                TestEnvironment.Create(server.BaseUrl, dead, live);
+
+                TestEnvironment.CreateClient(new PersonalAreaSession(), 1001).Ping();
+
+                Assert.Contains(server.Requests, r => r.Path == "/api/v1.0/Kiosk/Update/Ping");
+                Assert.Contains(TestEnvironment.AddressStates, a => a.Id == 1 && a.Reachable == false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The collaborators the network code resolves from the shared container: real settings, and
+    /// the DB layer, remote controller and payments receiver as test doubles reading the state
+    /// that Create sets for the test.
+    /// </summary>
+    internal sealed class TestEnvironment
+    {
+        private static Address[] _addresses = new Address[0];
+        public static readonly List<Address> AddressStates = new List<Address>();
+
+        public static IRemoteController RemoteController => Fake.Shared(() => Fake.Of<IRemoteController>());
+        public static IDBKioskData KioskData => Fake.Shared(() => Fake.Of<IDBKioskData>());
+        public static IDBServerAddressManager Addresses => Fake.Shared(() => Fake.Of<IDBServerAddressManager>(
+            ("GetAddressesList", a => _addresses),
+            ("UpdateServerAddressState", a => { lock (AddressStates) AddressStates.Add((Address)a[0]); return null; })));
+
+        public static void Create(string kioskApiUrl, params Address[] addresses)
+        {
+            _addresses = addresses;
+            lock (AddressStates) AddressStates.Clear();
+            var network = Fake.Shared(() => new SettingsManager { Settings = new SettingsConfig.Settings() }).Settings.NetworkSettings;
+            network.KioskApiURL = kioskApiUrl;
+            network.ConnectionCheckFrequency = 1;
+            network.EnableRouteUpdating = false;
+            network.SendTimeout = 5;
+            // Every adapter has a priority already, so none is numbered and saved anew.
+            network.InterfaceSettings = NetworkInterface.GetAllNetworkInterfaces()
+                .Select((o, i) => new NetworkInterfaceSetting { Name = o.Description, Priority = i + 1 }).ToArray();
+            var registered = (Addresses, KioskData, RemoteController);
+            Fake.Shared(() => Fake.Of<IDBTrafficManager>());
+            Fake.Shared(() => Fake.Of<IDBSettingsConfig>());
+            Fake.Shared(() => Fake.Of<IPaymentsReceiver>());
+        }
+
+        public static KioskApiClient CreateClient(PersonalAreaSession session, int kioskId)
+        {
+            return new KioskApiClient(DependencyManager.Resolve<SettingsManager>().Settings.NetworkSettings.KioskApiURL, kioskId, null, 5,
+                session, RemoteController, Addresses, KioskData);
+        }
+    }
+
+    /// <summary>
+    /// A Kiosk.Api stand-in on a free loopback port: records each request and answers with the
+    /// handler's status and JSON.
+    /// </summary>
+    internal sealed class StandInKioskApi : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Func<string, string, (int Status, string Body)> _handler;
+        public readonly ConcurrentQueue<(string Path, string Body, NameValueCollection Headers)> Requests =
+            new ConcurrentQueue<(string, string, NameValueCollection)>();
+
+        public StandInKioskApi(Func<string, string, (int, string)> handler)
+        {
+            _handler = handler;
+            var port = FreePort();
+            BaseUrl = "http://127.0.0.1:" + port + "/api";
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public string BaseUrl { get; }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    body = reader.ReadToEnd();
+                Requests.Enqueue((context.Request.Url.AbsolutePath, body, context.Request.Headers));
+                var (status, answer) = _handler(context.Request.Url.AbsolutePath, body);
+                var bytes = Encoding.UTF8.GetBytes(answer);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_listener.IsListening)
+                _listener.Close();
+        }
+    }
+}
