@@ -137,17 +137,19 @@ namespace Program.Tests
         private static Address[] _addresses = new Address[0];
         public static readonly List<Address> AddressStates = new List<Address>();
 
-        public static IRemoteController RemoteController => Fake.Shared(() => Fake.Of<IRemoteController>());
-        public static IDBKioskData KioskData => Fake.Shared(() => Fake.Of<IDBKioskData>());
-        public static IDBServerAddressManager Addresses => Fake.Shared(() => Fake.Of<IDBServerAddressManager>(
+        public static readonly IRemoteController RemoteController = Fake.Of<IRemoteController>();
+        private static readonly IDBKioskData KioskData = Fake.Of<IDBKioskData>();
+        private static readonly IDBServerAddressManager Addresses = Fake.Of<IDBServerAddressManager>(
             ("GetAddressesList", a => _addresses),
-            ("UpdateServerAddressState", a => { lock (AddressStates) AddressStates.Add((Address)a[0]); return null; })));
+            ("UpdateServerAddressState", a => { lock (AddressStates) AddressStates.Add((Address)a[0]); return null; }));
 
         public static void Create(string kioskApiUrl, params Address[] addresses)
         {
             _addresses = addresses;
             lock (AddressStates) AddressStates.Clear();
-            var network = Fake.Shared(() => new SettingsManager { Settings = new SettingsConfig.Settings() }).Settings.NetworkSettings;
+            Fake.Shared(() => new SettingsManager { Settings = new SettingsConfig.Settings() });
+            // The connection manager keeps the settings it resolved first, so those are the ones set.
+            var network = ConnectionManager.NetworkSettings;
             network.KioskApiURL = kioskApiUrl;
             network.ConnectionCheckFrequency = 1;
             network.EnableRouteUpdating = false;
@@ -155,7 +157,8 @@ namespace Program.Tests
             // Every adapter has a priority already, so none is numbered and saved anew.
             network.InterfaceSettings = NetworkInterface.GetAllNetworkInterfaces()
                 .Select((o, i) => new NetworkInterfaceSetting { Name = o.Description, Priority = i + 1 }).ToArray();
-            var registered = (Addresses, KioskData, RemoteController);
+            Fake.Shared(() => Addresses);
+            Fake.Shared(() => KioskData);
             Fake.Shared(() => Fake.Of<IDBTrafficManager>());
             Fake.Shared(() => Fake.Of<IDBSettingsConfig>());
             Fake.Shared(() => Fake.Of<IPaymentsReceiver>());
@@ -163,7 +166,7 @@ namespace Program.Tests
 
         public static KioskApiClient CreateClient(PersonalAreaSession session, int kioskId)
         {
-            return new KioskApiClient(DependencyManager.Resolve<SettingsManager>().Settings.NetworkSettings.KioskApiURL, kioskId, null, 5,
+            return new KioskApiClient(ConnectionManager.NetworkSettings.KioskApiURL, kioskId, null, 5,
                 session, RemoteController, Addresses, KioskData);
         }
     }

@@ -56,7 +56,7 @@ namespace Program.Tests
                 device.Then(new[] { Accepting }, new[] { Escrow, Index100Uah });
 
                 run.WaitFor("stacked");
-                Assert.Equal(new[] { "escrow 100 UAH", "stacked 100 UAH" },
+                Assert.Equal(new[] { $"escrow 100 {ValidatorCurrency.UAH}", $"stacked 100 {ValidatorCurrency.UAH}" },
                     run.Log.Where(x => x.StartsWith("escrow") || x.StartsWith("stacked")).ToArray());
             }
         }
