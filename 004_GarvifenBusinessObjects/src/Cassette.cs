@@ -11,6 +11,8 @@ namespace Garvifen.BusinessObjects
     {
         public long CassetteID { get; set; }
 
+        public List<BillMoveHistory> BillMoveHistory { get; set; }
+
         public DateTime TimeInstalled { get; set; }
 
         public DateTime? TimeRemoved { get; set; }

@@ -57,6 +57,37 @@ namespace Utilities
             }
         }
 
+        /// <summary>
+        /// A QR code of the text as a PNG data URI, each module pixelsPerModule pixels wide.
+        /// </summary>
+        public static string GetQrCodeDataUri(string text, int pixelsPerModule)
+        {
+            using (var generator = new QRCoder.QRCodeGenerator())
+            using (var data = generator.CreateQrCode(text ?? string.Empty, QRCoder.QRCodeGenerator.ECCLevel.M))
+            {
+                var png = new QRCoder.PngByteQRCode(data).GetGraphic(pixelsPerModule);
+                return "data:image/png;base64," + Convert.ToBase64String(png);
+            }
+        }
+
+        /// <summary>
+        /// Renders the HTML to an image of the given size.
+        /// </summary>
+        public static System.Windows.Media.Imaging.BitmapImage GetImageFromHtml(string html, int width, int height)
+        {
+            var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+            encoder.Frames.Add(TheArtOfDev.HtmlRenderer.WPF.HtmlRender.RenderToImage(html, width, height));
+            var stream = new MemoryStream();
+            encoder.Save(stream);
+            stream.Position = 0;
+            var image = new System.Windows.Media.Imaging.BitmapImage();
+            image.BeginInit();
+            image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+            image.StreamSource = stream;
+            image.EndInit();
+            return image;
+        }
+
         private static string ToPngDataUri(Image image)
         {
             using (var stream = new MemoryStream())

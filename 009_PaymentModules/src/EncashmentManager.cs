@@ -8,12 +8,10 @@ using System.Threading;
 using System.Windows.Media.Imaging;
 using PaymentModules.Encashment;
 using PaymentModules.Encashment.Facotory;
-using PaymentModules.Utilities;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.PR;
-using Garvifen.BusinessObjects.Settings.Enums;
 using Interfaces;
 using Interfaces.PaymentReceiver;
 using Interfaces.DB;
@@ -22,7 +20,6 @@ using Interfaces.Modules;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using log4net;
-using PaymentModules.Utilities.CheckTemplatePreprocessor;
 using Polly;
 using SettingsConfig;
 using Utilities;
@@ -41,7 +38,7 @@ namespace PaymentModules
     {
         #region Fields
 
-        protected readonly ILog Logger = LogManager.GetLogger(module: "EncashmentManager");
+        protected readonly ILog Logger = LogManager.GetLogger("EncashmentManager");
 
         private IPaymentsReceiver _paymentsReceiver;
 
@@ -217,7 +214,7 @@ namespace PaymentModules
                             do
                             {
                                 hasConnection = ConnectionManager.IsConnected;
-                                payment = PaymentContextManager.CashPaymentToSend();
+                                payment = PaymentContextManager.CashPaymentToSend(new string[0]);
                                 if (payment != null)
                                 {
                                     Logger.InfoFormat("Відправка платежу #{0} на сервер...", payment.PayID);
@@ -233,7 +230,7 @@ namespace PaymentModules
                             Garvifen.BusinessObjects.Payouts.Payout payout;
                             do
                             {
-                                payout = PayoutContextManager.PayoutToSend();
+                                payout = PayoutContextManager.PayoutToSend(new string[0]);
                                 if (payout != null)
                                 {
                                     Logger.InfoFormat("Відправка видачі #{0} на сервер...", payout.PayoutId);
@@ -287,13 +284,13 @@ namespace PaymentModules
             // receipt uses that value. A partial collection keeps the open cassette's id.
             if (!isPartialEncashment)
             {
-                cassetteId = PaymentContextManager.CloseCassette(userId: userId, closedTime: now, isPartialEncashment: isPartialEncashment);
+                cassetteId = PaymentContextManager.CloseCassette(userId: userId, dateTime: now, isPartialEncashment: isPartialEncashment);
                 Logger.InfoFormat("Касета #{0} закрита", cassetteId);
             }
             else
             {
                 Logger.InfoFormat("Часткове закриття касети #{0}.", cassetteId);
-                PaymentContextManager.ToCarryOutPartialEncashment(userId: userId, closedTime: now);
+                PaymentContextManager.ToCarryOutPartialEncashment(userId: userId, dateTime: now);
             }
             // This runs after the local close and before printing.
             preparePrintRecript?.Invoke();
@@ -304,7 +301,7 @@ namespace PaymentModules
                 PrintEncashCheck(userId, userName, userLogin, cassetteId: cassetteId);
             }
             // Clears the cashbox-not-installed error.
-            PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.ET_PR_CASHBOX_NOT_INSTALLED, isSet: false, disableService: true);
+            PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.ET_PR_CASHBOX_NOT_INSTALLED, set: false, needToUpdateLastErrorType: true);
             Logger.Info("Інкасація виконана успішно");
             return new EncashResult { Result = true };
         }
@@ -368,7 +365,7 @@ namespace PaymentModules
                 // The printer error is raised only when the kiosk is not set to work without a
                 // printer.
                 if (!Settings.PrintersSettings.WorkWithoutPrinter)
-                    PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.ET_PR_PRINTER_ERROR, isSet: true, disableService: true);
+                    PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.ET_PR_PRINTER_ERROR, set: true, needToUpdateLastErrorType: true);
             }
             return true;
         }

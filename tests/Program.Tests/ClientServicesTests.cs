@@ -23,24 +23,29 @@ namespace Program.Tests
         [Fact]
         public void A_session_with_two_services_totals_their_sums_and_commissions()
         {
-            Fake.Shared(() => Fake.Of<IDBKioskData>());
-            Fake.Shared(() => Fake.Of<IDBBillsManager>());
-            Fake.Shared(() => Fake.Of<ILanguageContext>());
-            Fake.Shared(() => Fake.Of<IAdProvider>());
-            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
-            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
-            var manager = (ClientServiceManager)Fake.Shared<IClientServiceManager>(() => new ClientServiceManager());
-            var context = (ClientServiceContext)Fake.Shared<IClientServiceContext>(() => new ClientServiceContext());
+            using (var scope = new TestContainer())
+            {
+                scope.Add(Fake.Of<IDBKioskData>());
+                scope.Add(Fake.Of<IDBBillsManager>());
+                scope.Add(Fake.Of<ILanguageContext>());
+                scope.Add(Fake.Of<IAdProvider>());
+                scope.Add(Fake.Of<IPaymentMethodTypeProvider>());
+                scope.Add(Fake.Of<IServiceParametersProvider>());
+                var manager = new ClientServiceManager();
+                var context = new ClientServiceContext();
+                scope.Add<IClientServiceManager>(manager);
+                scope.Add<IClientServiceContext>(context);
 
-            context.LoadServiceOnly(Service(101, 5m));
-            manager.CurrentItem.UserMoneyInput = 100m;
-            manager.AddService(Service(102, 2m));
-            manager.CurrentItem.UserMoneyInput = 50m;
+                context.LoadServiceOnly(Service(101, 5m));
+                manager.CurrentItem.UserMoneyInput = 100m;
+                manager.AddService(Service(102, 2m));
+                manager.CurrentItem.UserMoneyInput = 50m;
 
-            Assert.Equal(2, manager.ClientServices.Count);
-            Assert.Equal(102, manager.CurrentItem.ServiceId);
-            Assert.Equal(150m, manager.TotalPaySum);
-            Assert.Equal(157m, manager.GroupedTotalPaySumWithCommission);
+                Assert.Equal(2, manager.ClientServices.Count);
+                Assert.Equal(102, manager.CurrentItem.ServiceId);
+                Assert.Equal(150m, manager.TotalPaySum);
+                Assert.Equal(157m, manager.GroupedTotalPaySumWithCommission);
+            }
         }
 
         private static ServiceInfo Service(int id, decimal commission)
@@ -102,6 +107,41 @@ namespace Program.Tests
                 invocation.ReturnValue = _members.TryGetValue(invocation.Method.Name, out var body)
                     ? body(invocation.Arguments)
                     : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A container of the test's own over the shared one, in force until disposed: what the test
+    /// adds is seen only by it, everything else comes from the shared container.
+    /// </summary>
+    internal sealed class TestContainer : IDisposable
+    {
+        private readonly IWindsorContainer _shared;
+        private readonly IWindsorContainer _own = new WindsorContainer();
+
+        public TestContainer()
+        {
+            lock (typeof(DependencyManager))
+            {
+                _shared = DependencyManager.Container ?? (DependencyManager.Container = new WindsorContainer());
+                _shared.AddChildContainer(_own);
+                DependencyManager.Container = _own;
+            }
+        }
+
+        public T Add<T>(T instance) where T : class
+        {
+            _own.Register(Component.For<T>().Instance(instance));
+            return instance;
+        }
+
+        public void Dispose()
+        {
+            lock (typeof(DependencyManager))
+            {
+                DependencyManager.Container = _shared;
+                _shared.RemoveChildContainer(_own);
             }
         }
     }

@@ -39,8 +39,8 @@ namespace Program.Tests
         public void ConnectionManager_with_a_lan_interface_reports_established_then_broken_when_the_server_goes_away()
         {
             using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token") ? (200, TokenJson) : (200, "1")))
+            using (TestEnvironment.Create(server.BaseUrl))
             {
-                TestEnvironment.Create(server.BaseUrl);
                 var manager = new ConnectionManager(new PersonalAreaSession(), TestEnvironment.RemoteController);
                 var established = new ManualResetEventSlim();
                 var broken = new ManualResetEventSlim();
@@ -69,8 +69,8 @@ namespace Program.Tests
             using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token")
                        ? (200, TokenJson)
                        : (200, "{\"ResponseCode\":100,\"SessionGuid\":\"s-42\",\"ClientId\":7}")))
+            using (TestEnvironment.Create(server.BaseUrl))
             {
-                TestEnvironment.Create(server.BaseUrl);
                 var session = new PersonalAreaSession();
                 var client = TestEnvironment.CreateClient(session, 1001);
 
@@ -96,8 +96,8 @@ namespace Program.Tests
             using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token")
                        ? (200, TokenJson)
                        : (400, "{\"ResponseCode\":1001,\"Message\":\"Wrong password\"}")))
+            using (TestEnvironment.Create(server.BaseUrl))
             {
-                TestEnvironment.Create(server.BaseUrl);
                 var session = new PersonalAreaSession();
                 var client = TestEnvironment.CreateClient(session, 1001);
 
@@ -117,9 +117,8 @@ namespace Program.Tests
             {
                 var dead = new Address(1, "dead", "http://127.0.0.1:" + StandInKioskApi.FreePort() + "/api", ServiceTypes.MainKioskApi, null, null, 1, null);
                 var live = new Address(2, "live", server.BaseUrl, ServiceTypes.MainKioskApi, null, null, 2, null);
-                TestEnvironment.Create(server.BaseUrl, dead, live);
-
-                TestEnvironment.CreateClient(new PersonalAreaSession(), 1001).Ping();
+                using (TestEnvironment.Create(server.BaseUrl, dead, live))
+                    TestEnvironment.CreateClient(new PersonalAreaSession(), 1001).Ping();
 
                 Assert.Contains(server.Requests, r => r.Path == "/api/v1.0/Kiosk/Update/Ping");
                 Assert.Contains(TestEnvironment.AddressStates, a => a.Id == 1 && a.Reachable == false);
@@ -143,7 +142,7 @@ namespace Program.Tests
             ("GetAddressesList", a => _addresses),
             ("UpdateServerAddressState", a => { lock (AddressStates) AddressStates.Add((Address)a[0]); return null; }));
 
-        public static void Create(string kioskApiUrl, params Address[] addresses)
+        public static TestContainer Create(string kioskApiUrl, params Address[] addresses)
         {
             _addresses = addresses;
             lock (AddressStates) AddressStates.Clear();
@@ -157,11 +156,13 @@ namespace Program.Tests
             // Every adapter has a priority already, so none is numbered and saved anew.
             network.InterfaceSettings = NetworkInterface.GetAllNetworkInterfaces()
                 .Select((o, i) => new NetworkInterfaceSetting { Name = o.Description, Priority = i + 1 }).ToArray();
-            Fake.Shared(() => Addresses);
-            Fake.Shared(() => KioskData);
-            Fake.Shared(() => Fake.Of<IDBTrafficManager>());
-            Fake.Shared(() => Fake.Of<IDBSettingsConfig>());
-            Fake.Shared(() => Fake.Of<IPaymentsReceiver>());
+            var scope = new TestContainer();
+            scope.Add(Addresses);
+            scope.Add(KioskData);
+            scope.Add(Fake.Of<IDBTrafficManager>());
+            scope.Add(Fake.Of<IDBSettingsConfig>());
+            scope.Add(Fake.Of<IPaymentsReceiver>());
+            return scope;
         }
 
         public static KioskApiClient CreateClient(PersonalAreaSession session, int kioskId)
