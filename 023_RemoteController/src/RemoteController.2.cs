@@ -15,20 +15,20 @@ using Utilities;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Lj;
+//XX using Garvifen.Lj;
 using Garvifen.TerminalServer.UpdatesService;
-using RemoteController.ExecuteQuery;
+//XX using RemoteController.ExecuteQuery;
 using Interfaces.Network.Loader;
 using Garvifen.BusinessObjects.Ad;
 using Newtonsoft.Json;
-using CommonExtensions;
+//XX using CommonExtensions;
 using GenericSkin.Interfaces;
 using Garvifen.BusinessObjects.Exceptions;
-using RemoteController.Model;
-using Garvifen.BusinessObjects.Maintenance;
-using Garvifen.BusinessObjects.Maintenance.Enums;
-using Utilities.Evaluation;
-using Utilities.ZabbixVisitor;
+//XX using RemoteController.Model;
+//XX using Garvifen.BusinessObjects.Maintenance;
+//XX using Garvifen.BusinessObjects.Maintenance.Enums;
+//XX using Utilities.Evaluation;
+//XX using Utilities.ZabbixVisitor;
 using Garvifen.BusinessObjects.UiResources;
 
 namespace RemoteController

@@ -17,16 +17,16 @@ namespace RemoteController
     using Garvifen.BusinessObjects.Exceptions;
     using Garvifen.BusinessObjects.Kiosk;
     using Garvifen.BusinessObjects.PR;
-    using Garvifen.Lj;
+    //XX using Garvifen.Lj;
     using Garvifen.Terminal.Modules;
-    using Garvifen.Terminal.Modules.CertificateSigningRequest;
+    //XX using Garvifen.Terminal.Modules.CertificateSigningRequest;
     using Garvifen.TerminalServer.UpdatesService;
 
     using SettingsConfig;
     using Utilities;
     using Utilities.ExtensionHelpers;
 
-    using global::RemoteController.Info;
+    //XX using global::RemoteController.Info;
 
     using Interfaces;
     using Interfaces.CashValidator;
@@ -43,7 +43,7 @@ namespace RemoteController
     using Interfaces.PosTerminal;
 
     using File = System.IO.File;
-    using PlannedConnectArgs = Garvifen.BusinessObjects.PlannedConnectArgs;
+    using PlannedConnectArgs = Garvifen.BusinessObjects.Kiosk.PlannedConnectArgs;
 
     internal partial class RemoteController : IRemoteController, IInitializable
     {

@@ -13,13 +13,13 @@ namespace RemoteController
     using Garvifen.BusinessObjects.Kiosk;
     using Garvifen.BusinessObjects.Service;
     using Garvifen.BusinessObjects.SystemEvent;
-    using Garvifen.Lj;
+    //XX using Garvifen.Lj;
     using Garvifen.TerminalServer.UpdatesService;
     using SettingsConfig.Sections;
-    using global::RemoteController.Model;
-    using global::RemoteController.SendLog;
+    //XX using global::RemoteController.Model;
+    //XX using global::RemoteController.SendLog;
     using Utilities;
-    using Utilities._7zArchiver;
+    //XX using Utilities._7zArchiver;
     using Utilities.ExtensionHelpers;
 
     internal partial class RemoteController : IRemoteController, IInitializable

@@ -6,10 +6,10 @@ using Interfaces;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Kiosk;
-using Garvifen.BusinessObjects.Kiosk.MultiLang;
+//XX using Garvifen.BusinessObjects.Kiosk.MultiLang;
 using Garvifen.BusinessObjects.PlayList;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Lj;
+//XX using Garvifen.Lj;
 using Garvifen.TerminalServer.UpdatesService;
 using System.ServiceModel;
 
@@ -18,9 +18,9 @@ using Utilities;
 using Utilities.ExtensionHelpers;
 using Interfaces.DB.Enums;
 using Interfaces.Modules;
-using Utilities.Api;
+//XX using Utilities.Api;
 using System.ServiceModel.Dispatcher;
-using Garvifen.BusinessObjects.Kiosk.FirstData;
+//XX using Garvifen.BusinessObjects.Kiosk.FirstData;
 
 namespace RemoteController
 {

@@ -26,6 +26,7 @@ namespace Program.Tests
         {
             Fake.Shared(() => Fake.Of<IDBKioskData>());
             Fake.Shared(() => Fake.Of<IClientServiceContext>());
+            Fake.Shared(() => Fake.Of<IClientServiceManager>());
             Fake.Shared(() => Fake.Of<IDBLanguageManager>(
                 ("GetLanguageId", a => (string)a[0] == "English" ? 2 : 1),
                 ("FillLanguageDictionary", a => new Dictionary<int, Dictionary<string, Dictionary<int, string>>>

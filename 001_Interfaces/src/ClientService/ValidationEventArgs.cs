@@ -28,5 +28,7 @@ namespace Interfaces.ClientService
         public List<Variable> Vars => OutValidateArgs?.Vars;
 
         public FinMonValidateArgs FinMonValidateArgs => OutValidateArgs?.FinMonValidateArgs;
+
+        public bool? AllowVerification => OutValidateArgs?.AllowVerification;
     }
 }

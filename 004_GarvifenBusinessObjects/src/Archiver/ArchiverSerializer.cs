@@ -16,6 +16,11 @@ namespace Garvifen.BusinessObjects.Archiver
             TypeNameHandling = TypeNameHandling.Auto
         };
 
+        public static byte[] ArchiveObject<T>(T value)
+        {
+            return ArchiveObject((object)value);
+        }
+
         public static byte[] ArchiveObject(object value)
         {
             var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value, JsonSettings));

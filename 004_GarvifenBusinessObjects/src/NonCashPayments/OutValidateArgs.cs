@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Garvifen.BusinessObjects.NonCashPayments
 {
@@ -34,5 +35,27 @@ namespace Garvifen.BusinessObjects.NonCashPayments
         /// Financial-monitoring limit of the service's common category, when the server sends one.
         /// </summary>
         public FinMonValidateArgs FinMonValidateArgs { get; set; }
+
+        /// <summary>
+        /// Set by the server when it allows (or forbids) the verification process of the client.
+        /// </summary>
+        public bool? AllowVerification { get; set; }
+
+        /// <summary>
+        /// The value of the variable of that name in Vars (null when absent); setting it replaces
+        /// the value or adds a temporary variable.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string this[string name]
+        {
+            get { return Vars?.FirstOrDefault(v => v.Name == name)?.Value?.ToString(); }
+            set
+            {
+                if (Vars == null) Vars = new List<Variable>();
+                var variable = Vars.FirstOrDefault(v => v.Name == name);
+                if (variable != null) variable.Value = value;
+                else Vars.Add(new Variable(name, value, VariableType.Temporary));
+            }
+        }
     }
 }
