@@ -504,6 +504,10 @@ namespace Garvifen.Terminal.Modules
         void IDBPaymentContext.MarkKioskLockAsSent(long kioskLoskId)
         { }
 
+        Payment IDBPaymentContext.NcpToSend(string[] failedNcpsId) { return default(Payment); }
+
+        Payment IDBPaymentContext.NcpToSend(long payId) { return default(Payment); }
+
         void IDBPaymentContext.MarkPaymentAsSent(long payId)
         { }
 

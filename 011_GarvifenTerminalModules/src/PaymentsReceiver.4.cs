@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.PR;
-using Garvifen.Terminal.ValidatorSettingManager.Config;
 using Garvifen.TerminalServer.PaymentsService;
 using Interfaces;
 using Interfaces.ClientService;
@@ -18,15 +17,11 @@ using Interfaces.CashValidator.Enums;
 using Interfaces.CashValidator;
 using Interfaces.Printers;
 using Interfaces.DB;
-using PaymentModules.Commands;
 using PaymentsSender;
 using System.ComponentModel;
-using Interfaces.Payment;
-using Module = Garvifen.BusinessObjects.DependencyManament.Module;
 using System.Collections.Specialized;
 using System.Collections.Concurrent;
 using Polly;
-using TB.Log;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
-using BusinessObjects;
 using Interfaces;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;

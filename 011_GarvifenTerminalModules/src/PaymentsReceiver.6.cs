@@ -14,17 +14,11 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payouts;
 using Garvifen.BusinessObjects.PR;
 using Garvifen.BusinessObjects.Statistic;
-using Common;
 using log4net;
-using Garvifen.Terminal.Devices.CardReader;
-using PaymentReceiver.Classes;
 using PaymentModules.ClientsWaitTimeouts;
 using AggregateException = System.AggregateException;
-using Devices.UPS;
 using Utilities;
-using DebugMessageBoxExtension = Interfaces.DebugMessageBoxExtension;
 using Interfaces.Exceptions;
-using Garvifen.AbstractsSets;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -24,7 +24,7 @@ using Newtonsoft.Json;
 //XX using CommonExtensions;
 using GenericSkin.Interfaces;
 using Garvifen.BusinessObjects.Exceptions;
-//XX using RemoteController.Model;
+using RemoteController.Model;
 //XX using Garvifen.BusinessObjects.Maintenance;
 //XX using Garvifen.BusinessObjects.Maintenance.Enums;
 //XX using Utilities.Evaluation;

@@ -26,7 +26,7 @@ namespace RemoteController
     using Utilities;
     using Utilities.ExtensionHelpers;
 
-    //XX using global::RemoteController.Info;
+    using global::RemoteController.Info;
 
     using Interfaces;
     using Interfaces.CashValidator;

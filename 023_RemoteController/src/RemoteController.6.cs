@@ -16,7 +16,7 @@ namespace RemoteController
     //XX using Garvifen.Lj;
     using Garvifen.TerminalServer.UpdatesService;
     using SettingsConfig.Sections;
-    //XX using global::RemoteController.Model;
+    using global::RemoteController.Model;
     //XX using global::RemoteController.SendLog;
     using Utilities;
     //XX using Utilities._7zArchiver;

@@ -13,6 +13,10 @@ namespace Interfaces.DB
 
         Payment CashPaymentToSend(long payId);
 
+        Payment NcpToSend(string[] failedNcpsId);
+
+        Payment NcpToSend(long payId);
+
         void ChangePayment(long payId, int? statusCodeId, decimal cashAmount, decimal payAmount, decimal commissionAmount);
 
         void ChangePaymentTime(long payId, DateTime openTime, DateTime closeTime);

@@ -475,7 +475,8 @@ CREATE TABLE [KIOSK_LOCKS] (
 );
 
 CREATE TABLE [LANGUAGES] (
-    [language] TEXT
+    [language] TEXT,
+    [lang_id] INTEGER PRIMARY KEY
 );
 
 CREATE TABLE [PAYMENT_METHOD_TYPES] (
