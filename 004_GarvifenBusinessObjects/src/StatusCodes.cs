@@ -6,6 +6,9 @@ namespace Garvifen.BusinessObjects
     public enum StatusCodes
     {
         PayoutNotAllowed,
-        AuthTransactionTimeoutExceeded
+        AuthTransactionTimeoutExceeded,
+        OperatorInvaluabilityException,
+        Refund,
+        CompleteError
     }
 }

@@ -63,6 +63,8 @@ namespace Garvifen.Terminal.Modules
         /// <summary>
         /// The terminal id: the certificate's subject CN as a number; 0 for null or another CN.
         /// </summary>
+        public static int GetTerminalID() => TerminalID;
+
         public static int GetTerminalID(X509Certificate2 certificate)
         {
             if (certificate == null)

@@ -399,7 +399,7 @@ namespace Garvifen.Terminal.Modules
                             : string.Empty;
 
 
-                if (dbManager.AddToKioskDevices(DeviceType.BILL_ACCEPTOR, Validator.PartNumber, Validator.SerialNumber, extraParams: Validator.ExtraParams))
+                if (dbManager.AddToKioskDevices(DeviceType.BILL_ACCEPTOR, Validator.PartNumber, Validator.SerialNumber, string.Empty, extraParams: Validator.ExtraParams))
                 {
                     // && binds tighter than ||, so this reads as (serial tracking on, a serial
                     // reported and different from the last stored one) OR (box-less kiosk and no
@@ -739,7 +739,7 @@ namespace Garvifen.Terminal.Modules
             printer.PaperSensorStateChanged += PrinterOnPaperSensorStateChanged;
             printer.PrinterStateChanged += PrinterOnStateChanged;
             // The printer is recorded in the kiosk device table on every search that finds it.
-            dbManager.AddToKioskDevices(DeviceType.PRINTER, printer.ModelName, printer.SerialNumber);
+            dbManager.AddToKioskDevices(DeviceType.PRINTER, printer.ModelName, printer.SerialNumber, string.Empty);
         }
 
         /// <summary>

@@ -531,7 +531,7 @@ namespace Garvifen.Terminal.Modules
                     // The jam wait starts before the message box, so it runs while the message is
                     // shown for 15 seconds.
                     WaitJamAndClosePayment(status, force, retryCounter);
-                    UIManager.ShowInfoMessageBox(message, seconds, faulted: faulted);
+                    UIManager.ShowInfoMessageBox(message, seconds, isErrorMessage: faulted);
                     return;
             }
 
@@ -540,8 +540,8 @@ namespace Garvifen.Terminal.Modules
             if (message > 0)
             {
                 Logger.Info("ShowInfoMessageBox");
-                UIManager.ShowInfoMessageBox(message, seconds, faulted: faulted,
-                    onYes: () =>
+                UIManager.ShowInfoMessageBox(message, seconds, isErrorMessage: faulted,
+                    okAction: () =>
                     {
                         UIManager.ShowValidationWindow();
                         CompleteReceiveInternalInBackgroundThread(status, force, retryCounter);
@@ -833,7 +833,7 @@ namespace Garvifen.Terminal.Modules
                                     {
                                         OnNeedFinalizePayments?.Invoke(this, null);
                                         LastErrorType = _errorType;
-                                        SetErrorType(_errorType);
+                                        SetErrorType(_errorType, true);
                                     }
                                     else
                                     {

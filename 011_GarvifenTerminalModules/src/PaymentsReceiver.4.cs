@@ -22,6 +22,7 @@ using System.ComponentModel;
 using System.Collections.Specialized;
 using System.Collections.Concurrent;
 using Polly;
+using StatusCode = Garvifen.BusinessObjects.StatusCodes;
 
 namespace Garvifen.Terminal.Modules
 {

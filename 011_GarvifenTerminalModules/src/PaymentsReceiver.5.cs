@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
+using Garvifen.BusinessObjects;
 using Interfaces;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;

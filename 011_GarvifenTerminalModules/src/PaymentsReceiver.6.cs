@@ -15,7 +15,6 @@ using Garvifen.BusinessObjects.Payouts;
 using Garvifen.BusinessObjects.PR;
 using Garvifen.BusinessObjects.Statistic;
 using log4net;
-using PaymentModules.ClientsWaitTimeouts;
 using AggregateException = System.AggregateException;
 using Utilities;
 using Interfaces.Exceptions;

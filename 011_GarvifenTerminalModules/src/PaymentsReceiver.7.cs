@@ -488,7 +488,7 @@ namespace Garvifen.Terminal.Modules
                                     currentItem.PayOpenTime = GetPayOpenTime(currentItem) + TimeSpan.FromMilliseconds(10 * ClientServiceManager.CurrentIndex);
                                     // Money from the validator is cash, so a non-cash method is
                                     // overwritten.
-                                    if (CurrentItem.PaymentMethod.PayMethodType() != Garvifen.Interfaces.IO.Enums.PayMethodType.Cash)
+                                    if (CurrentItem.PaymentMethod.PayMethodType() != PaymentMethodTypes.Cash.GetId())
                                     {
                                         currentItem.PaymentMethod = PaymentMethod.Cash.GetId();
                                     }

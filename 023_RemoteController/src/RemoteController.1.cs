@@ -30,6 +30,9 @@ namespace RemoteController
         /// <summary>The command being executed; its result goes back to the server.</summary>
         private KioskCommand command;
 
+        /// <summary>Maps the printer settings the server sends onto the local ones.</summary>
+        private static readonly AutoMapper.IMapper PrinterTypeMapper;
+
         private bool isInitialized;
         private Thread controllerThread;
         private Thread statusSenderThread;

@@ -131,7 +131,7 @@ namespace RemoteController
         {
             // A static constructor runs once, before the first use of the class, so this map
             // exists before any instance can map printer settings.
-            Mapper.CreateMap<global::RemoteController.Model.PrinterTypeSettings, Garvifen.BusinessObjects.Printers.PrinterTypeSettings>();
+            PrinterTypeMapper = new MapperConfiguration(cfg => cfg.CreateMap<global::RemoteController.Model.PrinterTypeSettings, Garvifen.BusinessObjects.Printers.PrinterTypeSettings>()).CreateMapper();
         }
 
         #region Properties

@@ -17,7 +17,7 @@ using Garvifen.BusinessObjects.Commands;
 using Garvifen.BusinessObjects.Kiosk;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Service;
-//XX using Garvifen.Common.BusinessObjects;
+using Garvifen.BusinessObjects.Exceptions;
 using Garvifen.TerminalServer.UpdatesService;
 using Utilities;
 

@@ -61,6 +61,10 @@ namespace Program.Tests
             container.Register(Component.For(dbLayer.GetInterfaces()).ImplementedBy(dbLayer));
 
             var connectionManagerType = typeof(PersonalAreaSession).Assembly.GetType("Network.ConnectionManager", true);
+            // ConnectionManager keeps the first SettingsManager it resolves in a static field; one left by an earlier
+            // test is pointed at this server too.
+            var networkSettings = (SettingsManager)connectionManagerType.GetProperty("SettingsManager").GetValue(null);
+            networkSettings.Settings.NetworkSettings.KioskApiURL = Server.Url;
             ConnectionManager = (IConnectionManager)Activator.CreateInstance(connectionManagerType, new PersonalAreaSession(), null);
             container.Register(Component.For<IConnectionManager>().Instance(ConnectionManager));
             // The Watchers module's check is not part of these tests.

@@ -236,6 +236,16 @@ namespace Garvifen.BusinessObjects.Service
         public int? ValidationTimeout { get; set; }
 
         /// <summary>
+        /// Set for services whose value is calculated by the computer (the transaction turnover
+        /// is then kept with each stacked bill).
+        /// </summary>
+        public int? ComputerValueCalculationType { get; set; }
+
+        public ZoneInfo ZoneInfo { get; set; }
+
+        public Garvifen.BusinessObjects.Payments.PaymentVersion? NCPVersion { get; set; }
+
+        /// <summary>
         /// Верификация проведена верно.
         /// </summary>
         public bool VerificationPassed { get; set; }

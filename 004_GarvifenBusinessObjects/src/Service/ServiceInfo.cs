@@ -14,6 +14,11 @@ namespace Garvifen.BusinessObjects.Service
         [DataMember]
         public Service Service { get; set; }
 
+        /// <summary>
+        /// The client's accounts, one per currency.
+        /// </summary>
+        public System.Collections.Generic.List<ClientTransactionAccount> ClientTransactionAccounts { get; set; } = new System.Collections.Generic.List<ClientTransactionAccount>();
+
         [DataMember]
         public ButtonInfo ButtonInfo { get; set; }
 

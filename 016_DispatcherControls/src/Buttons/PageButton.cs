@@ -18,6 +18,12 @@ namespace Dispatcher.Controls.Buttons
 			DependencyProperty.Register("AllowTap", typeof(bool), typeof(PageButton),
 				new PropertyMetadata(true, PropertyChangedCallback));
 
+		public static readonly DependencyProperty UseResourcesProperty =
+			DependencyProperty.Register("UseResources", typeof(bool), typeof(PageButton), new PropertyMetadata(false, PropertyChangedCallback));
+
+		public static readonly DependencyProperty LoadColorProperty =
+			DependencyProperty.Register("LoadColor", typeof(string), typeof(PageButton), new PropertyMetadata(default(string), PropertyChangedCallback));
+
 		static PageButton()
 		{
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(PageButton), new FrameworkPropertyMetadata(typeof(PageButton)));
@@ -27,6 +33,19 @@ namespace Dispatcher.Controls.Buttons
 		{
 			get { return (bool)GetValue(UseResourcesForForegroundSelectorsDisabledProperty); }
 			set { SetValue(UseResourcesForForegroundSelectorsDisabledProperty, value); }
+		}
+
+		/// <summary>Read by the skin's style: the button takes its colours from the resources named by LoadColor ("Yes", "Green", "Red"...).</summary>
+		public bool UseResources
+		{
+			get { return (bool)GetValue(UseResourcesProperty); }
+			set { SetValue(UseResourcesProperty, value); }
+		}
+
+		public string LoadColor
+		{
+			get { return (string)GetValue(LoadColorProperty); }
+			set { SetValue(LoadColorProperty, value); }
 		}
 
 		public bool AllowTap

@@ -42,6 +42,45 @@ namespace Dispatcher.Controls.Inputs
             set { SetValue(FormattedTextProperty, value); }
         }
 
+        public static readonly DependencyProperty WrapTextProperty = DependencyProperty.Register(nameof(WrapText), typeof(bool), typeof(FormattedTextBlock),
+            new PropertyMetadata(false, (d, e) => ((TextBlock)d).TextWrapping = (bool)e.NewValue ? TextWrapping.Wrap : TextWrapping.NoWrap));
+
+        public static readonly DependencyProperty AutoSizeProperty = DependencyProperty.Register(nameof(AutoSize), typeof(bool), typeof(FormattedTextBlock), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty TextEllipsisFormattingTagProperty = DependencyProperty.Register(nameof(TextEllipsisFormattingTag), typeof(string), typeof(FormattedTextBlock), new PropertyMetadata(default(string)));
+
+        public static readonly DependencyProperty HorizontalContentAlignmentProperty = DependencyProperty.Register(nameof(HorizontalContentAlignment), typeof(HorizontalAlignment), typeof(FormattedTextBlock),
+            new PropertyMetadata(HorizontalAlignment.Left, (d, e) => ((TextBlock)d).TextAlignment = (HorizontalAlignment)e.NewValue == HorizontalAlignment.Center ? TextAlignment.Center
+                : (HorizontalAlignment)e.NewValue == HorizontalAlignment.Right ? TextAlignment.Right : TextAlignment.Left));
+
+        /// <summary>Wraps the lines (TextWrapping.Wrap).</summary>
+        public bool WrapText
+        {
+            get { return (bool)GetValue(WrapTextProperty); }
+            set { SetValue(WrapTextProperty, value); }
+        }
+
+        /// <summary>Read by the skin's style for this type.</summary>
+        public bool AutoSize
+        {
+            get { return (bool)GetValue(AutoSizeProperty); }
+            set { SetValue(AutoSizeProperty, value); }
+        }
+
+        /// <summary>Read by the skin's style for this type.</summary>
+        public string TextEllipsisFormattingTag
+        {
+            get { return (string)GetValue(TextEllipsisFormattingTagProperty); }
+            set { SetValue(TextEllipsisFormattingTagProperty, value); }
+        }
+
+        /// <summary>Aligns the lines (TextAlignment).</summary>
+        public HorizontalAlignment HorizontalContentAlignment
+        {
+            get { return (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); }
+            set { SetValue(HorizontalContentAlignmentProperty, value); }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         [NotifyPropertyChangedInvocator]

@@ -1,0 +1,8 @@
+namespace Garvifen.BusinessObjects
+{
+    public enum ResultCode
+    {
+        Ok = 0,
+        Error = 1
+    }
+}
