@@ -7,7 +7,7 @@ namespace Garvifen.BusinessObjects
     /// </summary>
     public class ButtonHash
     {
-        public int? ButtonId { get; set; }
+        public int ButtonId { get; set; }
 
         public Guid Hash { get; set; }
     }

@@ -7,6 +7,12 @@ namespace Garvifen.BusinessObjects
     /// </summary>
     public class KioskDevices
     {
+        /// <summary>Device type ids (DeviceTypeID).</summary>
+        public enum DeviceType
+        {
+            Pos = 12
+        }
+
         public int KioskDeviceID { get; set; }
 
         public int DeviceTypeID { get; set; }

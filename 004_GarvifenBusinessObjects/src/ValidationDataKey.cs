@@ -287,6 +287,10 @@ namespace Garvifen.BusinessObjects
         public const string VerifyNfcCardRequestType = "verify_nfc_card";
         public const string ValidateWelvitoCodeFtRequestType = "validate_welvito_code_ft";
         public const string CardReaderValue = "card_reader_value";    // Определяет, была ли введена карта через внешний считыватель
+        /// <summary>Valid-till date of the card read by the card reader.</summary>
+        public const string CardReaderValidTillValue = "card_reader_valid_till_value";
+        /// <summary>Marks the validation started to change the service of a communal payment.</summary>
+        public const string ValidationForCommunalChangeService = "ValidationForCommunalChangeService";
         public const string NfcCardValue = "nfc_card_value";        // Определяет, была ли введена карта через NFC                
         public const string WelvitoCodeFt = "welvito_code_ft";
         public const string ForceEnterWelvitoCodeFt = "force_enter_welvito_code_ft";

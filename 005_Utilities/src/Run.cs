@@ -80,9 +80,48 @@ namespace Utilities
         }
 
         /// <summary>
+        /// As above, with the thread's priority and, where the thread has none yet, its name.
+        /// </summary>
+        public static Task OnBackgroundTask(this Action action, TaskCreationOptions options, ThreadPriority priority, string threadName)
+        {
+            return OnBackgroundTask(() =>
+            {
+                var thread = Thread.CurrentThread;
+                if (thread.Name == null && threadName != null)
+                    thread.Name = threadName;
+                thread.Priority = priority;
+                action();
+            }, options);
+        }
+
+        /// <summary>
+        /// Runs the action on a thread of its own; when it throws, it is run again, up to
+        /// retryCount more times, a second apart.
+        /// </summary>
+        public static void OnBackgroundThread(Action action, ThreadPriority priority, int retryCount)
+        {
+            OnBackgroundThread(() =>
+            {
+                for (var attempt = 0; ; attempt++)
+                {
+                    try
+                    {
+                        action();
+                        return;
+                    }
+                    catch (Exception exception) when (attempt < retryCount)
+                    {
+                        Logger.Error(exception.Message, exception);
+                        Thread.Sleep(1000);
+                    }
+                }
+            }, 0, priority);
+        }
+
+        /// <summary>
         /// Runs the action on the UI thread and waits for it.
         /// </summary>
-        public static void OnUiThread(object owner, Action action, DispatcherPriority priority = DispatcherPriority.Normal)
+        public static void OnUiThread(this object owner, Action action, DispatcherPriority priority = DispatcherPriority.Normal)
         {
             var dispatcher = GetDispatcher(owner);
             if (dispatcher == null || dispatcher.CheckAccess())

@@ -63,6 +63,14 @@ namespace Utilities
                        .ToList();
         }
 
+        /// <summary>
+        /// The items of such a list as a set; null gives an empty set.
+        /// </summary>
+        public static HashSet<string> GetHashSet(this string text, char[] separators = null)
+        {
+            return new HashSet<string>(text.GetList(separators));
+        }
+
         private static string Group(string text, int size)
         {
             var result = new StringBuilder();

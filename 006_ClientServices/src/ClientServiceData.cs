@@ -887,6 +887,8 @@ namespace ClientServices
 		/// </summary>
 		public long KioskLockId { get; set; }
 
+		public int? TerminalAddressID { get; set; }
+
 		public decimal AdditionalCommission
 		{
 			get

@@ -1075,6 +1075,11 @@ namespace ClientServices
 
         public bool? ServerAllowedVerification { get; set; }
 
+        public void StackInCardReader(long payId, decimal denomination)
+        {
+            Logger.InfoFormat("Платіж №{0}: купюру {1} зараховано через картрідер", payId, denomination);
+        }
+
         public string DenominationMessage
         {
             get

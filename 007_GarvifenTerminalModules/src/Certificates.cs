@@ -65,6 +65,34 @@ namespace Garvifen.Terminal.Modules
         /// </summary>
         public static int GetTerminalID() => TerminalID;
 
+        /// <summary>
+        /// Adds the certificate that signed the program to the computer's trusted publishers, so
+        /// its updates run without a prompt. An unsigned program leaves the store as it is.
+        /// </summary>
+        public static void CheckCodeSigningCertificate()
+        {
+            var path = System.Reflection.Assembly.GetEntryAssembly()?.Location;
+            if (string.IsNullOrEmpty(path))
+                return;
+
+            X509Certificate2 signer;
+            try
+            {
+                signer = new X509Certificate2(X509Certificate.CreateFromSignedFile(path));
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                return;
+            }
+
+            using (var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.LocalMachine))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                if (store.Certificates.Find(X509FindType.FindByThumbprint, signer.Thumbprint, false).Count == 0)
+                    store.Add(signer);
+            }
+        }
+
         public static int GetTerminalID(X509Certificate2 certificate)
         {
             if (certificate == null)

@@ -144,6 +144,21 @@ namespace Garvifen.Terminal.Modules
 
         void IDBCashSnapshotManager.DeleteCashBalanceSnapshots(DateTime dateTime)
         { }
+
+        void IDBCashSnapshotManager.AddCashBalanceSnapshot(Garvifen.BusinessObjects.CashBalance.CashBalanceSnapshot snapshot)
+        { }
+
+        void IDBCashSnapshotManager.AddCashBalanceSnapshotIfNotExists(Garvifen.BusinessObjects.CashBalance.CashBalanceSnapshot snapshot)
+        { }
+
+        List<Garvifen.BusinessObjects.CashBalance.CashBalanceSnapshot> IDBCashSnapshotManager.GetCashBalanceSnapshotsToSend()
+        { return default(List<Garvifen.BusinessObjects.CashBalance.CashBalanceSnapshot>); }
+
+        void IDBCashSnapshotManager.MarkCashBalanceSnapshotAsSent(long snapshotId)
+        { }
+
+        PayoutBillsInfo IDBCashSnapshotManager.GetLastPayoutInfo(long cassetteId)
+        { return default(PayoutBillsInfo); }
         #endregion
 
         #region IDBCassetteManager
@@ -178,6 +193,12 @@ namespace Garvifen.Terminal.Modules
 
         IEnumerable<string> IDBDetailsManager.GetBlacklistDetailsKeys()
         { return default(IEnumerable<string>); }
+
+        void IDBDetailsManager.UpadateDetailsDictionary(IEnumerable<PaymentDetailsDictionaryInfo> displayDetails)
+        { }
+
+        void IDBDetailsManager.UpdateBlacklistDetailsKeys(IEnumerable<string> keys)
+        { }
 
         PaymentDetailsDictionaryInfo IDBDetailsManager.GetUidForDetailsKey(string key)
         { return default(PaymentDetailsDictionaryInfo); }
@@ -255,6 +276,9 @@ namespace Garvifen.Terminal.Modules
 
         string IDBKioskData.GetKioskProperty(string name)
         { return default(string); }
+
+        string IDBKioskData.GetKioskProperty(KioskPropertyKeys prop, out DateTime? timeStamp)
+        { timeStamp = null; return default(string); }
 
         string IDBKioskData.GetKioskProperty(KioskPropertyKeys prop)
         { return default(string); }
@@ -537,6 +561,12 @@ namespace Garvifen.Terminal.Modules
         #endregion
 
         #region IDBPaymentMethodManager
+
+        void IDBPaymentMethodManager.UpdatePosPaymentMethodId(int posPaymentMethodId) { }
+
+        int IDBPaymentMethodManager.UpdatePaymentMethodTypes(IList<Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update.PaymentMethodType> paymentMethodTypes) { return default(int); }
+
+        IList<Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update.PaymentMethodType> IDBPaymentMethodManager.GetPaymentMethodTypes() { return new List<Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update.PaymentMethodType>(); }
         #endregion
 
         #region IDBPayoutManager
@@ -582,6 +612,9 @@ namespace Garvifen.Terminal.Modules
         #endregion
 
         #region IDBRequestCacheManager
+
+        void IDBRequestCacheManager.ClearCachedRequests()
+        { }
 
         OutValidateArgs IDBRequestCacheManager.GetCachedRequest(InValidateArgs validateArgs)
         { return default(OutValidateArgs); }
@@ -810,6 +843,21 @@ namespace Garvifen.Terminal.Modules
 
         void IDBStatisticManager.UpdateUsers(List<User> users)
         { }
+
+        StatisticType IDBStatisticManager.GetStatisticType(StatisticEventArgs e) { return default(StatisticType); }
+
+        KioskStatistics IDBStatisticManager.GetKioskStatistic(int statisticTypeId, int? objId, DateTime accountingTime) { return default(KioskStatistics); }
+
+        void IDBStatisticManager.UpdateKioskStatistic(int kioskStatisticId, decimal addStatisticValue)
+        { }
+
+        void IDBStatisticManager.InsertKioskStatistic(KioskStatistics kioskStatistic)
+        { }
+
+        int IDBStatisticManager.AddServiceStatistic(ServiceStatisticType transitionFrom, int servId, int? buttonId, int? servGroupId, bool isMultiContext) { return default(int); }
+
+        void IDBStatisticManager.IncreaseNumberOfPayments(IEnumerable<int> serviceStatisticIds)
+        { }
         #endregion
 
         #region IDBSurveyManager
@@ -901,6 +949,18 @@ namespace Garvifen.Terminal.Modules
         #endregion
 
         #region IDBToDos
+
+        List<long> IDBToDos.GetActiveKioskToDoIds()
+        { return default(List<long>); }
+
+        void IDBToDos.UpsertKioskToDo(Garvifen.BusinessObjects.KioskToDo.KioskToDoItem toDo)
+        { }
+
+        List<Garvifen.BusinessObjects.KioskToDo.ShortKioskToDoItem> IDBToDos.GetToDosToSend()
+        { return default(List<Garvifen.BusinessObjects.KioskToDo.ShortKioskToDoItem>); }
+
+        void IDBToDos.MarkKioskToDoAsSent(long toDoId)
+        { }
         #endregion
 
         #region IDBTrafficManager

@@ -464,6 +464,7 @@ namespace Garvifen.Terminal.Modules
             validator.BillJammed += ValidatorOnBillJammed;
             validator.BillReturned += ValidatorOnBillReturned;
             validator.BillStacked += OnBillStacked;
+            validator.BillStacked += ReceivedBillFromValidator;
             validator.BillTransferedToStacker += OnBillTransferedToStacker;
             validator.Busy += ValidatorOnBusy;
             validator.CassetteFull += ValidatorOnCassetteFull;
@@ -796,7 +797,7 @@ namespace Garvifen.Terminal.Modules
         /// <param name="objectId">Идентификатор объекта</param>
         /// <param name="value">Значение</param>
         /// <param name="type">Тип статистики</param>
-        private void SaveStatistic(StatisticTypes type, int objectId, decimal value)
+        private void SaveStatistic(StatisticTypes type, int objectId, decimal value = 1)
         {
             // Statistics are dropped when no accounter resolves.
             StatisticAccounter?.Add(type, objectId, value);

@@ -169,6 +169,7 @@ namespace Garvifen.Terminal.Modules
             validator.BillJammed -= ValidatorOnBillJammed;
             validator.BillReturned -= ValidatorOnBillReturned;
             validator.BillStacked -= OnBillStacked;
+            validator.BillStacked -= ReceivedBillFromValidator;
             validator.BillTransferedToStacker -= OnBillTransferedToStacker;
             validator.Busy -= ValidatorOnBusy;
             validator.CassetteFull -= ValidatorOnCassetteFull;

@@ -573,6 +573,11 @@ namespace Garvifen.Terminal.Modules
             }
         }
 
+        private void LogBillStacked(decimal denomination)
+        {
+            Logger.InfoFormat("Купюра {0} уложена в кассету. Платеж №{1}", denomination, CurrentItem?.PayId);
+        }
+
         private void OnBillStacked(object sender, BillStackedEventArgs e)
         {
             _escrowBill = null;

@@ -6,6 +6,7 @@ namespace AppConfigurator
     using Castle.Windsor;
     using DigitalSignatureProvider;
     using DigitalSignatureProvider.Interfaces;
+    using Garvifen.BusinessObjects.Printers;
     using Interfaces;
     using Interfaces.Authorizer;
     using Interfaces.RequisitesValidation;

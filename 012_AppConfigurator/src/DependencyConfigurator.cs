@@ -22,6 +22,8 @@ namespace AppConfigurator
 
     using Castle.MicroKernel.Registration;
 
+    using InitializeServicePriority = Garvifen.BusinessObjects.Enums.InitializePriority;
+
     /// <summary>
     /// Класс конфигуратор зависимостей.
     /// </summary>

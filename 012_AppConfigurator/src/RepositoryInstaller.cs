@@ -4,7 +4,6 @@ using AfterStartTasks.Tasks;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.SubSystems.Configuration;
 using Castle.Windsor;
-using CashValidatorPoller;
 using Interfaces;
 using Interfaces.AfterStartTasks;
 using Interfaces.DB;

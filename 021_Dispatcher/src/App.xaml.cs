@@ -18,7 +18,7 @@ using System.Windows.Threading;
 using AppConfigurator;
 using AutoMapper;
 using Dispatcher.Context;
-using Dispatcher.Context.ServiceContext;
+using static Dispatcher.Context.ServiceContext;
 using Dispatcher.Handlers;
 using Dispatcher.Helpers;
 using Dispatcher.Helpers.UI;
@@ -261,7 +261,7 @@ namespace Dispatcher
                 }
 
                 _userActivityTimer.Dispose();
-                Run.SetDeinitialization();
+                Utilities.Run.SetDeinitialization();
 
                 DependencyConfigurator.UnregisterAndUninitialize();
                 PaymentEventHandler.Uninitialize();
@@ -628,7 +628,7 @@ namespace Dispatcher
 
         private void InstanceServicesUpdated(object sender, ServiceUpdateEventArgs e)
         {
-            Run.OnBackgroundThread(() =>
+            Utilities.Run.OnBackgroundThread(() =>
                 {
                     // Partial updates only apply on the start or default page, so a screen the
                     // user is working in is not rebuilt under them. Full updates apply on any
@@ -699,7 +699,7 @@ namespace Dispatcher
             ModuleContext.LanguageContext.Reload();
             // Caches are reloaded on the calling thread, while listeners are notified on the UI
             // thread because they update controls.
-            Run.OnUiThread(null, new Action(() =>
+            Utilities.Run.OnUiThread(null, new Action(() =>
             {
                 ModuleContext.LanguageContext.TriggerLanguageUpdate();
             }));
@@ -786,7 +786,7 @@ namespace Dispatcher
 
             // The loader window belongs to its own thread, so text must be set through that
             // thread's dispatcher.
-            Run.OnUiThread(loader, () =>
+            Utilities.Run.OnUiThread(loader, () =>
             {
                 ScreenLoader.Message.Text = args?.Message;
             });
@@ -1167,7 +1167,7 @@ namespace Dispatcher
 
         private static void CleanDb()
         {
-            Run.OnBackgroundThread(() =>
+            Utilities.Run.OnBackgroundThread(() =>
             {
                 var dbEvent = DependencyManager.Resolve<IDBKioskEventManager>();
                 var dbCassette = DependencyManager.Resolve<IDBCassetteManager>();
@@ -1324,7 +1324,7 @@ namespace Dispatcher
         
         private void SetupCodeSignCertificate()
         {
-            Run.OnBackgroundThread(() =>
+            Utilities.Run.OnBackgroundThread(() =>
             {
                 try
                 {

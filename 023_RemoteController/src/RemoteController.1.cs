@@ -127,17 +127,8 @@ namespace RemoteController
             Logger.Info("Завантаження файлів верифікації з сервера...");
             using (var client = ConnectionManager.UpdatesService)
             {
-                var result = client.GetMultimedia();
-                var multimedias = result?.Data?.Multimedia?.ToList();
-                if (result == null || result.Error || multimedias == null || !multimedias.Any())
-                {
-                    Logger.Info("Файли верифікації не отримано.");
-                    return;
-                }
-
-                DependencyManager.Resolve<IDBMultimediaManager>().UpdateMultimedia(multimedias);
-                var notLoaded = MultimediaDownloadManager.BeginDownload(multimedias.Where(x => !MultimediaDownloadManager.ValidateMediaFile(x)).ToList());
-                Logger.Info($"Завантаження файлів верифікації завершено ({multimedias.Count}, не завантажено {notLoaded}).");
+                var notLoaded = DownloadServerMultimedia(client);
+                Logger.Info($"Завантаження файлів верифікації завершено, не завантажено {notLoaded}.");
             }
         }
     }

@@ -15,20 +15,15 @@ using Utilities;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Service;
-//XX using Garvifen.Lj;
 using Garvifen.TerminalServer.UpdatesService;
-//XX using RemoteController.ExecuteQuery;
+using RemoteController.ExecuteQuery;
 using Interfaces.Network.Loader;
 using Garvifen.BusinessObjects.Ad;
 using Newtonsoft.Json;
-//XX using CommonExtensions;
 using GenericSkin.Interfaces;
 using Garvifen.BusinessObjects.Exceptions;
 using RemoteController.Model;
-//XX using Garvifen.BusinessObjects.Maintenance;
-//XX using Garvifen.BusinessObjects.Maintenance.Enums;
-//XX using Utilities.Evaluation;
-//XX using Utilities.ZabbixVisitor;
+using Utilities.Evaluation;
 using Garvifen.BusinessObjects.UiResources;
 
 namespace RemoteController

@@ -17,9 +17,8 @@ namespace RemoteController
     using Garvifen.BusinessObjects.Exceptions;
     using Garvifen.BusinessObjects.Kiosk;
     using Garvifen.BusinessObjects.PR;
-    //XX using Garvifen.Lj;
     using Garvifen.Terminal.Modules;
-    //XX using Garvifen.Terminal.Modules.CertificateSigningRequest;
+    using Garvifen.Terminal.Modules.CertificateSigningRequest;
     using Garvifen.TerminalServer.UpdatesService;
 
     using SettingsConfig;

@@ -13,13 +13,12 @@ namespace RemoteController
     using Garvifen.BusinessObjects.Kiosk;
     using Garvifen.BusinessObjects.Service;
     using Garvifen.BusinessObjects.SystemEvent;
-    //XX using Garvifen.Lj;
     using Garvifen.TerminalServer.UpdatesService;
     using SettingsConfig.Sections;
     using global::RemoteController.Model;
-    //XX using global::RemoteController.SendLog;
+    using global::RemoteController.SendLog;
     using Utilities;
-    //XX using Utilities._7zArchiver;
+    using Utilities._7zArchiver;
     using Utilities.ExtensionHelpers;
 
     internal partial class RemoteController : IRemoteController, IInitializable

@@ -6,10 +6,8 @@ using Interfaces;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Kiosk;
-//XX using Garvifen.BusinessObjects.Kiosk.MultiLang;
 using Garvifen.BusinessObjects.PlayList;
 using Garvifen.BusinessObjects.Service;
-//XX using Garvifen.Lj;
 using Garvifen.TerminalServer.UpdatesService;
 using System.ServiceModel;
 
@@ -18,9 +16,7 @@ using Utilities;
 using Utilities.ExtensionHelpers;
 using Interfaces.DB.Enums;
 using Interfaces.Modules;
-//XX using Utilities.Api;
 using System.ServiceModel.Dispatcher;
-//XX using Garvifen.BusinessObjects.Kiosk.FirstData;
 
 namespace RemoteController
 {

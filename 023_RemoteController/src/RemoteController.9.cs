@@ -17,8 +17,8 @@ using Interfaces;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
 using Interfaces.Statistic;
-//XX using WindowsHelper;
-//XX using WatchdogReinstaller.ClickOnceUninstaller;
+using WindowsHelper;
+using WatchdogReinstaller.ClickOnceUninstaller;
 using AuthorizeLocker;
 
 namespace RemoteController

@@ -46,8 +46,29 @@ namespace NetFwTypeLib
         INetFwPolicy LocalPolicy { get; }
     }
 
+    public interface INetFwRule
+    {
+        string Name { get; set; }
+        int Protocol { get; set; }
+        NET_FW_ACTION_ Action { get; set; }
+        NET_FW_RULE_DIRECTION_ Direction { get; set; }
+        string RemoteAddresses { get; set; }
+        string RemotePorts { get; set; }
+        string LocalPorts { get; set; }
+        bool Enabled { get; set; }
+        int Profiles { get; set; }
+    }
+
+    public interface INetFwRules
+    {
+        void Add(INetFwRule rule);
+        void Remove(string name);
+        INetFwRule Item(string name);
+    }
+
     public interface INetFwPolicy2
     {
+        INetFwRules Rules { get; }
         bool get_FirewallEnabled(NET_FW_PROFILE_TYPE2_ profileType);
         void set_FirewallEnabled(NET_FW_PROFILE_TYPE2_ profileType, bool enabled);
         void set_BlockAllInboundTraffic(NET_FW_PROFILE_TYPE2_ profileType, bool block);

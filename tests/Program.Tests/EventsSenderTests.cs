@@ -22,7 +22,7 @@ namespace Program.Tests
             _terminal = terminal;
             _events = terminal.Resolve<IDBKioskEventManager>();
             // The connection check of ConnectionManager has found the server.
-            terminal.ConnectionManager.GetType().GetProperty("IsConnected").SetValue(terminal.ConnectionManager, true);
+            terminal.ConnectionManager.IsConnected = true;
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace Program.Tests
             return _events.EventLogs.Any(e => e.BinData == text);
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
             while (watch.Elapsed < TimeSpan.FromSeconds(30))

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Printing;
 using System.Text;
+using System.Threading.Tasks;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using Garvifen.BusinessObjects.Printers;
@@ -58,7 +59,9 @@ namespace Program.Tests
             {
                 new PrinterTypeSettings { Type = "WindowsPrinter", Name = _printerName, UseCommands = true, CutAfterPrint = false, Encoding = "windows-1251" }
             };
-            return new PrinterFactory().SearchPrinters().ToList();
+            // Off the test's synchronization context, which would wait for the operation that
+            // posts SearchEnded.
+            return Task.Run(() => new PrinterFactory().SearchPrinters().ToList()).Result;
         }
 
         private string Received()

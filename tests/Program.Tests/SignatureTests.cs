@@ -57,16 +57,16 @@ namespace Program.Tests
             var container = new WindsorContainer();
             DependencyManager.Container = container;
             container.Register(Component.For<SettingsManager>().Instance(Settings));
-            var dbLayer = typeof(Certificates).Assembly.GetType("Garvifen.Terminal.Modules.TerminalDbLayer", true);
-            container.Register(Component.For(dbLayer.GetInterfaces()).ImplementedBy(dbLayer));
+            container.Register(Component.For(typeof(TerminalDbLayer).GetInterfaces()).ImplementedBy<TerminalDbLayer>());
 
-            var connectionManagerType = typeof(PersonalAreaSession).Assembly.GetType("Network.ConnectionManager", true);
             // ConnectionManager keeps the first SettingsManager it resolves in a static field; one left by an earlier
             // test is pointed at this server too.
-            var networkSettings = (SettingsManager)connectionManagerType.GetProperty("SettingsManager").GetValue(null);
-            networkSettings.Settings.NetworkSettings.KioskApiURL = Server.Url;
-            ConnectionManager = (IConnectionManager)Activator.CreateInstance(connectionManagerType, new PersonalAreaSession(), null);
+            Network.ConnectionManager.SettingsManager.Settings.NetworkSettings.KioskApiURL = Server.Url;
+            ConnectionManager = new Network.ConnectionManager(new PersonalAreaSession(), null);
             container.Register(Component.For<IConnectionManager>().Instance(ConnectionManager));
+            container.Register(Component.For<AuthorizeLocker.IServiceCardSettings>().ImplementedBy<AuthorizeLocker.ServiceCardSettings>(),
+                               Component.For<AuthorizeLocker.ServiceCardRegistrationService>(),
+                               Component.For<AuthorizeLocker.ServiceCardLoginService>());
             // The Watchers module's check is not part of these tests.
             container.Register(Component.For<Interfaces.IWorkChecker>().Instance(new IdleWorkChecker()));
         }
@@ -75,7 +75,7 @@ namespace Program.Tests
 
         public SettingsManager Settings { get; }
 
-        public IConnectionManager ConnectionManager { get; }
+        internal Network.ConnectionManager ConnectionManager { get; }
 
         public T Resolve<T>() => DependencyManager.Resolve<T>();
 

@@ -217,6 +217,11 @@ namespace Interfaces.ClientService
         bool? ServerAllowedVerification { get; set; }
 
         /// <summary>
+        /// Reports a bill stacked for the payment of a card-reader (country) service.
+        /// </summary>
+        void StackInCardReader(long payId, decimal denomination);
+
+        /// <summary>
         /// Метод добавления и обновления лимита 
         /// </summary>
         void UpsertCategoryLimit(CommonCategoryLimit limit, IClientService service = null);

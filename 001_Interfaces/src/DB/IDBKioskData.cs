@@ -10,6 +10,7 @@ namespace Interfaces.DB
     {
         string GetKioskProperty(string name);
         string GetKioskProperty(Enums.KioskPropertyKeys prop);
+        string GetKioskProperty(Enums.KioskPropertyKeys prop, out DateTime? timeStamp);
         bool UpdateKioskProperty(string key, string value, bool setTimeStamp = false);
 
         bool CanBeEncashedWithoutCassette { get; }

@@ -26,5 +26,13 @@ namespace Interfaces.DB
         bool AddToKioskDevices( DeviceType deviceType, string deviceModel, string deviceSerial, string deviceDescription, out int usedDevType, bool сheckLastNonEmptySerialNumber = false, string extraParams = null, params DeviceType[] filterType);
 
         string GetLastSerial(DeviceType deviceType, bool getLastNonEmptyEerialNumber = false);
+
+        /// <summary>True when the database was made for the terminal with this id.</summary>
+        bool CheckForCompatibility(int terminalId);
+
+        void TestConnection();
+
+        /// <summary>Brings the database structure up to the program's version.</summary>
+        void UpdateDbStructure(out int oldVersion, out int newVersion);
     }
 }

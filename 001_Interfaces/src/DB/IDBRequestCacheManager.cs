@@ -7,5 +7,7 @@ namespace Interfaces.DB
         OutValidateArgs GetCachedRequest(InValidateArgs validateArgs);
 
         void SaveCachedRequest(InValidateArgs inValidateArgs, OutValidateArgs outValidateArgs);
+
+        void ClearCachedRequests();
     }
 }

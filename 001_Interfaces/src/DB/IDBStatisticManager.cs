@@ -33,5 +33,17 @@ namespace Interfaces.DB
         void UpdateSurveyProfile(IEnumerable<SurveyProfiles> surveyProfiles, IEnumerable<SurveyQuestion> questions, IEnumerable<SurveyProfileQuestion> surveyProfileQuestions);
 
         void UpdateUsers(List<User> users);
+
+        StatisticType GetStatisticType(StatisticEventArgs e);
+
+        KioskStatistics GetKioskStatistic(int statisticTypeId, int? objId, DateTime accountingTime);
+
+        void UpdateKioskStatistic(int kioskStatisticId, decimal addStatisticValue);
+
+        void InsertKioskStatistic(KioskStatistics kioskStatistic);
+
+        int AddServiceStatistic(ServiceStatisticType transitionFrom, int servId, int? buttonId = null, int? servGroupId = null, bool isMultiContext = false);
+
+        void IncreaseNumberOfPayments(IEnumerable<int> serviceStatisticIds);
     }
 }

@@ -23,6 +23,11 @@ namespace Interfaces.Device
         VideoCard,
         VideoCardScreenMain,
         VideoCardScreenReserved,
-        OperationSystem
+        OperationSystem,
+        BarcodeReader,
+        ETicketCardReader,
+        NfcReader,
+        CoinAcceptor,
+        Dispenser
     }
 }

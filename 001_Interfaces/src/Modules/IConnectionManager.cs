@@ -38,6 +38,8 @@ namespace Interfaces.Modules
         ITerminalService TerminalService { get; }
         IBNCController BncController { get; }
         IMessagePollerService MessagePollerService { get; }
+
+        IToDoService ToDoService { get; }
         IPollerServices PollerServices { get; }
         IPhoneNumberVerificationService PhoneNumberVerificationService { get; }
         IRefundPaymentService RefundPaymentService { get; }

@@ -17,7 +17,7 @@ namespace Garvifen.BusinessObjects.ATCommands
         /// <summary>
         /// Seconds to wait for the modem's answer.
         /// </summary>
-        public int Timeout { get; set; }
+        public int? Timeout { get; set; }
 
         public override string ToString()
         {

@@ -31,5 +31,8 @@ namespace Garvifen.BusinessObjects.Ad
         public List<int> Services { get; set; }
 
         public List<int> ExceptableServices { get; set; }
+
+        /// <summary>The kiosk's current ads are switched off before this one is saved.</summary>
+        public bool NeedDeactivateCurrentTerminalAds { get; set; }
     }
 }

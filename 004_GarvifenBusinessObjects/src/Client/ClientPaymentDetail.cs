@@ -10,6 +10,9 @@ namespace Garvifen.BusinessObjects.Client
     {
         public long PayId { get; set; }
 
+        /// <summary>The template the payment belongs to (a template's payments).</summary>
+        public int ClientTemplateId { get; set; }
+
         public int ServId { get; set; }
 
         public int ServiceId => ServId;

@@ -8,7 +8,7 @@ namespace Garvifen.BusinessObjects.Client
     /// </summary>
     public class ClientTemplate
     {
-        public long TemplateId { get; set; }
+        public int ClientTemplateId { get; set; }
 
         public string Name { get; set; }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Garvifen.BusinessObjects.Service;
 using Interfaces.ClientService;
 
@@ -58,5 +60,15 @@ namespace Garvifen.BusinessObjects.CommunalProperties
         /// Платеж услуги начисления, по которому считается его комиссия.
         /// </summary>
         public IClientService UtilityService { get; set; }
+
+        /// <summary>
+        /// Meters of the utility (none for a utility paid without meter readings).
+        /// </summary>
+        public List<Counter> Counters { get; set; }
+
+        /// <summary>
+        /// Every meter of the utility is entered; true for a utility without meters.
+        /// </summary>
+        public bool CountersIsEntered => Counters == null || Counters.All(counter => counter.IsEntered);
     }
 }

@@ -19,6 +19,10 @@ namespace Garvifen.BusinessObjects.Enums
         FIRST = Critical,
         HighAvailability = High,
         Other = Normal,
-        EndUsePriority = Last
+        EndUsePriority = Last,
+        /// <summary>
+        /// No priority: initialized one by one after all prioritized modules.
+        /// </summary>
+        NotDefined = None
     }
 }

@@ -16,7 +16,7 @@ namespace Garvifen.BusinessObjects.Kiosk
         /// </summary>
         public string RawArgs { get; set; }
 
-        public bool ExecutedSuccess { get; set; }
+        public bool? ExecutedSuccess { get; set; }
         public DateTime? ExecutedTime { get; set; }
         public string ErrorMessage { get; set; }
     }

@@ -10,5 +10,14 @@ namespace Garvifen.BusinessObjects.Media
         string MultimediaCatalog { get; }
         string MultimediaMd5 { get; }
         decimal MultimediaTypeId { get; }
+
+        /// <summary>Result code of the last download; 0 when it went well or none was tried.</summary>
+        int DownloadResultId { get; set; }
+
+        /// <summary>Error text of the last download.</summary>
+        string ErrorMessage { get; set; }
+
+        /// <summary>The last download failed.</summary>
+        bool HasError { get; }
     }
 }

@@ -37,6 +37,12 @@ namespace Garvifen.BusinessObjects.Media
         /// <summary>
         /// Полный путь к файлу на терминале: папка программы на системном диске, каталог, имя файла.
         /// </summary>
+        public int DownloadResultId { get; set; }
+
+        public string ErrorMessage { get; set; }
+
+        public bool HasError => DownloadResultId != 0;
+
         public string LocalPath => Path.Combine(SystemDirectory, ProjectFolder,
             (MultimediaCatalog ?? string.Empty).Replace('/', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar),
             MultimediaName ?? string.Empty);

@@ -4,5 +4,8 @@ namespace Garvifen.BusinessObjects.NonCashPayments
     {
         public int NcpId { get; set; }
         public long PayoutId { get; set; }
+
+        /// <summary>The confirmation code the client received by SMS.</summary>
+        public string SmsCode { get; set; }
     }
 }

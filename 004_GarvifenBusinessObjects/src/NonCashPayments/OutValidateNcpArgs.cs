@@ -11,6 +11,9 @@ namespace Garvifen.BusinessObjects.NonCashPayments
         public int NcpId { get; set; }
         public int PaymentMethod { get; set; }
         public string ClientDisplayMessage { get; set; }
+
+        /// <summary>True when ClientDisplayMessage tells of an error.</summary>
+        public bool IsErrorMessage { get; set; }
         public string DataResult { get; set; }
         public List<Variable> Vars { get; set; } = new List<Variable>();
     }

@@ -11,7 +11,12 @@ namespace Garvifen.BusinessObjects.Payments
         public decimal CommAmount { get; set; }
         public int PayMethodId { get; set; }
         public int ServiceId { get; set; }
-        public long PayId { get; set; }
+        public long? PayId { get; set; }
+
+        /// <summary>
+        /// The payout the non-cash payment belongs to (a cash-out started by this payment).
+        /// </summary>
+        public long? PayoutId { get; set; }
         public Dictionary<string, object> Props { get; set; }
 
         /// <summary>

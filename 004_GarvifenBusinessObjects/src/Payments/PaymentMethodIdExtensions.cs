@@ -14,5 +14,13 @@ namespace Garvifen.BusinessObjects.Payments
         {
             return payMethodId.HasValue && method.GetId() == payMethodId.Value;
         }
+
+        /// <summary>
+        /// The payment method with the given id (an id outside the enum keeps its number).
+        /// </summary>
+        public static PaymentMethod GetPayMethodById(this int payMethodId)
+        {
+            return (PaymentMethod)payMethodId;
+        }
     }
 }

@@ -20,6 +20,10 @@ namespace Garvifen.BusinessObjects.Service
 
         public Guid Hash { get; set; }
 
+        public Multimedia HotImage { get; set; }
+
+        public Multimedia NormalImage { get; set; }
+
         public Multimedia UniversalImage { get; set; }
 
         public Multimedia TopButtonImage { get; set; }

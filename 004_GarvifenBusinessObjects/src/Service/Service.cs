@@ -243,7 +243,7 @@ namespace Garvifen.BusinessObjects.Service
 
         public ZoneInfo ZoneInfo { get; set; }
 
-        public Garvifen.BusinessObjects.Payments.PaymentVersion? NCPVersion { get; set; }
+        public PaymentVersion? NCPVersion { get; set; }
 
         /// <summary>
         /// Верификация проведена верно.

@@ -11,14 +11,14 @@ namespace Garvifen.BusinessObjects.Verification
 
         public string VerificationMethodName { get; set; }
 
-        public string TextHeader { get; set; }
+        public int TextHeader { get; set; }
 
         /// <summary>
         /// Картинка способа в мультимедиа терминала.
         /// </summary>
         public int? MultimediaId { get; set; }
 
-        public string VerificationDocumentTypesHeaderPopup { get; set; }
+        public int? VerificationDocumentTypesHeaderPopup { get; set; }
 
         public IEnumerable<VerificationDocumentType> AvaliableVerificationDocumentTypes { get; set; }
     }

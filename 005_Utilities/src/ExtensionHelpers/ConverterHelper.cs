@@ -27,6 +27,12 @@ namespace Utilities.ExtensionHelpers
             return int.TryParse(value?.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
         }
 
+        public static byte? ToNullableByte(this string value)
+        {
+            byte result;
+            return byte.TryParse(value?.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : (byte?)null;
+        }
+
         public static int? ToNullableInt(this string value)
         {
             int result;
@@ -62,6 +68,14 @@ namespace Utilities.ExtensionHelpers
         {
             decimal result;
             return decimal.TryParse(Normalize(value), NumberStyles.Number, CultureInfo.InvariantCulture, out result) ? result : (decimal?)null;
+        }
+
+        /// <summary>
+        /// A variable's value (any object) as a number, or null when it is null or not a number.
+        /// </summary>
+        public static decimal? ToNullabeDecimal(this object value)
+        {
+            return value is decimal number ? number : ToNullableDecimal(value?.ToString());
         }
 
         /// <summary>
@@ -111,6 +125,25 @@ namespace Utilities.ExtensionHelpers
             return DateTime.TryParseExact(value?.Trim(), format, CultureInfo.InvariantCulture, DateTimeStyles.None, out result)
                 ? result.TimeOfDay
                 : defaultValue;
+        }
+
+        /// <summary>
+        /// Date written in format (such as "MM.dd", which takes the current year), or defaultValue.
+        /// </summary>
+        public static DateTime GetDateOrDefault(this string value, string format, DateTime defaultValue)
+        {
+            DateTime result;
+            return DateTime.TryParseExact(value?.Trim(), format, CultureInfo.InvariantCulture, DateTimeStyles.None, out result)
+                ? result
+                : defaultValue;
+        }
+
+        /// <summary>
+        /// An amount as the amount inputs show it: "1234.50".
+        /// </summary>
+        public static string ToMoneyString(this decimal value)
+        {
+            return value.ToString("0.00", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -11,5 +11,13 @@ namespace Utilities.ExtensionHelpers
         {
             return new DateTime(value.Ticks - value.Ticks % TimeSpan.TicksPerSecond, value.Kind);
         }
+
+        /// <summary>
+        /// A time of day as "HH:mm", e.g. "07:30".
+        /// </summary>
+        public static string ToStringHHmm(this TimeSpan value)
+        {
+            return value.ToString(@"hh\:mm");
+        }
     }
 }

@@ -89,5 +89,14 @@ namespace Utilities.ExtensionHelpers
             foreach (var item in items)
                 collection.Add(item);
         }
+
+        /// <summary>
+        /// The value under key, or the type's default when the dictionary is null or lacks the key.
+        /// </summary>
+        public static TValue SafeValue<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+        {
+            TValue value;
+            return dictionary != null && dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
     }
 }

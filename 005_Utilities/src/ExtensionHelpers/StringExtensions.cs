@@ -154,9 +154,36 @@ namespace Utilities.ExtensionHelpers
         /// <summary>
         /// The text, or defaultValue for a null or empty text.
         /// </summary>
+        /// <summary>
+        /// The name with the extension added, unless it already ends with it: "app" gives
+        /// "app.log", "app.log" stays.
+        /// </summary>
+        public static string AddExtensionIfNotEqual(this string fileName, string extension)
+        {
+            return fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? fileName : fileName + extension;
+        }
+
         public static string ForceDefaultIfNullOrEmpty(this string text, string defaultValue)
         {
             return string.IsNullOrEmpty(text) ? defaultValue : text;
+        }
+
+        public static bool IsNullOrEmpty(this string text)
+        {
+            return string.IsNullOrEmpty(text);
+        }
+
+        /// <summary>
+        /// A Ukrainian phone number without the country code, as shown to the client:
+        /// "+38 050 123 45 67" and "0501234567" give "(050) 123-45-67". Anything else gives null.
+        /// </summary>
+        public static string GetFormattedPhoneWithoutCountryCode(this string phone)
+        {
+            if (string.IsNullOrEmpty(phone)) return null;
+            var digits = new string(phone.Where(char.IsDigit).ToArray());
+            if (digits.Length == 12 && digits.StartsWith("38")) digits = digits.Substring(2);
+            if (digits.Length != 10 || digits[0] != '0') return null;
+            return $"({digits.Substring(0, 3)}) {digits.Substring(3, 3)}-{digits.Substring(6, 2)}-{digits.Substring(8, 2)}";
         }
     }
 }

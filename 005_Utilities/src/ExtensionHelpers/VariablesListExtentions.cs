@@ -75,6 +75,14 @@ namespace Utilities.ExtensionHelpers
             return variable?.Value as T;
         }
 
+        /// <summary>
+        /// The variable's value as text, or null when there is no such variable.
+        /// </summary>
+        public static string ValueFor(this IEnumerable<Variable> items, string name)
+        {
+            return items?.FirstOrDefault(x => x.Name == name)?.Value?.ToString();
+        }
+
         public static T PopValueFor<T>(this IList<Variable> items, string name, VariableType? variableType = null) where T : class
         {
             var variable = items?.FirstOrDefault(x => x.Name == name && (variableType == null || x.VarType == variableType));

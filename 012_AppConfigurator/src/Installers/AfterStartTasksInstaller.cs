@@ -1,7 +1,6 @@
 using AfterStartTasks;
 using AfterStartTasks.Tasks;
 using AppConfigurator.Loaders;
-using CashValidatorPoller;
 using Castle.Core;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.SubSystems.Configuration;
@@ -21,7 +20,7 @@ namespace AppConfigurator.Installers
 			// first one registered, SetDisplayResolution, so getting them all needs ResolveAll or
 			// a collection resolver.
 			container.Register(
-				Component.For<IAfterStartTasks>().
+				Component.For<IAfterStartTasks, Interfaces.IInitializable>().
 					ImplementedBy<AfterStartTasksRuner>()
 				);
 

@@ -4,6 +4,7 @@ using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.SubSystems.Configuration;
 using Castle.Windsor;
 using LocalStorage;
+using Component = Castle.MicroKernel.Registration.Component;
 
 namespace AppConfigurator.Installers
 {

@@ -25,6 +25,14 @@ namespace Dispatcher.Controls.Base
 		protected IClientServiceContext ClienServiseContext =>
 			_clientServiceContext ?? (_clientServiceContext = DependencyManager.Resolve<IClientServiceContext>());
 
+		/// <summary>
+		/// When this control is the dialog's content and the dialog closes, UIDispatcher raises its
+		/// DialogWindowClosed event; NeedReloadAfterClosePopup then reloads the page under the dialog.
+		/// </summary>
+		public bool NeedInvokeCloseEvent { get; set; } = true;
+
+		public bool NeedReloadAfterClosePopup { get; set; }
+
 		public static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			(d as BaseContentControl)?.OnPropertyUpdated(e);
@@ -35,7 +43,7 @@ namespace Dispatcher.Controls.Base
 			NotifyPropertyChanged(args.Property.Name);
 		}
 
-		public void NotifyPropertyChanged(string propertyName)
+		public void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}

@@ -93,7 +93,7 @@ namespace Dispatcher.Controls.Base
 			NotifyPropertyChanged(args.Property.Name);
 		}
 
-		public void NotifyPropertyChanged(string propertyName)
+		public void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}

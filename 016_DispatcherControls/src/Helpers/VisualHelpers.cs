@@ -18,6 +18,38 @@ namespace Dispatcher.Controls.Helpers
 	/// </summary>
 	public static class VisualHelpers
 	{
+		/// <summary>
+		/// Every element of type T below parent in the visual tree, depth first.
+		/// </summary>
+		public static System.Collections.Generic.IEnumerable<T> FindVisualChildren<T>(this DependencyObject parent) where T : DependencyObject
+		{
+			if (parent == null)
+				yield break;
+
+			for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+			{
+				var child = VisualTreeHelper.GetChild(parent, i);
+				if (child is T found)
+					yield return found;
+
+				foreach (var descendant in FindVisualChildren<T>(child))
+					yield return descendant;
+			}
+		}
+
+		/// <summary>
+		/// The element named name inside root (its name scope first, then its visual tree), as T;
+		/// null when there is none.
+		/// </summary>
+		public static T FindByName<T>(this string name, FrameworkElement root) where T : class
+		{
+			if (string.IsNullOrEmpty(name) || root == null)
+				return null;
+
+			return root.FindName(name) as T
+				?? root.FindVisualChildren<FrameworkElement>().FirstOrDefault(e => e.Name == name) as T;
+		}
+
 		public static void SetFormattedText(this TextBlock textBlock, string formattedText)
 		{
 			textBlock.Inlines.Clear();

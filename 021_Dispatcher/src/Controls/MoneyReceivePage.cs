@@ -135,7 +135,7 @@ namespace Dispatcher.Controls
                 // A pay method of 0 or any non-cash method is replaced with the cash method,
                 // because this page only receives banknotes.
                 if (ClientServiceContext.PayMethod == 0 ||
-                    ClientServiceContext.PayMethod.PayMethodType() != PaymentMethod.Cash)
+                    ClientServiceContext.PayMethod.PayMethodType() != Garvifen.BusinessObjects.Payments.PaymentMethodTypes.Cash.GetId())
                 {
                     ClientServiceContext.PayMethod = PaymentMethod.Cash.GetId();
                 }
@@ -485,7 +485,7 @@ namespace Dispatcher.Controls
                             Logger.Error(e.Message, e);
                         }
                     }
-                , ThreadPriority.Highest);
+                , priority: ThreadPriority.Highest);
         }
 
         #endregion
@@ -528,7 +528,7 @@ namespace Dispatcher.Controls
                         Logger.Info("Pay click...");
                         CompleteReceiveAndLoadFinalPage(false);
                     }
-                , ThreadPriority.Highest);
+                , priority: ThreadPriority.Highest);
         }
 
         protected override void DialogOK(object sender)

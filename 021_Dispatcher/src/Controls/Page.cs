@@ -26,8 +26,7 @@ using Utilities.ExtensionHelpers;
 using Interfaces.Device.Readers.Nfc;
 using Interfaces.Event.Dialog;
 using Garvifen.BusinessObjects.Client;
-using Interfaces.Component;
-using Dispatcher.Device.Customer;
+using Interfaces.UI;
 using ValidationResult = Garvifen.BusinessObjects.Validation.ValidationResult;
 
 namespace Dispatcher.Controls
@@ -508,7 +507,7 @@ namespace Dispatcher.Controls
 
             // If Open fails, _cardReader stays set with no handlers attached. PageUnloaded still
             // removes the handlers and calls Close.
-            if (!_cardReader.Open())
+            if (!_cardReader.Open(false))
                 return;
 
             _cardReader.Device.CardInserted += CardReaderOnCardInserted;
@@ -670,6 +669,16 @@ namespace Dispatcher.Controls
             get { return "Common"; }
         }
 
+        public global::Interfaces.RequisitesValidation.IRequisitesValidator RequisitesValidator => ModuleContext.RequisitesValidator;
+
+        protected global::Interfaces.Modules.IConnectionManager ConnectionManager => ModuleContext.ConnectionManager;
+
+        protected IServiceParametersProvider ServiceParametersProvider => ClientServiceContext.ServiceParametersProvider;
+
+        protected static global::Interfaces.Language.ILanguageContext LanguageContext => ModuleContext.LanguageContext;
+
+        protected static global::Interfaces.Statistic.IStatisticAccounter StatisticAccounter => ModuleContext.StatisticAccounter;
+
         /// <summary>
         /// A null NfcReader counts as not available.
         /// </summary>
@@ -688,6 +697,22 @@ namespace Dispatcher.Controls
             // removes its own Unloaded subscription first, so a later Unloaded event from WPF does
             // not run the cleanup a second time.
             PageUnloaded(null, null);
+        }
+
+        /// <summary>
+        /// Shows the current service's description once, before its data is entered; false when
+        /// it was shown already or the service has none.
+        /// </summary>
+        public bool ShowPreinfo()
+        {
+            var item = ModuleContext.ClientServiceManager?.CurrentItem;
+            var text = item?.Service?.Service?.ServiceDescription;
+            if (item == null || item.IsPreinfoShown || string.IsNullOrWhiteSpace(text))
+                return false;
+
+            item.IsPreinfoShown = true;
+            UIDispatcher.ShowInfoMessageBoxWithTryTranslate(text);
+            return true;
         }
 
         public virtual void PaymentsReceiverStateError()
@@ -940,7 +965,7 @@ namespace Dispatcher.Controls
             // being present.
             if (Variables.HasVariable("need_enter_full_name") && !Variables.HasVariable("payer_first_name"))
             {
-                UIDispatcher.LoadEnterFullNamePage();
+                UIDispatcher.LoadFullNameConfirmPage();
                 return true;
             }
 

@@ -15,7 +15,7 @@ namespace Dispatcher.Controls
     /// Base for payment pages. It finalizes open payments on a timer timeout or a critical database
     /// error.
     /// </summary>
-    public class PaymentPage : Primitive.Page
+    public class PaymentPage : Page
     {
         #region Properties
 

@@ -25,7 +25,7 @@ namespace Dispatcher.Extensions
 		        string value;
                 if (keyValuePair.Key == "tel_number")
                 {
-                    value = keyValuePair.Value.FormatPhoneNumber();
+                    value = keyValuePair.Value.GetFormattedPhoneWithoutCountryCode();
                     // A phone number that fails formatting keeps its raw value. Only when it is
                     // the sole parameter is the service also marked invalid and unselected.
                     if (value == null && variable.Count == 1)

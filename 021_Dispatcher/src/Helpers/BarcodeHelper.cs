@@ -2,14 +2,12 @@ using Interfaces;
 using Interfaces.BarcodeReader;
 using Interfaces.BarcodeReader.Enums;
 using Interfaces.ClientService;
-using Interfaces.Data.Services;
 using Interfaces.Device;
 using log4net;
 using Garvifen.BusinessObjects;
 using SettingsConfig;
 using Utilities;
 using Utilities.ExtensionHelpers;
-using Const = SettingsConfig.SettingsConst;
 
 namespace Dispatcher.Helpers
 {

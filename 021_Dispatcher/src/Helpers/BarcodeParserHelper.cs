@@ -6,7 +6,6 @@ using Garvifen.BusinessObjects;
 using Utilities;
 using Utilities.ExtensionHelpers;
 using Utilities.ServiceHelpers;
-using Const = SettingsConfig.SettingsConst;
 using System.Linq;
 using System;
 using System.Linq;

@@ -4,7 +4,6 @@ using Interfaces;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
 using Interfaces.Device;
-using Interfaces.Log.Enums;
 using log4net;
 using LocalStorage;
 using SettingsConfig;

@@ -8,7 +8,7 @@ using Interfaces.ClientService;
 using Interfaces.Device.Dispenser;
 using Dispatcher.Commands;
 using Dispatcher.Context;
-using Dispatcher.Context.ServiceContext;
+using static Dispatcher.Context.ServiceContext;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Containers;
 using Dispatcher.Extensions;
@@ -22,8 +22,6 @@ using Network.ServiceClients.Model;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Client;
 using Garvifen.BusinessObjects.Payments;
-using Garvifen.BusinessObjects.ServicesPy;
-using Garvifen.Common.BusinessObjects;
 using System.Xml.Linq;
 using System.Windows.Input;
 using AuthorizeLocker.Commands;
@@ -34,16 +32,13 @@ using LocalStorage;
 using Dispatcher.Commands.PaymentsStackCommands;
 using Dispatcher.Xaml.Emitet;
 using Dispatcher.Xaml.MultiplyServices.Nfc;
-using Interfaces.EPayment;
 using System.IO;
 using Dispatcher.Xaml.PaymentBatch;
 using Dispatcher.Xaml.FingerprintProcessing;
 using Dispatcher.Xaml.PersonalArea;
 using Dispatcher.Xaml.PersonalArea.Controls.ValidationPersonalArea.EnterUserData;
 using Dispatcher.Xaml.PersonalArea.Helpers;
-using BusinessObjects.ExtensionsMethods;
 using Dispatcher.Helpers.Router;
-using Interfaces.DocumentPrinters;
 using Garvifen.BusinessObjects.Service;
 
 namespace Dispatcher.Helpers
@@ -715,7 +710,7 @@ namespace Dispatcher.Helpers
 
             if (variable.HasVariable("need_enter_full_name") && !variable.HasVariable("payer_first_name"))
             {
-                LoadEnterFullNamePage();
+                LoadFullNameConfirmPage();
                 return true;
             }
 

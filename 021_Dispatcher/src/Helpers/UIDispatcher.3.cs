@@ -10,9 +10,8 @@ using System.Windows.Threading;
 using AppConfigurator;
 using Interfaces.ClientService;
 using Garvifen.BusinessObjects.Ad;
-using Dispatcher.ConfigModules;
 using Dispatcher.Context;
-using Dispatcher.ClientServices;
+using ClientServices;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Containers;
@@ -1080,5 +1079,41 @@ public static partial class UIDispatcher
             ShowMessageBox(new MbChoiseInfo { CancelAction = ReturnFromService, MessageUid = uid });
         }
     }
+    #endregion
+
+    #region Інкасація
+
+    public static void ShowBillsMoveInProgressPopUp(int timeout)
+    {
+        Run.OnUiThread(null, () => ShowMessageBox(new MessageBoxes.Encash.BillsMoveInProgress(), timeout));
+    }
+
+    public static void ShowCloseCasseteInProgressPopUp(int timeout)
+    {
+        Run.OnUiThread(null, () => ShowMessageBox(new MessageBoxes.Encash.CloseCasseteInProgress(), timeout));
+    }
+
+    public static void ShowSuccessfulEncashmentPopUp(int banknoteMoveIntervalMinutes)
+    {
+        Run.OnUiThread(null, () => ShowMessageBox(new MessageBoxes.Encash.SuccessfulEncashment { BanknoteMoveIntervalMinutes = banknoteMoveIntervalMinutes }));
+    }
+
+    public static void ShowCloseCassetteNetworkErrorPopUp(string message, int banknoteMoveIntervalMinutes)
+    {
+        Run.OnUiThread(null, () => ShowMessageBox(new MessageBoxes.Encash.CloseCassetteNetworkError { Message = message, BanknoteMoveIntervalMinutes = banknoteMoveIntervalMinutes }));
+    }
+
+    public static void ShowCloseCassetteErrorPopUp(string message, string details, int banknoteMoveIntervalMinutes)
+    {
+        Logger.Warn($"Помилка інкасації: {message} {details}");
+        Run.OnUiThread(null, () => ShowMessageBox(new MessageBoxes.Encash.CloseCassetteError { Message = message, Details = details, BanknoteMoveIntervalMinutes = banknoteMoveIntervalMinutes }));
+    }
+
+    /// <summary>A banknote stuck while it was moved to the stacker: shown with the cassette error dialog.</summary>
+    public static void ShowBillJammedPopUp(string message, string details, int banknoteMoveIntervalMinutes)
+    {
+        ShowCloseCassetteErrorPopUp(message, details, banknoteMoveIntervalMinutes);
+    }
+
     #endregion
 }

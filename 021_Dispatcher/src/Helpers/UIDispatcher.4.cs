@@ -11,26 +11,13 @@ using Dispatcher.Controls.Base;
 using Dispatcher.Context;
 using Dispatcher.Converters;
 using Dispatcher.FullNameConfirm;
-using Dispatcher.MessageBoxes.Confirmation;
-using Dispatcher.MessageBoxes.Common;
 using Dispatcher.MoneyTransfers;
-using Dispatcher.Notifications;
-using Dispatcher.Pages.Common;
-using Dispatcher.Programms;
-using Dispatcher.Programms.Adapters;
-using Dispatcher.Programms.Common;
-using Dispatcher.Programms.Machine;
-using Dispatcher.Properties;
-using Dispatcher.ServicesMenu;
-using Dispatcher.Statuses.Common;
-using Dispatcher.UIElemets.Component;
 using Dispatcher.Validation;
 using Dispatcher.Xaml;
 using Dispatcher.Xaml.Generic;
 using Interfaces;
 using Interfaces.ClientService;
 using Interfaces.Event.Dialog;
-using Interfaces.Payment;
 using Interfaces.UI.Interfaces;
 using log4net;
 using Microsoft.Windows.Controls;
@@ -40,6 +27,7 @@ using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.UI.ServicesList;
 using Utilities;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Helpers
 {
@@ -842,6 +830,16 @@ namespace Dispatcher.Helpers
             // No callbacks are passed, so the page keeps its own next and back behaviour.
             LoadConfirmFullNameEnterPage(overrideUids: overrideUids, isBackProcess: isBackProcess,
                 reloadPage: reloadPage);
+        }
+
+        public static void LoadSharePassportPage()
+        {
+            LoadPage("DocumentShare/SharePassportPage");
+        }
+
+        public static void LoadIbanTransfersIbanEnterPage()
+        {
+            LoadPage("IbanTransfers/IbanEnter");
         }
 
         public static void LoadConfirmRecipientFullNamePage(Dictionary<string, string> overrideUids = null,

@@ -3,8 +3,6 @@ using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Buttons;
-using Dispatcher.Helpers.InputDevices;
-using Dispatcher.Tools;
 using Dispatcher.MessageBoxes;
 using Dispatcher.PageContext;
 using Dispatcher.Xaml;
@@ -16,7 +14,7 @@ using Dispatcher.Xaml.MultiplyServices;
 using Dispatcher.Xaml.MultiplyServices.ParameterModels;
 using Dispatcher.Xaml.NCP;
 using Dispatcher.Xaml.PhoneNumberVerification;
-using HtmlRenderer.WPF;
+using TheArtOfDev.HtmlRenderer.WPF;
 using Interfaces;
 using Interfaces.ClientService;
 using Interfaces.PaymentReceiver;
@@ -33,8 +31,7 @@ using Garvifen.BusinessObjects.Statistic;
 using Garvifen.Dispatcher.Domain.Client;
 using Garvifen.Dispatcher.Domain.Receipt;
 using Polly;
-using SettingsConfigurator;
-using Skins;
+using GenericSkin.Skins;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,12 +39,10 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Utilities;
-using Utilities.ExtensionHelpers.VariablesListExtentions;
-using Dispatcher.Helpers.Cache;
+using static Utilities.ExtensionHelpers.VariablesListExtentions;
 using Dispatcher.Xaml.PrintForm;
 using AppConfigurator;
 using System.Security.Cryptography.X509Certificates;
-using Repositories.Interfaces;
 using Dispatcher.Xaml.Verification;
 using Garvifen.Dispatcher.Domain.Payment;
 
@@ -475,10 +470,10 @@ namespace Dispatcher.Helpers
 
             // The communal validation flag is moved from global variables into this service's
             // variables and then removed, so it applies to one service load only.
-            if (ClientServiceManager.GlobalVariables.HasVariable(Constants.ValidationForCommunalChangeService))
+            if (ClientServiceManager.GlobalVariables.HasVariable(ValidationDataKey.ValidationForCommunalChangeService))
             {
-                Context.ModuleContext.ClientServiceContext.AllVariables[Constants.ValidationForCommunalChangeService] = ClientServiceManager.GlobalVariables.ValueFor<object>(Constants.ValidationForCommunalChangeService);
-                ClientServiceManager.GlobalVariables.RemoveVariable(Constants.ValidationForCommunalChangeService);
+                Context.ModuleContext.ClientServiceContext.AllVariables[ValidationDataKey.ValidationForCommunalChangeService] = ClientServiceManager.GlobalVariables.ValueFor<object>(ValidationDataKey.ValidationForCommunalChangeService);
+                ClientServiceManager.GlobalVariables.RemoveVariable(ValidationDataKey.ValidationForCommunalChangeService);
             }
 
             if (userVariables != null)
@@ -622,11 +617,11 @@ namespace Dispatcher.Helpers
                     Logger.Info($"Readed card. Issuer:{value.Issuer}, IsToken:{value.IsToken}{(value.IsToken ? $", TokenRequestor:{value.TokenRequestor}." : ".")}");
                     current.IsNfcUsed = true;
                     // NFC use is recorded both on the service property and as a service variable.
-                    current.SetValue(Constants.NfcUsed, "1");
+                    current.SetValue(ValidationDataKey.NfcUsed, "1");
 
                     if (value.IsToken)
                     {
-                        current.SetValue(Constants.IsTokenCard, "1");
+                        current.SetValue(ValidationDataKey.IsTokenCard, "1");
                         ReportUnknownVirtualTokenBin(value.Number);
                     }
 
@@ -635,13 +630,13 @@ namespace Dispatcher.Helpers
                     // GetRealCardNumberFromVirtualToken.
                     value.Number = GetRealCardNumberFromVirtualToken(value.Number, needCloseDialogWindow);
 
-                    current.SetValue(Constants.CardReaderValue, value.Number);
+                    current.SetValue(ValidationDataKey.CardReaderValue, value.Number);
 
 					// The expiry date is stored only when this setting is on, and only its date
 					// part is kept.
 					if (SendCardExpirationDateViaNfcReader)
 					{
-						current.SetValue(Constants.CardReaderValidTillValue, value.ValidTill.Date);
+						current.SetValue(ValidationDataKey.CardReaderValidTillValue, value.ValidTill.Date);
 					}
 
                     successCallback(value);

@@ -3,11 +3,8 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Handlers;
-using Dispatcher.Help;
 using Dispatcher.MessageBoxes;
 using Dispatcher.MessageBoxes.Requisite;
-using Dispatcher.Models;
-using Dispatcher.Properties;
 using Dispatcher.Xaml;
 using Dispatcher.Xaml.KioskStatistics;
 using Dispatcher.Xaml.MultiplyServices.ParameterModels;
@@ -17,21 +14,15 @@ using Dispatcher.Xaml.PopupPages;
 using Dispatcher.Xaml.SpecialProducts;
 using Dispatcher.Xaml.StepOfPayment.HeaderStep;
 using Dispatcher.Xaml.UniversalPhoneBoxPage.Search;
-using Infrastructure.ClientServiceStates.StateManagement;
 using Interfaces;
 using Interfaces.CardReader;
 using Interfaces.ClientService;
 using Interfaces.Event;
-using Interfaces.Logger;
-using Interfaces.Logic;
 using Interfaces.RequisitesValidation;
 using Interfaces.UI.Interfaces;
 using log4net;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Client;
-using Garvifen.BusinessObjects.Constants;
-using Garvifen.BusinessObjects.CustomerBankAccessProvider;
-using Garvifen.BusinessObjects.DictionaryBase;
 using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
@@ -50,7 +41,6 @@ using System.Windows.Automation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Utilities;
-using Utilities.Composite;
 using Utilities.Evaluation;
 using Utilities.ExtensionHelpers;
 
@@ -657,6 +647,29 @@ namespace Dispatcher.Helpers
 			lock (_actionAfterLoadDefaultPage)
 			{
 				_actionAfterLoadDefaultPage.Add(new ActionItem(action, name));
+			}
+		}
+
+		/// <summary>Runs, once, the actions queued for the default page (called when it has loaded).</summary>
+		private static void InvokeActionAfterLoadDefaultPage()
+		{
+			ActionItem[] items;
+			lock (_actionAfterLoadDefaultPage)
+			{
+				items = _actionAfterLoadDefaultPage.ToArray();
+				_actionAfterLoadDefaultPage.Clear();
+			}
+
+			foreach (var item in items)
+			{
+				try
+				{
+					item.Action?.Invoke();
+				}
+				catch (Exception ex)
+				{
+					Logger.Error($"Помилка дії після завантаження головної сторінки ({item.Name})", ex);
+				}
 			}
 		}
 

@@ -6,41 +6,29 @@ using System.Threading;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Threading;
 using AppConfigurator;
-using BusinessObjects;
-using BusinessObjects.Client;
-using BusinessObjects.Client.Response.Payments;
-using BusinessObjects.Enums;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.Client;
+using Garvifen.BusinessObjects.Enums;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Handlers;
 using Dispatcher.Handlers.Barcode;
-using Dispatcher.Logging;
-using Dispatcher.Service.Handlers;
 using Dispatcher.Validation;
 using Dispatcher.Xaml;
 using Interfaces;
-using Interfaces.Device.Coins.Enums;
-using Interfaces.Device.Enums;
-using Interfaces.Device.Nominal.Bills.Enums;
 using Interfaces.UI;
 using Interfaces.UI.Interfaces;
-using Log4NetWrapper;
 using log4net;
 using Newtonsoft.Json;
 using Utilities;
 using Mouse = System.Windows.Input.Mouse;
-using MessageBoxButton = Interfaces.MessageBoxButton;
-using PayoutStatus = Interfaces.Device.PayoutTray.PayoutStatus;
 using System.Windows.Threading;
 using Utilities.ExtensionHelpers;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
-using Interfaces.Validation.Enums;
-using Interfaces.Device.Enums.BinAcceptor;
 using Timer = System.Timers.Timer;
 using Page = Dispatcher.Controls.Page;
 
@@ -219,6 +207,42 @@ namespace Dispatcher.Helpers
         public static readonly string[] MoneyReceivePages;
         public static readonly string[] PagesNotForHistory;
         public static readonly string[] ServicesMenuPages;
+
+        /// <summary>How long input stays blocked after a page is loaded, so one touch cannot land on two pages.</summary>
+        private const int PressWaitMilliseconds = 500;
+
+        static UIDispatcher()
+        {
+            Logger = LogManager.GetLogger("UIDispatcher");
+
+            // Loading one of these pages ends the customer's session (see IsClearPage).
+            ClearPages = new[] { DefaultPage, ServicesPage, IdentityStartPage, Xaml.PersonalArea.Helpers.PersonalAreaPages.MainPage };
+            FinalPages = new[] { FinalPaymentPage, FinalTicketPage, FinalErrorPaymentPage, ServiceFinallyPage };
+            NotCloseValidationWindowPages = new string[0];
+            MoneyReceivePages = new[] { OneServiceCashReceivePage, MultipleServicesCashReceivePage };
+            // The service menu pages are loaded as objects; their x:Name is the page name.
+            ServicesMenuPages = new[] { "ServiceMenuAuthorizationPage", "ServiceMenuBasePage", "ServiceMenuCardRegistrationPage" };
+            PagesNotForHistory = ServicesMenuPages.Concat(FinalPages).Concat(new[] { DefaultPage }).ToArray();
+
+            PressWaitTimer = new Timer(PressWaitMilliseconds) { AutoReset = false };
+            PressWaitTimer.Elapsed += PressWaitTimerTick;
+            MessageBoxTimer = new Timer { AutoReset = false };
+            MessageBoxTimer.Elapsed += MessageBoxTimerOnTick;
+            MessageBoxForPopupTimer = new Timer { AutoReset = false };
+            MessageBoxForPopupTimer.Elapsed += MessageBoxTimerForPopupOnTick;
+
+            _BlurLocker = new object();
+            _actionAfterLoadDefaultPage = new List<ActionItem>();
+            _actionAfterLoadDefaultPageLocker = new object();
+            _onCardInserted = new AutoResetEvent(true);
+            _loadFinalPageByNcpIdEvent = new ManualResetEvent(true);
+            CardreaderCloseDialogWindowTypes = new HashSet<Type>();
+            PageLoadingHistory = new Stack<KeyValuePair<string, string>>();
+            _virtualTokenBinsHelper = new VirtualTokenBinsHelper();
+
+            if (!IsInDesignMode)
+                SkinManager = new SkinManager();
+        }
 
         #endregion
 
@@ -677,7 +701,7 @@ namespace Dispatcher.Helpers
                 if (value == null)
                 {
                     _isPopupBlured = false;
-                    BlurWindow(false, saveHistory: false);
+                    BlurWindow(false, false);
                 }
             }
         }
@@ -694,7 +718,7 @@ namespace Dispatcher.Helpers
                 // Clearing the nested popup removes only the blur over the outer dialog.
                 if (value == null)
                 {
-                    BlurPopup(false, saveHistory: false);
+                    BlurPopup(false, false);
                 }
             }
         }
@@ -754,7 +778,7 @@ namespace Dispatcher.Helpers
                 // window again.
                 ActiveKeyBoard = null;
 
-                BlurWindow(false, saveHistory: false);
+                BlurWindow(false, false);
             }
         }
 
@@ -931,7 +955,7 @@ namespace Dispatcher.Helpers
             }, DispatcherPriority.Send);
         }
 
-        public static void LoadPage<T>(string pageName, T pageParameter, bool isBackProcess = false, bool reloadPage = false, bool showTimer = true, Dictionary<string, string> overrideUids = null)
+        public static void LoadPage<T>(string pageName, T pageParameter, bool isBackProcess = false, bool reloadPage = false, bool showTimer = true, Dictionary<string, string> overrideUids = null) where T : class
         {
             Run.OnUiThread(null, () =>
             {

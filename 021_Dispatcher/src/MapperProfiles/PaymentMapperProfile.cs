@@ -10,7 +10,7 @@ namespace Dispatcher.MapperProfiles
     /// </summary>
     public class PaymentMapperProfile : Profile
     {
-        protected override void Configure()
+        public PaymentMapperProfile()
         {
             // Ignored members keep the value the destination already has, which for a new Payment
             // is the type default. Unlisted members fall back to AutoMapper's same-name matching.

@@ -131,7 +131,7 @@ namespace Dispatcher.MessageBoxes
 			{
 				Logger.Info($@"Закрииття платежів із сторінки ExceededMaxNonIdentifiedSumMessageBox (вихід по таймауту із прийомом купюри поверх ліміту без ідентифікації).");
 				PaymentFinalizer.CompleteReceiveAndLoadFinalPage(false);
-			}, Threading.TPriority.High);
+			}, priority: System.Threading.ThreadPriority.Highest);
 		}
 
 		private void GoToPhoneVerificationClick(object sender, RoutedEventArgs e)

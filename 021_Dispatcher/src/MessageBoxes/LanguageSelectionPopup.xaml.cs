@@ -9,6 +9,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Utilities;
 using Utilities.ExtensionHelpers;
 using Interfaces.DB;
 using Interfaces.Event;

@@ -19,7 +19,7 @@ using log4net;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.BusinessObjects.Statistic;
-using Garvifen.Common.BusinessObjects;
+using Garvifen.BusinessObjects;
 using Polly;
 using Utilities;
 using Utilities.ExtensionHelpers;

@@ -25,7 +25,7 @@ namespace Dispatcher.ServiceMenu
         /// get a host name.
         /// </summary>
         protected Uri KioskApiURL =>
-            (Uri.TryCreate(ModuleContext.Settings.NetworkSettings.KioskApiURL, UriKind.Absolute,
+            (System.Uri.TryCreate(ModuleContext.Settings.NetworkSettings.KioskApiURL, UriKind.Absolute,
                 out var Uri) && System.Uri.CheckHostName(Uri.Host) != UriHostNameType.Unknown)
                 ? Uri
                 :  new Uri("https://www.x.com");

@@ -11,9 +11,7 @@ using Dispatcher.Helpers;
 using Interfaces;
 
 using Utilities;
-using Utilities.Extension;
 
-using LogLevel = Dispatcher.Controls.Base.BaseContentControl.LogLevel;
 
 namespace Dispatcher.ServiceMenu
 {

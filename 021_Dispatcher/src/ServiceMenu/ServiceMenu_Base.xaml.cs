@@ -857,7 +857,7 @@ namespace Dispatcher.ServiceMenu
                 isFirstLaunch = false;
                 if (scroller == null)
                 {
-                    scroller = Controls.Helpers.VisualTreeHelper.FindChild<ScrollViewer>(LbxMain);
+                    scroller = Controls.Helpers.VisualHelpers.FindVisualChildren<ScrollViewer>(LbxMain).FirstOrDefault();
                 }
 
                 if (scroller != null)
@@ -1215,7 +1215,7 @@ namespace Dispatcher.ServiceMenu
             }
         }
 
-        protected override void CardReaderOnCardInserted(object sender, CommandResult e)
+        protected override void CardReaderOnCardInserted(object sender, CommandResult<CardData> e)
         {
             NfcReaderReadValueText = e.Result == OperationResult.Ok
                 ? "Reader Ok. " + e.Value.Issuer + " " + e.Value.Number
@@ -2929,7 +2929,7 @@ namespace Dispatcher.ServiceMenu
 
                     Logger.Info("Відкриваємо Url перед закриттям Dispatcher.");
 
-                    if (ProcessHelper.OpenUrl(url))
+                    if (!ProcessHelper.OpenUrl(url))
                         Logger.Info("Не вдалося відкрити Url");
 
                     Logger.Info("Вимикаємо роз'єднання на модемах.");
@@ -3108,7 +3108,7 @@ namespace Dispatcher.ServiceMenu
             MainDisplayResolution.GetBindingExpression(Selector.SelectedItemProperty)?.UpdateSource();
 
             UIDispatcher.ScreenContent = new ServiceMenuBase(TabControl.SelectedIndex);
-            UIDispatcher.ShowTextMessageBox("Налаштування відновлено", 3, withTimeOut: false, centralized: true);
+            UIDispatcher.ShowTextMessageBox("Налаштування відновлено", 3);
         }
 
         /// <summary>

@@ -8,8 +8,6 @@ using Dispatcher.Helpers;
 using Dispatcher.MessageBoxes;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
-using Interfaces.IoC;
-using Interfaces.Logging;
 using Interfaces.UI;
 using System;
 using System.Collections.Generic;

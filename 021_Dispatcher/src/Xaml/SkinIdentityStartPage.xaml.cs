@@ -25,7 +25,7 @@ namespace Dispatcher.Xaml
             // The || short-circuits, so a service load is tried only for identity skins. Any other
             // outcome falls back to the services page.
             if (!activeSkin.IsIdentity || !ClientServiceContext.LoadServiceByIdentity(activeSkin.StartPage, false))
-                UIManager.LoadServicesPage();
+                ModuleContext.UiManager.LoadServicesPage();
         }
         #endregion
 

@@ -73,7 +73,7 @@ namespace Dispatcher.Xaml
             {
                 // The printer-malfunction flag takes precedence with uid 2080; otherwise the
                 // skin's uid is used.
-                var errorUid = ((ModuleContext.PaymentsReceiver.ErrorType & Garvifen.Dispatcher.Domain.ErrorType.PrinterMalfunction) > 0)
+                var errorUid = ((ModuleContext.PaymentsReceiver.ErrorType & Garvifen.BusinessObjects.PR.PR_ERROR_TYPE.PrinterFailure) > 0)
                     ? 2080 : UIDispatcher.SkinManager.ActiveSkin.UiStartUid;
 
                 return ModuleContext.LanguageContext.Translate(errorUid, "Text", "Вибачте, з технічних причин термінал не працює");

@@ -24,14 +24,12 @@ using System.Windows.Media.Animation;
 using UserControl = System.Windows.Controls.UserControl;
 using Dispatcher.Context;
 using Interfaces.UI;
-using SettingsConfig.Interfaces;
 using Utilities;
 using Dispatcher.Controls.Animations;
 using Window = System.Windows.Window;
 using Location = Utilities.Location;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
-using Utilities.WmiQuery;
 
 namespace Dispatcher.Xaml
 {
@@ -480,7 +478,7 @@ namespace Dispatcher.Xaml
                         }
 
                         var deviceType = i == 1 ? DeviceType.Monitor : DeviceType.Monitor2;
-                        _kioskDeviceManager.AddToKioskDevices(deviceType, t.Manufacturer + "/" + t.ProductCodeID, t.SerialNum, $"{displays} {t.InstanceName};", ref deviceId, false, null, DeviceType.Monitor, DeviceType.Monitor2);
+                        _kioskDeviceManager.AddToKioskDevices(deviceType, t.Manufacturer + "/" + t.ProductCodeID, t.SerialNum, $"{displays} {t.InstanceName};", out deviceId, false, null, DeviceType.Monitor, DeviceType.Monitor2);
                         // deviceId comes back by ref and is matched against the type values in
                         // list. Example: with one monitor reported, Monitor2 remains and is marked
                         // removed below.

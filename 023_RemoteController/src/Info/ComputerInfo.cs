@@ -11,8 +11,6 @@ namespace RemoteController.Info
     /// </summary>
     internal class ComputerInfo
     {
-        private readonly Microsoft.VisualBasic.Devices.ComputerInfo _system = new Microsoft.VisualBasic.Devices.ComputerInfo();
-
         /// <summary>One "name=value;" entry per item, sensors as "hardware/sensor=value;".</summary>
         public string CurrentData
         {
@@ -27,8 +25,7 @@ namespace RemoteController.Info
                 };
                 try
                 {
-                    parts.Add("TotalMemoryMb=" + _system.TotalPhysicalMemory / (1024 * 1024));
-                    parts.Add("FreeMemoryMb=" + _system.AvailablePhysicalMemory / (1024 * 1024));
+                    AddMemory(parts);
                 }
                 catch (Exception)
                 {
@@ -49,6 +46,13 @@ namespace RemoteController.Info
 
                 return string.Join(";", parts) + ";";
             }
+        }
+
+        private static void AddMemory(List<string> parts)
+        {
+            var system = new Microsoft.VisualBasic.Devices.ComputerInfo();
+            parts.Add("TotalMemoryMb=" + system.TotalPhysicalMemory / (1024 * 1024));
+            parts.Add("FreeMemoryMb=" + system.AvailablePhysicalMemory / (1024 * 1024));
         }
 
         private static void AddSensors(IHardware hardware, List<string> parts)

@@ -189,5 +189,7 @@ namespace Interfaces.DB.Enums
         vp_kiosk_default_language,
         vp_kiosk_disabled_keyboard_languages,
         vp_kiosk_disabled_languages,
+        КнопкаЗателефонуюсамКнопковий,
+        ПовідомленняНаКнопціЗателефонуюСам,
     }
 }

@@ -18,6 +18,7 @@ namespace Interfaces.Network.Enums
         /// <summary>
         /// Беспроводная сеть
         /// </summary>
-        Modem
+        Modem,
+        Wireless = Modem
     }
 }

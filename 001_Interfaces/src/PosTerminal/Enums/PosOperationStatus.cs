@@ -84,6 +84,21 @@ namespace Interfaces.PosTerminal.Enums
         /// <summary>
         /// Транзакция одобрена и ждет проверки перед подтверждением (pre-confirm)
         /// </summary>
-        ReadyToPreConfirm = 15
+        ReadyToPreConfirm = 15,
+
+        /// <summary>
+        /// Операция не начата (терминал ожидает)
+        /// </summary>
+        Idle = 16,
+
+        /// <summary>
+        /// Операция готовится к запуску
+        /// </summary>
+        BeforeStart = 17,
+
+        /// <summary>
+        /// Терминал завершил операцию, результат обрабатывается
+        /// </summary>
+        AfterComplete = 18
     }
 }

@@ -45,6 +45,10 @@ namespace Interfaces.ClientService
         int? StatusCodeId { get; set; }
         string PayDesc { get; set; }
         long KioskLockId { get; set; }
+        /// <summary>
+        /// The terminal address the payment system (UPS) knows the payment under.
+        /// </summary>
+        int? TerminalAddressID { get; set; }
         void SetFixedPrice(decimal amount);
         /// <summary>
         /// payMin and payMax are optional and default to null, so a call with only the amount

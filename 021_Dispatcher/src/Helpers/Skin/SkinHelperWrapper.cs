@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Dispatcher.Controls.Annotations;
 using DbStrings = Interfaces.DB.Enums;
-using LanguageUid = Garvifen.BusinessObjects.Enums.Uids;
 using Interfaces.Language;
 using GenericSkin.Interfaces;
 

@@ -1,6 +1,5 @@
 using Dispatcher.Controls.Animations;
 using Dispatcher.Controls.Buttons;
-using Support;
 using System.Windows;
 
 namespace Dispatcher.MessageBoxes.Encash

@@ -5,7 +5,6 @@ namespace Dispatcher.Xaml.Accounts {
     using Dispatcher.Controls.Commands;
     using Dispatcher.Controls;
     using Dispatcher.Helpers;
-    using Dispatcher.ViewModels;
     using Interfaces.ClientService;
 
     /// <summary>

@@ -1,10 +1,9 @@
 using System.Windows;
-using BusinessObjects;
+using Garvifen.BusinessObjects;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Helpers;
-using Dispatcher.Resources.Properties;
 using Interfaces.PaymentReceiver.Event;
 using Utilities;
 using Utilities.ExtensionHelpers;

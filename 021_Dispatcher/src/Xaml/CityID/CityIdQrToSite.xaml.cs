@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Media;
-using BusinessObjects;
-using BusinessObjects.Enums;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Helpers;
-using Dispatcher.Resources.Properties;
-using Dispatcher.Uc.Common;
 using Interfaces.DB;
 using Garvifen.BusinessObjects.Service;
 using Utilities;
@@ -87,6 +83,19 @@ namespace Dispatcher.Xaml.CityID
         /// <summary>
         /// Collapsed rather than Hidden, so hidden parts take no layout space.
         /// </summary>
+        /// <summary>
+        /// The QR carries the site address from the service's "QrUrl" parameter; the service's
+        /// popup image, if any, is shown as its mode says.
+        /// </summary>
+        private void InitComponents()
+        {
+            Qr = ServiceParametersProvider.GetValue<string>("QrUrl");
+
+            ImageSource image;
+            PopupImageMode = ServicePopupImageLoader.TryLoad(ServiceParametersProvider, out image);
+            PopupImageSource = image;
+        }
+
         private static Visibility ToVisibility(bool visible)
         {
             return visible ? Visibility.Visible : Visibility.Collapsed;

@@ -10,6 +10,7 @@ using Dispatcher.Helpers;
 using JetBrains.Annotations;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Dispatcher.Context;
+using Utilities.ExtensionHelpers;
 using CommunalButton = Dispatcher.Controls.Buttons.CommunalButton;
 
 namespace Dispatcher.Xaml.Communal

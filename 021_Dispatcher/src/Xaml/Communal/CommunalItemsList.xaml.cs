@@ -13,7 +13,7 @@ namespace Dispatcher.Xaml.Communal
             // binding context. It is assigned before InitializeComponent, so bindings resolve
             // against it from the start.
             InitializeOnLoad=new CommunalItemsListViewModel();
-            ValidationInvoker = InitializeOnLoad;
+            ValidationInvoker = (IValidationInvoker)InitializeOnLoad;
             DataContext = InitializeOnLoad;
 
             InitializeComponent();

@@ -5,7 +5,6 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
-using DispatcherContext;
 using Garvifen.BusinessObjects.CommunalProperties;
 
 namespace Dispatcher.Xaml.Communal

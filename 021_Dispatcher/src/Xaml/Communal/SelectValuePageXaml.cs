@@ -145,7 +145,7 @@ namespace Dispatcher.Xaml.Communal
             var template = ClientServiceManager.CurrentItem.Variables.ValueFor<string>("communal_select_value_page_template");
             if (!string.IsNullOrEmpty(template))
             {
-               return Mapper.Map<CommunalSelectValuePageTemplate, SelectValuePageData>(JsonConvert.DeserializeObject<CommunalSelectValuePageTemplate>(template));
+               return AutoMapper.Mapper.Map<CommunalSelectValuePageTemplate, SelectValuePageData>(JsonConvert.DeserializeObject<CommunalSelectValuePageTemplate>(template));
             }
 
             Stack<SelectValuePageData> selectValuePageDataHistory;

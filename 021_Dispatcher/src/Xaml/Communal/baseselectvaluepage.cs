@@ -20,7 +20,6 @@ using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.CommunalProperties.DTO;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
-using Garvifen.BusinessObjects.Tariffs;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.Communal
@@ -125,7 +124,7 @@ namespace Dispatcher.Xaml.Communal
                 itemValue.Value.SelectValueKey = _selectValuePageData.SelectValueKey;
             }
 
-            var dto = Mapper.Map<SelectValue, CommunalSelectValueDTO>(itemValue.Value);
+            var dto = AutoMapper.Mapper.Map<SelectValue, CommunalSelectValueDTO>(itemValue.Value);
 
             // Communal context is reset before the chosen value is stored as JSON and validated
             // with the validation screen shown.

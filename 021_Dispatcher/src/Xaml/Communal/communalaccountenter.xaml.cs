@@ -10,15 +10,11 @@ using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Commands;
 
-using Interfaces.Common;
 using Garvifen.BusinessObjects.CommunalProperties;
-using Garvifen.BusinessObjects.CommunalProperties.CommunalParameter;
 using Newtonsoft.Json;
 using Dispatcher.Helpers;
 using Utilities;
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.Tariffs;
-using Dispatcher.Xaml.ChoosePaymentMethod;
 using Utilities.ExtensionHelpers;
 using AutoMapper;
 using Garvifen.BusinessObjects.CommunalProperties.DTO;

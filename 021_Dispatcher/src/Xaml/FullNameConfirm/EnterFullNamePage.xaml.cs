@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows;
+using Utilities;
 using Utilities.ExtensionHelpers;
-using Dispatcher.Controls.RatesSetter;
 using Dispatcher.Commands;
 using Dispatcher.Controls;
 using Dispatcher.Helpers.Router;

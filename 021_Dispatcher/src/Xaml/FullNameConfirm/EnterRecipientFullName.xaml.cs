@@ -7,8 +7,8 @@ using Garvifen.BusinessObjects.Validation;
 using System;
 using System.Linq;
 using System.Windows;
+using Utilities;
 using Utilities.ExtensionHelpers;
-using ContextRouter = Dispatcher.Context.ModuleContext.ClientServiceContext;
 using Dispatcher.Context;
 using Dispatcher.Commands;
 
@@ -78,7 +78,7 @@ namespace Dispatcher.Xaml.FullNameConfirm
                 parameters.RequestType == "validate_recipient_full_name") return;
 
             // The history lookup runs before verification areas are removed from history.
-            RouterFactory.GetRouter(ContextRouter.PayMethod).LoadNextPage(UIDispatcher.GetLastPageHistoryWithSkipAreas(PageArea));
+            RouterFactory.GetRouter(ModuleContext.ClientServiceContext.PayMethod).LoadNextPage(UIDispatcher.GetLastPageHistoryWithSkipAreas(PageArea));
             UIDispatcher.RemovePageHistoryAreas(Areas.VerificationsAreas);
         }
 

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Dispatcher.Commands;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Interfaces;
 using Dispatcher.Helpers;
 
 namespace Dispatcher.Xaml.Generic

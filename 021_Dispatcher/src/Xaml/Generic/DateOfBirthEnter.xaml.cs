@@ -5,14 +5,13 @@ using System.Windows.Input;
 using Dispatcher.Controls;
 using Utilities;
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.Verification.BankIdNbu;
 using Dispatcher.Commands;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Controls.Converters;
 using Dispatcher.Context;
-using EnumUtilities;
 using Dispatcher.Xaml.Generic.Data;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.Generic
 {

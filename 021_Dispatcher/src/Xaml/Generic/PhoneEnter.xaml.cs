@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Dispatcher.Commands;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Interfaces;
 using Dispatcher.Helpers;
 using Garvifen.BusinessObjects.Payments;
 

@@ -5,8 +5,6 @@ using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Notifications;
-using Garvifen.BusinessObjects.Registration;
 using Utilities;
 using Garvifen.BusinessObjects;
 using Dispatcher.Controls.Base;

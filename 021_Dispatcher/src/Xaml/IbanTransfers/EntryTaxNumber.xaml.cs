@@ -8,7 +8,6 @@ using Interfaces.DB.Enums;
 using Utilities;
 using Utilities.ExtensionHelpers;
 using KioskPropertyKeys = Interfaces.DB.Enums.KioskPropertyKeys;
-using PropertyNames = Garvifen.BusinessObjects.PropertyNames;
 
 namespace Dispatcher.Xaml.IbanTransfers
 {

@@ -5,24 +5,14 @@ using Dispatcher.Controls.Commands;
 using Dispatcher.Context;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.VelroTia;
-using Garvifen.BusinessObjects.BpgTransfers;
 using Garvifen.BusinessObjects.Client;
-using Garvifen.BusinessObjects.KioskApi.Data.Common;
-using Garvifen.BusinessObjects.KioskApi.Data.Payment;
 using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.MoneyTransfer.Iban;
 using Garvifen.BusinessObjects.Payments;
-using PropertyNames = Garvifen.BusinessObjects.PropertyNames;
 using Utilities;
 using Utilities.ExtensionHelpers;
-using Utilities.Logger;
 using System.Windows;
-using Dispatcher.Xaml.Common.Popups;
-using Dispatcher.Xaml.Other;
-using Dispatcher.Xaml.PayFields.Dialogs;
-using PropertyValues = Garvifen.BusinessObjects.PropertyValues;
 using Garvifen.BusinessObjects.Validation;
-using Dispatcher.Config;
 
 namespace Dispatcher.Xaml.IbanTransfers
 {

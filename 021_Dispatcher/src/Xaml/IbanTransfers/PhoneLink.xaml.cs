@@ -1,6 +1,5 @@
 using Dispatcher.Controls.Commands;
 using System.Windows.Input;
-using PropertyNames = Garvifen.BusinessObjects.PropertyNames;
 
 namespace Dispatcher.Xaml.IbanTransfers
 {

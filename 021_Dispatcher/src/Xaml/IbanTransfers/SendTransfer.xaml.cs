@@ -3,14 +3,9 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
-using Dispatcher.ParentPayments;
-using Dispatcher.SpecialOperations;
-using Dispatcher.Xaml.Common.Popups;
-using Dispatcher.Xaml.Other;
 using System.Windows;
 using System.Windows.Input;
 using Garvifen.BusinessObjects.MoneyTransfer.Iban;
-using PropertyNames = Garvifen.BusinessObjects.PropertyNames;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.IbanTransfers

@@ -5,7 +5,6 @@ using System.Windows.Annotations;
 using System.Windows.Input;
 using Dispatcher.Context;
 using Dispatcher.Controls;
-using Dispatcher.Controls.Events;
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Helpers;
 using Microsoft.Windows.Controls;

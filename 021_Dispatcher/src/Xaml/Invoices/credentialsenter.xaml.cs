@@ -1,8 +1,6 @@
 using System.Windows;
 using Dispatcher.Context;
 using Dispatcher.Controls;
-using Dispatcher.Controls.Dialogs;
-using Dispatcher.Controls.Events;
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Helpers;
 using Garvifen.BusinessObjects.Client;

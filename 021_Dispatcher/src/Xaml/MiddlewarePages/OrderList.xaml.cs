@@ -3,7 +3,6 @@ using Dispatcher.Controls;
 using Dispatcher.Controls.Primitive;
 using Dispatcher.Converters;
 using Dispatcher.Helpers;
-using Dispatcher.Indicators;
 using Dispatcher.Xaml.MiddlewarePages;
 using Dispatcher.Xaml.MiddlewarePages.Models;
 using Dispatcher.Xaml.PersonalArea.Factories;

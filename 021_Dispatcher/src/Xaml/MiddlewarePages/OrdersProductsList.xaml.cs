@@ -1,12 +1,10 @@
 using System.Windows;
 using AuthorizeLocker;
 using Dispatcher.Context;
-using Dispatcher.Context.BusinessLogic;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Primitive;
 using Dispatcher.Converters;
 using Dispatcher.Helpers;
-using Dispatcher.Indicators;
 using Dispatcher.Xaml.MiddlewarePages.Models;
 using Dispatcher.Xaml.PersonalArea.Factories;
 using Interfaces;

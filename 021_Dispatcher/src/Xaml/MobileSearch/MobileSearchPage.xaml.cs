@@ -12,7 +12,6 @@ using Dispatcher.Xaml.MobileSearch;
 using Interfaces;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
-using Garvifen.Common.BusinessObjects;
 using Utilities.ExtensionHelpers;
 using Utilities;
 

@@ -1,13 +1,11 @@
 using Dispatcher.Commands;
 using Dispatcher.Helpers;
-using Dispatcher.Infrastructure;
 using Dispatcher.Xaml.MoneyTransfers.PopUps;
 using Garvifen.BusinessObjects.Validation;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Messaging;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.MoneyTransfers

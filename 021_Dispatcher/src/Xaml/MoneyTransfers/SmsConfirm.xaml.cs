@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using Dispatcher.Commands;
 using Dispatcher.Helpers;
-using Dispatcher.Infrastructure;
 using Dispatcher.Xaml.MoneyTransfers.PopUps;
 using static Dispatcher.Commands.WindowCommands;
 using Dispatcher.Controls;

@@ -4,6 +4,7 @@ using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Primitive;
 using Dispatcher.Xaml.NCP.ViewModels;
 using Utilities.ExtensionHelpers;
+using Utilities;
 
 namespace Dispatcher.Xaml.MoneyTransfers
 {

@@ -5,12 +5,10 @@ using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Utilities.ExtensionHelpers;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
-using Interfaces.Base;
 using log4net;
 using log4net.Core;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Validation;
-using PaymentSourceExtensions = Garvifen.BusinessObjects.Payments.PaymentSourceExtensions;
 
 namespace Dispatcher.Xaml.MultiplyServices
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using Dispatcher.Controls;
 using Dispatcher.Commands;
 using Dispatcher.Context;
-using Dispatcher.Context.ModuleContext;
+using static Dispatcher.Context.ModuleContext;
 using Garvifen.BusinessObjects;
 using Utilities.ExtensionHelpers;
 using Dispatcher.Helpers;

@@ -1,11 +1,10 @@
 using System.Windows;
 using Dispatcher.Context;
-using Dispatcher.Core;
+using Dispatcher.Helpers;
 using Network.ServiceClients.Model;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Statistic;
 using Utilities;
-using Utilities.DependencyInjection;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.MultiplyServices

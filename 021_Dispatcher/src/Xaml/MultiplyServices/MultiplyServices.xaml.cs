@@ -1,7 +1,6 @@
 using Dispatcher.Controls;
-using Dispatcher.Controls.ItemsControl;
 using Dispatcher.Context;
-using Dispatcher.Core;
+using Dispatcher.Helpers;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
 using Garvifen.BusinessObjects.Validation;
 

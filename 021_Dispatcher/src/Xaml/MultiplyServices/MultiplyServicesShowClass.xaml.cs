@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
 using Dispatcher.Context;
-using Dispatcher.Context.ModuleContext;
+using static Dispatcher.Context.ModuleContext;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Buttons;
-using Dispatcher.Xaml.Search;
-using Network.ClientServices.Models.Tree;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Statistic;
 using Utilities.ExtensionHelpers;

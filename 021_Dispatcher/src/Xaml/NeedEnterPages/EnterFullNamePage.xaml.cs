@@ -2,11 +2,13 @@ using System;
 using System.Linq;
 using System.Windows;
 using Dispatcher.Commands;
-using Dispatcher.Commands.WindowCommands;
+using static Dispatcher.Commands.WindowCommands;
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using log4net;
 using Garvifen.BusinessObjects;
+using Utilities;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.NeedEnterPages
 {

@@ -23,6 +23,7 @@ using Dispatcher.Controls.Commands;
 using Dispatcher.Controls;
 using System.Windows.Controls;
 using Newtonsoft.Json;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.PaymentTemplate
 {

@@ -25,7 +25,7 @@ namespace Dispatcher.Xaml.PaymentTemplateSelect
             // The account lookup reply leads to template selection. All other replies get the base
             // handling.
             if (parameters != null && parameters.RequestType == "GetTemplatesByAccount")
-                UIDispatcher.LoadPage(screen: "PaymentTemplateSelect/TemplateSelect");
+                UIDispatcher.LoadPage("PaymentTemplateSelect/TemplateSelect");
             else
                 base.ValidationComplete(parameters);
         }

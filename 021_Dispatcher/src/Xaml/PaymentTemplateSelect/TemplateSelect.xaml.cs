@@ -16,6 +16,7 @@ using Dispatcher.Commands;
 using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.BusinessObjects;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.PaymentTemplateSelect
 {
@@ -137,7 +138,7 @@ namespace Dispatcher.Xaml.PaymentTemplateSelect
                     Variables["selected_template"] = template;
                     if (template.ServiceId != null)
                         ClientServiceContext.ChangeUpService(template.ServiceId.Value);
-                    UIDispatcher.LoadPage(screen: "PaymentTemplate/UserEnter");
+                    UIDispatcher.LoadPage("PaymentTemplate/UserEnter");
                 }
                 else
                 {

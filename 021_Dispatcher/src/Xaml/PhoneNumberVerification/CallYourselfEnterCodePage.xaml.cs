@@ -9,6 +9,7 @@ using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Controls.Primitive;
 using Dispatcher.Helpers;
+using Dispatcher.Helpers.Router;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;
 using Dispatcher.Xaml.PhoneNumberVerification.Models;
 using Interfaces.UI.Interfaces;

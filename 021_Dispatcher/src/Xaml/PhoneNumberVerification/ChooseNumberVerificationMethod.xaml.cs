@@ -11,6 +11,7 @@ using System.Printing;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Garvifen.BusinessObjects;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.PhoneNumberVerification
 {

@@ -8,7 +8,6 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
     using System.Windows.Input;
     using Dispatcher.Commands;
     using Dispatcher.Context;
-    using Dispatcher.Context.AppParameters;
     using Dispatcher.Controls.Buttons;
     using Dispatcher.Controls.Inputs;
     using Dispatcher.Helpers;

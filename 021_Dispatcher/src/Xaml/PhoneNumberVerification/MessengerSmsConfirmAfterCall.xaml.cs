@@ -1,7 +1,5 @@
 using Dispatcher.Commands;
 using Dispatcher.Context;
-using Dispatcher.Context.ModuleContext;
-using Dispatcher.Context.StateMachine;
 using Dispatcher.Controls;
 using static Dispatcher.Controls.Areas;
 using Dispatcher.Controls.Buttons;
@@ -25,6 +23,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Utilities;
 using Utilities.ExtensionHelpers;
+using ValidationResult = Garvifen.BusinessObjects.Validation.ValidationResult;
 
 namespace Dispatcher.Xaml.PhoneNumberVerification
 {

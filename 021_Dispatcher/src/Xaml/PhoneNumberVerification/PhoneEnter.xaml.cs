@@ -6,7 +6,6 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Validation;
 using Dispatcher.Helpers;
 using Dispatcher.Helpers.Router;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;

@@ -1,9 +1,7 @@
 using Dispatcher.Context;
 using Dispatcher.Helpers;
 using Dispatcher.Helpers.Router;
-using Dispatcher.Helpers.Router.Base;
 using Dispatcher.Helpers.UI;
-using Dispatcher.Model.Constant;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;
 using Dispatcher.Xaml.PhoneNumberVerification.Models;
 using Interfaces.DB.Enums;

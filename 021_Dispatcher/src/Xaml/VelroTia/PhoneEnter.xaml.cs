@@ -1,14 +1,10 @@
 using System;
 using Dispatcher.Commands;
-using Dispatcher.Commands.WindowCommands;
 using Dispatcher.Controls;
 using System.Windows;
-using Utilities.Exceptions;
 using Dispatcher.Helpers;
 using Dispatcher.Controls.Panels;
-using Dispatcher.Resources.Xaml;
 using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using log4net;
 using Garvifen.BusinessObjects.Payments;
 using Dispatcher.Xaml.VelroTia.ViewModels;

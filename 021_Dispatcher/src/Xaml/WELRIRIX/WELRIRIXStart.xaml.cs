@@ -2,7 +2,6 @@ using Dispatcher.Commands;
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using System.Windows;
-using Utilities.Exceptions;
 using log4net;
 
 namespace Dispatcher.Xaml.WELRIRIX

@@ -6,7 +6,6 @@ using Dispatcher.Helpers;
 using Dispatcher.Xaml.WebWindow.Models;
 using Utilities;
 using Dispatcher.Xaml.WebWindow.Helpers;
-using Button = Dispatcher.Controls.Button;
 
 namespace Dispatcher.Xaml.WebWindow
 {

@@ -7,7 +7,6 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout
 
     using Context;
 
-    using Converters;
 
     using Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels;
     using System.Windows;
@@ -25,8 +24,8 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout
             this.UninitializeOnUnload = viewModel;
 
             // The page timeout follows the PushTimeout kiosk property, 120 if unset.
-            this.TimerControl.Interval = viewModel.PushTimeout;
-            this.TimerControl?.Start();
+            this.TimerControl.Timeout = viewModel.PushTimeout;
+            this.TimerControl?.StartTimer();
         }
     }
 }

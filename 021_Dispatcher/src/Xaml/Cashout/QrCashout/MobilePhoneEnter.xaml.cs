@@ -10,7 +10,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout
     using Controls.Commands;
     using Context;
     using Helpers;
-    using Commands;
+    using Dispatcher.Commands;
     using NCP.ViewModels;
 
     /// <summary>

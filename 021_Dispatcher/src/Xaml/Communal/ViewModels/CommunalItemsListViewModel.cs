@@ -12,7 +12,6 @@ using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Primitive;
 using Dispatcher.Converters;
 using Dispatcher.Helpers;
-using Dispatcher.Resources.Application;
 using Dispatcher.Xaml.Communal.Helpers;
 using Dispatcher.Xaml.PersonalArea.Factories;
 using Interfaces;
@@ -22,10 +21,12 @@ using Newtonsoft.Json;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Client;
 using Garvifen.BusinessObjects.CommunalProperties;
+using Garvifen.BusinessObjects.CommunalProperties.DTO;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using Garvifen.Dispatcher.Infrastructure;
 using Utilities;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.Communal.ViewModels
 {
@@ -103,7 +104,7 @@ namespace Dispatcher.Xaml.Communal.ViewModels
             if (!string.IsNullOrEmpty(communalTemplateFromJsonValue))
             {
                 var communalTemplate = JsonConvert.DeserializeObject<CommunalTemplate>(communalTemplateFromJsonValue);
-                var result = Mapper.Map<CommunalTemplate, CommunalInfo>(communalTemplate);
+                var result = AutoMapper.Mapper.Map<CommunalTemplate, CommunalInfo>(communalTemplate);
                 result?.CommunalUtilities?.ForEach(x =>
                 {
                     // Items arriving with a positive amount start out selected.
@@ -374,7 +375,7 @@ namespace Dispatcher.Xaml.Communal.ViewModels
                 .ToList();
             // Only these three values are carried into the template; other CommunalInfo values
             // take their defaults.
-            var communalTemplate = Mapper.Map<CommunalInfo, CommunalTemplate>(new CommunalInfo
+            var communalTemplate = AutoMapper.Mapper.Map<CommunalInfo, CommunalTemplate>(new CommunalInfo
             {
                 ConvertToClientServices = _communalInfo.ConvertToClientServices,
                 PayerInfos = _communalInfo.PayerInfos,

@@ -1,6 +1,5 @@
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Helpers;
-using Dispatcher.Xaml.Controls.Processing;
 using Interfaces.DB.Enums;
 using System;
 using System.Windows;

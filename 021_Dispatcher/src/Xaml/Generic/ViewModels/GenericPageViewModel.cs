@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using Dispatcher.Context.ModuleContext;
+using static Dispatcher.Context.ModuleContext;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Inputs;
@@ -17,9 +17,7 @@ using Newtonsoft.Json;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.GenericPageProperties;
-using Garvifen.BusinessObjects.GenericPageProperties.Controls;
 using Garvifen.BusinessObjects.GenericPageProperties.Properties;
-using Garvifen.BusinessObjects.GenericPageProperties.Responses;
 
 namespace Dispatcher.Xaml.Generic.ViewModels
 {

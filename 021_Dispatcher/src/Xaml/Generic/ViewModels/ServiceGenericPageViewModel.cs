@@ -8,7 +8,6 @@ using Dispatcher.Extensions;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.Generic.Data;
 using Dispatcher.Xaml.Generic.Data.Inputs;
-using Dispatcher.Xaml.Ticket;
 using Interfaces.ClientService.Data;
 using Interfaces.Device.Dispenser;
 using Interfaces.UI.Interfaces;
@@ -18,11 +17,10 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.GenericPageProperties.Properties;
-using Garvifen.BusinessObjects.GenericPageProperties.Responses;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using Utilities.ExtensionHelpers;
-using Utilities.ExtensionHelpers.CollectionExtentions;
+using Utilities;
 
 namespace Dispatcher.Xaml.Generic.ViewModels
 {

@@ -1,5 +1,4 @@
 using System;
-using Interfaces.Common;
 using log4net;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Client;
@@ -9,6 +8,7 @@ using System.Linq;
 using System.Windows.Input;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Containers;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.IbanTransfers.Popups
 {

@@ -1,11 +1,11 @@
 using System;
-using Interfaces.Common;
 using log4net;
 using Utilities;
 using System.Windows;
 using System.Windows.Controls;
 using Dispatcher.Controls.Containers;
 using Garvifen.BusinessObjects;
+using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.IbanTransfers.Popups
 {

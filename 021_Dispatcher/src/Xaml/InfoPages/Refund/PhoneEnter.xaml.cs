@@ -1,6 +1,5 @@
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Buttons;
-using Dispatcher.Controls.ValidationRules;
 using Dispatcher.Xaml.InfoPages.Refund.Base;
 using Interfaces.ClientService;
 using Interfaces.DB;

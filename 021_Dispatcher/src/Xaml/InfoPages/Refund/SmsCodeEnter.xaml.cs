@@ -1,6 +1,5 @@
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Buttons;
-using Dispatcher.Controls.ValidationRules;
 using Dispatcher.Xaml.InfoPages.Refund.Base;
 using Interfaces.DB.Enums;
 using Garvifen.BusinessObjects.Payments;

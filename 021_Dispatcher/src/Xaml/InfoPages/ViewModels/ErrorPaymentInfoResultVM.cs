@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Dispatcher.BusinessLogic;
 using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls;
@@ -8,7 +7,6 @@ using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.InfoPages.ParameterModels;
 using Dispatcher.Xaml.MultiplyServices.ParameterModels;
-using Garvifen.BusinessObjects.Client.Verification;
 using Garvifen.BusinessObjects.Exceptions;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClientPayment;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;

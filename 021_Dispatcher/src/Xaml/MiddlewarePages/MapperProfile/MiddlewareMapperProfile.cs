@@ -6,7 +6,7 @@ namespace Dispatcher.Xaml.MiddlewarePages.MapperProfile
 {
     public class MiddlewareMapperProfile: Profile
     {
-        protected override void Configure()
+        public MiddlewareMapperProfile()
         {
             // Products is ignored by the mapping and filled in AfterMap. AddRange appends to the
             // view model's existing collection instead of assigning a new one.

@@ -1,6 +1,5 @@
 using System.Linq;
 using Dispatcher.Commands;
-using Dispatcher.Config;
 using Dispatcher.Context;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
@@ -9,7 +8,6 @@ using Interfaces.DB;
 using Interfaces.Modules;
 using Interfaces.Network.Clients;
 using Garvifen.BusinessObjects.Payments;
-using Garvifen.BusinessObjects.ScannerModel;
 using System.Threading;
 using Dispatcher.Xaml.VelroTia;
 using Interfaces.PaymentReceiver;
@@ -20,7 +18,6 @@ using Garvifen.BusinessObjects.Validation;
 using Utilities;
 using Utilities.Evaluation;
 using Utilities.ExtensionHelpers;
-using Utilities.Logger;
 using KioskPropertyKeys = Interfaces.DB.Enums.KioskPropertyKeys;
 
 namespace Dispatcher.Xaml.MultiplyServices.ViewModels

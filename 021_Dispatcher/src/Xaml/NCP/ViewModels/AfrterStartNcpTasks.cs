@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BusinessObjects;
+using Garvifen.BusinessObjects;
 using Dispatcher.Context;
 using log4net;
 

@@ -5,6 +5,7 @@ using Dispatcher.Helpers;
 using Dispatcher.Helpers.Router;
 using System.Windows.Input;
 using Utilities.ExtensionHelpers;
+using Utilities;
 
 namespace Dispatcher.Xaml.NCP.ViewModels
 {

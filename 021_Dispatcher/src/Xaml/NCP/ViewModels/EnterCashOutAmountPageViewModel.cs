@@ -6,14 +6,13 @@ namespace Dispatcher.Xaml.NCP.ViewModels
     using Dispatcher.Context;
     using Dispatcher.Controls;
     using Dispatcher.Controls.Commands;
-    using Dispatcher.Controls.ViewModels;
     using Dispatcher.Helpers;
-    using Dispatcher.Model;
     using Dispatcher.Xaml.NCP;
     using Interfaces.ClientService;
     using Garvifen.BusinessObjects;
     using Garvifen.BusinessObjects.Payments;
     using Utilities;
+    using Utilities.ExtensionHelpers;
 
     public class EnterCashOutAmountPageViewModel : NcpBase, IUninitializableModel
     {
@@ -73,7 +72,7 @@ namespace Dispatcher.Xaml.NCP.ViewModels
             EditSumWasAllowed = Dispatcher.Controls.PageVM.ClientServiceManager.ClientServices.Count == 1 && !Dispatcher.Controls.PageVM.ClientServiceManager.LastItem.IsFixedPriceReal && !Dispatcher.Controls.PageVM.ClientServiceContext.IsMultiService &&
                 !Dispatcher.Controls.PageVM.ClientServiceManager.GlobalVariables.PopValue<bool>("EditSumWasAllowed").GetValueOrDefault();
 
-            PayMethod = Dispatcher.Controls.PageVM.ClientServiceContext.PayMethod.GetEnumPayMethod();
+            PayMethod = Dispatcher.Controls.PageVM.ClientServiceContext.PayMethod.GetPayMethodById();
 
             // Each failed check returns before UpdateUIProperties. AvailableDenominations then
             // stays null and both payout limits stay 0.

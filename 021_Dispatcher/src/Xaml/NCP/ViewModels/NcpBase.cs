@@ -1,7 +1,6 @@
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Dispatcher.Helpers.Router;
-using Dispatcher.Xaml.Helpers;
 using Interfaces.ClientService;
 using PaymentModules;
 using Garvifen.BusinessObjects;

@@ -1,4 +1,3 @@
-using Interfaces.Controls.PageVM;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;

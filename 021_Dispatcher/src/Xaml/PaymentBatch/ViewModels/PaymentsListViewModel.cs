@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using AutoMapper;
 using Dispatcher.Commands;
 using Dispatcher.Context;
-using Dispatcher.Context.Language;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Primitive;
@@ -24,7 +23,7 @@ using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Utilities;
 using Utilities.ExtensionHelpers;
-using PaymentItem = Dispatcher.Extensions.PaymentItem;
+using PaymentItem = Dispatcher.Xaml.PaymentBatch.ViewModels.PaymentItem;
 
 namespace Dispatcher.Xaml.PaymentBatch.ViewModels
 {

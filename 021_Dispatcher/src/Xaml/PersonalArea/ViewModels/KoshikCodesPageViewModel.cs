@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
 using Dispatcher.Context;
-using Dispatcher.Context.CacheTasks;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
@@ -69,7 +68,7 @@ namespace Dispatcher.Xaml.PersonalArea.ViewModels
                             // Every way out of the validation window calls WaitValidationAd before
                             // the next message or page. Keep that on any new branch.
                             ModuleContext.ClientServiceManager.WaitValidationAd();
-                            UIDispatcher.ShowTextMessageBox(Message.AppEssentials.PaymentNotFoundByInvoice, 30);
+                            UIDispatcher.ShowTextMessageBox(Garvifen.BusinessObjects.Uids.PaymentNotFound, 30);
                         }
 
                         else

@@ -1,6 +1,6 @@
 using Dispatcher.Context;
-using Dispatcher.Context.CacheTasks;
 using Dispatcher.Controls.Commands;
+using Dispatcher.Helpers;
 using Dispatcher.Xaml.PersonalArea.Helpers;
 using Garvifen.BusinessObjects.Client;
 

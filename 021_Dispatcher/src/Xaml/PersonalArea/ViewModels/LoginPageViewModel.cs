@@ -1,5 +1,7 @@
 using Dispatcher.Context;
+using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
+using Dispatcher.Helpers;
 using Dispatcher.Xaml.PersonalArea.Helpers;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Requests.Client;
 

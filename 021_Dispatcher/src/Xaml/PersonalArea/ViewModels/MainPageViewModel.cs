@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using Dispatcher.Context;
-using Dispatcher.Context.CacheTasks;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
 using Dispatcher.Context;
-using Dispatcher.Context.CacheTasks;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;

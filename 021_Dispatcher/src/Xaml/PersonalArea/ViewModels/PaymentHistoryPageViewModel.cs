@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Dispatcher.BusinessObjects.ServiceCategories;
 using Dispatcher.Context;
-using Dispatcher.Context.CacheTasks;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Converters;

@@ -1,5 +1,4 @@
 using Dispatcher.Context;
-using Dispatcher.Context.CacheTasks;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;

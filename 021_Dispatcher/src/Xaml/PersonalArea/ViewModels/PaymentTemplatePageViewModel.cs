@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Linq;
-using Controls;
-using Dispatcher.Context.ModuleContext;
 using Dispatcher.Converters;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Dispatcher.Context.ModuleContext;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Controls.Containers;
+using Dispatcher.Converters;
 using Dispatcher.Handlers;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.PersonalArea.Factories;

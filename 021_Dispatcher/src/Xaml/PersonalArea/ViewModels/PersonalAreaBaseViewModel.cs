@@ -13,8 +13,8 @@ using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Client;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClientPayment;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.ClientPaymentTemplate;
 using Garvifen.BusinessObjects.KioskApi.Data;
+using Garvifen.BusinessObjects.Payments;
 using Utilities;
-using Dispatcher.Context.ModuleContext;
 using Interfaces.Network.Clients;
 using Dispatcher.Xaml.PersonalArea.Helpers;
 
@@ -31,6 +31,11 @@ namespace Dispatcher.Xaml.PersonalArea.ViewModels
         protected IPersonalAreaService ApiClient { get; set; } = DependencyManager.Resolve<IConnectionManager>().PersonalAreaService;
 
         protected PersonalAreaSession PersonalAreaSession { get; set; } = DependencyManager.Resolve<PersonalAreaSession>();
+
+        /// <summary>
+        /// The source of the payments made again from the client's templates.
+        /// </summary>
+        protected PaymentSource ClientPaymentSource => PaymentSource.PersonalAccountPaymentTemplate;
 
         /// <summary>
         /// Each cache loads through its loader on first request and is keyed by session token. The

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using Dispatcher.Context;
+using Dispatcher.Helpers;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Messages.Bank;
 using Utilities.ExtensionHelpers;

@@ -112,7 +112,7 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.Base
             if (ClientService.Variables.ValueFor<string>("client_confirmed") == "1" &&
                 parameters.RequestType == "ValidateAccount")
             {
-                Router.RouterFactory
+                Helpers.Router.RouterFactory
                         .GetRouter(ModuleContext.ClientServiceContext.PayMethod)
                         .LoadNextPage(UIDispatcher.GetLastPageHistoryWithSkipAreas(PageArea));
                 // The target is taken from history before the area is removed from it, so this

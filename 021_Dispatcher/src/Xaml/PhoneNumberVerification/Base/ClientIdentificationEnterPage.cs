@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Interfaces.DB;
-using Interfaces.Log;
 using Dispatcher.Controls.Containers;
 using Dispatcher.Helpers;
 using Interfaces.ClientService;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Dispatcher.Context;
+using Dispatcher.Helpers;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;
 using Interfaces.DB.Enums;
 using log4net;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Dispatcher.Context;
+using Dispatcher.Helpers;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Messages.TelriRen;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Dispatcher.Commands;
-using Dispatcher.Commands.WindowCommands;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
 using log4net;

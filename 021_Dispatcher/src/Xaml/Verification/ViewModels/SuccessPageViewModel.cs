@@ -128,7 +128,7 @@ namespace Dispatcher.Xaml.Verification.ViewModels
                     }
 
                     UIDispatcher.ShowInfoMessageBox(2449);
-                }, backgroundPriority: 2);
+                }, priority: System.Threading.ThreadPriority.Normal);
 
                 return;
             }

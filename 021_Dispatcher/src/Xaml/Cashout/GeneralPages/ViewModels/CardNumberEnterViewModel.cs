@@ -19,7 +19,6 @@
         using Garvifen.BusinessObjects.NonCashPayments;
         using Garvifen.BusinessObjects.Payments;
 
-        using Infrastructure.Enums;
 
         /// <summary>
         /// Card number page for a cash withdrawal. Next runs two card checks, then either defers

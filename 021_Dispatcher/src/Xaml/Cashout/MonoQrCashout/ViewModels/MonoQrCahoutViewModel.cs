@@ -16,7 +16,7 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels
 
     using Dispatcher.Controls.Commands;
     using Dispatcher.Context;
-    using Commands;
+    using Dispatcher.Commands;
     using Dispatcher.Xaml.Cashout.QrCashout;
     using Dispatcher.Helpers;
     using Utilities;
@@ -151,7 +151,7 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels
             Logger.Info("Вихід на головне меню по кнопці...");
 
             // The abandoned flag is set before the payout is closed.
-            this.ClientService["moved_to_main_menu"] = "1";
+            ClientService["moved_to_main_menu"] = "1";
             ModuleContext.PaymentsReceiver.ClosePayout();
             
             WindowCommands.GoToMainMenu.Execute(context);
@@ -163,7 +163,7 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels
         public void TimerTimeout( )
         {
             Logger.Info("Вихід на головне меню по тaймауту...");            
-            this.ClientService["moved_to_main_menu"] = "1";
+            ClientService["moved_to_main_menu"] = "1";
             ModuleContext.PaymentsReceiver.ClosePayout();
         }
     }

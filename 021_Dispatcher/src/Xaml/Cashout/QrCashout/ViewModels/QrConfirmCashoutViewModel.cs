@@ -15,7 +15,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout.ViewModels
 
     using Dispatcher.Controls.Commands;
     using Dispatcher.Context;
-    using Commands;
+    using Dispatcher.Commands;
     using Dispatcher.Helpers;
     using Utilities;
     using Utilities.TimerHelpers;
@@ -106,7 +106,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout.ViewModels
             Logger.Info("Вихід на головне меню по кнопці...");
 
             // The abandoned flag is set before the payout is closed.
-            this.ClientService["moved_to_main_menu"] = "1";
+            ClientService["moved_to_main_menu"] = "1";
             ModuleContext.PaymentsReceiver.ClosePayout();
             
             WindowCommands.GoToMainMenu.Execute(context);
@@ -118,7 +118,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout.ViewModels
         public void TimerTimeout( )
         {
             Logger.Info("Вихід на головне меню по тaймауту...");            
-            this.ClientService["moved_to_main_menu"] = "1";
+            ClientService["moved_to_main_menu"] = "1";
             ModuleContext.PaymentsReceiver.ClosePayout();
         }
 

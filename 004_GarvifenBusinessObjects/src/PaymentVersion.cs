@@ -1,4 +1,4 @@
-namespace Garvifen.BusinessObjects.Payments
+namespace Garvifen.BusinessObjects
 {
     /// <summary>
     /// Version of the non-cash payment protocol of a service.

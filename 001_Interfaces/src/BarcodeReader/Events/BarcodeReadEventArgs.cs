@@ -1,0 +1,11 @@
+using System;
+
+namespace Interfaces.BarcodeReader.Events
+{
+    public class BarcodeReadEventArgs : EventArgs
+    {
+        public string Data { get; set; }
+
+        public string BarcodeType { get; set; }
+    }
+}

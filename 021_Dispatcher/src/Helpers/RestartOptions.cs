@@ -1,0 +1,11 @@
+namespace Dispatcher.Helpers
+{
+    /// <summary>
+    /// What WindowsController.ExitWindows does with the computer.
+    /// </summary>
+    public enum RestartOptions
+    {
+        Reboot,
+        ShutDown
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for System.Windows.Media.ImageBrush of WPF's PresentationCore (not in Mono): named in
+// signatures only (ICachedImageRepository); nothing under test paints.
+namespace System.Windows.Media
+{
+    public sealed class ImageBrush : Brush
+    {
+    }
+}

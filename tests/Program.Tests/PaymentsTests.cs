@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Castle.MicroKernel.Registration;
+using ClientServices;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update;
+using Garvifen.BusinessObjects.Payments;
+using Garvifen.BusinessObjects.PR;
+using Garvifen.BusinessObjects.Service;
+using Garvifen.BusinessObjects.Validation;
+using Garvifen.Terminal.Devices.Validators.CashValidator;
+using Garvifen.Terminal.Modules;
+using Interfaces;
+using Interfaces.CashValidator.Enums;
+using Interfaces.Certificates;
+using Interfaces.CashValidator.Events;
+using Interfaces.ClientService;
+using Interfaces.DB;
+using Interfaces.Language;
+using Interfaces.Modules;
+using Interfaces.PaymentReceiver;
+using Interfaces.Repository;
+using Interfaces.RequisitesValidation;
+using Network;
+using Network.ServiceClients.Model;
+using Newtonsoft.Json.Linq;
+using PaymentModules;
+using PaymentModules.CashSnapshot;
+using PaymentModules.Encashment.Facotory;
+using PaymentModules.Encashment.Providers;
+using PaymentsSender.Senders;
+using SettingsConfig;
+using Utilities;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The payment modules joined as the program joins them: the payments receiver with the
+    /// validator it creates (work without a bill validator: NullValidator), the real database
+    /// layer on a temporary file, the requisites validator, the payments sender and the
+    /// encashment manager, talking to a stand-in of the server on 127.0.0.1 set in the network
+    /// settings.
+    /// </summary>
+    [Collection("DependencyManager")]
+    public sealed class PaymentsTests : IDisposable
+    {
+        private const int TerminalId = 5150;
+
+        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
+
+        private readonly X509Certificate2 _certificate;
+        private readonly StandInKioskApi _server;
+        private readonly TestContainer _scope;
+        private readonly TerminalDbLayer _db;
+        private readonly ClientServiceManager _clientServices;
+        private readonly ClientServiceContext _context;
+        private readonly RequisitesValidator _requisitesValidator;
+        private Func<JObject, string> _validateAnswer = args => "{\"ValidateResult\":true}";
+
+        public PaymentsTests()
+        {
+            log4net.Config.BasicConfigurator.Configure(); // DEBUG
+            var settings = Fake.Shared(() => new SettingsManager { Settings = new Settings() }).Settings;
+            settings.ValidatorSettings.AllowWorkWithOutValidator = true;
+            settings.PrintersSettings.WorkWithoutPrinter = true;
+            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
+                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
+                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
+                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
+            Fake.Shared(() => Fake.Of<IDBKioskData>());
+            Fake.Shared(() => Fake.Of<IDBBillsManager>());
+            Fake.Shared(() => Fake.Of<ILanguageContext>());
+            Fake.Shared(() => Fake.Of<IAdProvider>());
+            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
+            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
+
+            if (Directory.Exists(DbFolder))
+                Directory.Delete(DbFolder, true);
+            _certificate = TestCertificate.Install(TerminalId);
+
+            _server = new StandInKioskApi(Answer);
+            var network = ConnectionManager.NetworkSettings;
+            network.KioskApiURL = _server.BaseUrl;
+            network.SendTimeout = 5;
+
+            _scope = new TestContainer();
+            _clientServices = new ClientServiceManager();
+            _context = new ClientServiceContext();
+            _db = new TerminalDbLayer();
+            // Cash is payment method type 1, as the server's method list says.
+            _db.UpdatePaymentMethodTypes(new List<PaymentMethodType> { new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PayMethodTypeId = 1 } });
+            var connection = Fake.Of<IConnectionManager>(
+                ("get_PaymentsService", a => TestEnvironment.CreateClient(new PersonalAreaSession(), TerminalId)),
+                ("get_IsConnected", a => true),
+                ("get_ReceivePaymentsEnabled", a => true),
+                ("CheckConnectionExists", a => true),
+                ("get_AddressCount", a => 1));
+            DependencyManager.Container.Register(
+                Component.For(typeof(IDBPaymentContext), typeof(IDBPayoutManager), typeof(IDBEventManager), typeof(IDBSettingsConfig),
+                        typeof(IDBKioskDeviceManager), typeof(IDBRequestCacheManager), typeof(IDBKioskLockManager),
+                        typeof(IDBCashSnapshotManager), typeof(IDBServiceManager), typeof(IDBManager))
+                    .Instance(_db));
+            _scope.Add(connection);
+            _scope.Add(Fake.Of<IRemoteController>(("get_ReceivePaymentsEnabled", a => true)));
+            _scope.Add(Fake.Of<IEventsSender>());
+            _scope.Add(Fake.Of<ICertificateManager>());
+            _scope.Add<IClientServiceManager>(_clientServices);
+            _scope.Add<IClientServiceContext>(_context);
+            _scope.Add<IPaymentsSender>(new UndeliveredPaymentsSender(_db, _db, connection));
+            _scope.Add<ICashSnapshotManager>(new CashSnapshotManager());
+            _scope.Add<IRequisitesValidator>(_requisitesValidator = new RequisitesValidator());
+            _scope.Add<IEncashmentCheckFactory>(new EncashmentCheckFactory(new DefaultEncashmentCheckProvider()));
+        }
+
+        public void Dispose()
+        {
+            _scope.Dispose();
+            _db.Uninitialize();
+            _server.Dispose();
+            TestCertificate.Remove(_certificate);
+            if (Directory.Exists(DbFolder))
+                Directory.Delete(DbFolder, true);
+        }
+
+        [Fact]
+        public void Bills_reported_by_the_validator_add_up_on_the_payment_that_is_stored_closed_and_sent()
+        {
+            var cassetteId = _db.OpenCassette(1000, TerminalId);
+            var receiver = StartReceiver();
+            _context.LoadServiceOnly(Service(101, 5m));
+
+            var validator = Assert.IsType<NullValidator>(receiver.Validator);
+            validator.OnBillStacked(new BillStackedEventArgs(100m, ValidatorCurrency.UAH, BillType.Paper, false));
+            validator.OnBillStacked(new BillStackedEventArgs(50m, ValidatorCurrency.UAH, BillType.Paper, false));
+
+            var item = _clientServices.CurrentItem;
+            Assert.Equal(150m, item.TotalCashSum);
+            Assert.NotEqual(0, item.PayId);
+
+            receiver.CloseCurrentItem(false, true);
+            Assert.True(receiver.DeliverCurrentPayment(item));
+
+            var payment = _db.GetPayment(item.PayId);
+            Assert.Equal(101, payment.ServiceID);
+            Assert.Equal(150m, payment.CashAmount);
+            Assert.Equal(item.TotalPaySum + item.TotalCommSum, payment.CashAmount);
+            Assert.NotNull(payment.TimeClosed);
+            Assert.Equal(new[] { 50m, 100m }, _db.GetCassetteBillsInfo(cassetteId).Select(b => b.Denomination).OrderBy(d => d).ToArray());
+            var sent = Decode(_server.Requests.Single(r => r.Path == "/api/v1.0/Kiosk/Payment/Delivery/Zip").Body);
+            Assert.Equal(item.PayId, (long)sent["PayID"]);
+            Assert.Equal(0, _db.AllNotSentPaymentsCount);
+        }
+
+        [Fact]
+        public void Requisites_are_validated_on_the_server_which_passes_or_refuses_them()
+        {
+            StartReceiver();
+            _context.LoadServiceOnly(Service(101, 5m));
+            var service = _clientServices.CurrentItem;
+            service["account", VariableType.UserInput] = "4411";
+            var validator = _requisitesValidator;
+
+            _validateAnswer = args => (string)args["Props"]["account"] == "4411"
+                ? "{\"ValidateResult\":true,\"ValidateMessage\":\"ok\"}"
+                : "{\"ValidateResult\":false,\"ValidateMessage\":\"no such account\"}";
+            var passed = validator.Validate(new ValidationParam { RequestType = "ValidateAccount" }, service);
+
+            service["account", VariableType.UserInput] = "9999";
+            var refused = validator.Validate(new ValidationParam { RequestType = "ValidateAccount" }, service);
+
+            Assert.True(passed.ValidateResult);
+            Assert.False(refused.ValidateResult);
+            Assert.Equal("no such account", refused.ValidateMessage);
+            var asked = _server.Requests.Where(r => r.Path == "/api/v1.0/Kiosk/Payment/Validate/Zip").Select(r => Decode(r.Body)).ToList();
+            Assert.Equal(2, asked.Count);
+            Assert.All(asked, a => Assert.Equal(101, (int)a["ServiceID"]));
+        }
+
+        [Fact]
+        public void An_encashment_closes_the_cassette_on_the_server_and_locally_and_gives_the_check()
+        {
+            var cassetteId = _db.OpenCassette(1000, TerminalId);
+            var receiver = StartReceiver();
+            _context.LoadServiceOnly(Service(101, 5m));
+            ((NullValidator)receiver.Validator).OnBillStacked(new BillStackedEventArgs(100m, ValidatorCurrency.UAH, BillType.Paper, false));
+            receiver.CloseCurrentItem(false, true);
+            receiver.SetState(PrState.Disabled);
+
+            var result = new EncashmentManager().PerformEncash(7, "Collector", "collector", true, printEncashmentCheck: false);
+
+            Assert.True(result.Result, result.Comment);
+            Assert.NotNull(_db.GetCassetteRemovedTime(cassetteId));
+            Assert.Equal(0, _db.AllNotSentPaymentsCount);
+            var closed = Decode(_server.Requests.Single(r => r.Path == "/api/v2.0/Kiosk/Payment/Cassette/Close/Zip").Body);
+            Assert.Equal(cassetteId, (long)closed["CassetteID"]);
+            Assert.Equal(7, (int)closed["RemovedBy"]);
+
+            var check = DependencyManager.Resolve<IEncashmentCheckFactory>().Create(new StringDictionary
+            {
+                { "cassette_id", cassetteId.ToString() }, { "user_name", "Collector" }, { "user_login", "collector" }
+            });
+            Assert.Contains("$bills_info", check.Template);
+            Assert.Equal(string.Format("{0,12}{1,12}{2,12}", 100, 1, 100), check.Parameters["bills_info"]);
+            Assert.Equal(string.Format("{0,24}{1,12}", 1, 100), check.Parameters["total_info"]);
+            Assert.Equal(TerminalId.ToString(), check.Parameters["terminal_id"]);
+        }
+
+        private PaymentsReceiver StartReceiver()
+        {
+            var receiver = new PaymentsReceiver();
+            _scope.Add<IPaymentsReceiver>(receiver);
+            Assert.True(receiver.Initialize());
+            Assert.Equal(TerminalId, receiver.TerminalId);
+            return receiver;
+        }
+
+        private (int, string) Answer(string path, string body)
+        {
+            if (path.EndsWith("/Auth/Token"))
+                return (200, "{\"AccessToken\":\"6f1c2a9e-0000-4000-8000-000000000001\"}");
+            if (path.EndsWith("/Payment/Validate/Zip"))
+                return (200, _validateAnswer(Decode(body)));
+            return (200, "1");
+        }
+
+        /// <summary>
+        /// A Zip body: the GZip-packed JSON of the object, sent as a JSON base64 string.
+        /// </summary>
+        private static JObject Decode(string body)
+        {
+            var packed = Convert.FromBase64String(JToken.Parse(body).Value<string>());
+            using (var gzip = new GZipStream(new MemoryStream(packed), CompressionMode.Decompress))
+            using (var reader = new StreamReader(gzip, Encoding.UTF8))
+                return JObject.Parse(reader.ReadToEnd());
+        }
+
+        private static ServiceInfo Service(int id, decimal commission)
+        {
+            return new ServiceInfo
+            {
+                Service = new Service
+                {
+                    ServiceID = id, Activated = true, PayMin = 1m, PayMax = 1000m,
+                    Currency = new Currency { CurrencyID = 980, CurrencyShortName = "UAH" }
+                },
+                PayCommissions = new List<Commission>
+                {
+                    new Commission { ServiceID = id, CommissionSum = commission, PaymentMethod = PaymentMethod.Terminal.GetId() }
+                }
+            };
+        }
+    }
+}

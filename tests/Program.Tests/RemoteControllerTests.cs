@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Castle.MicroKernel.Registration;
+using ClientServices;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.Archiver;
+using Garvifen.BusinessObjects.Kiosk;
+using Garvifen.BusinessObjects.Service;
+using Garvifen.Terminal.Modules;
+using Interfaces;
+using Interfaces.Certificates;
+using Interfaces.ClientService;
+using Interfaces.DB;
+using Interfaces.Language;
+using Interfaces.Modules;
+using Interfaces.Network.Loader;
+using Interfaces.Repository;
+using Network.ServiceClients;
+using Network.ServiceClients.Model;
+using Newtonsoft.Json;
+using SettingsConfig;
+using Utilities;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The remote controller's pass of server commands (planned connect, then each command the
+    /// server holds), on the real database layer and the real Kiosk.Api client, against a server
+    /// stand-in on 127.0.0.1 whose address is set in the network settings.
+    /// </summary>
+    [Collection("DependencyManager")]
+    public sealed class RemoteControllerTests : IDisposable
+    {
+        private const int TerminalId = 5152;
+
+        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
+
+        private readonly X509Certificate2 _certificate;
+
+        private readonly TerminalDbLayer _layer;
+
+        public RemoteControllerTests()
+        {
+            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
+            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
+                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
+                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
+                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
+            Fake.Shared(() => Fake.Of<IDBKioskData>());
+            Fake.Shared(() => Fake.Of<IDBBillsManager>());
+            Fake.Shared(() => Fake.Of<ILanguageContext>());
+            Fake.Shared(() => Fake.Of<IAdProvider>());
+            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
+            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
+            Fake.Shared<IClientServiceContext>(() => new ClientServiceContext());
+
+            if (Directory.Exists(DbFolder))
+                Directory.Delete(DbFolder, true);
+            _certificate = TestCertificate.Install(TerminalId);
+            _layer = new TerminalDbLayer();
+        }
+
+        public void Dispose()
+        {
+            _layer.Uninitialize();
+            TestCertificate.Remove(_certificate);
+            if (Directory.Exists(DbFolder))
+                Directory.Delete(DbFolder, true);
+        }
+
+        [Fact]
+        public void An_update_of_services_sent_by_the_server_is_stored_and_raises_ServicesUpdated()
+        {
+            var service = new ServiceInfo { Service = new Service { ServiceID = 101, Activated = true, PayMin = 1m, PayMax = 1000m } };
+            var updates = new List<bool>();
+
+            var status = Run("UpdateService",
+                new KioskCommand { KioskCommandID = 1, CommandID = (int)Enu_Command.UpdateService, RawArgs = "services_to_update=101;" },
+                (path, body) =>
+                {
+                    if (path.EndsWith("/ServicesInfoHashByServices"))
+                    {
+                        Assert.Equal(new[] { 101 }, JsonConvert.DeserializeObject<GetServicesInfoHashArgs>(Encoding.UTF8.GetString(body)).ServiceIds);
+                        var hashes = ArchiverSerializer.ArchiveObject(new List<ServiceInfoHash> { new ServiceInfoHash { ServiceId = 101, ServiceHash = "hash-101" } });
+                        return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(hashes));
+                    }
+                    return path.EndsWith("/ServicesInfoItemZip") ? ArchiverSerializer.ArchiveObject(service) : null;
+                },
+                controller => controller.ServicesUpdated += (s, e) => updates.Add(e.NeedFullUpdate));
+
+            Assert.Equal(1, status.KioskCommandID);
+            Assert.Contains("Оновлено: 1", status.ErrorMessage);
+            Assert.True(status.ExecutedSuccess);
+            Assert.Equal("hash-101", _layer.ExistingServices[101]);
+            Assert.Contains(true, updates);
+        }
+
+        [Fact]
+        public void An_execute_query_command_returns_the_rows_to_the_server()
+        {
+            var status = Run("ExecuteQuery",
+                new KioskCommand { KioskCommandID = 2, CommandID = (int)Enu_Command.ExecuteQuery, RawArgs = "SELECT key, value FROM CONFIG WHERE key = 'dbVersion'" });
+
+            Assert.Equal(2, status.KioskCommandID);
+            Assert.True(status.ExecutedSuccess);
+            Assert.Equal("\"key\",\"value\"" + Environment.NewLine + "\"dbVersion\",\"111\"" + Environment.NewLine, status.ErrorMessage);
+        }
+
+        [Fact]
+        public void A_failing_query_is_reported_to_the_server_as_failed_with_the_error()
+        {
+            var status = Run("ExecuteQuery",
+                new KioskCommand { KioskCommandID = 4, CommandID = (int)Enu_Command.ExecuteQuery, RawArgs = "SELECT * FROM NO_SUCH_TABLE" });
+
+            Assert.Equal(4, status.KioskCommandID);
+            Assert.False(status.ExecutedSuccess);
+            Assert.StartsWith("Имя компьтера=" + Environment.MachineName + "; Ошибка=", status.ErrorMessage);
+            Assert.Contains("NO_SUCH_TABLE", status.ErrorMessage);
+        }
+
+        /// <summary>
+        /// What the controller's command pass does with one command: the command is fetched from
+        /// the stand-in through the real client, its handler (the one the pass's switch picks for
+        /// its id) runs, and the status it sends back is returned. The pass itself starts with the
+        /// planned connect, which reads the Windows account SID that Mono does not provide.
+        /// </summary>
+        private KioskCommand Run(string handler, KioskCommand kioskCommand,
+            Func<string, byte[], byte[]> answer = null, Action<global::RemoteController.RemoteController> subscribe = null)
+        {
+            log4net.Config.BasicConfigurator.Configure(); // DEBUG
+            var statuses = new List<KioskCommand>();
+            using (var server = new StandInUpdatesServer((path, body) =>
+                   {
+                       if (path.EndsWith("/Auth/Token"))
+                           return Encoding.UTF8.GetBytes("{\"AccessToken\":\"6f1c2a9e-0000-4000-8000-000000000002\"}");
+                       if (path.EndsWith("/Update/Command"))
+                           return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(kioskCommand));
+                       if (path.EndsWith("/CommandStatus/Zip"))
+                       {
+                           statuses.Add(ArchiverSerializer.ExtractObject<KioskCommand>(JsonConvert.DeserializeObject<byte[]>(Encoding.UTF8.GetString(body))));
+                           return new byte[0];
+                       }
+                       return answer?.Invoke(path, body) ?? Encoding.UTF8.GetBytes("null");
+                   }))
+            using (new TestContainer())
+            {
+                var settings = DependencyManager.Resolve<SettingsManager>().Settings;
+                settings.NetworkSettings.KioskApiURL = server.BaseUrl;
+                // The scope's own container is the current one; the layer serves every DB interface used.
+                DependencyManager.Container.Register(Component.For(typeof(IDBServiceManager), typeof(IDBMultimediaManager),
+                    typeof(IDBCassetteManager), typeof(IDBKioskData), typeof(IExecuteQuery), typeof(IDBTerminalDataProvider),
+                    typeof(IDBKioskEventManager), typeof(IDBEventManager)).Instance(_layer));
+                DependencyManager.Container.Register(Component.For<IConnectionManager>().Instance(Fake.Of<IConnectionManager>()));
+                DependencyManager.Container.Register(Component.For<IMultimediaDownloadManager>().Instance(Fake.Of<IMultimediaDownloadManager>()));
+
+                var client = new KioskApiClient(settings.NetworkSettings.KioskApiURL, TerminalId, null, 5, new PersonalAreaSession(), null,
+                    Fake.Of<IDBServerAddressManager>(("GetAddressesList", a => new Address[0])), _layer);
+                var controller = new global::RemoteController.RemoteController { CallEventsAsync = false };
+                subscribe?.Invoke(controller);
+                var fetched = client.GetCommand();
+                SetField(controller, "command", fetched);
+                var method = typeof(global::RemoteController.RemoteController).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Single(m => m.Name == handler && m.GetParameters()[0].ParameterType == typeof(Garvifen.TerminalServer.UpdatesService.IUpdatesService));
+                var arguments = method.GetParameters().Length == 2 ? new object[] { client, fetched } : new object[] { client };
+
+                Exception error = null;
+                var pass = new Thread(() =>
+                {
+                    try
+                    {
+                        method.Invoke(controller, arguments);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        error = e.InnerException;
+                    }
+                });
+                pass.Start();
+                Assert.True(pass.Join(TimeSpan.FromSeconds(60)), "the command did not end");
+                Assert.Null(error);
+            }
+            return Assert.Single(statuses);
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+    }
+
+    /// <summary>
+    /// A Kiosk.Api stand-in on a free loopback port whose answers are raw bytes (the services
+    /// come as archives), given by the handler from the path and request body.
+    /// </summary>
+    internal sealed class StandInUpdatesServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Func<string, byte[], byte[]> _handler;
+
+        public StandInUpdatesServer(Func<string, byte[], byte[]> handler)
+        {
+            _handler = handler;
+            var port = StandInKioskApi.FreePort();
+            BaseUrl = "http://127.0.0.1:" + port + "/api";
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public string BaseUrl { get; }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                byte[] body;
+                using (var memory = new MemoryStream())
+                {
+                    context.Request.InputStream.CopyTo(memory);
+                    body = memory.ToArray();
+                }
+                byte[] answer;
+                try
+                {
+                    answer = _handler(context.Request.Url.AbsolutePath, body);
+                    context.Response.StatusCode = 200;
+                }
+                catch (Exception e)
+                {
+                    answer = Encoding.UTF8.GetBytes(e.Message);
+                    context.Response.StatusCode = 500;
+                }
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = answer.Length;
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_listener.IsListening)
+                _listener.Close();
+        }
+    }
+}
