@@ -80,7 +80,15 @@ namespace Program.Tests
         [Fact]
         public void An_update_of_services_sent_by_the_server_is_stored_and_raises_ServicesUpdated()
         {
-            var service = new ServiceInfo { Service = new Service { ServiceID = 101, Activated = true, PayMin = 1m, PayMax = 1000m } };
+            var service = new ServiceInfo
+            {
+                Service = new Service
+                {
+                    ServiceID = 101, ServiceName = "Water", Activated = true, PayMin = 1m, PayMax = 1000m,
+                    Currency = new Currency { CurrencyID = 980 }, ServicesGroup = new ServicesGroup { GroupID = 1 }, Provider = new Provider { ProviderID = 1 }
+                },
+                PayCommissions = new List<Commission>()
+            };
             var updates = new List<bool>();
 
             var status = Run("UpdateService",
@@ -136,7 +144,6 @@ namespace Program.Tests
         private KioskCommand Run(string handler, KioskCommand kioskCommand,
             Func<string, byte[], byte[]> answer = null, Action<global::RemoteController.RemoteController> subscribe = null)
         {
-            log4net.Config.BasicConfigurator.Configure(); // DEBUG
             var statuses = new List<KioskCommand>();
             using (var server = new StandInUpdatesServer((path, body) =>
                    {

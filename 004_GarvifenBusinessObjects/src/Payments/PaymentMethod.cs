@@ -2,6 +2,9 @@ namespace Garvifen.BusinessObjects.Payments
 {
     /// <summary>
     /// Способ оплаты. Идентификатор способа (pay_method_id) - значение элемента.
+    /// Pos, Qr2Nbu, City24Qr, Zalletia, MonoQrAcquiring and WelvitoQrNew are the names the
+    /// payment-method tiles use for Card, NbuQrCode, City24QrCode, ZalletiaIdQrCode,
+    /// MonobankQrCode and Welvito.
     /// </summary>
     public enum PaymentMethod
     {
@@ -11,7 +14,7 @@ namespace Garvifen.BusinessObjects.Payments
         Terminal = Cash,
         CashOnly = 2,
         Card = 3,
-        Pos = 4,
+        Pos = Card,
         PaymentTerminal = 5,
         POSTerminalVeriFone = 6,
         POSTerminalMT830 = 7,
@@ -25,19 +28,19 @@ namespace Garvifen.BusinessObjects.Payments
         Payment_NCP = 15,
         PhoneLessTransfer = 16,
         NbuQrCode = 17,
-        Qr2Nbu = 18,
+        Qr2Nbu = NbuQrCode,
         NStandardQr = 19,
         City24QrCode = 20,
-        City24Qr = 21,
+        City24Qr = City24QrCode,
         ZalletiaIdQrCode = 22,
-        Zalletia = 23,
+        Zalletia = ZalletiaIdQrCode,
         ZalletiaOuterPage = 24,
         MonobankQrCode = 25,
-        MonoQrAcquiring = 26,
+        MonoQrAcquiring = MonobankQrCode,
         MonoPayQrAcquiring = 27,
         MonoPayQrCashout = 28,
         MonoqrKeypad = 29,
         Welvito = 30,
-        WelvitoQrNew = 31
+        WelvitoQrNew = Welvito
     }
 }

@@ -12,5 +12,14 @@ namespace Utilities.ExtensionHelpers
         {
             return DependencyManager.Resolve<IPaymentMethodTypeProvider>()?.GetPaymentMethodType(payMethodId)?.PayMethodTypeId;
         }
+
+        /// <summary>
+        /// The type of a payment method, as the payment method type provider knows it; Cash when
+        /// it does not.
+        /// </summary>
+        public static Garvifen.BusinessObjects.Payments.PaymentMethodTypes Type(this Garvifen.BusinessObjects.Payments.PaymentMethod method)
+        {
+            return (Garvifen.BusinessObjects.Payments.PaymentMethodTypes)(((int)method).PayMethodType() ?? 0);
+        }
     }
 }

@@ -132,6 +132,18 @@ namespace Dispatcher.Controls
             WrapToLoadingWindow(longTermFunc, result => completeCallback());
         }
 
+        /// <summary>
+        /// As above; endTaskCallback then runs on the UI thread after completeCallback.
+        /// </summary>
+        public static void WrapToLoadingWindow<T>(Func<T> longTermFunc, Action<T> completeCallback, Action endTaskCallback)
+        {
+            WrapToLoadingWindow(longTermFunc, result =>
+            {
+                completeCallback(result);
+                endTaskCallback?.Invoke();
+            });
+        }
+
         protected virtual void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

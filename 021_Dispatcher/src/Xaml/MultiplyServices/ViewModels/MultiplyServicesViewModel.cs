@@ -88,6 +88,20 @@ namespace Dispatcher.Xaml.MultiplyServices.ViewModels
             }
         }
 
+        private bool _nextButtonEnabled = true;
+        /// <summary>
+        /// Bound to the page's NextButtonEnabled: false while no service of the list can be paid.
+        /// </summary>
+        public bool NextButtonEnabled
+        {
+            get { return _nextButtonEnabled; }
+            set
+            {
+                _nextButtonEnabled = value;
+                NotifyPropertyChanged("NextButtonEnabled");
+            }
+        }
+
         private bool _isChangeEnabled;
         public bool IsChangeEnabled
         {
