@@ -198,6 +198,8 @@ namespace Garvifen.Terminal.Modules
 
 		                        command.Parameters.Add("@is_excluded_from_cart", DbType.Boolean);
 		                        command.Parameters["@is_excluded_from_cart"].Value = inf.Service.IsExcludedFromCart;
+		                        command.Parameters.Add("@service_category_id", DbType.Int32);
+		                        command.Parameters["@service_category_id"].Value = (object)inf.Service.ServiceCategory?.ServiceCategoryId ?? DBNull.Value;
 
 
 		                        command.ExecuteNonQuery();
@@ -519,6 +521,8 @@ namespace Garvifen.Terminal.Modules
 
 		                    command.Parameters.Add("@is_excluded_from_cart", DbType.Boolean);
 		                    command.Parameters["@is_excluded_from_cart"].Value = serviceInfo.Service.IsExcludedFromCart;
+		                    command.Parameters.Add("@service_category_id", DbType.Int32);
+		                    command.Parameters["@service_category_id"].Value = (object)serviceInfo.Service.ServiceCategory?.ServiceCategoryId ?? DBNull.Value;
 		                    
 		                    // Only this overload writes the hash. The list overload leaves the
 		                    // column at its default.

@@ -91,12 +91,12 @@ namespace Utilities.ExtensionHelpers
         }
 
         /// <summary>
-        /// The value under key, or the type's default when the dictionary is null or lacks the key.
+        /// The value under key, or the type's default when the dictionary or the key is null or the key is missing.
         /// </summary>
         public static TValue SafeValue<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
         {
             TValue value;
-            return dictionary != null && dictionary.TryGetValue(key, out value) ? value : default(TValue);
+            return dictionary != null && key != null && dictionary.TryGetValue(key, out value) ? value : default(TValue);
         }
     }
 }
