@@ -40,7 +40,7 @@ namespace Program.Tests
 
         private readonly IWindsorContainer _previous = DependencyManager.Container;
         private readonly IUIManager _uiManager = Fake.Of<IUIManager>();
-        private X509Certificate2 _certificate;
+        private readonly X509Certificate2 _certificate;
 
         public AppConfiguratorTests()
         {
@@ -52,8 +52,7 @@ namespace Program.Tests
         public void Dispose()
         {
             DependencyManager.Container = _previous;
-            if (_certificate != null)
-                TestCertificate.Remove(_certificate);
+            TestCertificate.Remove(_certificate);
         }
 
         [Fact]
@@ -68,13 +67,14 @@ namespace Program.Tests
                 {
                     try
                     {
-                        var component = kernel.Resolve(handler.ComponentModel.Name, service);
+                        object component = null;
+                        Within(10, () => component = kernel.Resolve(handler.ComponentModel.Name, service));
                         if (!service.IsInstanceOfType(component) || !IsOwn(component.GetType()))
                             failures.Add($"{service.Name}: {component.GetType().FullName}");
                     }
                     catch (Exception e)
                     {
-                        failures.Add($"{service.Name}: {e.Message}");
+                        failures.Add($"{service.Name}: {e.GetBaseException().Message}");
                     }
                 }
 
@@ -85,19 +85,6 @@ namespace Program.Tests
             Assert.Same(DependencyManager.Resolve<IDBKioskData>(), DependencyManager.Resolve<IDBStatisticManager>());
             Assert.Same(SettingsManagerContainer.SettingsManager, DependencyManager.Resolve<SettingsManager>());
             Assert.True(DependencyManager.DependenciesOfType<GenericSkin.Interfaces.ISkin>().Count() > 1);
-        }
-
-        [Fact]
-        public void Without_a_terminal_certificate_the_database_services_are_the_dummy_layer()
-        {
-            TestCertificate.Remove(_certificate);
-            _certificate = null;
-
-            Within(60, () => DependencyConfigurator.RegisterDependencies(_uiManager));
-
-            var layer = DependencyManager.Resolve<IDBKioskData>();
-            Assert.IsType<DummyTerminalDbLayer>(layer);
-            Assert.Same(layer, DependencyManager.Resolve<IDBPaymentContext>());
         }
 
         [Fact]

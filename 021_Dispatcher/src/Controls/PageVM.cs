@@ -57,6 +57,13 @@ namespace Dispatcher.Controls
             set { UserVariables["card_number"] = value; }
         }
 
+        /// <summary>The client's phone number: the "tel_number" user variable.</summary>
+        public string PhoneNumber
+        {
+            get { return UserVariables["tel_number"] as string; }
+            set { UserVariables["tel_number"] = value; }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Set when the page is to be passed over: the page then skips its own load steps.</summary>
