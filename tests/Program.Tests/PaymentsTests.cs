@@ -57,6 +57,8 @@ namespace Program.Tests
 
         private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
 
+        private static readonly ManualResetEvent ConnectionNotInitialized = new ManualResetEvent(false);
+
         private readonly SynchronizationContext _testContext;
         private readonly X509Certificate2 _certificate;
         private readonly StandInKioskApi _server;
@@ -69,8 +71,9 @@ namespace Program.Tests
 
         public PaymentsTests()
         {
-            // The receiver, the validator it creates and the requisites validator post to the
-            // context they are built on; xunit's own would wait for those operations forever.
+            // The requisites validator built here and the receiver's validator (StartReceiver) post
+            // to the context they are built on for as long as they live; xunit's own context would
+            // wait for those operations forever.
             _testContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             var settings = Fake.Shared(() => new SettingsManager { Settings = new Settings() }).Settings;
@@ -105,6 +108,8 @@ namespace Program.Tests
             var connection = Fake.Of<IConnectionManager>(
                 ("get_PaymentsService", a => TestEnvironment.CreateClient(new PersonalAreaSession(), TerminalId)),
                 ("get_IsConnected", a => true),
+                // Not yet initialized: the receiver's background printer search waits on it.
+                ("get_InitializationHandle", a => ConnectionNotInitialized),
                 ("get_ReceivePaymentsEnabled", a => true),
                 ("CheckConnectionExists", a => true),
                 ("get_AddressCount", a => 1));
@@ -220,11 +225,21 @@ namespace Program.Tests
 
         private PaymentsReceiver StartReceiver()
         {
-            var receiver = new PaymentsReceiver();
-            _scope.Add<IPaymentsReceiver>(receiver);
-            Assert.True(receiver.Initialize());
-            Assert.Equal(TerminalId, receiver.TerminalId);
-            return receiver;
+            // xunit sets its own context around the test method: the receiver is built on none.
+            var testContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                var receiver = new PaymentsReceiver();
+                _scope.Add<IPaymentsReceiver>(receiver);
+                Assert.True(receiver.Initialize());
+                Assert.Equal(TerminalId, receiver.TerminalId);
+                return receiver;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(testContext);
+            }
         }
 
         private (int, string) Answer(string path, string body)

@@ -21,6 +21,12 @@ namespace Program.Tests
     [Collection("DependencyManager")]
     public class RepositoriesTests
     {
+        // Each test takes its doubles from a container of its own, not from one an earlier test class left behind.
+        public RepositoriesTests()
+        {
+            Utilities.DependencyManager.Container = new Castle.Windsor.WindsorContainer();
+        }
+
         [Fact]
         public void A_text_comes_back_in_the_chosen_language_and_a_missing_one_takes_the_fallback()
         {
