@@ -171,7 +171,11 @@ namespace Program.Tests
 
                 var client = new KioskApiClient(settings.NetworkSettings.KioskApiURL, TerminalId, null, 5, new PersonalAreaSession(), null,
                     Fake.Of<IDBServerAddressManager>(("GetAddressesList", a => new Address[0])), _layer);
+                // xunit sets its own context around the test method: the controller is built on none, as in PaymentsTests.
+                var testContext = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
                 var controller = new global::RemoteController.RemoteController { CallEventsAsync = false };
+                SynchronizationContext.SetSynchronizationContext(testContext);
                 subscribe?.Invoke(controller);
                 var fetched = client.GetCommand();
                 SetField(controller, "command", fetched);
