@@ -26,6 +26,8 @@ namespace Program.Tests
             var db = _terminal.Resolve<IDBAuthorizeManager>();
             // Lifts what an earlier run may have left; a zero-minute unlock unlocks nothing itself.
             db.CreateUnlock(0);
+            // The event log keeps its times to the second: the locks below must come after that unlock.
+            System.Threading.Thread.Sleep(1100);
             var authorizer = new Authorizer(db);
 
             for (var i = 0; i < Authorizer.MaxFailedAttempts; i++)
