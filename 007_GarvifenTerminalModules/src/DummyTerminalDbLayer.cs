@@ -343,25 +343,6 @@ namespace Garvifen.Terminal.Modules
         #endregion
 
         #region IDBKioskEventManager
-
-        List<EventLog> IDBKioskEventManager.EventLogs { get { return default(List<EventLog>); } }
-
-        KioskDevices IDBKioskEventManager.KioskDevices { get { return default(KioskDevices); } }
-
-        IList<KioskLosk> IDBKioskEventManager.NotClosedKioskLocks { get { return default(IList<KioskLosk>); } }
-
-        List<ServiceStatistic> IDBKioskEventManager.ServiceStatisticsToSend { get { return default(List<ServiceStatistic>); } }
-
-        List<KioskStatistics> IDBKioskEventManager.StatisticsToSend { get { return default(List<KioskStatistics>); } }
-
-        List<SurveyVoteData> IDBKioskEventManager.SurveyVotes { get { return default(List<SurveyVoteData>); } }
-
-        void IDBKioskEventManager.AddToEventLog(EventSource eventSource, EventCode eventCode, string binData)
-        { }
-
-        void IDBKioskEventManager.AddToEventLogOnBackground(EventSource eventSource, EventCode eventCode, string binData)
-        { }
-
         void IDBKioskEventManager.DeleteEventLogEntry(int eventLogId)
         { }
 
@@ -374,38 +355,6 @@ namespace Garvifen.Terminal.Modules
         void IDBKioskEventManager.DeleteTraffic(DateTime dateTime)
         { }
 
-        KioskTraffic IDBKioskEventManager.GetTrafficToSend(DateTime period)
-        { return default(KioskTraffic); }
-
-        void IDBKioskEventManager.MarkEventLogsAsSent(string eventLogIds)
-        { }
-
-        void IDBKioskEventManager.MarkKioskDeviceAsSent(int kioskDeviceId)
-        { }
-
-        void IDBKioskEventManager.MarkKioskLockAsSent(long kioskLoskId)
-        { }
-
-        void IDBKioskEventManager.MarkServiceStatisticsAsSend(List<ServiceStatistic> serviceStatistics)
-        { }
-
-        void IDBKioskEventManager.MarkStatisticsAsSend(List<KioskStatistics> kStatistics)
-        { }
-
-        void IDBKioskEventManager.MarkSurveyVotesAsSend(List<SurveyVoteData> surveyVoteDatas)
-        { }
-
-        void IDBKioskEventManager.MarkTrafficAsSent(int kioskTrafficId)
-        { }
-
-        void IDBKioskEventManager.AddToEventLogAndForceSend(EventSource eventSource, EventCode eventCode, string binData)
-        { }
-
-        void IDBKioskEventManager.AddToEventLogSafe(EventSource eventSource, EventCode eventCode, string binData)
-        { }
-
-        EventLog IDBKioskEventManager.GetLastEvent(EventSource eventSource, EventCode? eventCode)
-        { return default(EventLog); }
         #endregion
 
         #region IDBKioskLockManager
