@@ -346,6 +346,13 @@ namespace Garvifen.BusinessObjects
         public const int VerificationDataDoesNotMatch = 2867;
 
         public const int IncorrectPayerInn = 2877;
+        /// <summary>
+        /// Caption and label of the payer INN keyboard (KeyboardExtension.ShowPayerInnKeyboard).
+        /// Their text ids are not in this commit's data: 0 translates to no text until the real
+        /// ids are set here.
+        /// </summary>
+        public const int InnLabelText = 0;
+        public const int InputPayersInn = 0;
         public const int IncorrectDestOKPO = 2878;
         
         public const int StillWaitingForACodeFromTelegram         = 2888;

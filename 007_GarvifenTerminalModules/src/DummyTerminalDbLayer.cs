@@ -167,6 +167,11 @@ namespace Garvifen.Terminal.Modules
 
         void IDBCassetteManager.DeleteSentCassettesForPeriod(DateTime dateTime)
         { }
+
+        Cassette IDBCassetteManager.RemovedCassette { get { return default(Cassette); } }
+
+        void IDBCassetteManager.MarkCassetteRemovedAsSent(long cassId)
+        { }
         #endregion
 
         #region IDBCertificates
@@ -852,6 +857,9 @@ namespace Garvifen.Terminal.Modules
 
         void IDBSurveyManager.UpdateUsers(List<User> users)
         { }
+
+        void IDBSurveyManager.SaveSurveyVote(SurveyVoteData answer)
+        { }
         #endregion
 
         #region IDBTerminalDataProvider
@@ -894,6 +902,18 @@ namespace Garvifen.Terminal.Modules
         { }
 
         void IDBTerminalEvaluations.UpdateEvaluationConfig(List<EvaluationConfig> configs)
+        { }
+
+        List<TerminalEvaluationConfig> IDBTerminalEvaluations.GetCofigs()
+        { return default(List<TerminalEvaluationConfig>); }
+
+        void IDBTerminalEvaluations.AddRating(int ratingType, string data, string clientData)
+        { }
+
+        void IDBTerminalEvaluations.UpdateTerminalEvaluationCounter(TerminalEvaluationConfig evaluationConfig)
+        { }
+
+        void IDBTerminalEvaluations.ResetTerminalEvaluationCounter(TerminalEvaluationConfig evaluationConfig)
         { }
         #endregion
 

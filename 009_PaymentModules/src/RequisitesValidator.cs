@@ -733,7 +733,7 @@ namespace PaymentModules
             return outValidateArgs;
         }
 
-        public bool ValidateServices(Action<IClientService, OutValidateArgs> validateAction, ValidationParam param = null)
+        public bool ValidateServices(Action<IClientService, OutValidateArgs> validateAction = null, ValidationParam param = null)
         {
             var services = ClientServiceManager.ClientServices?.ToList();
             // With one service or none, the lookup is skipped and the current item is validated

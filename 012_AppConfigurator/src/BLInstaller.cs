@@ -9,6 +9,7 @@ namespace AppConfigurator
     using Garvifen.BusinessObjects.Printers;
     using Interfaces;
     using Interfaces.Authorizer;
+    using Interfaces.KioskToDo;
     using Interfaces.RequisitesValidation;
     using Interfaces.Statistic;
     using AuthorizeLocker;
@@ -18,6 +19,7 @@ namespace AppConfigurator
     using SettingsConfig;
     using SettingsConfig.Sections;
     using Statistic;
+    using Garvifen.Terminal.Modules;
 
     /// <summary>
     /// Класс регистрации модулей бизнес-логики.
@@ -39,6 +41,10 @@ namespace AppConfigurator
 
             container.Register(
                 Component.For<IRequisitesValidator>().ImplementedBy<RequisitesValidator>()
+            );
+
+            container.Register(
+                Component.For<IToDoManager>().ImplementedBy<ToDoManager>()
             );
 
             container.Register(

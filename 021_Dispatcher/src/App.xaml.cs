@@ -1314,7 +1314,6 @@ namespace Dispatcher
                 cfg.AddProfile<global::Dispatcher.MapperProfiles.PaymentMapperProfile>();
                 cfg.AddProfile<ValidationMapperProfile>();
                 cfg.AddProfile<VerificationMapperProfile>();
-                cfg.AddProfile<PropertiesMapperProfile>();
                 cfg.AddProfile<global::Dispatcher.Xaml.Communal.Mapper.CommunalMapperProfile>();
             });
             // Throws on an invalid mapping, so a broken profile stops start-up here rather than at

@@ -1,4 +1,5 @@
 using System;
+using Garvifen.BusinessObjects;
 
 namespace Interfaces.DB
 {
@@ -7,5 +8,10 @@ namespace Interfaces.DB
         void DeleteSentCassettesForPeriod(DateTime dateTime);
 
         long LastOpenCassetteId { get; }
+
+        /// <summary>The oldest removed cassette (or partial encashment) not reported to the server yet; null when none.</summary>
+        Cassette RemovedCassette { get; }
+
+        void MarkCassetteRemovedAsSent(long cassId);
     }
 }

@@ -35,5 +35,8 @@ namespace Interfaces.DB
         void UpdateStatisticsTypes(List<StatisticType> info);
 
         void UpdateUsers(List<User> users);
+
+        /// <summary>Records one answer of a survey session (read back by SurveyVotes to be sent).</summary>
+        void SaveSurveyVote(SurveyVoteData answer);
     }
 }

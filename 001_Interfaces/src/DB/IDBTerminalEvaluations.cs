@@ -15,5 +15,13 @@ namespace Interfaces.DB
         void UpdateEvaluationConfig(EvaluationConfig config);
 
         void UpdateEvaluationConfig(List<EvaluationConfig> configs);
+
+        List<TerminalEvaluationConfig> GetCofigs();
+
+        void AddRating(int ratingType, string data, string clientData);
+
+        void UpdateTerminalEvaluationCounter(TerminalEvaluationConfig evaluationConfig);
+
+        void ResetTerminalEvaluationCounter(TerminalEvaluationConfig evaluationConfig);
     }
 }

@@ -86,7 +86,7 @@ namespace Interfaces.RequisitesValidation
         /// </param>
         /// <param name="param">The validation parameters containing the operator services for processing.</param>
         /// <returns>True if validation was successful; otherwise, false.</returns>
-        bool ValidateServices(Action<IClientService, OutValidateArgs> validateAction, ValidationParam param = null);
+        bool ValidateServices(Action<IClientService, OutValidateArgs> validateAction = null, ValidationParam param = null);
 
         #endregion
    

@@ -21,6 +21,9 @@ namespace Garvifen.BusinessObjects.Payments
         SrvCard,
         SrvP2P,
         Qiwi,
-        Service
+        Service,
+        WelvitoCard,
+        CityQr,
+        Witpay
     }
 }

@@ -10,5 +10,12 @@ namespace Garvifen.BusinessObjects.СustomerRatings
         public int CientIntervalCounter { get; set; }
 
         public DateTime StartTime { get; set; }
+
+        /// <summary>
+        /// The config holds a question (its text uid); a multiple-choice question (sub type 2)
+        /// also needs its answers.
+        /// </summary>
+        public bool HasValidConfigData =>
+            ConfigData?.QuestionUid != null && (RatingSubType != 2 || ConfigData.Answers.Count > 0);
     }
 }

@@ -7,8 +7,6 @@ using AutoMapper;
 
 using Interfaces.ClientService;
 using Interfaces.RequisitesValidation;
-using Interfaces.Storage.Service.Services.XmlConfig;
-using Interfaces.UI.Animation;
 using Interfaces.UI.Interfaces;
 
 using log4net;
@@ -16,7 +14,6 @@ using log4net;
 using Newtonsoft.Json;
 
 using Garvifen.BusinessObjects;
-using Garvifen.BusinessObjects.Base;
 using Garvifen.BusinessObjects.Commissions;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.CommunalProperties.DTO;
@@ -380,14 +377,14 @@ namespace Dispatcher.Commands
                 // On confirm, the optional Action parameter runs before verification starts. On
                 // decline, the client leaves the service.
                 UIDispatcher.ShowDialogWindowMessageBox(2840, 30, false, true,
-                confirmCallback: () =>
+                approve: () =>
                 {
                     Logger.Info("Клієнт погодився пройти верифікацію, відкриваємо вікно верифікації...");
                     (o as Action)?.Invoke();
                     // Passes null, so StartVerification receives no explicit service collection.
                     LoadStartVerificationPage.Execute(null);
                 },
-                declineCallback: () =>
+                reject: () =>
                 {
                     Logger.Info("Клієнт відмовився пройти верифікацію, виходимо з сервісу...");
                     ReturnFromService.Execute(o);

@@ -435,6 +435,38 @@ namespace Dispatcher.Controls
             }
         }
 
+        #region Keyboard pages
+        /// <summary>
+        /// Pages that serve as on-screen keyboards (AnimationKeyboards) are built by UIDispatcher
+        /// with these settings. OrientationBind is the window-wide side (UIDispatcher.Orientation);
+        /// while it is None, the keyboard's own Orientation decides.
+        /// </summary>
+        public global::Interfaces.UI.Animation.Orientation OrientationBind { get; set; }
+
+        public global::Interfaces.UI.Animation.Orientation Orientation { get; set; }
+
+        public bool IsSwitchable { get; set; }
+
+        public string CustomButtonsGroup { get; set; }
+
+        /// <summary>
+        /// Visual state the keyboard goes to when shown; none when empty.
+        /// </summary>
+        public string VisualStateKeyboard { get; set; }
+
+        /// <summary>
+        /// Docks the keyboard at its side and shows it in its visual state.
+        /// </summary>
+        protected void ShowAsKeyboard()
+        {
+            var orientation = OrientationBind != global::Interfaces.UI.Animation.Orientation.None ? OrientationBind : Orientation;
+            VerticalAlignment = orientation == global::Interfaces.UI.Animation.Orientation.Bottom ? VerticalAlignment.Bottom : VerticalAlignment.Top;
+            if (!string.IsNullOrEmpty(VisualStateKeyboard))
+                VisualStateManager.GoToElementState(this, VisualStateKeyboard, true);
+            Visibility = Visibility.Visible;
+        }
+        #endregion
+
         #region private methods
         private void PageLoaded(object sender, RoutedEventArgs e)
         {

@@ -13,6 +13,7 @@ using System.Windows.Media;
 using Utilities;
 using Utilities.ExtensionHelpers;
 using VariableType = Garvifen.BusinessObjects.VariableType;
+using Uids = Garvifen.BusinessObjects.Uids;
 using IDBKioskData = Interfaces.DB.IDBKioskData;
 using KioskPropertyKeys = Interfaces.DB.Enums.KioskPropertyKeys;
 using IPhoneInput = Interfaces.UI.Interfaces.IPhoneInput;

@@ -13,10 +13,7 @@ using Dispatcher.Controls;
 using Dispatcher.Controls.Containers;
 using Dispatcher.Extensions;
 using Dispatcher.Xaml;
-using Dispatcher.Xaml.MakeDiscount;
 using Dispatcher.Xaml.MultiplyServices;
-using Dispatcher.Xaml.MakeDiscount.WithClient;
-using Dispatcher.Xaml.MakeDiscount.WithClient.Templates;
 using Network.ServiceClients;
 using Network.ServiceClients.Model;
 using Garvifen.BusinessObjects;
@@ -24,19 +21,12 @@ using Garvifen.BusinessObjects.Client;
 using Garvifen.BusinessObjects.Payments;
 using System.Xml.Linq;
 using System.Windows.Input;
-using AuthorizeLocker.Commands;
-using AuthorizeLocker.Xaml.VerificationPersonInfo;
 using Utilities;
 using Utilities.ExtensionHelpers;
 using LocalStorage;
-using Dispatcher.Commands.PaymentsStackCommands;
-using Dispatcher.Xaml.Emitet;
-using Dispatcher.Xaml.MultiplyServices.Nfc;
 using System.IO;
 using Dispatcher.Xaml.PaymentBatch;
-using Dispatcher.Xaml.FingerprintProcessing;
 using Dispatcher.Xaml.PersonalArea;
-using Dispatcher.Xaml.PersonalArea.Controls.ValidationPersonalArea.EnterUserData;
 using Dispatcher.Xaml.PersonalArea.Helpers;
 using Dispatcher.Helpers.Router;
 using Garvifen.BusinessObjects.Service;
@@ -56,10 +46,11 @@ namespace Dispatcher.Helpers
         /// <param name="overrideUids">Подмена словаря текстов</param>
         /// <param name="actionAfterLoad">Действие после загрузки страницы</param>
         /// <param name="needCloseDialogWindow">Надо ли закыват диалоговое окно</param>
+        /// <param name="pushToHistory">False keeps the page being left out of the history</param>
         static void LoadPageInner(string pageName, Func<Uri, Dispatcher.Controls.Page> createPage,
             bool isBackProcess, bool reloadPage, bool showTimer,
             Dictionary<string, string> overrideUids = null,
-            Action actionAfterLoad = null, bool needCloseDialogWindow = true)
+            Action actionAfterLoad = null, bool needCloseDialogWindow = true, bool pushToHistory = true)
         {
             // Captured before anything changes so the IOException handler can restore it and the
             // log line can show the old and new page.
@@ -87,7 +78,8 @@ namespace Dispatcher.Helpers
 
                 HideKeyboard();
 
-                if (!NotCloseValidationWindowPages.Contains(pageName) & needCloseDialogWindow)
+                if (!NotCloseValidationWindowPages.Contains(pageName) & needCloseDialogWindow
+                    && (_popupKeptOnPageLoad == null || !ReferenceEquals(_popupKeptOnPageLoad, PopupContent)))
                 {
                     CloseDialogWindow();
                 }
@@ -97,7 +89,7 @@ namespace Dispatcher.Helpers
                 // onto the stack.
                 if (CurrentPage != null &&
                     !PagesNotForHistory.Contains(CurrentPage) &&
-                    !isBackProcess)
+                    !isBackProcess && pushToHistory)
                 {
                     // The entry is keyed by the page's PageArea, which the area-based removal
                     // methods below match on. The area is null when ScreenContent is not a Page.
@@ -260,6 +252,33 @@ namespace Dispatcher.Helpers
             }
 
             PageLoadingHistory.Push(new KeyValuePair<string, string>(currentPage?.PageArea, currentPageName));
+            BackUppedVariables[currentPageName] = ClientServiceManager.ClientServices.ToList();
+        }
+
+        /// <summary>
+        /// The client services as they were when each page of the history was left, by page name,
+        /// for GoToPreviousPage(backUppedVariables: true).
+        /// </summary>
+        private static readonly Dictionary<string, List<IClientService>> BackUppedVariables = new Dictionary<string, List<IClientService>>();
+
+        /// <summary>
+        /// Puts the client services back as they were when pageName was left: services added since
+        /// are removed, removed ones are added again.
+        /// </summary>
+        private static void RestoreBackUppedVariables(string pageName)
+        {
+            if (!BackUppedVariables.TryGetValue(pageName, out var services))
+            {
+                return;
+            }
+            foreach (var added in ClientServiceManager.ClientServices.Except(services).ToList())
+            {
+                ClientServiceManager.RemoveVariable(added);
+            }
+            foreach (var removed in services.Where(x => !ClientServiceManager.ContainsVariable(x)))
+            {
+                ClientServiceManager.AddVariable(removed);
+            }
         }
 
 
@@ -272,6 +291,7 @@ namespace Dispatcher.Helpers
             ServicesContext.IsButtonView = false;
             ModuleContext.ClientServiceContext.ClearContext(true);
             PageLoadingHistory.Clear();
+            BackUppedVariables.Clear();
             ServicesContext.Update();
             MultipleServicesContext.Update();
         }
@@ -611,8 +631,23 @@ namespace Dispatcher.Helpers
             LoadPage(PersonalAreaPages.CreatePaymentTemplatePage);
         }
 
-        public static void LoadValidationPage(bool clearContext = true, bool isBackProcess = false)
+        /// <param name="goBackSkipVerify">Back to the validation page of the current service: the verification checks are not made again and the verification pages leave the history</param>
+        public static void LoadValidationPage(bool clearContext = true, bool isBackProcess = false, bool goBackSkipVerify = false)
         {
+            if (goBackSkipVerify)
+            {
+                RemovePageHistoryAreas("Verification");
+                var pageName = ModuleContext.ClientServiceContext.GetValidationPage(ClientServiceManager.CurrentItem, out _);
+                if (string.IsNullOrEmpty(pageName))
+                {
+                    LoadSummaryOrReceivePaymentPage();
+                }
+                else
+                {
+                    LoadPage(pageName, true, false, true);
+                }
+                return;
+            }
             LoadValidationPage(ClientServiceManager.CurrentItem, clearContext, isBackProcess);
         }
 
@@ -733,14 +768,22 @@ namespace Dispatcher.Helpers
             RouterFactory.GetRouter(ModuleContext.ClientServiceContext.PayMethod).LoadNextPage(CurrentPage);
         }
 
-        public static void GoToPreviousPage(Action actionAfterLoad = null, bool needCloseDialogWindow = true)
+        /// <param name="writeHistory">The page left is pushed to the history (a forward load of the previous page)</param>
+        /// <param name="backUppedVariables">The client services are put back as they were when the previous page was left</param>
+        /// <param name="regularClose">False: the page is left by the program, not by the client, and the dialog shown stays open</param>
+        public static void GoToPreviousPage(Action actionAfterLoad = null, bool needCloseDialogWindow = true, bool writeHistory = false,
+            bool backUppedVariables = false, bool regularClose = true)
         {
             if (PageLoadingHistory.Any())
             {
                 var pageName = PopPageFromHistory(out _);
                 if (pageName != null)
                 {
-                    LoadPage(pageName, true, false, true, null, actionAfterLoad, needCloseDialogWindow);
+                    if (backUppedVariables)
+                    {
+                        RestoreBackUppedVariables(pageName);
+                    }
+                    LoadPage(pageName, !writeHistory, false, true, null, actionAfterLoad, needCloseDialogWindow && regularClose);
                     return;
                 }
             }

@@ -26,7 +26,6 @@ using Dispatcher.Xaml.PhoneNumberVerification.PopupWindows.Models;
 using Interfaces;
 using Utilities;
 using Garvifen.Dispatcher.Domain;
-using Garvifen.Dispatcher.XamlControls.TipPopup;
 using TextBlock = System.Windows.Controls.TextBlock;
 
 namespace Dispatcher.Helpers;
@@ -457,7 +456,15 @@ public static partial class UIDispatcher
     }
 
     /// <summary> Показывает UIElement в статичном попапе с таймаутом. </summary>
-    static public void ShowMessageBox(UIElement messagebox, int timeout = 60, bool blurBackground = true, bool useAreYouHereTimer = false, bool closeDialogWindow = true)
+    /// <param name="showTimer">Count the timeout down on the window's timer, which the client sees</param>
+    /// <param name="needBlurPopupContent">Blur the dialog content under the box too</param>
+    /// <param name="needStartTimer">False starts no timer: the box stays until it is closed</param>
+    /// <param name="suppressCardReader">A card read gives way to the card: it closes this box (its type joins CardreaderCloseDialogWindowTypes)</param>
+    /// <param name="closeOnFinalPageLoad">False: loading the next page (the final one included) does not close the box</param>
+    /// <param name="indepententWindow">The box stands on its own: page loads do not close it</param>
+    static public void ShowMessageBox(UIElement messagebox, int timeout = 60, bool blurBackground = true, bool useAreYouHereTimer = false, bool closeDialogWindow = true,
+        bool showTimer = false, bool needBlurPopupContent = false, bool needStartTimer = true,
+        bool suppressCardReader = false, bool closeOnFinalPageLoad = true, bool indepententWindow = false)
     {
         try
         {
@@ -467,16 +474,24 @@ public static partial class UIDispatcher
                 CloseDialogWindow();
             }
 
+            if (suppressCardReader && messagebox != null)
+            {
+                CardreaderCloseDialogWindowTypes.Add(messagebox.GetType());
+            }
+            _popupKeptOnPageLoad = indepententWindow || !closeOnFinalPageLoad ? messagebox : null;
+
             if (blurBackground)
             {
                 _isPopupBlured = true;
-                BlurWindow(true, false);
+                BlurWindow(true, needBlurPopupContent);
             }
 
             PopupContent = messagebox;
             // The are-you-here path starts StartTimer instead of the message box timer. Only one
             // of the two is started here.
-            if (useAreYouHereTimer)
+            if (!needStartTimer)
+                StopMessageBoxTimer();
+            else if (useAreYouHereTimer || showTimer)
                 StartTimer(timeout);
             else
                 StartMessageBoxTimer(timeout);
@@ -487,6 +502,18 @@ public static partial class UIDispatcher
         {
             Logger.Error(e.Message);
         }
+    }
+
+    /// <summary>
+    /// Shows a page of a dialog flow (the refund pages) as the dialog, closed after
+    /// dialogCloseTimeout seconds. The dialog window has no close button and no footer of its own,
+    /// so hideClose and selectFooterButton leave it as it is. The box is taken as object so that a
+    /// call with four positional arguments (box, timeout, blurBackground, useAreYouHereTimer) keeps
+    /// binding to the main overload.
+    /// </summary>
+    static public void ShowMessageBox(object messagebox, int dialogCloseTimeout, bool hideClose, bool selectFooterButton)
+    {
+        ShowMessageBox((UIElement)messagebox, dialogCloseTimeout);
     }
 
     private static void InheritPropsPageFromMainWindow(UIElement messagebox)
@@ -694,9 +721,30 @@ public static partial class UIDispatcher
     /// <param name="timeout">Таймаут</param>
     /// <param name="isErrorMessage">Текст ошибки?</param>
     /// <param name="returnToDefaultPage">Вернуться ли на домашнюю страницу</param>
+    /// <param name="addToCounter">Count the message (by its uid) in the Errors statistic</param>
+    /// <param name="defaultStatus">Return the kiosk to its default (start) page when the box closes, as returnToDefaultPage</param>
+    /// <param name="iconType">Error shows the box as an error message</param>
+    /// <param name="isAbortBtn">Its button aborts the operation: the kiosk returns to the default page</param>
     static public void ShowInfoMessageBox(int uid, int timeout = 30, bool isErrorMessage = false, bool returnToDefaultPage = false,
-                                            Action closeAction = null, bool blurBackground = true, Action okAction = null, Action unloadAction = null)
+                                            Action closeAction = null, bool blurBackground = true, Action okAction = null, Action unloadAction = null,
+                                            bool addToCounter = false, bool defaultStatus = false, IconType iconType = IconType.Info, bool isAbortBtn = false,
+                                            int? validationResultTimeOut = null, bool backToPreviousPageOnTimeOut = false)
     {
+        if (validationResultTimeOut.HasValue || backToPreviousPageOnTimeOut)
+        {
+            ShowInfoMessageBoxWithTimeoutAction(uid, validationResultTimeOut ?? timeout,
+                backToPreviousPageOnTimeOut ? () => GoToPreviousPage() : (Action)null);
+            return;
+        }
+
+        returnToDefaultPage |= defaultStatus || isAbortBtn;
+        isErrorMessage |= iconType == IconType.Error;
+
+        if (addToCounter)
+        {
+            ModuleContext.StatisticAccounter?.Add(Garvifen.BusinessObjects.Statistic.StatisticTypes.Errors, uid);
+        }
+
         Run.OnUiThread(null, delegate
         {
             string message = String.Empty;
@@ -710,6 +758,29 @@ public static partial class UIDispatcher
         }, DispatcherPriority.Normal);
     }
 
+    /// <summary>The general validation error message (2608).</summary>
+    static public void ShowInfoMessageBox()
+    {
+        ShowInfoMessageBox(2608);
+    }
+
+    /// <summary>
+    /// The message of a validation result, shown for timeout seconds; timeoutAction runs when the
+    /// box times out (not on OK): with backToPreviousPageOnTimeOut the client goes back a page.
+    /// </summary>
+    private static void ShowInfoMessageBoxWithTimeoutAction(int uid, int timeout, Action timeoutAction)
+    {
+        Run.OnUiThread(null, delegate
+        {
+            var messageBoxInfo = new MessageBoxInfo
+            {
+                Message = ModuleContext.LanguageContext.Translate(uid),
+                TimeoutAction = timeoutAction
+            };
+            ShowMessageBox(messageBoxInfo, timeout, closeDialogWindow: true);
+        }, DispatcherPriority.Normal);
+    }
+
     /// <summary> По-умолчанию показывает MessageBox с таймаутом в секунды. </summary>
     /// <param name="text">Сообщение</param>
     /// <param name="timeout">Таймаут</param>
@@ -717,7 +788,8 @@ public static partial class UIDispatcher
     /// <param name="isErrorMessage">Текст ошибки?</param>
     /// <param name="returnToDefaultPage">Вернуться ли на домашнюю страницу</param>
     static public void ShowInfoMessageBox(string text, int timeout = 30, bool showButtons = true, bool isErrorMessage = false, bool returnToDefaultPage = false,
-                                            Action closeAction = null, bool blurBackground = true, Action okAction = null, Action unloadAction = null, bool allowShowForPopupForPopup = false)
+                                            Action closeAction = null, bool blurBackground = true, Action okAction = null, Action unloadAction = null, bool allowShowForPopupForPopup = false,
+                                            bool isLarge = false)
     {
         Run.OnUiThread(null, delegate
                 {
@@ -733,6 +805,10 @@ public static partial class UIDispatcher
                                             UnloadAction = unloadAction,
                                             ButtonsVisibility = showButtons ? Visibility.Visible : Visibility.Collapsed
                                         };
+                        if (isLarge)
+                        {
+                            messageBoxInfo.Height *= 2;
+                        }
 
                         // The box is stacked on the nested layer only when the caller allows it
                         // and the main popup holds real content. Over a validation or wait screen,
@@ -775,10 +851,29 @@ public static partial class UIDispatcher
     /// <param name="showButtons">Показывать ли кнопки?</param>
     /// <param name="isErrorMessage">Текст ошибки?</param>
     /// <param name="returnToDefaultPage">Вернуться ли на домашнюю страницу</param>
+    /// <param name="isLarge">A long text: the box is twice its usual height</param>
+    /// <param name="alwaysDispatch">The box is queued on the UI thread, so it shows after the work under way there</param>
     public static void ShowInfoMessageBoxWithTryTranslate(string text, int timeout = 30, bool showButtons = true, bool isErrorMessage = false, bool returnToDefaultPage = false
-        , Action closeAction = null, bool blurBackground = true, Action okAction = null, Action unloadAction = null, bool allowShowForPopupForPopup = false)
+        , Action closeAction = null, bool blurBackground = true, Action okAction = null, Action unloadAction = null, bool allowShowForPopupForPopup = false,
+        bool isLarge = false, bool alwaysDispatch = false)
     {
-        ShowInfoMessageBox(ModuleContext.LanguageContext.Translate(text, text), timeout, showButtons, isErrorMessage, returnToDefaultPage, closeAction, blurBackground, okAction, unloadAction, allowShowForPopupForPopup);
+        if (alwaysDispatch)
+        {
+            Run.BeginInvokeOnUiThread(null, () => ShowInfoMessageBoxWithTryTranslate(text, timeout, showButtons, isErrorMessage, returnToDefaultPage, closeAction, blurBackground, okAction, unloadAction, allowShowForPopupForPopup, isLarge));
+            return;
+        }
+
+        ShowInfoMessageBox(ModuleContext.LanguageContext.Translate(text, text), timeout, showButtons, isErrorMessage, returnToDefaultPage, closeAction, blurBackground, okAction, unloadAction, allowShowForPopupForPopup, isLarge);
+    }
+
+    /// <summary> The same box, named as the generic page calls it. </summary>
+    /// <param name="needExitBehavior">Показывать ли кнопки, которыми клиент закрывает окно?</param>
+    /// <param name="terminateDialogsAndFromTheBeginning">Вернуться ли на домашнюю страницу</param>
+    /// <param name="onTimerAction">Runs when the box ends: on OK, on the close button or on timeout</param>
+    public static void ShowInfoMessageBoxWithTryTranslate(string text, int timeout, Action onTimerAction, bool needExitBehavior = true, bool isErrorMessage = false,
+        bool terminateDialogsAndFromTheBeginning = false)
+    {
+        ShowInfoMessageBoxWithTryTranslate(text, timeout, needExitBehavior, isErrorMessage, terminateDialogsAndFromTheBeginning, okAction: onTimerAction);
     }
 
     /// <summary> По-умолчанию показывает MessageBox с таймаутом в секунды. </summary>
@@ -974,6 +1069,24 @@ public static partial class UIDispatcher
         }, DispatcherPriority.Normal);
     }
 
+    /// <summary> Показывает MessageBox с текстом и таймаутом 30 секунд, как для uid. </summary>
+    static public void ShowTextMessageBox(string text)
+    {
+        ShowTextMessageBox(text, 30);
+    }
+
+    static public void ShowTextMessageBox(TextWindowType type)
+    {
+        ShowTextMessageBox(type == TextWindowType.Error ? "Сталася помилка. Спробуйте, будь ласка, пізніше." : string.Empty);
+    }
+
+    static public void ShowTextMessageBox(TextMessageBoxType type)
+    {
+        ShowTextMessageBox(type == TextMessageBoxType.CashMaxValue
+            ? $"Внесіть, будь ласка, усю суму: {ModuleContext.ClientServiceManager.RequiredCash:N2} грн."
+            : string.Empty);
+    }
+
     /// <summary> По-умолчанию показывает MessageBox с таймаутом в секунды. </summary>
     /// <param name="text">Сообщение</param>
     /// <param name="timeout">Таймаут</param>
@@ -1032,6 +1145,15 @@ public static partial class UIDispatcher
     }
 
     /// <summary>
+    /// The popup with its header text given by uid (textId) and the text used when it has no
+    /// translation.
+    /// </summary>
+    static public void ShowStillWaitingForCallPopup(int timeout, bool blurBackground, int textId, string defaultText)
+    {
+        ShowStillWaitingForCallPopup(timeout, blurBackground, overrideHederUid: textId, defaultOverrideHederText: defaultText);
+    }
+
+    /// <summary>
     /// Defaults to 15 s, shorter than most boxes here.
     /// </summary>
     static public void ShowWelvitoResendLimitPopup(int timeout = 15, bool blurBackground = true)
@@ -1051,10 +1173,18 @@ public static partial class UIDispatcher
         ShowMessageBox(new TelegramPopUpQr(), timeout, blurBackground, useAreYouHereTimer, closeDialogWindow: true);
     }
 
-    static public void ShowMessageBoxLimitExceededMessageBox(decimal? paySum = null, int timeout = 10, bool returnToDefault = false, bool blurBackground = true)
+    /// <param name="clearCurrentPage">Reload the current page first, so what was filled in for the refused sum is not kept</param>
+    /// <param name="canBeVerified">The limit is one a verified client could pass (logged)</param>
+    static public void ShowMessageBoxLimitExceededMessageBox(decimal? paySum = null, int timeout = 10, bool returnToDefault = false, bool blurBackground = true,
+        bool clearCurrentPage = false, bool canBeVerified = false)
     {
         Run.OnUiThread(null, delegate
         {
+            Logger.Info($"Перевищено ліміт суми {paySum}, верифікація {(canBeVerified ? "можлива" : "неможлива")}.");
+            if (clearCurrentPage)
+            {
+                LoadPage(CurrentPage, reloadPage: true);
+            }
             // paySum may be null and is passed to the box unchanged. The default timeout is 10 s.
             ShowMessageBox(new MessageBoxLimitExceeded(paySum) {ReturnToDefaultPage = returnToDefault}, timeout, blurBackground, closeDialogWindow: true);
         }, DispatcherPriority.Normal);

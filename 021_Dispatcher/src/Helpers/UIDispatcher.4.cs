@@ -10,8 +10,6 @@ using Dispatcher.AnimationKeyboards.AutoComplete;
 using Dispatcher.Controls.Base;
 using Dispatcher.Context;
 using Dispatcher.Converters;
-using Dispatcher.FullNameConfirm;
-using Dispatcher.MoneyTransfers;
 using Dispatcher.Validation;
 using Dispatcher.Xaml;
 using Dispatcher.Xaml.Generic;
@@ -19,13 +17,13 @@ using Interfaces;
 using Interfaces.ClientService;
 using Interfaces.Event.Dialog;
 using Interfaces.UI.Interfaces;
+using Interfaces.UI.Animation;
 using log4net;
 using Microsoft.Windows.Controls;
 using Dispatcher.Xaml.PhoneNumberVerification;
 using Garvifen.BusinessObjects.Client;
 using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.Payments;
-using Garvifen.BusinessObjects.UI.ServicesList;
 using Utilities;
 using Utilities.ExtensionHelpers;
 
@@ -103,6 +101,18 @@ namespace Dispatcher.Helpers
         }
 
         #region Keyboards
+
+        /// <summary>
+        /// Settings every on-screen keyboard is built with. Orientation is the window-wide side
+        /// keyboards open at; None lets each keyboard keep its own.
+        /// </summary>
+        public static Orientation Orientation { get; set; } = Orientation.None;
+
+        public static string CustomButtonsGroup { get; set; }
+
+        public static string VisualStateKeyboard { get; set; }
+
+        public static object KeyboardInputDataContext { get; set; }
 
         #region TextKeyboard
 
@@ -246,7 +256,7 @@ namespace Dispatcher.Helpers
 
         public static void ShowMoneyInputKeyboard(IClientService clientService = null, Action<object> nextCallback = null,
             Action backCallback = null, Action closeCallback = null, ImageSource logoImage = null,
-            bool allowSetZeroSum = false)
+            bool allowSetZeroSum = false, bool isNcpRateCurrency = false)
         {
             var keyboardControl = MoneyInputKeyboard.Value;
             if (!MainWindow.KeyboardContainer.Children.Contains(keyboardControl))
@@ -264,6 +274,7 @@ namespace Dispatcher.Helpers
                     {"closeCallback", closeCallback},
                     {"logoImage", logoImage},
                     {"allowSetZeroSum", allowSetZeroSum},
+                    {"isNcpRateCurrency", isNcpRateCurrency},
                 };
             }
 
@@ -761,8 +772,10 @@ namespace Dispatcher.Helpers
 
         #region CheckIfRequiredConfirmClient
 
-        public static void LoadFinTelVerificationPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false, bool usePush = true)
+        /// <param name="needLoadBackPage">The page shown now is the one Back returns to from the verification: it goes on the history even in a back process</param>
+        public static void LoadFinTelVerificationPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false, bool usePush = true, bool needLoadBackPage = false)
         {
+            isBackProcess = isBackProcess && !needLoadBackPage;
             // Only the first service that has this variable is considered. Any others are ignored.
             var clientService = ClientServiceManager.ClientServices
                 .FirstOrDefault(x => x.Variables.HasVariable("use_push_client_identification"));
@@ -840,6 +853,58 @@ namespace Dispatcher.Helpers
         public static void LoadIbanTransfersIbanEnterPage()
         {
             LoadPage("IbanTransfers/IbanEnter");
+        }
+
+        /// <summary>
+        /// Opens the IBAN transfer page that the validation asks for: the IBAN entry page, else the
+        /// tax number page. Each page removes its flag when the client goes on. True when a page
+        /// was loaded.
+        /// </summary>
+        public static bool TryLoadIbanTranfersPage(IClientService clientService)
+        {
+            if (clientService.HasVariable(Garvifen.BusinessObjects.ValidationDataKey.IbanTransfers.NeedShowIbanEnterPage))
+            {
+                LoadIbanTransfersIbanEnterPage();
+                return true;
+            }
+
+            if (clientService.HasVariable(Garvifen.BusinessObjects.ValidationDataKey.IbanTransfers.NeedShowTaxNumEnterPage))
+            {
+                LoadPage("IbanTransfers/EnterTaxNumber");
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Shows the IBAN transfer popup that the validation asks for, in this order: the choice of
+        /// limits, the IBAN not linked to the phone, the linked IBAN with its limits
+        /// ("iban_limits_data", JSON). True when a popup was shown.
+        /// </summary>
+        public static bool TryLoadIbanTranfersPopups(IClientService clientService)
+        {
+            if (clientService.HasVariable(Garvifen.BusinessObjects.ValidationDataKey.IbanTransfers.NeedСhooseLimits))
+            {
+                ShowMessageBox(new Xaml.IbanTransfers.Popups.SelectLimitPopup());
+                return true;
+            }
+
+            if (clientService.HasVariable(Garvifen.BusinessObjects.ValidationDataKey.IbanTransfers.IbanNotLinked))
+            {
+                ShowMessageBox(new Xaml.IbanTransfers.Popups.IbanNotLinkedPopup());
+                return true;
+            }
+
+            var limitsJson = clientService.Variables.ValueFor<string>(Garvifen.BusinessObjects.ValidationDataKey.IbanTransfers.IbanLimitsData);
+            if (!string.IsNullOrEmpty(limitsJson))
+            {
+                var limits = Newtonsoft.Json.JsonConvert.DeserializeObject<Garvifen.BusinessObjects.MoneyTransfer.Iban.LinkedIbanLimitsData>(limitsJson);
+                ShowMessageBox(new Xaml.IbanTransfers.Popups.IbanInfoPopup(limits));
+                return true;
+            }
+
+            return false;
         }
 
         public static void LoadConfirmRecipientFullNamePage(Dictionary<string, string> overrideUids = null,

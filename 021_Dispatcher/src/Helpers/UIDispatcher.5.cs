@@ -28,8 +28,6 @@ using Garvifen.BusinessObjects.KioskApi.Data.Receipt;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.BusinessObjects.Statistic;
-using Garvifen.Dispatcher.Domain.Client;
-using Garvifen.Dispatcher.Domain.Receipt;
 using Polly;
 using GenericSkin.Skins;
 using System;
@@ -40,11 +38,9 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Utilities;
 using static Utilities.ExtensionHelpers.VariablesListExtentions;
-using Dispatcher.Xaml.PrintForm;
 using AppConfigurator;
 using System.Security.Cryptography.X509Certificates;
 using Dispatcher.Xaml.Verification;
-using Garvifen.Dispatcher.Domain.Payment;
 
 using System.Printing;
 
@@ -174,26 +170,30 @@ namespace Dispatcher.Helpers
             LoadPage("PhoneNumberVerification/SmsConfirm", isBackProcess, overrideUids: overrideUids);
         }
 
-        public static void LoadFinTelNumberSmsConfirmAfterCallPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false)
+        /// <param name="isUsePhone">Switched to from another confirmation page, not from the phone entry: that page is not kept in the history, so Back leads to the phone entry</param>
+        public static void LoadFinTelNumberSmsConfirmAfterCallPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false, bool isUsePhone = false)
         {
-            LoadPage("PhoneNumberVerification/SmsConfirmAfterCall", isBackProcess, overrideUids: overrideUids);
+            LoadPage("PhoneNumberVerification/SmsConfirmAfterCall", isBackProcess || isUsePhone, overrideUids: overrideUids);
         }
         
-        public static void LoadMessengerSmsConfirmAfterCallPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false)
+        /// <param name="isUsePhone">Switched to from another confirmation page, not from the phone entry: that page is not kept in the history, so Back leads to the phone entry</param>
+        public static void LoadMessengerSmsConfirmAfterCallPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false, bool isUsePhone = false)
         {
             (ScreenContent as PhoneEnter)?.DoNotSaveFinTelNumber();
 
-            LoadPage("PhoneNumberVerification/MessengerSmsConfirmAfterCall", isBackProcess, loadInNextPageStack: true, overrideUids: overrideUids);
+            LoadPage("PhoneNumberVerification/MessengerSmsConfirmAfterCall", isBackProcess || isUsePhone, loadInNextPageStack: true, overrideUids: overrideUids);
         }
 
-        public static void LoadUseIvrCodeEnterPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false)
+        /// <param name="isUsePhone">Switched to from another confirmation page, not from the phone entry: that page is not kept in the history, so Back leads to the phone entry</param>
+        public static void LoadUseIvrCodeEnterPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false, bool isUsePhone = false)
         {
-            LoadPage("PhoneNumberVerification/IvrCodeEnter", isBackProcess, overrideUids: overrideUids);
+            LoadPage("PhoneNumberVerification/IvrCodeEnter", isBackProcess || isUsePhone, overrideUids: overrideUids);
         }
 
-        public static void LoadCallYourselfEnterCodePage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false)
+        /// <param name="isUsePhone">Switched to from another confirmation page, not from the phone entry: that page is not kept in the history, so Back leads to the phone entry</param>
+        public static void LoadCallYourselfEnterCodePage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false, bool isUsePhone = false)
         {
-            LoadPage("PhoneNumberVerification/CallYourselfEnterCodePage", isBackProcess, overrideUids: overrideUids);
+            LoadPage("PhoneNumberVerification/CallYourselfEnterCodePage", isBackProcess || isUsePhone, overrideUids: overrideUids);
         }
 
         public static void LoadFinTelNumberEnterLastDigitsOfСallingNumberPage(Dictionary<string, string> overrideUids = null, bool isBackProcess = false)
@@ -218,7 +218,7 @@ namespace Dispatcher.Helpers
 
             // Commands are assigned only when the loaded screen is an SmsConfirm. Otherwise the
             // method returns, leaving the screen's own commands in place.
-            var smsEnter = ScreenContent as SmsConfirm;
+            var smsEnter = ScreenContent as Dispatcher.Xaml.Generic.SmsConfirm;
             if (smsEnter == null)
             {
                 return;
@@ -352,7 +352,7 @@ namespace Dispatcher.Helpers
 
         public static void LoadCommunalTextAccountEnterPage(ICommand nextCommand = null, ICommand backCommand = null)
         {
-            LoadPage("Communal/CommunalAccountEnter");
+            LoadPage("Communal/CommunalTextAccountEnter");
 
             var amountEnter = ScreenContent as CommunalTextAccountEnter;
             if (amountEnter == null)

@@ -6,16 +6,10 @@ using Dispatcher.Handlers;
 using Dispatcher.MessageBoxes;
 using Dispatcher.MessageBoxes.Requisite;
 using Dispatcher.Xaml;
-using Dispatcher.Xaml.KioskStatistics;
 using Dispatcher.Xaml.MultiplyServices.ParameterModels;
-using Dispatcher.Xaml.NewRegularPayment;
 using Dispatcher.Xaml.PhoneNumberVerification.PopupWindows;
 using Dispatcher.Xaml.PopupPages;
-using Dispatcher.Xaml.SpecialProducts;
-using Dispatcher.Xaml.StepOfPayment.HeaderStep;
-using Dispatcher.Xaml.UniversalPhoneBoxPage.Search;
 using Interfaces;
-using Interfaces.CardReader;
 using Interfaces.ClientService;
 using Interfaces.Event;
 using Interfaces.RequisitesValidation;
@@ -27,9 +21,6 @@ using Garvifen.BusinessObjects.NonCashPayments;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using Garvifen.BusinessObjects.СustomerRatings;
-using Garvifen.Dispatcher.Domain.Abstracts;
-using Garvifen.Dispatcher.Domain.Entity.Skin;
-using Garvifen.Dispatcher.Domain.Models;
 using Garvifen.TerminalServer.PaymentsService;
 using PaymentModules;
 using System;
@@ -462,6 +453,18 @@ namespace Dispatcher.Helpers
 			// This is reached only when no phone page was loaded. After a phone page, the amount
 			// check is not made here.
 			CheckIfNeedEnterPayAmont(noNeedEnterPhoneNumber);
+		}
+
+		/// <summary>
+		/// Runs before a router loads the receive page: true when a page had to come first (the
+		/// amount page of a service whose amount must be entered before paying) and was loaded
+		/// instead.
+		/// </summary>
+		public static bool BeforeRouterNext()
+		{
+			var otherPageLoaded = true;
+			CheckIfNeedEnterPayAmont(() => otherPageLoaded = false);
+			return otherPageLoaded;
 		}
 
 		public static void CheckIfNeedEnterPayAmont(Action noNeedEnterPayAmont)

@@ -15,7 +15,6 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Handlers;
-using Dispatcher.Handlers.Barcode;
 using Dispatcher.Validation;
 using Dispatcher.Xaml;
 using Interfaces;
@@ -745,6 +744,9 @@ namespace Dispatcher.Helpers
         private static UIElement popupForPopupContent;
 
         private static bool _isPopupBlured;
+
+        /// <summary>The dialog shown with indepententWindow (or closeOnFinalPageLoad false): page loads leave it open.</summary>
+        private static UIElement _popupKeptOnPageLoad;
         private static object _BlurLocker;
 
         private static List<ActionItem> _actionAfterLoadDefaultPage;
@@ -945,17 +947,37 @@ namespace Dispatcher.Helpers
         /// <param name="overrideUids">Переопределенные значения видимости объектов страницы</param>
         /// <param name="actionAfterLoad">Заглушка для вставки кода после полной отрисовки страници</param>
         /// <param name="needCloseDialogWindow">Закрывать ли диал</param>
-        public static void LoadPage(string pageName, bool isBackProcess = false, bool reloadPage = false, bool showTimer = true, Dictionary<string, string> overrideUids = null, Action actionAfterLoad = null, bool needCloseDialogWindow = true)
+        /// <param name="fromHistory">The page being left stays in the history, so going back returns to it; false leaves it out</param>
+        /// <param name="shouldShowPreviousLastPageInSequence">The page being left is the one Back shows again (it goes on the history); false leaves it out</param>
+        public static void LoadPage(string pageName, bool isBackProcess = false, bool reloadPage = false, bool showTimer = true, Dictionary<string, string> overrideUids = null, Action actionAfterLoad = null, bool needCloseDialogWindow = true, bool fromHistory = true,
+            bool shouldShowPreviousLastPageInSequence = true)
         {
             Run.OnUiThread(null, () =>
             {
                 // Send is the highest dispatcher priority, so the page load runs ahead of work
                 // already queued on the UI thread.
-                LoadPageInner(pageName, (uri) => (Page)Application.LoadComponent(uri), isBackProcess, reloadPage, showTimer, overrideUids, actionAfterLoad, needCloseDialogWindow);
+                LoadPageInner(pageName, (uri) => (Page)Application.LoadComponent(uri), isBackProcess, reloadPage, showTimer, overrideUids, actionAfterLoad, needCloseDialogWindow, fromHistory && shouldShowPreviousLastPageInSequence);
             }, DispatcherPriority.Send);
         }
 
-        public static void LoadPage<T>(string pageName, T pageParameter, bool isBackProcess = false, bool reloadPage = false, bool showTimer = true, Dictionary<string, string> overrideUids = null) where T : class
+        /// <summary>
+        /// Loads a page from a dialog flow (the refund pages). disableCurrentPopUp says whether the
+        /// dialog shown now is closed before the load; addHistory whether the page being left goes on
+        /// the history; handover closes the dialog once the new page is on screen, so the dialog hands
+        /// the client over to the page. The flags are nullable so that a call with three plain bools
+        /// (isBackProcess, reloadPage, showTimer) still binds to the overload above; these names are
+        /// given by name.
+        /// </summary>
+        public static void LoadPage(string pageName, bool? disableCurrentPopUp, bool? addHistory, bool? handover)
+        {
+            LoadPage(pageName, isBackProcess: addHistory == false, actionAfterLoad: handover == true ? CloseDialogWindow : (Action)null,
+                needCloseDialogWindow: disableCurrentPopUp != false);
+        }
+
+        /// <param name="needBackResult">The page being left stays in the history, so going back returns to it</param>
+        /// <param name="isDataContext">The parameter is also the page's DataContext (pages bound to their model)</param>
+        public static void LoadPage<T>(string pageName, T pageParameter, bool isBackProcess = false, bool reloadPage = false, bool showTimer = true, Dictionary<string, string> overrideUids = null,
+            bool needBackResult = true, bool isDataContext = false) where T : class
         {
             Run.OnUiThread(null, () =>
             {
@@ -966,9 +988,33 @@ namespace Dispatcher.Helpers
                     // LoadPageInner.
                     var page = (ParameterizedPage<T>)Application.LoadComponent(uri);
                     page.PageParameter = pageParameter;
+                    if (isDataContext)
+                    {
+                        page.DataContext = pageParameter;
+                    }
                     return page;
-                }, isBackProcess, reloadPage, showTimer, overrideUids);
+                }, isBackProcess, reloadPage, showTimer, overrideUids, pushToHistory: needBackResult);
             });
+        }
+
+        /// <summary>
+        /// Loads a page with no parameter. needBackResult: the page being left stays in the
+        /// history, so going back returns to it. isDataContext tells that the page is bound to its
+        /// own view model; with no parameter there is nothing more to set. overrideUids is an
+        /// IDictionary so that calls of the main overload keep binding to it.
+        /// </summary>
+        public static void LoadPage(string pageName, bool isBackProcess, bool needBackResult, bool isDataContext, IDictionary<string, string> overrideUids)
+        {
+            LoadPage(pageName, isBackProcess, overrideUids: overrideUids as Dictionary<string, string>, fromHistory: needBackResult);
+        }
+
+        /// <summary>
+        /// Loads a page; loadInNextPageStack: the page being left goes on the history stack, so
+        /// going back returns to it.
+        /// </summary>
+        public static void LoadPage(string pageName, bool isBackProcess, bool loadInNextPageStack, IDictionary<string, string> overrideUids)
+        {
+            LoadPage(pageName, isBackProcess, overrideUids: overrideUids as Dictionary<string, string>, fromHistory: loadInNextPageStack);
         }
         #endregion
     }

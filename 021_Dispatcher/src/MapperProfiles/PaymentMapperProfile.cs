@@ -62,7 +62,8 @@ namespace Dispatcher.MapperProfiles
                 .ForMember(d => d.AllowRefund, opt => opt.Ignore())
                 .ForMember(d => d.ConfirmSourcePhoneNumber, opt => opt.Ignore())
                 .ForMember(d => d.ConfirmSourcePhoneType, opt => opt.Ignore())
-                .ForMember(d => d.SignType, opt => opt.Ignore());
+                .ForMember(d => d.SignType, opt => opt.Ignore())
+                .ForMember(d => d.Id, opt => opt.Ignore());
         }
     }
 }

@@ -19,6 +19,8 @@ namespace Dispatcher.MessageBoxes
 
         public Action CloseAction { get; set; }
         public Action UnloadAction { get; set; }
+        /// <summary>Runs when the box closes by its timeout, after CloseAction (not on OK).</summary>
+        public Action TimeoutAction { get; set; }
 
         /// <summary>
         /// Конструктор
@@ -136,6 +138,8 @@ namespace Dispatcher.MessageBoxes
                 {
                     CloseAction?.Invoke();
                 }
+
+                TimeoutAction?.Invoke();
 
                 base.TimerTimeout();
             }

@@ -191,6 +191,11 @@ namespace Dispatcher.PageContext
 
         public IEnumerable<ServiceInfo> Services => isButtonView ? ButtonServices : GroupServices;
 
+        /// <summary>
+        /// The shown services that are new (the top page puts up to ColumnCount of them first).
+        /// </summary>
+        public IEnumerable<ServiceInfo> NewServices => Services?.Where(s => s.IsNewService).ToList();
+
         private void LoadServicesForMainBigButton(int payMethodId = 0, bool includePayoutService = false)
         {
             lock (locker)

@@ -16,7 +16,6 @@ using Dispatcher.Helpers;
 using Dispatcher.ServiceMenu.Components;
 using Interfaces;
 using Interfaces.Authorizer;
-using Interfaces.CardReader;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using Interfaces.DB;

@@ -333,20 +333,20 @@
                     // Each name keyboard is given the text of the other name field.
                     if (textBox?.Name == nameof(DestName))
                     {
-                        UIDispatcher.ShowTextKeyboard(textBox, false, PayerName.Text, DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, moduleLogo: this.LogoImage.Source);
+                        UIDispatcher.ShowTextKeyboard(textBox, false, PayerName.Text, DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, logoImage: this.LogoImage.Source);
                     }
                     else if (textBox?.Name == nameof(PayerName))
                     {
-                        UIDispatcher.ShowTextKeyboard(textBox, false, DestName.Text, DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, moduleLogo: this.LogoImage.Source);
+                        UIDispatcher.ShowTextKeyboard(textBox, false, DestName.Text, DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, logoImage: this.LogoImage.Source);
                     }
                     else
                     {
-                        sender.ShowKeyboard(DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, moduleLogo: this.LogoImage.Source);
+                        sender.ShowKeyboard(DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, logoImage: this.LogoImage.Source);
                     }
                 }
                 else
                 {
-                    sender.ShowKeyboard(DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, moduleLogo: this.LogoImage.Source);
+                    sender.ShowKeyboard(DisplayTheKeyboardForAnEmptyInputField, DisplayThePreviousKeyboard, logoImage: this.LogoImage.Source);
                 }
             }
 

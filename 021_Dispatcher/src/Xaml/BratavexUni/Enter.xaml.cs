@@ -9,7 +9,6 @@ using Dispatcher.Controls.Buttons;
 using Dispatcher.Helpers;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Tickets.Entertainments;
-using Utilities.UI.Container;
 using Serializer = Garvifen.BusinessObjects.Archiver.Serializer;
 
 namespace Dispatcher.Xaml.BratavexUni

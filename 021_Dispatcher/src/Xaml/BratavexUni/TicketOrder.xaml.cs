@@ -9,7 +9,6 @@ using Dispatcher.Helpers;
 using Dispatcher.Xaml.BratavexUni.Models;
 using Garvifen.BusinessObjects.Tickets.Entertainments;
 using Utilities.ExtensionHelpers;
-using Utilities.UI.Container;
 
 namespace Dispatcher.Xaml.BratavexUni
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.BratavexUni.Models;
 using Garvifen.BusinessObjects.Tickets.Entertainments;
-using Utilities.UI.Container;
 using ZoneVM = Dispatcher.Xaml.BratavexUni.Models.ZoneVM;
 
 namespace Dispatcher.Xaml.BratavexUni

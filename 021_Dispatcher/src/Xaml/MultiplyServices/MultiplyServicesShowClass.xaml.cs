@@ -5,6 +5,7 @@ using static Dispatcher.Context.ModuleContext;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Buttons;
+using Dispatcher.Xaml.Search;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Statistic;
 using Utilities.ExtensionHelpers;
@@ -112,7 +113,7 @@ namespace Dispatcher.Xaml.MultiplyServices
         }
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
         {
-            UIManager.ShowMessageBox(new SearchPopup());
+            UiManager.ShowMessageBox(new SearchPopup());
         }
     }
 }

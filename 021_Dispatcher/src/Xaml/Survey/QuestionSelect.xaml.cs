@@ -1,9 +1,7 @@
 using System;
-using Controls;
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Interfaces.DB;
-using Interfaces.Payment;
 using Utilities;
 using Dispatcher.ServiceMenu;
 

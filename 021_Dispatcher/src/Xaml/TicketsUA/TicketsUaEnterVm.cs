@@ -1,8 +1,6 @@
 using Dispatcher.AnimationKeyboards.AutoComplete;
 using static Dispatcher.Context.ModuleContext;
 using Dispatcher.Controls;
-using Garvifen.BusinessObjects.Json;
-using Garvifen.BusinessObjects.Json.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,5 +15,7 @@ namespace Dispatcher.Xaml.Verification
             InitializeOnLoad = viewModel;
             DataContext = viewModel;
         }
+
+        public override string PageArea => "Verification";
     }
 }

@@ -17,6 +17,7 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Enums;
 using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.GenericPageProperties.Properties;
+using Garvifen.BusinessObjects.GenericPageProperties.Responses;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using Utilities.ExtensionHelpers;

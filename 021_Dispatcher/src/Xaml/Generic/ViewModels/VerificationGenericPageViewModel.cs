@@ -20,6 +20,7 @@ namespace Dispatcher.Xaml.Generic.ViewModels
     using Dispatcher.Context;
     using Dispatcher.Controls;
     using Dispatcher.Handlers;
+    using Dispatcher.Xaml.PersonalArea.Helpers;
     using Dispatcher.Xaml.MultiplyServices.ParameterModels;
     using global::Utilities.ServiceHelpers;
     using global::Utilities.ExtensionHelpers;

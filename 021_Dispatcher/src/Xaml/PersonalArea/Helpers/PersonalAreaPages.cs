@@ -5,6 +5,7 @@ namespace Dispatcher.Xaml.PersonalArea.Helpers
     /// </summary>
     public static class PersonalAreaPages
     {
+        public const string LoginPage = "PersonalArea/LoginPage";
         public const string MainPage = "PersonalArea/MainPage";
         public const string EditProfilePage = "PersonalArea/EditProfilePage";
         public const string CreatePaymentPage = "PersonalArea/CreatePaymentPage";

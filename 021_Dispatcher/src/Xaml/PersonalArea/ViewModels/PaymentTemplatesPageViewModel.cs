@@ -93,6 +93,10 @@ namespace Dispatcher.Xaml.PersonalArea.ViewModels
         {
             // The clicked item is handed to the next page under this key.
             Variables["PaymentTemplatePage"] = obj;
+            // The template page reads the template from the session.
+            var detail = (obj as ClientTemplateWithClientService)?.ClientTemplate;
+            PersonalAreaSession.SelectedTemplate = PaymentTemplateCache.GetValue(PersonalAreaSession.Token)
+                .FirstOrDefault(t => t.PaymetDetailses.Contains(detail));
 
             UIDispatcher.LoadPage(PersonalAreaPages.PaymentTemplatePage, false, false, true, null, null, true);
         }

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Controls.Converter;
 using Dispatcher.Controls.Annotations;
 using Garvifen.BusinessObjects.Survey;
 

@@ -1,0 +1,18 @@
+using Dispatcher.Controls;
+using Dispatcher.Xaml.PersonalArea.ViewModels;
+
+namespace Dispatcher.Xaml.PersonalArea
+{
+    /// <summary>
+    /// Sign-in of the client to the personal area: phone number and password.
+    /// </summary>
+    public partial class LoginPage : Page
+    {
+        public LoginPage()
+        {
+            InitializeComponent();
+            var viewModel = new LoginPageViewModel();
+            DataContext = viewModel;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.Linq;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.GenericPageProperties.Properties;
+using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
+using Network.ServiceClients.Base;
+using Newtonsoft.Json;
+using RestSharp;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The generic page's fields as the kiosk API sends them and as they are written into the
+    /// payment variables.
+    /// </summary>
+    public class DispatcherGenericTests
+    {
+        [Fact]
+        public void VerificationReplyFieldsAreReadAndSentBackByTheirKind()
+        {
+            const string json = @"{""ResponseCode"":100,""Properties"":[
+                {""Type"":""QrProperty"",""Key"":""qr"",""Value"":""qr-text"",""QrValidityPeriod"":180},
+                {""Type"":""PeriodProperty"",""Key"":""period"",""Begin"":{""Value"":""01.03.2021""},""End"":{""Value"":""31.03.2021""}},
+                {""Key"":""acc"",""Value"":""123""},
+                {""Type"":""NoSuchProperty"",""Key"":""other""}]}";
+
+            var response = NewtonsoftJsonSerializer.Default.Deserialize<VerificationValidateFieldsResponse>(new RestResponse { Content = json });
+            List<Property> properties = response.Properties.ToList();
+
+            Assert.Equal(180, Assert.IsType<QrProperty>(properties[0]).QrValidityPeriod);
+            Assert.Equal("01.03.2021-31.03.2021", properties[1].SerializeValue());
+            // A field without a kind, or of a kind this kiosk does not know, is a plain text field.
+            Assert.IsType<SimpleProperty>(properties[2]);
+            Assert.IsType<SimpleProperty>(properties[3]);
+
+            string sent = NewtonsoftJsonSerializer.Default.Serialize(properties);
+            Assert.Equal(properties.Select(p => p.GetType()), JsonConvert.DeserializeObject<List<Property>>(sent).Select(p => p.GetType()));
+        }
+
+        [Fact]
+        public void OrdersFieldIsWrittenAsTheOrdersList()
+        {
+            var property = new OrdersProperty
+            {
+                Key = "orders_products",
+                Orders = new List<OrderProducts> { new OrderProducts { Name = "Water", Cost = 300, PaidAmount = 120, IsSelected = true } }
+            };
+
+            var stored = JsonConvert.DeserializeObject<List<OrderProducts>>(property.SerializeValue());
+
+            Assert.Equal(180, Assert.Single(stored).Amount);
+        }
+    }
+}
