@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using AfterStartTasks;
@@ -36,23 +35,14 @@ namespace Program.Tests
     [Collection("DependencyManager")]
     public sealed class AppConfiguratorTests : IDisposable
     {
-        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
-
         private readonly IWindsorContainer _previous = DependencyManager.Container;
         private readonly IUIManager _uiManager = Fake.Of<IUIManager>();
-        private readonly X509Certificate2 _certificate;
-
-        public AppConfiguratorTests()
-        {
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
-            _certificate = TestCertificate.Install(5152);
-        }
+        private readonly TestTerminal _terminal = new TestTerminal(5152, sharedServices: false);
 
         public void Dispose()
         {
             DependencyManager.Container = _previous;
-            TestCertificate.Remove(_certificate);
+            _terminal.Dispose();
         }
 
         [Fact]
@@ -108,7 +98,7 @@ namespace Program.Tests
             var order = log.ToList();
             Assert.True(order.IndexOf("unprioritized+") > order.IndexOf("first.") && order.IndexOf("unprioritized+") > order.IndexOf("last."), string.Join(" ", order));
             Assert.All(probes, p => Assert.True(p.IsInitialized));
-            Assert.True(File.Exists(Path.Combine(DbFolder, TerminalDbLayer.FileName)));
+            Assert.True(File.Exists(Path.Combine(TestTerminal.DbFolder, TerminalDbLayer.FileName)));
             Assert.True(DependencyManager.Resolve<IConnectionManager>() is IInitializable connection && connection.IsInitialized);
             Assert.True(DependencyManager.Resolve<IPaymentsReceiver>().IsInitialized);
             Assert.True(DependencyManager.DependenciesOfType<IInitializable>().OfType<AfterStartTasksRuner>().Single().IsInitialized);

@@ -25,12 +25,7 @@ namespace Program.Tests
         {
             using (var scope = new TestContainer())
             {
-                scope.Add(Fake.Of<IDBKioskData>());
-                scope.Add(Fake.Of<IDBBillsManager>());
-                scope.Add(Fake.Of<ILanguageContext>());
-                scope.Add(Fake.Of<IAdProvider>());
-                scope.Add(Fake.Of<IPaymentMethodTypeProvider>());
-                scope.Add(Fake.Of<IServiceParametersProvider>());
+                scope.AddClientServiceFakes();
                 var manager = new ClientServiceManager();
                 var context = new ClientServiceContext();
                 scope.Add<IClientServiceManager>(manager);
@@ -134,6 +129,19 @@ namespace Program.Tests
         {
             _own.Register(Component.For<T>().Instance(instance));
             return instance;
+        }
+
+        /// <summary>
+        /// The services that the client services resolve, as test doubles.
+        /// </summary>
+        public void AddClientServiceFakes()
+        {
+            Add(Fake.Of<IDBKioskData>());
+            Add(Fake.Of<IDBBillsManager>());
+            Add(Fake.Of<ILanguageContext>());
+            Add(Fake.Of<IAdProvider>());
+            Add(Fake.Of<IPaymentMethodTypeProvider>());
+            Add(Fake.Of<IServiceParametersProvider>());
         }
 
         public void Dispose()

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AutoMapper;
-using Dispatcher.Xaml.Communal.Mapper;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.CommunalProperties.DTO;
 using Xunit;
@@ -16,10 +14,7 @@ namespace Program.Tests
         [Fact]
         public void Bill_kept_as_template_comes_back_whole()
         {
-            // The program checks its maps at start (App.InitializeMapper): a broken profile stops it there.
-            var configuration = new MapperConfiguration(cfg => cfg.AddProfile<CommunalMapperProfile>());
-            configuration.AssertConfigurationIsValid();
-            var mapper = configuration.CreateMapper();
+            var mapper = DispatcherStartTests.ProgramMapper;
 
             var bill = new CommunalInfo
             {

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
-using ClientServices;
 using Garvifen.BusinessObjects.СustomerRatings;
 using Garvifen.Terminal.Modules;
 using Interfaces;
-using Interfaces.ClientService;
 using Interfaces.DB;
-using Interfaces.Language;
-using Interfaces.Repository;
-using SettingsConfig;
 using Utilities.Evaluation;
 using Xunit;
 
@@ -25,43 +18,22 @@ namespace Program.Tests
     [Collection("DependencyManager")]
     public sealed class DispatcherEvaluationTests : IDisposable
     {
-        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
-
-        private readonly X509Certificate2 _certificate;
-
         private readonly TestContainer _container = new TestContainer();
+
+        private readonly TestTerminal _terminal = new TestTerminal(5150);
 
         private readonly TerminalDbLayer _layer;
 
         public DispatcherEvaluationTests()
         {
-            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
-            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
-                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
-            Fake.Shared(() => Fake.Of<IDBKioskData>());
-            Fake.Shared(() => Fake.Of<IDBBillsManager>());
-            Fake.Shared(() => Fake.Of<ILanguageContext>());
-            Fake.Shared(() => Fake.Of<IAdProvider>());
-            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
-            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
-            Fake.Shared<IClientServiceContext>(() => new ClientServiceContext());
-
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
-            _certificate = TestCertificate.Install(5150);
-            _layer = new TerminalDbLayer();
+            _layer = _terminal.Open();
             _container.Add<IDBTerminalEvaluations>(_layer);
         }
 
         public void Dispose()
         {
-            _layer.Uninitialize();
             _container.Dispose();
-            TestCertificate.Remove(_certificate);
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
+            _terminal.Dispose();
             TerminalEvaluationHelper.Reload();
         }
 

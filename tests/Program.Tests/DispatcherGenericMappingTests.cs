@@ -3,8 +3,6 @@ using System.Linq;
 using AutoMapper;
 using Dispatcher.Xaml.Generic.Data;
 using Dispatcher.Xaml.Generic.Data.Inputs;
-using Dispatcher.Xaml.Generic.Mapper;
-using Dispatcher.Xaml.MiddlewarePages.MapperProfile;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.GenericPageProperties.Properties;
@@ -23,15 +21,7 @@ namespace Program.Tests
     {
         private static IMapper CreateMapper()
         {
-            var configuration = new MapperConfiguration(cfg =>
-            {
-                cfg.AddProfile<PropertiesMapperProfile>();
-                cfg.AddProfile<MiddlewareMapperProfile>();
-                cfg.AddProfile<ValidationMapperProfile>();
-                cfg.AddProfile<VerificationMapperProfile>();
-            });
-            configuration.AssertConfigurationIsValid();
-            return configuration.CreateMapper();
+            return DispatcherStartTests.ProgramMapper;
         }
 
         [Fact]

@@ -7,8 +7,6 @@ using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Interfaces;
 using Interfaces.ClientService;
-using Interfaces.DB;
-using Interfaces.Language;
 using Interfaces.Network.Clients;
 using Interfaces.RequisitesValidation;
 using Xunit;
@@ -27,12 +25,7 @@ namespace Program.Tests
         {
             using (var scope = new TestContainer())
             {
-                scope.Add(Fake.Of<IDBKioskData>());
-                scope.Add(Fake.Of<IDBBillsManager>());
-                scope.Add(Fake.Of<ILanguageContext>());
-                scope.Add(Fake.Of<IAdProvider>());
-                scope.Add(Fake.Of<IPaymentMethodTypeProvider>());
-                scope.Add(Fake.Of<IServiceParametersProvider>());
+                scope.AddClientServiceFakes();
                 var manager = scope.Add<IClientServiceManager>(new ClientServiceManager());
                 var context = scope.Add<IClientServiceContext>(new ClientServiceContext());
                 context.LoadServiceOnly(new ServiceInfo

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Security.Cryptography.X509Certificates;
-using ClientServices;
 using Garvifen.BusinessObjects;
 using Garvifen.Terminal.Modules;
 using Garvifen.TerminalServer.PaymentsService;
 using Interfaces;
-using Interfaces.ClientService;
 using Interfaces.DB;
-using Interfaces.Language;
 using Interfaces.Modules;
-using Interfaces.Repository;
 using PaymentsSender.Senders;
-using SettingsConfig;
 using Xunit;
 
 namespace Program.Tests
@@ -27,38 +20,17 @@ namespace Program.Tests
     {
         private const int TerminalId = 5150;
 
-        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
-
-        private readonly X509Certificate2 _certificate;
+        private readonly TestTerminal _terminal = new TestTerminal(TerminalId);
         private readonly TerminalDbLayer _db;
 
         public DispatcherServiceMenuTests()
         {
-            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
-            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
-                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
-            Fake.Shared(() => Fake.Of<IDBKioskData>());
-            Fake.Shared(() => Fake.Of<IDBBillsManager>());
-            Fake.Shared(() => Fake.Of<ILanguageContext>());
-            Fake.Shared(() => Fake.Of<IAdProvider>());
-            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
-            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
-            Fake.Shared<IClientServiceContext>(() => new ClientServiceContext());
-
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
-            _certificate = TestCertificate.Install(TerminalId);
-            _db = new TerminalDbLayer();
+            _db = _terminal.Open();
         }
 
         public void Dispose()
         {
-            _db.Uninitialize();
-            TestCertificate.Remove(_certificate);
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
+            _terminal.Dispose();
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Castle.MicroKernel.Registration;
@@ -24,10 +23,8 @@ using Interfaces.Certificates;
 using Interfaces.CashValidator.Events;
 using Interfaces.ClientService;
 using Interfaces.DB;
-using Interfaces.Language;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
-using Interfaces.Repository;
 using Interfaces.RequisitesValidation;
 using Network;
 using Network.ServiceClients.Model;
@@ -55,12 +52,10 @@ namespace Program.Tests
     {
         private const int TerminalId = 5150;
 
-        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
-
         private static readonly ManualResetEvent ConnectionNotInitialized = new ManualResetEvent(false);
 
         private readonly SynchronizationContext _testContext;
-        private readonly X509Certificate2 _certificate;
+        private readonly TestTerminal _terminal;
         private readonly StandInKioskApi _server;
         private readonly TestContainer _scope;
         private readonly TerminalDbLayer _db;
@@ -76,23 +71,10 @@ namespace Program.Tests
             // wait for those operations forever.
             _testContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
-            var settings = Fake.Shared(() => new SettingsManager { Settings = new Settings() }).Settings;
+            _terminal = new TestTerminal(TerminalId);
+            var settings = DependencyManager.Resolve<SettingsManager>().Settings;
             settings.ValidatorSettings.AllowWorkWithOutValidator = true;
             settings.PrintersSettings.WorkWithoutPrinter = true;
-            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
-                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
-            Fake.Shared(() => Fake.Of<IDBKioskData>());
-            Fake.Shared(() => Fake.Of<IDBBillsManager>());
-            Fake.Shared(() => Fake.Of<ILanguageContext>());
-            Fake.Shared(() => Fake.Of<IAdProvider>());
-            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
-            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
-
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
-            _certificate = TestCertificate.Install(TerminalId);
 
             _server = new StandInKioskApi(Answer);
             var network = ConnectionManager.NetworkSettings;
@@ -102,7 +84,7 @@ namespace Program.Tests
             _scope = new TestContainer();
             _clientServices = new ClientServiceManager();
             _context = new ClientServiceContext();
-            _db = new TerminalDbLayer();
+            _db = _terminal.Open();
             // Cash is payment method type 1, as the server's method list says.
             _db.UpdatePaymentMethodTypes(new List<PaymentMethodType> { new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PayMethodTypeId = 1 } });
             var connection = Fake.Of<IConnectionManager>(
@@ -134,11 +116,8 @@ namespace Program.Tests
         {
             SynchronizationContext.SetSynchronizationContext(_testContext);
             _scope.Dispose();
-            _db.Uninitialize();
             _server.Dispose();
-            TestCertificate.Remove(_certificate);
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
+            _terminal.Dispose();
         }
 
         [Fact]

@@ -5,11 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Castle.MicroKernel.Registration;
-using ClientServices;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Kiosk;
@@ -17,12 +15,9 @@ using Garvifen.BusinessObjects.Service;
 using Garvifen.Terminal.Modules;
 using Interfaces;
 using Interfaces.Certificates;
-using Interfaces.ClientService;
 using Interfaces.DB;
-using Interfaces.Language;
 using Interfaces.Modules;
 using Interfaces.Network.Loader;
-using Interfaces.Repository;
 using Network.ServiceClients;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json;
@@ -42,39 +37,18 @@ namespace Program.Tests
     {
         private const int TerminalId = 5152;
 
-        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
-
-        private readonly X509Certificate2 _certificate;
+        private readonly TestTerminal _terminal = new TestTerminal(TerminalId);
 
         private readonly TerminalDbLayer _layer;
 
         public RemoteControllerTests()
         {
-            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
-            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
-                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
-            Fake.Shared(() => Fake.Of<IDBKioskData>());
-            Fake.Shared(() => Fake.Of<IDBBillsManager>());
-            Fake.Shared(() => Fake.Of<ILanguageContext>());
-            Fake.Shared(() => Fake.Of<IAdProvider>());
-            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
-            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
-            Fake.Shared<IClientServiceContext>(() => new ClientServiceContext());
-
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
-            _certificate = TestCertificate.Install(TerminalId);
-            _layer = new TerminalDbLayer();
+            _layer = _terminal.Open();
         }
 
         public void Dispose()
         {
-            _layer.Uninitialize();
-            TestCertificate.Remove(_certificate);
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
+            _terminal.Dispose();
         }
 
         [Fact]

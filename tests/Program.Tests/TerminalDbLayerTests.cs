@@ -4,20 +4,14 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using ClientServices;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.Terminal.Modules;
 using Interfaces;
-using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Event;
-using Interfaces.Language;
-using Interfaces.Repository;
-using SettingsConfig;
 using Xunit;
 
 namespace Program.Tests
@@ -32,47 +26,19 @@ namespace Program.Tests
     {
         private const int TerminalId = 5150;
 
-        private static readonly string DbFolder = Path.Combine(Path.GetTempPath(), TerminalDbLayer.ProjectName, "Database");
+        private static readonly string DbFile = Path.Combine(TestTerminal.DbFolder, TerminalDbLayer.FileName);
 
-        private static readonly string DbFile = Path.Combine(DbFolder, TerminalDbLayer.FileName);
-
-        private readonly X509Certificate2 _certificate;
-
-        private readonly List<TerminalDbLayer> _layers = new List<TerminalDbLayer>();
-
-        public TerminalDbLayerTests()
-        {
-            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
-            Fake.Shared(() => Fake.Of<IServicesCacheManager>(
-                ("GetCache", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheValue", a => ((Delegate)a[1]).DynamicInvoke()),
-                ("GetCacheNullableValue", a => ((Delegate)a[1]).DynamicInvoke())));
-            Fake.Shared(() => Fake.Of<IDBKioskData>());
-            Fake.Shared(() => Fake.Of<IDBBillsManager>());
-            Fake.Shared(() => Fake.Of<ILanguageContext>());
-            Fake.Shared(() => Fake.Of<IAdProvider>());
-            Fake.Shared(() => Fake.Of<IPaymentMethodTypeProvider>());
-            Fake.Shared(() => Fake.Of<IServiceParametersProvider>());
-            Fake.Shared<IClientServiceContext>(() => new ClientServiceContext());
-
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
-            _certificate = TestCertificate.Install(TerminalId);
-        }
+        private readonly TestTerminal _terminal = new TestTerminal(TerminalId);
 
         public void Dispose()
         {
-            foreach (var layer in _layers)
-                layer.Uninitialize();
-            TestCertificate.Remove(_certificate);
-            if (Directory.Exists(DbFolder))
-                Directory.Delete(DbFolder, true);
+            _terminal.Dispose();
         }
 
         [Fact]
         public void A_new_database_is_created_keyed_brought_up_to_date_and_opened_again()
         {
-            var layer = Open();
+            var layer = _terminal.Open();
 
             Assert.False(layer.HasError);
             Assert.True(File.Exists(DbFile));
@@ -88,7 +54,7 @@ namespace Program.Tests
             Assert.Equal(111, layer.DbVersion);
 
             layer.Uninitialize();
-            var reopened = Open();
+            var reopened = _terminal.Open();
 
             Assert.False(reopened.HasError);
             Assert.Equal(111, reopened.DbVersion);
@@ -99,7 +65,7 @@ namespace Program.Tests
         [Fact]
         public void A_stored_payment_is_read_back_with_its_fields()
         {
-            var layer = Open();
+            var layer = _terminal.Open();
             var service = new ClientServiceData(new ServiceInfo
             {
                 Service = new Service { ServiceID = 101, Activated = true, PayMin = 1m, PayMax = 1000m },
@@ -134,7 +100,7 @@ namespace Program.Tests
         [Fact]
         public void An_event_added_to_the_log_is_read_back()
         {
-            var layer = Open();
+            var layer = _terminal.Open();
 
             layer.AddToEventLog(EventSource.Printer, EventCode.PrinterPaperLow, "paper 10%");
 
@@ -148,24 +114,17 @@ namespace Program.Tests
         [Fact]
         public void A_damaged_database_file_is_moved_to_backup_and_recreated()
         {
-            Directory.CreateDirectory(DbFolder);
+            Directory.CreateDirectory(TestTerminal.DbFolder);
             File.WriteAllText(DbFile, "this is not a database");
 
-            var layer = Open();
+            var layer = _terminal.Open();
 
             Assert.False(layer.HasError);
-            var backup = Directory.GetFiles(Path.Combine(DbFolder, "Backup")).Single();
+            var backup = Directory.GetFiles(Path.Combine(TestTerminal.DbFolder, "Backup")).Single();
             Assert.Equal("this is not a database", File.ReadAllText(backup));
             Assert.Equal(111, layer.DbVersion);
             var damaged = layer.GetLastEvent(EventSource.SystemAgent, EventCode.DbDamaged);
             Assert.StartsWith("БД повреждена", damaged.BinData);
-        }
-
-        private TerminalDbLayer Open()
-        {
-            var layer = new TerminalDbLayer();
-            _layers.Add(layer);
-            return layer;
         }
 
         private static string ReadDbVersion(string password)
@@ -176,49 +135,6 @@ namespace Program.Tests
                 connection.Open();
                 using (var command = new SQLiteCommand("SELECT value FROM CONFIG WHERE key = 'dbVersion'", connection))
                     return (string)command.ExecuteScalar();
-            }
-        }
-    }
-
-    /// <summary>
-    /// A self-signed terminal certificate (CN = terminal id) in the current user's "My" store, built
-    /// with Mono.Security's certificate builder (the tests run under Mono, which has no
-    /// CertificateRequest).
-    /// </summary>
-    internal static class TestCertificate
-    {
-        public static X509Certificate2 Install(int terminalId)
-        {
-            var certificate = Create("CN=" + terminalId);
-            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(certificate);
-            store.Close();
-            return certificate;
-        }
-
-        public static void Remove(X509Certificate2 certificate)
-        {
-            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Remove(certificate);
-            store.Close();
-        }
-
-        private static X509Certificate2 Create(string subject)
-        {
-            using (var rsa = new RSACryptoServiceProvider(2048))
-            {
-                var builderType = Type.GetType("Mono.Security.X509.X509CertificateBuilder, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
-                var builder = Activator.CreateInstance(builderType, (byte)3);
-                builderType.GetProperty("SerialNumber").SetValue(builder, Guid.NewGuid().ToByteArray().Take(8).ToArray());
-                builderType.GetProperty("IssuerName").SetValue(builder, subject);
-                builderType.GetProperty("SubjectName").SetValue(builder, subject);
-                builderType.GetProperty("NotBefore").SetValue(builder, DateTime.UtcNow.AddMinutes(-1));
-                builderType.GetProperty("NotAfter").SetValue(builder, DateTime.UtcNow.AddDays(1));
-                builderType.GetProperty("SubjectPublicKey").SetValue(builder, rsa);
-                var der = (byte[])builderType.GetMethod("Sign", new[] { typeof(AsymmetricAlgorithm) }).Invoke(builder, new object[] { rsa });
-                return new X509Certificate2(der);
             }
         }
     }
