@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AfterStartTasks;
@@ -69,6 +70,12 @@ namespace Program.Tests
                 }
 
             Assert.Empty(failures);
+            // Every module the screens take from the program's ModuleContext is registered (the
+            // validator and the variables come from other modules, not from the container).
+            var handedOut = typeof(Dispatcher.Context.ModuleContext).GetProperties(BindingFlags.Public | BindingFlags.Static)
+                .Select(p => p.PropertyType)
+                .Where(t => t.IsInterface && t != typeof(Interfaces.CashValidator.ICashValidator) && t.Name != "IServiceVariableProxy");
+            Assert.Empty(handedOut.Where(t => !kernel.HasComponent(t)).Select(t => t.Name));
             Assert.Same(_uiManager, DependencyManager.Resolve<IUIManager>());
             // The terminal certificate picks the real database layer for every database service.
             Assert.IsType<TerminalDbLayer>(DependencyManager.Resolve<IDBKioskData>());
