@@ -72,7 +72,7 @@ namespace Program.Tests
             Assert.Empty(failures);
             // Every module the screens take from the program's ModuleContext is registered (the
             // validator and the variables come from other modules, not from the container).
-            var handedOut = typeof(Dispatcher.Context.ModuleContext).GetProperties(BindingFlags.Public | BindingFlags.Static)
+            var handedOut = typeof(Dispatcher.App).Assembly.GetType("Dispatcher.Context.ModuleContext", true).GetProperties(BindingFlags.Public | BindingFlags.Static)
                 .Select(p => p.PropertyType)
                 .Where(t => t.IsInterface && t != typeof(Interfaces.CashValidator.ICashValidator) && t.Name != "IServiceVariableProxy");
             Assert.Empty(handedOut.Where(t => !kernel.HasComponent(t)).Select(t => t.Name));
