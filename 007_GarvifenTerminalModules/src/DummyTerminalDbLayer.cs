@@ -282,6 +282,9 @@ namespace Garvifen.Terminal.Modules
         string IDBKioskData.GetKioskProperty(string name)
         { return default(string); }
 
+        string IDBKioskData.GetKioskProperty(string name, out DateTime? timeStamp)
+        { timeStamp = null; return default(string); }
+
         string IDBKioskData.GetKioskProperty(KioskPropertyKeys prop, out DateTime? timeStamp)
         { timeStamp = null; return default(string); }
 
@@ -762,42 +765,6 @@ namespace Garvifen.Terminal.Modules
         void IDBStatisticManager.DeleteServiceStatistic(DateTime period)
         { }
 
-        void IDBStatisticManager.UpdateStatisticsTypes(List<StatisticType> info)
-        { }
-
-        int IDBStatisticManager.ClearSurveyProfiles()
-        { return default(int); }
-
-        int IDBStatisticManager.ClearSurveyQuestions()
-        { return default(int); }
-
-        string IDBStatisticManager.GetKioskProperty(string name)
-        { return default(string); }
-
-        string IDBStatisticManager.GetKioskProperty(string name, out DateTime? timeStamp)
-        { timeStamp = default(DateTime?); return default(string); }
-
-        string IDBStatisticManager.GetKioskProperty(KioskPropertyKeys prop, out DateTime? timeStamp)
-        { timeStamp = default(DateTime?); return default(string); }
-
-        string IDBStatisticManager.GetKioskProperty(KioskPropertyKeys prop)
-        { return default(string); }
-
-        bool IDBStatisticManager.UpdateKioskProperty(string key, string value, bool setTimeStamp)
-        { return default(bool); }
-
-        void IDBStatisticManager.UpdateKioskPropertyTimeStamp(string key)
-        { }
-
-        void IDBStatisticManager.UpdateKioskPropertyTimeStamp(KioskPropertyKeys prop)
-        { }
-
-        void IDBStatisticManager.UpdateSurveyProfile(IEnumerable<SurveyProfiles> surveyProfiles, IEnumerable<SurveyQuestion> questions, IEnumerable<SurveyProfileQuestion> surveyProfileQuestions)
-        { }
-
-        void IDBStatisticManager.UpdateUsers(List<User> users)
-        { }
-
         StatisticType IDBStatisticManager.GetStatisticType(StatisticEventArgs e) { return default(StatisticType); }
 
         KioskStatistics IDBStatisticManager.GetKioskStatistic(int statisticTypeId, int? objId, DateTime accountingTime) { return default(KioskStatistics); }
@@ -816,47 +783,11 @@ namespace Garvifen.Terminal.Modules
 
         #region IDBSurveyManager
 
-        int IDBSurveyManager.ClearSurveyProfiles()
-        { return default(int); }
-
-        int IDBSurveyManager.ClearSurveyQuestions()
-        { return default(int); }
-
         SurveyQuestion IDBSurveyManager.GetSurveyQuestion(int questionID)
         { return default(SurveyQuestion); }
 
         IEnumerable<SurveyQuestion> IDBSurveyManager.GetSurveyQuestions(int? userGroupProfileId)
         { return default(IEnumerable<SurveyQuestion>); }
-
-        void IDBSurveyManager.UpdateSurveyProfile(IEnumerable<SurveyProfiles> surveyProfiles, IEnumerable<SurveyQuestion> questions, IEnumerable<SurveyProfileQuestion> surveyProfileQuestions)
-        { }
-
-        string IDBSurveyManager.GetKioskProperty(string name)
-        { return default(string); }
-
-        string IDBSurveyManager.GetKioskProperty(string name, out DateTime? timeStamp)
-        { timeStamp = default(DateTime?); return default(string); }
-
-        string IDBSurveyManager.GetKioskProperty(KioskPropertyKeys prop, out DateTime? timeStamp)
-        { timeStamp = default(DateTime?); return default(string); }
-
-        string IDBSurveyManager.GetKioskProperty(KioskPropertyKeys prop)
-        { return default(string); }
-
-        bool IDBSurveyManager.UpdateKioskProperty(string key, string value, bool setTimeStamp)
-        { return default(bool); }
-
-        void IDBSurveyManager.UpdateKioskPropertyTimeStamp(string key)
-        { }
-
-        void IDBSurveyManager.UpdateKioskPropertyTimeStamp(KioskPropertyKeys prop)
-        { }
-
-        void IDBSurveyManager.UpdateStatisticsTypes(List<StatisticType> info)
-        { }
-
-        void IDBSurveyManager.UpdateUsers(List<User> users)
-        { }
 
         void IDBSurveyManager.SaveSurveyVote(SurveyVoteData answer)
         { }
@@ -966,41 +897,6 @@ namespace Garvifen.Terminal.Modules
         void IDBUserManager.UpdateNeedToSendEncashmentCheckToEmailByUserId(int userId, bool needTоSendEncashmentCheckToEmail)
         { }
 
-        void IDBUserManager.UpdateUsers(List<User> users)
-        { }
-
-        int IDBUserManager.ClearSurveyProfiles()
-        { return default(int); }
-
-        int IDBUserManager.ClearSurveyQuestions()
-        { return default(int); }
-
-        string IDBUserManager.GetKioskProperty(string name)
-        { return default(string); }
-
-        string IDBUserManager.GetKioskProperty(string name, out DateTime? timeStamp)
-        { timeStamp = default(DateTime?); return default(string); }
-
-        string IDBUserManager.GetKioskProperty(KioskPropertyKeys prop, out DateTime? timeStamp)
-        { timeStamp = default(DateTime?); return default(string); }
-
-        string IDBUserManager.GetKioskProperty(KioskPropertyKeys prop)
-        { return default(string); }
-
-        bool IDBUserManager.UpdateKioskProperty(string key, string value, bool setTimeStamp)
-        { return default(bool); }
-
-        void IDBUserManager.UpdateKioskPropertyTimeStamp(string key)
-        { }
-
-        void IDBUserManager.UpdateKioskPropertyTimeStamp(KioskPropertyKeys prop)
-        { }
-
-        void IDBUserManager.UpdateStatisticsTypes(List<StatisticType> info)
-        { }
-
-        void IDBUserManager.UpdateSurveyProfile(IEnumerable<SurveyProfiles> surveyProfiles, IEnumerable<SurveyQuestion> questions, IEnumerable<SurveyProfileQuestion> surveyProfileQuestions)
-        { }
         #endregion
 
         #region IExecuteQuery

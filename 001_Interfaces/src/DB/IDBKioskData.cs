@@ -9,6 +9,7 @@ namespace Interfaces.DB
     public interface IDBKioskData
     {
         string GetKioskProperty(string name);
+        string GetKioskProperty(string name, out DateTime? timeStamp);
         string GetKioskProperty(Enums.KioskPropertyKeys prop);
         string GetKioskProperty(Enums.KioskPropertyKeys prop, out DateTime? timeStamp);
         bool UpdateKioskProperty(string key, string value, bool setTimeStamp = false);

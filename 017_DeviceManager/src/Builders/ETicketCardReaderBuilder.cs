@@ -1,27 +1,15 @@
 using CardReader.ETicket;
-using Interfaces.Device.Builders;
 using Interfaces.Device.Readers.ETicket;
 
 namespace DeviceManager.Builders
 {
     /// <summary>
-    /// The ETicketCardReader finds its device itself (Search); Open tells whether it is connected.
+    /// The e-ticket card reader finds its device itself (Search); Open tells whether it is connected.
     /// </summary>
-    public class ETicketCardReaderBuilder : IAutoSearchDeviceBuilder<IETicketCardReader>
+    public class ETicketCardReaderBuilder : AutoSearchDeviceBuilder<IETicketCardReader>
     {
-        private readonly ETicketCardReader _device;
-
-        public ETicketCardReaderBuilder(IETicketCardReader device)
+        public ETicketCardReaderBuilder(IETicketCardReader device) : base(device, ((ETicketCardReader)device).Search)
         {
-            _device = (ETicketCardReader)device;
         }
-
-        public IETicketCardReader Device => _device;
-
-        public bool IsBusy => false;
-
-        public bool Open(bool needPing) => _device.IsInitialized;
-
-        public bool Search() => _device.Search();
     }
 }

@@ -1,27 +1,15 @@
 using CardReader.NfcBankCardReader;
-using Interfaces.Device.Builders;
 using Interfaces.Device.Readers.Nfc;
 
 namespace DeviceManager.Builders
 {
     /// <summary>
-    /// The NfcReader finds its device itself (Search); Open tells whether it is connected.
+    /// The NFC reader finds its device itself (Search); Open tells whether it is connected.
     /// </summary>
-    public class NfcReaderBuilder : IAutoSearchDeviceBuilder<INfcReader>
+    public class NfcReaderBuilder : AutoSearchDeviceBuilder<INfcReader>
     {
-        private readonly NfcReader _device;
-
-        public NfcReaderBuilder(INfcReader device)
+        public NfcReaderBuilder(INfcReader device) : base(device, ((NfcReader)device).Search)
         {
-            _device = (NfcReader)device;
         }
-
-        public INfcReader Device => _device;
-
-        public bool IsBusy => false;
-
-        public bool Open(bool needPing) => _device.IsInitialized;
-
-        public bool Search() => _device.Search();
     }
 }
