@@ -5,8 +5,6 @@ using System.Linq;
 using System.Printing;
 using System.Text;
 using System.Threading.Tasks;
-using Castle.MicroKernel.Registration;
-using Castle.Windsor;
 using Garvifen.BusinessObjects.Printers;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
@@ -32,18 +30,7 @@ namespace Program.Tests
 
         public PrintersTests()
         {
-            lock (typeof(DependencyManager))
-            {
-                if (DependencyManager.Container == null)
-                    DependencyManager.Container = new WindsorContainer();
-            }
-            lock (DependencyManager.Container)
-            {
-                if (!DependencyManager.Container.Kernel.HasComponent(typeof(SettingsManager)))
-                    DependencyManager.Container.Register(Component.For<SettingsManager>()
-                        .Instance(new SettingsManager { Settings = new Settings() }));
-            }
-            _settingsManager = DependencyManager.Resolve<SettingsManager>();
+            _settingsManager = Fake.Shared(() => new SettingsManager { Settings = new Settings() });
         }
 
         /// <summary>

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using CipherWrapperNET;
@@ -124,20 +121,12 @@ namespace Program.Tests
     /// </summary>
     public sealed class KioskApiStandIn : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly Thread _thread;
+        private readonly StandInKioskApi _server;
 
         public KioskApiStandIn()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true };
-            _thread.Start();
+            _server = new StandInKioskApi(Answer);
+            Url = new Uri(new Uri(_server.BaseUrl), "/").ToString();
         }
 
         public string Url { get; }
@@ -161,46 +150,22 @@ namespace Program.Tests
                            .ToArray();
         }
 
-        private void Serve()
+        private (int, string) Answer(string path, string body)
         {
-            while (_listener.IsListening)
+            if (path == "/v1.0/Kiosk/Auth/Token")
+                return (200, JsonConvert.SerializeObject(new ShortToken { AccessToken = Guid.NewGuid() }));
+            if (FailWith.HasValue)
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                    body = reader.ReadToEnd();
-
-                string answer = "{}";
-                var path = context.Request.Url.AbsolutePath;
-                if (path == "/v1.0/Kiosk/Auth/Token")
-                    answer = JsonConvert.SerializeObject(new ShortToken { AccessToken = Guid.NewGuid() });
-                else if (FailWith.HasValue)
-                {
-                    context.Response.StatusCode = (int)FailWith.Value;
-                    Refused.Enqueue(path);
-                }
-                else
-                    Received.Enqueue(Tuple.Create(path, body));
-
-                var bytes = Encoding.UTF8.GetBytes(answer);
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                Refused.Enqueue(path);
+                return ((int)FailWith.Value, "{}");
             }
+            Received.Enqueue(Tuple.Create(path, body));
+            return (200, "{}");
         }
 
         public void Dispose()
         {
-            _listener.Close();
+            _server.Dispose();
         }
     }
 

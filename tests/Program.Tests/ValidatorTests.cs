@@ -8,8 +8,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
-using Castle.MicroKernel.Registration;
-using Castle.Windsor;
 using Garvifen.Terminal.Devices.Validators.CashCode;
 using Interfaces.CashValidator.Enums;
 using SettingsConfig;
@@ -30,17 +28,7 @@ namespace Program.Tests
 
         public ValidatorTests()
         {
-            lock (typeof(DependencyManager))
-            {
-                if (DependencyManager.Container == null)
-                    DependencyManager.Container = new WindsorContainer();
-            }
-            lock (DependencyManager.Container)
-            {
-                if (!DependencyManager.Container.Kernel.HasComponent(typeof(SettingsManager)))
-                    DependencyManager.Container.Register(Component.For<SettingsManager>()
-                        .Instance(new SettingsManager { Settings = new Settings() }));
-            }
+            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
         }
 
         [Fact]
