@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Linq;
 using System.Reflection;
+using System.Resources;
 using AutoMapper;
 using Xunit;
 
@@ -24,6 +27,19 @@ namespace Program.Tests
         public void StartSetsUpAValidMapperForEveryScreenProfile()
         {
             Assert.NotNull(ProgramMapper);
+        }
+
+        /// <summary>The window opens on the default page and the service menu shows its messages in a box, both loaded by name.</summary>
+        [Fact]
+        public void PagesLoadedByNameAtStartAreCompiledIntoTheProgram()
+        {
+            using (var stream = typeof(Dispatcher.App).Assembly.GetManifestResourceStream("Dispatcher.g.resources"))
+            using (var reader = new ResourceReader(stream))
+            {
+                var compiled = reader.Cast<DictionaryEntry>().Select(e => (string)e.Key).ToArray();
+                Assert.Contains($"xaml/{Dispatcher.Helpers.UIDispatcher.DefaultPage}.baml".ToLowerInvariant(), compiled);
+                Assert.Contains("messageboxes/unavaiblemessage.baml", compiled);
+            }
         }
     }
 }
