@@ -8,9 +8,11 @@ using Interfaces.Printers;
 namespace PrintersManager
 {
     /// <summary>
-    /// Renders a receipt template to plain text instead of a printer, with the same parameters,
-    /// loops and conditions CheckPrint prints with. The text before the first empty "signature"
-    /// element is UnsignedPart, the part CheckPrint has signed; localPrinters is not used.
+    /// Renders a receipt template instead of a printer, with the same parameters, loops and
+    /// conditions CheckPrint prints with. Text is the template's XML with the parameters put into
+    /// its text nodes, as EncashmentCheckToHtmlConverter reads it. The plain text before the first
+    /// empty "signature" element is UnsignedPart, the part CheckPrint has signed; localPrinters is
+    /// not used.
     /// </summary>
     public class XmlCheckPrint : IXmlCheckPrint
     {
@@ -36,8 +38,11 @@ namespace PrintersManager
 
             Render(xmlDoc.DocumentElement);
 
-            Text = _text.ToString();
-            UnsignedPart = _unsignedPart ?? Text;
+            UnsignedPart = _unsignedPart ?? _text.ToString();
+            foreach (XmlNode node in xmlDoc.SelectNodes("//text()"))
+                if (node.NodeType == XmlNodeType.Text)
+                    node.Value = Substitute(node.Value);
+            Text = xmlDoc.OuterXml;
         }
 
         private void Render(XmlNode node)

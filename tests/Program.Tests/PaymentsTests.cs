@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Printing;
 using System.Text;
 using System.Threading;
 using Castle.MicroKernel.Registration;
@@ -25,6 +25,7 @@ using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
+using Interfaces.Printers;
 using Interfaces.RequisitesValidation;
 using Network;
 using Network.ServiceClients.Model;
@@ -34,6 +35,7 @@ using PaymentModules.CashSnapshot;
 using PaymentModules.Encashment.Facotory;
 using PaymentModules.Encashment.Providers;
 using PaymentsSender.Senders;
+using PrintersManager;
 using SettingsConfig;
 using Utilities;
 using Xunit;
@@ -44,8 +46,8 @@ namespace Program.Tests
     /// The payment modules joined as the program joins them: the payments receiver with the
     /// validator it creates (work without a bill validator: NullValidator), the real database
     /// layer on a temporary file, the requisites validator, the payments sender and the
-    /// encashment manager, talking to a stand-in of the server on 127.0.0.1 set in the network
-    /// settings.
+    /// encashment manager printing on a queue of the stand-in spooler, talking to a stand-in of
+    /// the server on 127.0.0.1 set in the network settings.
     /// </summary>
     [Collection("DependencyManager")]
     public sealed class PaymentsTests : IDisposable
@@ -62,6 +64,7 @@ namespace Program.Tests
         private readonly ClientServiceManager _clientServices;
         private readonly ClientServiceContext _context;
         private readonly RequisitesValidator _requisitesValidator;
+        private readonly string _printerName = "Kiosk-" + Guid.NewGuid().ToString("N");
         private Func<JObject, string> _validateAnswer = args => "{\"ValidateResult\":true}";
 
         public PaymentsTests()
@@ -110,6 +113,8 @@ namespace Program.Tests
             _scope.Add<ICashSnapshotManager>(new CashSnapshotManager());
             _scope.Add<IRequisitesValidator>(_requisitesValidator = new RequisitesValidator());
             _scope.Add<IEncashmentCheckFactory>(new EncashmentCheckFactory(new DefaultEncashmentCheckProvider()));
+            _scope.Add<ICheckPrint>(new CheckPrint());
+            _scope.Add<IXmlCheckPrint>(new XmlCheckPrint());
         }
 
         public void Dispose()
@@ -174,16 +179,12 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void An_encashment_closes_the_cassette_on_the_server_and_locally_and_gives_the_check()
+        public void An_encashment_closes_the_cassette_on_the_server_and_locally_and_prints_the_check()
         {
-            var cassetteId = _db.OpenCassette(1000, TerminalId);
-            var receiver = StartReceiver();
-            _context.LoadServiceOnly(Service(101, 5m));
-            ((NullValidator)receiver.Validator).OnBillStacked(new BillStackedEventArgs(100m, ValidatorCurrency.UAH, BillType.Paper, false));
-            receiver.CloseCurrentItem(false, true);
-            receiver.SetState(PrState.Disabled);
+            var cassetteId = CassetteWithBills(200m, 200m, 50m);
+            DependencyManager.Resolve<IPaymentsReceiver>().Printers.AddRange(PrintersTests.SearchPrinters(_printerName, PrintQueueStatus.None));
 
-            var result = new EncashmentManager().PerformEncash(7, "Collector", "collector", true, printEncashmentCheck: false);
+            var result = new EncashmentManager().PerformEncash(7, "Collector", "collector", true);
 
             Assert.True(result.Result, result.Comment);
             Assert.NotNull(_db.GetCassetteRemovedTime(cassetteId));
@@ -191,15 +192,46 @@ namespace Program.Tests
             var closed = Decode(_server.Requests.Single(r => r.Path == "/api/v2.0/Kiosk/Payment/Cassette/Close/Zip").Body);
             Assert.Equal(cassetteId, (long)closed["CassetteID"]);
             Assert.Equal(7, (int)closed["RemovedBy"]);
+            var printed = PrintersTests.Received(_printerName);
+            Assert.All(CheckLines(cassetteId), line => Assert.Contains(line, printed));
+        }
 
-            var check = DependencyManager.Resolve<IEncashmentCheckFactory>().Create(new StringDictionary
+        [Fact]
+        public void The_encashment_check_for_e_mail_is_html_with_the_values_of_the_cassette()
+        {
+            var cassetteId = CassetteWithBills(200m, 200m, 50m);
+
+            var html = new EncashmentManager().GetEncashCheckForEmail(cassetteId, 7, "Collector", "collector");
+
+            Assert.All(CheckLines(cassetteId), line => Assert.Contains(line.Replace(" ", "&nbsp;"), html));
+        }
+
+        /// <summary>
+        /// The open cassette after the bills are paid in one payment, closed; the receiver waits
+        /// disabled.
+        /// </summary>
+        private long CassetteWithBills(params decimal[] bills)
+        {
+            var cassetteId = _db.OpenCassette(1000, TerminalId);
+            var receiver = StartReceiver();
+            _context.LoadServiceOnly(Service(101, 5m));
+            foreach (var bill in bills)
+                ((NullValidator)receiver.Validator).OnBillStacked(new BillStackedEventArgs(bill, ValidatorCurrency.UAH, BillType.Paper, false));
+            receiver.CloseCurrentItem(false, true);
+            receiver.SetState(PrState.Disabled);
+            return cassetteId;
+        }
+
+        /// <summary>
+        /// The check's cassette id, bill rows and total for the bills of 200, 200 and 50.
+        /// </summary>
+        private static string[] CheckLines(long cassetteId)
+        {
+            return new[]
             {
-                { "cassette_id", cassetteId.ToString() }, { "user_name", "Collector" }, { "user_login", "collector" }
-            });
-            Assert.Contains("$bills_info", check.Template);
-            Assert.Equal(string.Format("{0,12}{1,12}{2,12}", 100, 1, 100), check.Parameters["bills_info"]);
-            Assert.Equal(string.Format("{0,24}{1,12}", 1, 100), check.Parameters["total_info"]);
-            Assert.Equal(TerminalId.ToString(), check.Parameters["terminal_id"]);
+                "Cassette ID: " + cassetteId, string.Format("{0,12}{1,12}{2,12}", 50, 1, 50),
+                string.Format("{0,12}{1,12}{2,12}", 200, 2, 400), string.Format("           {0,24}{1,12}", 3, 450)
+            };
         }
 
         private PaymentsReceiver StartReceiver()

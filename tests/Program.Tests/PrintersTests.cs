@@ -26,11 +26,9 @@ namespace Program.Tests
             "<check>Квитанція № %receipt%\r\n<b>Рахунок: %account%</b>\r\nСума: %amount% грн\r\n</check>";
 
         private readonly string _printerName = "Kiosk-" + Guid.NewGuid().ToString("N");
-        private readonly SettingsManager _settingsManager;
-
         public PrintersTests()
         {
-            _settingsManager = Fake.Shared(() => new SettingsManager { Settings = new Settings() });
+            Fake.Shared(() => new SettingsManager { Settings = new Settings() });
         }
 
         /// <summary>
@@ -38,33 +36,33 @@ namespace Program.Tests
         /// without a cut (the cut's paper feed goes through System.Drawing printing, which Mono
         /// hands to CUPS), and searches printers.
         /// </summary>
-        private List<IPrinter> SearchPrinters(PrintQueueStatus status)
+        internal static List<IPrinter> SearchPrinters(string printerName, PrintQueueStatus status)
         {
-            var queue = new LocalPrintServer().InstallPrintQueue(_printerName, "Generic / Text Only", new[] { "USB001" }, "WinPrint", PrintQueueAttributes.None);
+            var queue = new LocalPrintServer().InstallPrintQueue(printerName, "Generic / Text Only", new[] { "USB001" }, "WinPrint", PrintQueueAttributes.None);
             queue.QueueStatus = status;
-            _settingsManager.Settings.PrintersSettings.Printers = new System.Collections.ObjectModel.ObservableCollection<PrinterTypeSettings>
+            DependencyManager.Resolve<SettingsManager>().Settings.PrintersSettings.Printers = new System.Collections.ObjectModel.ObservableCollection<PrinterTypeSettings>
             {
-                new PrinterTypeSettings { Type = "WindowsPrinter", Name = _printerName, UseCommands = true, CutAfterPrint = false, Encoding = "windows-1251" }
+                new PrinterTypeSettings { Type = "WindowsPrinter", Name = printerName, UseCommands = true, CutAfterPrint = false, Encoding = "windows-1251" }
             };
             // Off the test's synchronization context, which would wait for the operation that
             // posts SearchEnded.
             return Task.Run(() => new PrinterFactory().SearchPrinters().ToList()).Result;
         }
 
-        private string Received()
+        internal static string Received(string printerName)
         {
-            return Encoding.GetEncoding(1251).GetString(Win32.GetDocuments(_printerName).SelectMany(d => d).ToArray());
+            return Encoding.GetEncoding(1251).GetString(Win32.GetDocuments(printerName).SelectMany(d => d).ToArray());
         }
 
         [Fact]
         public void ReceiptForAPaymentCarriesItsFieldsWhereTheTemplatePutsThem()
         {
-            var printers = SearchPrinters(PrintQueueStatus.None);
+            var printers = SearchPrinters(_printerName, PrintQueueStatus.None);
             var payment = new StringDictionary { { "receipt", "000417" }, { "account", "380501234567" }, { "amount", "150.00" } };
 
             new CheckPrint().PrintCheck(printers, Template, payment, true);
 
-            var lines = Received().Split('\n').Select(l => l.Trim('\r', '\0')).ToList();
+            var lines = Received(_printerName).Split('\n').Select(l => l.Trim('\r', '\0')).ToList();
             Assert.Contains("Квитанція № 000417", lines);
             Assert.Contains("Рахунок: 380501234567", lines);
             Assert.Contains("Сума: 150.00 грн", lines);
@@ -73,13 +71,13 @@ namespace Program.Tests
         [Fact]
         public void PrinterOutOfPaperAtSearchIsNotHandedOut()
         {
-            Assert.Empty(SearchPrinters(PrintQueueStatus.PaperOut));
+            Assert.Empty(SearchPrinters(_printerName, PrintQueueStatus.PaperOut));
         }
 
         [Fact]
         public void PrinterThatRunsOutOfPaperRefusesTheReceipt()
         {
-            var printer = SearchPrinters(PrintQueueStatus.None).Single();
+            var printer = SearchPrinters(_printerName, PrintQueueStatus.None).Single();
             new LocalPrintServer().GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local })
                 .Single(q => q.Name == _printerName).QueueStatus = PrintQueueStatus.PaperOut;
 

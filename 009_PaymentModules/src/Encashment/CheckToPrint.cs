@@ -10,7 +10,7 @@ using Utilities;
 namespace PaymentModules.Encashment
 {
     /// <summary>
-    /// Template is receipt XML with $name placeholders. Parameters supplies the values under the
+    /// Template is receipt XML with %name% placeholders. Parameters supplies the values under the
     /// same names.
     /// </summary>
     public class CheckToPrint

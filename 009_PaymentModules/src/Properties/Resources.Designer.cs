@@ -55,16 +55,16 @@ namespace PaymentModules.Properties {
         ///&lt;font&gt; 
         ///&lt;/font&gt;
         ///&lt;font&gt; &lt;/font&gt;
-        ///&lt;font&gt;  Terminal Addr: $terminal_addr&lt;/font&gt;
+        ///&lt;font&gt;  Terminal Addr: %terminal_addr%&lt;/font&gt;
         ///&lt;font&gt; 
         ///&lt;/font&gt;
-        ///&lt;font&gt;  $header&lt;/font&gt;
-        ///&lt;font&gt;Time info: $time_info&lt;/font&gt;
+        ///&lt;font&gt;  %header%&lt;/font&gt;
+        ///&lt;font&gt;Time info: %time_info%&lt;/font&gt;
         ///&lt;font&gt; 
         ///&lt;/font&gt;
-        ///&lt;font&gt;Time info: $date_time&lt;/font&gt;
-        ///&lt;font&gt;Terminal ID: $terminal_id&lt;/font&gt;
-        ///&lt;font&gt;Cassette ID: $cassette_id&lt;/font&gt;
+        ///&lt;font&gt;Time info: %date_time%&lt;/font&gt;
+        ///&lt;font&gt;Terminal ID: %terminal_id%&lt;/font&gt;
+        ///&lt;font&gt;Cassette ID: %cassette_id%&lt;/font&gt;
         ///&lt;font&gt; 
         ///&lt;/font&gt;
         ///&lt;font&gt;Operato [остаток строки обрезан]&quot;;.
@@ -79,22 +79,22 @@ namespace PaymentModules.Properties {
         ///   Ищет локализованную строка, похожую на &lt;?xml version=&quot;1.0&quot; encoding=&quot;utf-8&quot;?&gt;&lt;root&gt;&lt;font&gt;--------------------------------&lt;/font&gt;
         ///&lt;font&gt; &lt;/font&gt;
         ///&lt;barcode&gt;
-        ///$terminal_id
-        ///&lt;/barcode&gt;ID: $terminal_id
+        ///%terminal_id%
+        ///&lt;/barcode&gt;ID: %terminal_id%
         ///&lt;barcode&gt;
-        ///$cassette_id_base36
-        ///&lt;/barcode&gt;ID: $cassette_id_base36
-        ///&lt;font&gt;Time info: $date_time&lt;/font&gt;
+        ///%cassette_id_base36%
+        ///&lt;/barcode&gt;ID: %cassette_id_base36%
+        ///&lt;font&gt;Time info: %date_time%&lt;/font&gt;
         ///&lt;font&gt; &lt;/font&gt;
-        ///&lt;font&gt;  Terminal Addr: $terminal_addr&lt;/font&gt;
+        ///&lt;font&gt;  Terminal Addr: %terminal_addr%&lt;/font&gt;
         ///&lt;font&gt; &lt;/font&gt;
-        ///&lt;font&gt;  $header&lt;/font&gt;
-        ///&lt;font&gt;$bills_info&lt;/font&gt;
+        ///&lt;font&gt;  %header%&lt;/font&gt;
+        ///&lt;font&gt;%bills_info%&lt;/font&gt;
         ///&lt;font&gt;--------------------------------&lt;/font&gt;
-        ///&lt;font&gt;           $total_info&lt;/font&gt;
+        ///&lt;font&gt;           %total_info%&lt;/font&gt;
         ///&lt;font&gt;--------------------------------&lt;/font&gt;
         ///&lt;font&gt; &lt;/font&gt;
-        ///&lt;font&gt;$footer&lt;/font&gt;
+        ///&lt;font&gt;%footer%&lt;/font&gt;
         ///&lt;font&gt;--------------------------------&lt;/font&gt;&lt;/root&gt;&quot;;.
         /// </summary>
         internal static string NorviliaEncashCheckTemplate {
