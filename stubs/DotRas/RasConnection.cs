@@ -8,6 +8,8 @@ namespace DotRas
     public class RasLinkStatistics
     {
         public long LinkSpeed { get; set; }
+        public long BytesReceived { get; set; }
+        public long BytesTransmitted { get; set; }
     }
 
     public class RasConnection

@@ -1,5 +1,6 @@
 // Plain stand-in for DotRas (Windows RAS phone book): an empty book at the given path.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace DotRas
@@ -14,6 +15,9 @@ namespace DotRas
     {
         public string Path { get; private set; }
 
+        /// <summary>No entry here: there is no RAS to hold one.</summary>
+        public ICollection<RasEntry> Entries { get; } = new List<RasEntry>();
+
         public static string GetPhoneBookPath(RasPhoneBookType phoneBookType)
         {
             return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "rasphone.pbk");
@@ -27,5 +31,11 @@ namespace DotRas
         public void Dispose()
         {
         }
+    }
+
+    public class RasEntry
+    {
+        public string Name { get; set; }
+        public RasDevice Device { get; set; }
     }
 }

@@ -15,6 +15,42 @@ namespace SerialPortLib
 
         public string PortName => _port.PortName;
 
+        public bool IsOpen => _port.IsOpen;
+
+        /// <summary>
+        /// Milliseconds ReadLine waits for the next character before it throws TimeoutException.
+        /// </summary>
+        public int ReadTimeout
+        {
+            get { return _port.ReadTimeout; }
+            set { _port.ReadTimeout = value; }
+        }
+
+        public void Open()
+        {
+            _port.Open();
+        }
+
+        public void Close()
+        {
+            _port.Close();
+        }
+
+        public void DiscardInBuffer()
+        {
+            _port.DiscardInBuffer();
+        }
+
+        public void Write(string text)
+        {
+            _port.Write(text);
+        }
+
+        public string ReadLine()
+        {
+            return _port.ReadLine();
+        }
+
         public void Dispose()
         {
             _port.Dispose();

@@ -2,17 +2,22 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Castle.DynamicProxy;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
+using DotRas;
 using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.ATCommands;
 using Garvifen.BusinessObjects.KioskApi;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Requests.Client;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Client;
@@ -21,10 +26,13 @@ using Interfaces.DB;
 using Interfaces.Network;
 using Interfaces.PaymentReceiver;
 using Network;
+using Network.PPP;
 using Network.ServiceClients;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json.Linq;
+using SerialPortLib;
 using SettingsConfig;
+using SettingsConfig.PPPSettings;
 using Utilities;
 using Xunit;
 
@@ -122,6 +130,106 @@ namespace Program.Tests
 
                 Assert.Contains(server.Requests, r => r.Path == "/api/v1.0/Kiosk/Update/Ping");
                 Assert.Contains(TestEnvironment.AddressStates, a => a.Id == 1 && a.Reachable == false);
+            }
+        }
+
+        [Fact]
+        public void Modem_answers_an_AT_command_sent_through_SendCommand()
+        {
+            using (var device = new PtyModem { ["AT+CSQ"] = "+CSQ: 21,99" })
+            {
+                var modem = ModemOn(device);
+
+                Assert.True(modem.SendCommand(new ATCommandData { CommandName = "Сигнал", Command = "AT+CSQ", Timeout = 5 }, out var result));
+                Assert.Equal("+CSQ: 21,99" + Environment.NewLine + "OK", result);
+            }
+        }
+
+        [Fact]
+        public void A_refused_command_and_a_silent_modem_give_false_within_the_timeout()
+        {
+            using (var device = new PtyModem())
+            {
+                var modem = ModemOn(device);
+
+                Assert.False(modem.SendCommand(new ATCommandData { Command = "AT^SYSCFG=13,1,3fffffff,0,0", Timeout = 5 }, out var result));
+                Assert.Equal("ERROR", result);
+
+                device.Silent = true;
+                var watch = Stopwatch.StartNew();
+                Assert.False(modem.SendCommand(new ATCommandData { Command = "AT+CSQ", Timeout = 1 }, out result));
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0.9, 3);
+                Assert.Contains("не ответил", result);
+            }
+        }
+
+        [Fact]
+        public void RefreshSimInfo_reads_the_operator_from_the_IMSI_and_asks_it_for_balance_and_number()
+        {
+            Fake.Shared(() => new SettingsManager { Settings = new SettingsConfig.Settings() });
+            var manager = new ConnectionManager(new PersonalAreaSession(), TestEnvironment.RemoteController);
+            ConnectionManager.SettingsManager.GprsSettings = new GprsSettings
+            {
+                Settings = new[] { new GprsSetting { Name = "Lifecell", MCC = "255", MNC = "06", BalanceCommands = "*111#|*121#", PhoneNumberCommands = "*161#" } }
+            };
+            ConnectionManager.NetworkSettings.ModemSettings.NeedGetPhoneNumberFromOperator = true;
+            using (var device = new PtyModem
+                   {
+                       ["AT+CIMI"] = "255061234567890",
+                       ["AT+CSQ"] = "+CSQ: 31,99",
+                       ["AT+CUSD=1,\"*121#\",15"] = "+CUSD: 0,\"Balance 12.50 UAH\",15",
+                       ["AT+CUSD=1,\"*161#\",15"] = "+CUSD: 0,\"Your number +380631234567\",15"
+                   })
+            {
+                var modem = ModemOn(device);
+                modem.SetDataProvider(manager);
+
+                Assert.True(modem.RefreshSimInfo(out _));
+                Assert.Equal("Lifecell", modem.OperatorName);
+                Assert.Equal(100, modem.SignalQuality);
+                Assert.Equal("Balance 12.50 UAH", modem.Balance);
+                Assert.Equal("+380631234567", modem.PhoneNumber);
+            }
+        }
+
+        /// <summary>
+        /// A modem whose port is the pseudo-terminal: Windows names a modem's port in its registry,
+        /// here the test opens it in the modem's place.
+        /// </summary>
+        private static ModemInterface ModemOn(PtyModem device)
+        {
+            var modem = new ModemInterface(new RasDevice { Name = "GSM modem", DeviceType = RasDeviceType.Modem });
+            var port = new SerialPortIO(device.SlavePath);
+            var serialPort = (SerialPort)typeof(SerialPortIO).GetField("_port", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(port);
+            PseudoTerminal.Attach(serialPort, device.SlavePath, 500, 500);
+            typeof(ModemInterface).GetProperty("WorkingPort").SetValue(modem, port);
+            return modem;
+        }
+
+        /// <summary>
+        /// A GSM modem on a pseudo-terminal: echoes each command line, then gives its answer and OK,
+        /// or ERROR for a command it has no answer for; a silent one answers nothing.
+        /// </summary>
+        private sealed class PtyModem : PseudoTerminal
+        {
+            private readonly Dictionary<string, string> _answers = new Dictionary<string, string>();
+            public volatile bool Silent;
+
+            public string this[string command]
+            {
+                set { _answers[command] = value; }
+            }
+
+            protected override void Received(List<byte> input)
+            {
+                int end;
+                while ((end = input.IndexOf((byte)'\r')) >= 0)
+                {
+                    var command = Encoding.ASCII.GetString(input.GetRange(0, end).ToArray()).Trim();
+                    input.RemoveRange(0, end + 1);
+                    if (!Silent)
+                        Write(Encoding.ASCII.GetBytes(command + "\r" + (_answers.TryGetValue(command, out var answer) ? "\r\n" + answer + "\r\n\r\nOK\r\n" : "\r\nERROR\r\n")));
+                }
             }
         }
     }

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO.Ports;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using Garvifen.Terminal.Devices.Validators.CashCode;
@@ -140,9 +136,7 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// The driver with its port opened on the pseudo-terminal. Mono's SerialPort.Open refuses
-        /// a pseudo-terminal (it sets the DTR line, which a pty has not), so only the opening is
-        /// done here, with Mono's own serial stream; the rest is the driver's own code.
+        /// The driver with its port opened on the pseudo-terminal; the rest is the driver's own code.
         /// </summary>
         private sealed class PtyCashCodeValidator : CashCodeValidator
         {
@@ -159,7 +153,7 @@ namespace Program.Tests
                 lock (m_ComPort)
                 {
                     ClosePort();
-                    AttachPty(m_ComPort, _path, m_ReadTimeout, m_WriteTimeout);
+                    PseudoTerminal.Attach(m_ComPort, _path, m_ReadTimeout, m_WriteTimeout);
                     m_PortName = _path;
                     Identify();
                 }
@@ -170,24 +164,6 @@ namespace Program.Tests
                 m_ExitEvent.Set();
                 m_PollThread?.Join(5000);
             }
-
-            private static void AttachPty(SerialPort port, string path, int readTimeout, int writeTimeout)
-            {
-                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
-                var streamType = typeof(SerialPort).Assembly.GetType("System.IO.Ports.SerialPortStream");
-                var fd = (int)streamType.GetMethod("open_serial", flags).Invoke(null, new object[] { path });
-                Assert.True(fd >= 0, "cannot open " + path);
-                streamType.GetMethod("set_attributes", flags).Invoke(null,
-                    new object[] { fd, 9600, Parity.None, 8, StopBits.One, Handshake.None });
-
-                var stream = FormatterServices.GetUninitializedObject(streamType);
-                streamType.GetField("fd", flags).SetValue(stream, fd);
-                streamType.GetField("read_timeout", flags).SetValue(stream, readTimeout);
-                streamType.GetField("write_timeout", flags).SetValue(stream, writeTimeout);
-                typeof(SerialPort).GetField("port_name", flags).SetValue(port, path);
-                typeof(SerialPort).GetField("stream", flags).SetValue(port, stream);
-                typeof(SerialPort).GetField("is_open", flags).SetValue(port, true);
-            }
         }
 
         /// <summary>
@@ -195,27 +171,18 @@ namespace Program.Tests
         /// (reset, identification, bill table, status, enable, stack, poll) and hands out the poll
         /// states queued with Then; a state is repeated until the next one is due.
         /// </summary>
-        private sealed class CcnetDevice : IDisposable
+        private sealed class CcnetDevice : PseudoTerminal
         {
-            public readonly string SlavePath;
             public volatile bool CorruptCrc;
             public int NakCount;
 
-            private readonly int _master;
-            private readonly Thread _thread;
             private readonly Queue<byte[]> _polls = new Queue<byte[]>();
             private byte[] _state = { 0x19 };
             private byte _escrowIndex;
-            private volatile bool _stop;
 
             public CcnetDevice()
             {
-                _master = posix_openpt(O_RDWR | O_NOCTTY);
-                Assert.True(_master >= 0 && grantpt(_master) == 0 && unlockpt(_master) == 0, "no pseudo-terminal");
-                SlavePath = Marshal.PtrToStringAnsi(ptsname(_master));
                 Then(new byte[] { 0x13 }, new byte[] { 0x19 });
-                _thread = new Thread(Run) { IsBackground = true };
-                _thread.Start();
             }
 
             public void Then(params byte[][] states)
@@ -231,36 +198,21 @@ namespace Program.Tests
                 }
             }
 
-            private void Run()
+            protected override void Received(List<byte> input)
             {
-                var input = new List<byte>();
-                var chunk = new byte[256];
-                var fds = new[] { new PollFd { fd = _master, events = 1 } };
-                while (!_stop)
+                while (input.Count >= 3)
                 {
-                    if (poll(fds, 1, 50) <= 0)
-                        continue;
-                    var n = (int)read(_master, chunk, (IntPtr)chunk.Length);
-                    if (n <= 0)
+                    if (input[0] != 0x02)
                     {
-                        Thread.Sleep(20);
+                        input.RemoveAt(0);
                         continue;
                     }
-                    input.AddRange(chunk.Take(n));
-                    while (input.Count >= 3)
-                    {
-                        if (input[0] != 0x02)
-                        {
-                            input.RemoveAt(0);
-                            continue;
-                        }
-                        int len = input[2];
-                        if (len < 6 || input.Count < len)
-                            break;
-                        var frame = input.GetRange(0, len).ToArray();
-                        input.RemoveRange(0, len);
-                        Answer(frame);
-                    }
+                    int len = input[2];
+                    if (len < 6 || input.Count < len)
+                        break;
+                    var frame = input.GetRange(0, len).ToArray();
+                    input.RemoveRange(0, len);
+                    Answer(frame);
                 }
             }
 
@@ -319,7 +271,7 @@ namespace Program.Tests
                     crc ^= 0x5A5A;
                 answer[answer.Length - 2] = (byte)crc;
                 answer[answer.Length - 1] = (byte)(crc >> 8);
-                write(_master, answer, (IntPtr)answer.Length);
+                Write(answer);
             }
 
             private static ushort Crc16(byte[] data, int count)
@@ -333,32 +285,6 @@ namespace Program.Tests
                 }
                 return (ushort)crc;
             }
-
-            public void Dispose()
-            {
-                _stop = true;
-                _thread.Join(2000);
-                close(_master);
-            }
-
-            private const int O_RDWR = 2, O_NOCTTY = 0x100;
-
-            [StructLayout(LayoutKind.Sequential)]
-            private struct PollFd
-            {
-                public int fd;
-                public short events;
-                public short revents;
-            }
-
-            [DllImport("libc", SetLastError = true)] private static extern int posix_openpt(int flags);
-            [DllImport("libc", SetLastError = true)] private static extern int grantpt(int fd);
-            [DllImport("libc", SetLastError = true)] private static extern int unlockpt(int fd);
-            [DllImport("libc", SetLastError = true)] private static extern IntPtr ptsname(int fd);
-            [DllImport("libc", SetLastError = true)] private static extern int poll([In, Out] PollFd[] fds, uint count, int timeout);
-            [DllImport("libc", SetLastError = true)] private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
-            [DllImport("libc", SetLastError = true)] private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
-            [DllImport("libc", SetLastError = true)] private static extern int close(int fd);
         }
     }
 }
