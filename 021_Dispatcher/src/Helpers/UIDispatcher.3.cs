@@ -1092,7 +1092,9 @@ public static partial class UIDispatcher
     /// <param name="timeout">Таймаут</param>
     /// <param name="showButtons">Показывать ли кнопки?</param>
     /// <param name="returnToDefaultPage">Вернуться ли на домашнюю страницу</param>
-    static public void ShowTextMessageBox(string text, int timeout, bool showButtons = true, bool returnToDefaultPage = false, bool blurBackground = true)
+    /// <param name="withTimeOut">False: no timer closes the box, it stays until it is closed</param>
+    /// <param name="centralized">The box stands in the middle of the screen</param>
+    static public void ShowTextMessageBox(string text, int timeout, bool showButtons = true, bool returnToDefaultPage = false, bool blurBackground = true, bool withTimeOut = true, bool centralized = false)
     {
         Run.OnUiThread(null, delegate
         {
@@ -1102,8 +1104,10 @@ public static partial class UIDispatcher
                 {
                     Message = text,
                     ButtonsVisibility = showButtons ? Visibility.Visible : Visibility.Collapsed,
+                    HorizontalAlignment = centralized ? HorizontalAlignment.Center : HorizontalAlignment.Stretch,
+                    VerticalAlignment = centralized ? VerticalAlignment.Center : VerticalAlignment.Stretch,
                     ReturnToDefaultPage = returnToDefaultPage
-                }, timeout, blurBackground, closeDialogWindow: true);
+                }, timeout, blurBackground, closeDialogWindow: true, needStartTimer: withTimeOut);
             }
             catch (Exception e)
             {

@@ -3108,7 +3108,7 @@ namespace Dispatcher.ServiceMenu
             MainDisplayResolution.GetBindingExpression(Selector.SelectedItemProperty)?.UpdateSource();
 
             UIDispatcher.ScreenContent = new ServiceMenuBase(TabControl.SelectedIndex);
-            UIDispatcher.ShowTextMessageBox("Налаштування відновлено", 3);
+            UIDispatcher.ShowTextMessageBox("Налаштування відновлено", 3, withTimeOut: false, centralized: true);
         }
 
         /// <summary>
