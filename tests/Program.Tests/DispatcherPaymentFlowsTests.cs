@@ -1,4 +1,14 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
+using ClientServices;
+using Dispatcher.Controls;
+using Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.Service;
+using Interfaces.ClientService;
+using Interfaces.PaymentReceiver;
 using Xunit;
 
 namespace Program.Tests
@@ -6,6 +16,7 @@ namespace Program.Tests
     /// <summary>
     /// The rules of the payment screens that hold without WPF.
     /// </summary>
+    [Collection("DependencyManager")]
     public class DispatcherPaymentFlowsTests
     {
         [Fact]
@@ -21,6 +32,49 @@ namespace Program.Tests
 
             second.NewValue = 310m;
             Assert.True(page.GoNextCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void QrPayoutIsClosedWhenItsCountdownRunsOut()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.AddClientServiceFakes();
+                var closed = 0;
+                scope.Add(Fake.Of<IPaymentsReceiver>(("ClosePayout", a => { closed++; return null; })));
+                scope.Add<IClientServiceManager>(new ClientServiceManager());
+                scope.Add<IClientServiceContext>(new ClientServiceContext()).LoadServiceOnly(new ServiceInfo
+                {
+                    Service = new Service { ServiceID = 101, Activated = true, PayMin = 1m, PayMax = 1000m },
+                    PayCommissions = new List<Commission>()
+                });
+                ForgetModules();
+                try
+                {
+                    // The constructor starts the screen's timer, which needs WPF; the page's
+                    // countdown calls TimerTimeout when it runs out.
+                    var payout = (MonoQrCahoutViewModel)FormatterServices.GetUninitializedObject(typeof(MonoQrCahoutViewModel));
+                    payout.TimerTimeout();
+
+                    Assert.Equal(1, closed);
+                    Assert.Equal("1", PageVM.ClientService["moved_to_main_menu"]);
+                }
+                finally
+                {
+                    ForgetModules();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The screens' ModuleContext keeps the modules it resolved first: a test that reaches them
+        /// starts and ends with none kept.
+        /// </summary>
+        private static void ForgetModules()
+        {
+            var context = typeof(Dispatcher.App).Assembly.GetType("Dispatcher.Context.ModuleContext", true);
+            foreach (var field in new[] { "_paymentsReceiver", "_clientServiceManager", "_clientServiceContext" })
+                context.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
     }
 }

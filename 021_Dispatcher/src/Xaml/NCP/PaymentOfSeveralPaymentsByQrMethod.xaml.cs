@@ -9,6 +9,7 @@ public partial class PaymentOfSeveralPaymentsByQrMethod
         InitializeComponent();
         QrConfirmViewModel pageVm = new QrConfirmViewModel();
         DataContext = pageVm;
+        QrCode.Text = pageVm.Qr;
         // Only unload is wired here. Unlike the card terminal pages, the view model gets no call
         // on load.
         UninitializeOnUnload = pageVm;

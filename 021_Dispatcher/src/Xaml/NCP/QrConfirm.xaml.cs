@@ -12,6 +12,8 @@ public partial class QrConfirm
         InitializeComponent();
         QrConfirmViewModel pageVm = new QrConfirmViewModel();
         DataContext = pageVm;
+        // The QR control is a WinForms control: it takes the view model's QR as its text.
+        QrCode.Text = pageVm.Qr;
         UninitializeOnUnload = pageVm;
     }
 }

@@ -18,6 +18,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout
             var viewModel = new QrConfirmCashoutViewModel();
 
             this.DataContext = viewModel;
+            this.QrCode.Text = viewModel.Qr;
             this.UninitializeOnUnload = viewModel;
         }
 

@@ -16,6 +16,7 @@ namespace Dispatcher.Xaml.NCP.MonoQrAcquiring
             
             MonoQrAcquiringConfirmViewModel vm = new MonoQrAcquiringConfirmViewModel();
             this.DataContext = vm;
+            this.QrCode.Text = vm.Qr;
             // Unload is what stops the view model's receipt timers and its poller thread.
             this.UninitializeOnUnload = vm;
         }

@@ -12,6 +12,7 @@ public partial class ZalletiaNetworkQrComfirm
         InitializeComponent();
         ZalletiaNetworkQrComfirmViewModel vm = new ZalletiaNetworkQrComfirmViewModel();
         DataContext = vm;
+        QrCode.Text = vm.Qr;
         UninitializeOnUnload = vm;
     }
 }
