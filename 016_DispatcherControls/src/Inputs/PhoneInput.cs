@@ -12,7 +12,7 @@ namespace Dispatcher.Controls.Inputs
 	/// Phone number input. Mask is the shown template, e.g. "+38 (0••) •••-••-••": its mask
 	/// characters take the typed digits, so the number is complete when every one is filled.
 	/// Codes is a '|'-separated list of allowed prefixes, e.g. "50|66|95"; when it is set, a number
-	/// is complete only if its digits start with one of them.
+	/// is complete only if its digits start with one of them, and ActiveCode hands back that one.
 	/// </summary>
 	public class PhoneInput : RegexMaskedLabel, IPhoneInput
 	{
@@ -22,8 +22,12 @@ namespace Dispatcher.Controls.Inputs
 		public static readonly DependencyProperty CodesProperty =
 			DependencyProperty.Register("Codes", typeof(string), typeof(PhoneInput), new PropertyMetadata(null, PropertyChangedCallback));
 
+		public static readonly DependencyProperty ActiveCodeProperty =
+			DependencyProperty.Register("ActiveCode", typeof(string), typeof(PhoneInput), new PropertyMetadata(null, PropertyChangedCallback));
+
 		static PhoneInput()
 		{
+			TextProperty.OverrideMetadata(typeof(PhoneInput), new PropertyMetadata(string.Empty, PropertyChangedCallback));
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(PhoneInput), new FrameworkPropertyMetadata(typeof(PhoneInput)));
 		}
 
@@ -39,6 +43,12 @@ namespace Dispatcher.Controls.Inputs
 			set { SetValue(CodesProperty, value); }
 		}
 
+		public string ActiveCode
+		{
+			get { return (string)GetValue(ActiveCodeProperty); }
+			set { SetValue(ActiveCodeProperty, value); }
+		}
+
 		public override void OnPropertyUpdated(DependencyPropertyChangedEventArgs args)
 		{
 			if (args.Property == MaskProperty && !string.IsNullOrEmpty(Mask))
@@ -52,6 +62,11 @@ namespace Dispatcher.Controls.Inputs
 			if ((args.Property == IsCompleteProperty || args.Property == CodesProperty) && IsComplete && !HasAllowedCode(UnmaskedText, Codes))
 			{
 				IsComplete = false;
+			}
+
+			if (args.Property == TextProperty || args.Property == CodesProperty)
+			{
+				ActiveCode = FindCode(UnmaskedText, Codes);
 			}
 
 			base.OnPropertyUpdated(args);
@@ -77,12 +92,16 @@ namespace Dispatcher.Controls.Inputs
 		/// </summary>
 		public static bool HasAllowedCode(string digits, string codes)
 		{
-			if (string.IsNullOrEmpty(codes))
-			{
-				return true;
-			}
-			return codes.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries)
-				.Any(code => (digits ?? string.Empty).StartsWith(code.Trim(), StringComparison.Ordinal));
+			return string.IsNullOrEmpty(codes) || FindCode(digits, codes) != null;
+		}
+
+		/// <summary>
+		/// The first of the '|'-separated codes that the digits start with, or null.
+		/// </summary>
+		public static string FindCode(string digits, string codes)
+		{
+			return (codes ?? string.Empty).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(code => code.Trim())
+				.FirstOrDefault(code => (digits ?? string.Empty).StartsWith(code, StringComparison.Ordinal));
 		}
 	}
 }

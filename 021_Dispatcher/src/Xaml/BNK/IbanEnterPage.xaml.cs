@@ -85,11 +85,13 @@
                 // This is read again in ValidationComplete, because validation can make the payer
                 // tax code required.
                 NeedPayerINN = Variables.HasNotNullVariable("payer_inn_enter_required");
-                this.InitializeComponent();
-
-                this._bnkController = DependencyManager.Resolve<IConnectionManager>().BncController;
                 this.NextCommand = new RelayCommand(this.ExecuteNext, this.CanExecuteNext);
                 this.BackCommand = new RelayCommand(this.ExecuteBack);
+                this.InitializeComponent();
+                // The IBAN typed on BNK/UserEnter.
+                this.IBAN.Text = UserVariables["iban"] as string;
+
+                this._bnkController = DependencyManager.Resolve<IConnectionManager>().BncController;
 
                 // The field order is the XAML order: Phone 0, PayerName 1, IBAN 2, DestName 3,
                 // DestOKPO 4, TranDest 5, PayerInn 6. _indexesOfEmptyFields stores indexes into

@@ -69,12 +69,12 @@ namespace Dispatcher.Xaml.Communal
         {
             CommunalUtility = communalUtility;
             ClientService = CommunalUtility.ServiceInfo != null ? ClientServiceManager.CreateVariable(CommunalUtility.ServiceInfo) : null; 
-            InitializeComponent();
 
             ChangeAmountCommand = new RelayCommand(ExecuteChangeAmountCommand);
             BackCommand = new RelayCommand(ExecuteBackCommand);
             NextCommand = new RelayCommand(ExecuteNextCommand);
             CountersCommand = new RelayCommand(ExecuteCountersCommand);
+            InitializeComponent();
             // A null PayAmount counts as 0. Commission is taken on the same amount, so 100 with a
             // commission of 1.5 gives 101.5. Without a client service the commission is 0 and the
             // total equals the sum.

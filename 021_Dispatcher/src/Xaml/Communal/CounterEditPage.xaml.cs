@@ -195,6 +195,9 @@ namespace Dispatcher.Xaml.Communal
                 ? null
                 : ClientServiceManager.CreateVariable(communalUtility.ServiceInfo);
             
+            BackCommand = new RelayCommand(Back);
+            SaveCommand = new RelayCommand(Save);
+            ChangeAmount = new RelayCommand(ChangeAmountCommand);
             InitializeComponent();
             
             _inputButtonClickedHandler = new RoutedEventHandler(InputButtonClicked);
@@ -206,10 +209,6 @@ namespace Dispatcher.Xaml.Communal
             CounterItems.LayoutUpdated += CounterItems_LayoutUpdated;
             
             Unloaded += CounterEditPage_Unloaded;
-
-            BackCommand = new RelayCommand(Back);
-            SaveCommand = new RelayCommand(Save);
-            ChangeAmount = new RelayCommand(ChangeAmountCommand);
 
         
             // Two counters per page.

@@ -135,6 +135,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             RecallTimer.TimePassed += RecallTimer_TimePassed;
             Unloaded += CallYourselfEnterCodePage_Unloaded;
             NotifyPropertyChanged(nameof(CallCommand));
+            NotifyPropertyChanged(nameof(BackCommand));
+            NotifyPropertyChanged(nameof(NextCommand));
             _messagePoller = new MessagePoller();
             ClientService.Variables.RemoveVariable("use_сall_yourself_method");
             GlobalVariables.SetValue("CallYourselfUsed", "1");

@@ -118,6 +118,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             RecallTimer.TimePassed += RecallTimer_TimePassed;
             Unloaded += EnterLastDigitsOfСallingNumber_Unloaded;
             NotifyPropertyChanged(nameof(ReCallCommand));
+            NotifyPropertyChanged(nameof(BackCommand));
+            NotifyPropertyChanged(nameof(NextCommand));
 
             _messagePoller = new MessagePoller();
 

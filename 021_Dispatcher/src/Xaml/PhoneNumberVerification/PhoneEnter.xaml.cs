@@ -487,6 +487,7 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             }
             // The client's CNS id fills the {0} slot of the URL format.
             Qr = string.Format(TelegramBotCnsConfirmQrUrl, ClientServiceManager.ClientCnsId);
+            QrCode.Text = Qr;
         }
 
         private void AgreeWithCallClick(object sender)

@@ -78,6 +78,9 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             ResendSmsCommand = new RelayCommand(ResendCommandExecute);
             BackCommand = new RelayCommand(BackCommandExecute);
             NextCommand = new RelayCommand(NextCommandExecute);
+            NotifyPropertyChanged(nameof(ResendSmsCommand));
+            NotifyPropertyChanged(nameof(BackCommand));
+            NotifyPropertyChanged(nameof(NextCommand));
             Unloaded += SmsConfirmUnloaded;
 
             _messagePoller = new MessagePoller();

@@ -81,6 +81,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             base.OnInitialized(e);
             BackCommand = new RelayCommand(BackCommandExecute);
             NextCommand = new RelayCommand(NextCommandExecute);
+            NotifyPropertyChanged(nameof(BackCommand));
+            NotifyPropertyChanged(nameof(NextCommand));
             Unloaded += SmsConfirmAfterCallUnloaded;
             _messagePoller = new MessagePoller();
 

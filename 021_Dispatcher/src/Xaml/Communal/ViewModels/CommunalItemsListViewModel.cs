@@ -143,6 +143,8 @@ namespace Dispatcher.Xaml.Communal.ViewModels
             BackCommand = new RelayCommand(BackCommandExecute);
             ShowCommissions = new RelayCommand(ExecuteShowCommissionsCommand, CanExecuteNextCommand);
             SelectUtilityToPay = new RelayCommand(SelectUtilityToPayExecute);
+            // The page read its bindings before this ran: an empty name has them all read again.
+            NotifyPropertyChanged(string.Empty);
         }
 
         /// <summary>

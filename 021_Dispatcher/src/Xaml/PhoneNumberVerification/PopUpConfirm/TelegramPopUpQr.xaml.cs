@@ -133,6 +133,7 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.PopUpConfirm
             // template is filled with ClientCnsId.
             Qr = Variables.Variables.PopValueFor<string>("telegram_qr_cns_confirm")
                  ?? string.Format(TelegramBotCnsConfirmQrUrl, ClientServiceManager.ClientCnsId);
+            QrCode.Text = Qr;
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ namespace Dispatcher.Xaml.Verification.Popup
             // The same view model is used for initialize-on-load, uninitialize-on-unload and
             // binding.
             DataContext = InitializeOnLoad;
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(viewModel.Qr)) QrCode.Text = viewModel.Qr; };
         }
 
         /// <summary>

@@ -20,6 +20,7 @@ namespace Dispatcher.Xaml.Verification.Popup
             InitializeOnLoad = viewModel;
             UninitializeOnUnload = viewModel;
             DataContext = InitializeOnLoad;
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(viewModel.Qr)) QrCode.Text = viewModel.Qr; };
         }
 
         /// <summary>
