@@ -733,6 +733,9 @@ namespace Garvifen.Terminal.Modules
         void IDBServiceManager.UpdateServicesInfo(ServiceInfo serviceInfo, string serviceHash)
         { }
 
+        void IDBServiceManager.UpdateServiceData(ServiceInfo serviceInfo, string serviceHash)
+        { }
+
         IEnumerable<int> IDBServiceManager.GetButtonIdsLevelsUp(int buttonId)
         { return default(IEnumerable<int>); }
 

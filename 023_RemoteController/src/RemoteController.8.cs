@@ -171,7 +171,7 @@ namespace RemoteController
                                     serviceManager.DeleteServiceInfoById(hash.ServiceId);
 
                                     //Сервис уже был загружен, но его хеш отличается, нужно обновить информацию о сервисе в базе данных терминала
-                                    serviceManager.UpdateServicesInfo(fullService, hash.ServiceHash);
+                                    serviceManager.UpdateServiceData(fullService, hash.ServiceHash);
 
                                     // A service whose media are missing or fail validation is not
                                     // marked valid here. The image step below is where its files

@@ -8,19 +8,25 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using Castle.MicroKernel.Registration;
+using ClientServices;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Kiosk;
+using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Garvifen.Terminal.Modules;
 using Interfaces;
 using Interfaces.Certificates;
+using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Modules;
 using Interfaces.Network.Loader;
+using Interfaces.Statistic;
+using Interfaces.UI;
 using Network.ServiceClients;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json;
+using Repositories.Dictionary;
 using SettingsConfig;
 using Utilities;
 using Xunit;
@@ -87,6 +93,47 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void A_service_sent_by_the_services_command_opens_with_its_commission_and_entry_page()
+        {
+            var service = new ServiceInfo
+            {
+                Service = new Service
+                {
+                    ServiceID = 101, ServiceName = "Water", Activated = true, PayMin = 1m, PayMax = 1000m,
+                    Currency = new Currency { CurrencyID = 980 }, ServicesGroup = new ServicesGroup { GroupID = 1 }, Provider = new Provider { ProviderID = 1 },
+                    ServiceParams = new List<ServiceParams> { new ServiceParams { PageParamId = 1, PageParamName = "EntryPage", VarcharValue = "Communal/CommunalAccountEnter" } }
+                },
+                PayCommissions = new List<Commission> { new Commission { ServiceID = 101, CommissionSum = 5m, PayMethodId = PaymentMethod.Cash.GetId() } }
+            };
+
+            var status = Run("UpdateServices", new KioskCommand { KioskCommandID = 3, CommandID = (int)Enu_Command.UpdateServicesInfo },
+                (path, body) => path.EndsWith("/GetButtonsHashes/Zip") ? ArchiverSerializer.ArchiveObject(new List<ButtonHash>())
+                    : path.EndsWith("/ServicesInfoHashZip") ? ArchiverSerializer.ArchiveObject(new List<ServiceInfoHash> { new ServiceInfoHash { ServiceId = 101, ServiceHash = "hash-101" } })
+                    : path.EndsWith("/ServicesInfoItemZip") ? ArchiverSerializer.ArchiveObject(service) : null);
+
+            Assert.Contains("Обновлено: 1", status.ErrorMessage);
+            var stored = _layer.GetServiceInfo(101);
+            Assert.Equal(5m, Assert.Single(stored.PayCommissions).CommissionSum);
+            // The menu's first step on the dictionary reloaded as App.InstanceServicesUpdated reloads it.
+            using (var scope = new TestContainer())
+            {
+                var pages = new List<string>();
+                scope.Add<IDBServiceManager>(_layer);
+                var dictionary = new XmlServiceDictionary();
+                dictionary.Reload(true);
+                scope.Add<IServiceParametersProvider>(dictionary);
+                var manager = scope.Add<IClientServiceManager>(new ClientServiceManager());
+                scope.Add(Fake.Of<IStatisticAccounter>());
+                scope.Add(Fake.Of<IUIManager>(("LoadPage", a => { pages.Add((string)a[0]); return null; })));
+
+                Assert.True(new ClientServiceContext().LoadService(stored));
+                Assert.Equal("Communal/CommunalAccountEnter", manager.CurrentItem.EntryPage);
+                Assert.Equal(new[] { "MultiplyServices/ChoosePaymentMethod" }, pages);
+                Assert.Equal(5m, manager.CurrentItem.GetCommissionByPaySum(100m));
+            }
+        }
+
+        [Fact]
         public void An_execute_query_command_returns_the_rows_to_the_server()
         {
             var status = Run("ExecuteQuery",
@@ -139,7 +186,7 @@ namespace Program.Tests
                 // The scope's own container is the current one; the layer serves every DB interface used.
                 DependencyManager.Container.Register(Component.For(typeof(IDBServiceManager), typeof(IDBMultimediaManager),
                     typeof(IDBCassetteManager), typeof(IDBKioskData), typeof(IExecuteQuery), typeof(IDBTerminalDataProvider),
-                    typeof(IDBKioskEventManager), typeof(IDBEventManager)).Instance(_layer));
+                    typeof(IDBKioskEventManager), typeof(IDBEventManager), typeof(IDBButtonsManager)).Instance(_layer));
                 DependencyManager.Container.Register(Component.For<IConnectionManager>().Instance(Fake.Of<IConnectionManager>()));
                 DependencyManager.Container.Register(Component.For<IMultimediaDownloadManager>().Instance(Fake.Of<IMultimediaDownloadManager>()));
 

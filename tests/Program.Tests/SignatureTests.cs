@@ -196,6 +196,7 @@ namespace Program.Tests
             // The server got the public key (and the terminal marked it sent): the signature is checked with it.
             var sentKey = _terminal.Server.Archived<PaymentSignCertificateArgs>(PaymentSignKeyPath).Last();
             Assert.Equal(4242, sentKey.KioskId);
+            Assert.True((DateTime.UtcNow - sentKey.TimeCreated).Duration() < TimeSpan.FromDays(1));
             Assert.NotNull(_terminal.Resolve<IDBCertificates>().GetPaymentSignCertificate(null).TimeSent);
             var publicKey = Convert.FromBase64String(sentKey.PublicKey);
 

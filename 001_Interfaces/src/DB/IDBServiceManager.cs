@@ -74,6 +74,8 @@ namespace Interfaces.DB
 
         void UpdateServicesInfo(ServiceInfo serviceInfo, string serviceHash);
 
+        void UpdateServiceData(ServiceInfo serviceInfo, string serviceHash);
+
         IEnumerable<int> GetButtonIdsLevelsUp(int buttonId);
 
         void UpdateServicesInTechnicalBrake(IEnumerable<ServiceTechnicalBreak> servicesTechnicalBreak);

@@ -32,7 +32,7 @@ namespace Garvifen.BusinessObjects.Service
         /// Комиссии, по которым считается платеж; без них берутся Commissions.
         /// </summary>
         [DataMember]
-        public List<Commission> PayCommissions { get; set; }
+        public List<Commission> PayCommissions { get; set; } = new List<Commission>();
 
         /// <summary>
         /// Комиссии, подмененные при проверке реквизитов.

@@ -424,6 +424,7 @@ CREATE TABLE [CERTIFICATES] (
     [public_key] TEXT,
     [sn] TEXT,
     [certificate_id] INTEGER PRIMARY KEY AUTOINCREMENT,
+    [time_created] DATETIME DEFAULT CURRENT_TIMESTAMP,
     [time_sent] DATETIME
 );
 
