@@ -45,7 +45,7 @@ namespace Statistic
                     if (type == null)
                         return;
 
-                    var objectId = type.GroupByObjectID ? args.ObjectID : null;
+                    var objectId = type.GroupByObjectID ? args.ObjectID : 0;
                     var date = AccountingDate(type.GroupPeriodType, DateTime.Now);
                     var existing = type.GroupPeriodType == 0 ? null : _db.GetKioskStatistic(type.StatisticTypeID, objectId, date);
                     if (existing != null)

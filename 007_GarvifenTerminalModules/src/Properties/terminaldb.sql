@@ -161,7 +161,7 @@ CREATE TABLE [SERVICES_STATISTIC] (
     [is_multi_context] BOOLEAN,
     [need_to_send] BOOLEAN,
     [last_send_date] DATETIME,
-    [number_of_transactions] INTEGER
+    [number_of_transactions] INTEGER DEFAULT 0
 );
 
 CREATE TABLE [SURVEY_QUESTIONS] (
