@@ -43,7 +43,7 @@ namespace AppConfigurator
             container.Register(
                 Component.For<IGroupDictionary>().ImplementedBy<XmlGroupDictionary>().LifestyleSingleton());
             container.Register(
-                Component.For<IAdvertisementPlayer>().ImplementedBy<AdvertisementPlayer>());
+                Component.For<IAdvertisementPlayer>().Forward<IInitializable>().ImplementedBy<AdvertisementPlayer>());
 			container.Register(
 				Component.For<IAdProvider>().ImplementedBy<AdProvider>());
             container.Register(
@@ -55,7 +55,7 @@ namespace AppConfigurator
             container.Register(
                 Component.For<IWorkChecker>().ImplementedBy<WorkChecker>());
             container.Register(
-                Component.For<IPingChecker>().ImplementedBy<Watchers.PingChecker>());
+                Component.For<IPingChecker>().Forward<IInitializable>().ImplementedBy<Watchers.PingChecker>());
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Net.NetworkInformation;
 using System.Threading;
+using Garvifen.BusinessObjects.Enums;
+using Interfaces;
 using Interfaces.Watchers;
 using log4net;
 using SettingsConfig;
@@ -9,20 +11,35 @@ namespace Watchers
 {
     /// <summary>
     /// When NetworkSettings.EnablePingCheck is on, pings the kiosk API host every
-    /// PingCheckInterval seconds and logs a lost connection.
+    /// PingCheckInterval seconds, from the start-up pass on, and logs a lost connection.
     /// </summary>
-    public class PingChecker : IPingChecker, IDisposable
+    public class PingChecker : IPingChecker, IInitializable, IDisposable
     {
         private static readonly ILog Logger = LogManager.GetLogger("PingChecker");
         private readonly SettingsManager _settingsManager;
-        private readonly Timer _timer;
+        private Timer _timer;
 
         public PingChecker(SettingsManager settingsManager)
         {
             _settingsManager = settingsManager;
-            var settings = settingsManager.Settings?.NetworkSettings;
+        }
+
+        public InitializePriority InitPriority => InitializePriority.NotDefined;
+
+        public bool IsInitialized { get; private set; }
+
+        public bool Initialize()
+        {
+            var settings = _settingsManager.Settings?.NetworkSettings;
             if (settings != null && settings.EnablePingCheck)
                 _timer = new Timer(_ => Check(), null, TimeSpan.Zero, TimeSpan.FromSeconds(settings.PingCheckInterval));
+            return IsInitialized = true;
+        }
+
+        public void Uninitialize()
+        {
+            IsInitialized = false;
+            Dispose();
         }
 
         private void Check()

@@ -4,5 +4,8 @@ namespace System.Windows
 {
     public class Window
     {
+        public void Close()
+        {
+        }
     }
 }

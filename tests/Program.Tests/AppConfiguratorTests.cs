@@ -109,6 +109,8 @@ namespace Program.Tests
             Assert.True(DependencyManager.Resolve<IConnectionManager>() is IInitializable connection && connection.IsInitialized);
             Assert.True(DependencyManager.Resolve<IPaymentsReceiver>().IsInitialized);
             Assert.True(DependencyManager.DependenciesOfType<IInitializable>().OfType<AfterStartTasksRuner>().Single().IsInitialized);
+            Assert.True(DependencyManager.Resolve<IAdvertisementPlayer>() is IInitializable player && player.IsInitialized);
+            Assert.True(DependencyManager.Resolve<Interfaces.Watchers.IPingChecker>() is IInitializable pingChecker && pingChecker.IsInitialized);
             // No NFC reader is attached here, so its search manager stays down.
             Assert.False(((IInitializable)DependencyManager.Resolve<IDeviceSearchManager<INfcReader>>()).IsInitialized);
 
