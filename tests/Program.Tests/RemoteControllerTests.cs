@@ -11,10 +11,13 @@ using Castle.MicroKernel.Registration;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Archiver;
 using Garvifen.BusinessObjects.Kiosk;
+using Garvifen.BusinessObjects.Media;
 using Garvifen.BusinessObjects.Service;
+using Garvifen.BusinessObjects.UiResources;
 using Garvifen.Terminal.Modules;
 using Interfaces;
 using Interfaces.Certificates;
+using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Modules;
 using Interfaces.Network.Loader;
@@ -109,6 +112,64 @@ namespace Program.Tests
             Assert.Contains("NO_SUCH_TABLE", status.ErrorMessage);
         }
 
+        [Fact]
+        public void A_skin_command_naming_a_registered_skin_raises_SkinUpdated()
+        {
+            var skins = new List<string>();
+
+            var status = Run("UpdateSkin",
+                new KioskCommand { KioskCommandID = 5, CommandID = (int)Enu_Command.UpdateSkin, RawArgs = "user_id=1;skin_name=Minevik;" },
+                subscribe: controller =>
+                {
+                    DependencyManager.Container.Install(new AppConfigurator.Installers.SkinsInstaller());
+                    controller.SkinUpdated += (s, e) => skins.Add(e.SkinName);
+                });
+
+            Assert.True(status.ExecutedSuccess, status.ErrorMessage);
+            Assert.Equal(new[] { "Minevik" }, skins);
+        }
+
+        [Fact]
+        public void Ui_resources_sent_by_the_server_are_stored_and_read_back()
+        {
+            var resources = new[] { "Logo", "Background" }.Select((key, i) => new UiResource
+            {
+                Key = key, MultimediaId = 70 + i, SkinName = "All", TimeFrom = DateTime.Today.AddDays(-1), TimeTo = DateTime.Today.AddDays(7),
+                Multimedia = new Multimedia { MultimediaId = 70 + i, MultimediaName = key + ".png", MultimediaCatalog = "UiResources" }
+            }).ToList();
+            var updated = false;
+
+            Run("UpdateUiResources",
+                new KioskCommand { KioskCommandID = 6, CommandID = (int)Enu_Command.UpdateUiResources },
+                (path, body) => path.EndsWith("/UpdateUiResources") ? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(resources)) : null,
+                controller => controller.UiResourcesUpdated += (s, e) => updated = true);
+
+            Assert.True(updated);
+            Assert.Equal(new[] { "Background", "Logo" }, _layer.GetOverrideResources().Select(r => r.Key).OrderBy(k => k));
+        }
+
+        [Fact]
+        public void Payment_methods_sent_by_the_server_are_stored_and_the_mapping_the_screens_read_is_refreshed()
+        {
+            var refreshed = false;
+
+            var status = Run("UpdatePaymentMethods",
+                new KioskCommand { KioskCommandID = 7, CommandID = (int)Enu_Command.UpdatePaymentMethods },
+                (path, body) => path.EndsWith("/PaymentMethods/Types")
+                    ? Encoding.UTF8.GetBytes("{\"ResponseCode\":100,\"PaymentMethodTypes\":[{\"PayMethodId\":3,\"PayMethodTypeId\":2,\"IsPaymentMethodVerified\":true}]}")
+                    : null,
+                controller =>
+                {
+                    DependencyManager.Container.Install(new AppConfigurator.DomainInstaller());
+                    DependencyManager.Container.Register(Component.For<IPaymentMethodTypeManager>().Instance(
+                        Fake.Of<IPaymentMethodTypeManager>(("RefreshMappingData", a => refreshed = true))));
+                });
+
+            Assert.Null(status.ErrorMessage);
+            Assert.Equal(3, Assert.Single(_layer.GetPaymentMethodTypes()).PayMethodId);
+            Assert.True(refreshed);
+        }
+
         /// <summary>
         /// What the controller's command pass does with one command: the command is fetched from
         /// the stand-in through the real client, its handler (the one the pass's switch picks for
@@ -139,7 +200,7 @@ namespace Program.Tests
                 // The scope's own container is the current one; the layer serves every DB interface used.
                 DependencyManager.Container.Register(Component.For(typeof(IDBServiceManager), typeof(IDBMultimediaManager),
                     typeof(IDBCassetteManager), typeof(IDBKioskData), typeof(IExecuteQuery), typeof(IDBTerminalDataProvider),
-                    typeof(IDBKioskEventManager), typeof(IDBEventManager)).Instance(_layer));
+                    typeof(IDBKioskEventManager), typeof(IDBEventManager), typeof(IDBUiResourcesManager), typeof(IDBPaymentMethodManager)).Instance(_layer));
                 DependencyManager.Container.Register(Component.For<IConnectionManager>().Instance(Fake.Of<IConnectionManager>()));
                 DependencyManager.Container.Register(Component.For<IMultimediaDownloadManager>().Instance(Fake.Of<IMultimediaDownloadManager>()));
 
@@ -153,8 +214,10 @@ namespace Program.Tests
                 subscribe?.Invoke(controller);
                 var fetched = client.GetCommand();
                 SetField(controller, "command", fetched);
+                // As the controller's Initialize leaves it, having read the kiosk properties.
+                SetField(controller, "kioskData", _layer);
                 var method = typeof(global::RemoteController.RemoteController).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Single(m => m.Name == handler && m.GetParameters()[0].ParameterType == typeof(Garvifen.TerminalServer.UpdatesService.IUpdatesService));
+                    .Single(m => m.Name == handler && m.GetParameters().FirstOrDefault()?.ParameterType == typeof(Garvifen.TerminalServer.UpdatesService.IUpdatesService));
                 var arguments = method.GetParameters().Length == 2 ? new object[] { client, fetched } : new object[] { client };
 
                 Exception error = null;

@@ -33,18 +33,17 @@ namespace Program.Tests
             Fake.Shared(() => Fake.Of<IDBKioskData>());
             Fake.Shared(() => Fake.Of<IClientServiceContext>());
             Fake.Shared(() => Fake.Of<IClientServiceManager>());
-            Fake.Shared(() => Fake.Of<IDBLanguageManager>(
-                ("GetLanguageId", a => (string)a[0] == "English" ? 2 : 1),
-                ("FillLanguageDictionary", a => new Dictionary<int, Dictionary<string, Dictionary<int, string>>>
-                {
-                    [100] = new Dictionary<string, Dictionary<int, string>>
-                    {
-                        ["Text"] = new Dictionary<int, string> { [0] = (int)a[0] == 2 ? "Pay" : "Сплатити" }
-                    }
-                })));
             var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            var terminal = new TestTerminal(5153);
             try
             {
+                // Stored as the server's languages command stores them: lang_id 1 Ukrainian, 3 English.
+                var layer = Fake.Shared<IDBLanguageManager>(terminal.Open);
+                layer.UpdateLanguages(new List<ServicePageLangParam>
+                {
+                    new ServicePageLangParam { LangID = 1, LangDictID = 100, Value = "Сплатити" },
+                    new ServicePageLangParam { LangID = 3, LangDictID = 100, Value = "Pay" }
+                });
                 var context = new LanguageContext();
                 context.RegisterDictionary(CultureInfo.GetCultureInfo("uk-UA"));
                 context.RegisterDictionary(CultureInfo.GetCultureInfo("en-US"));
@@ -63,6 +62,7 @@ namespace Program.Tests
             finally
             {
                 Thread.CurrentThread.CurrentUICulture = uiCulture;
+                terminal.Dispose();
             }
         }
 

@@ -479,6 +479,8 @@ CREATE TABLE [LANGUAGES] (
     [lang_id] INTEGER PRIMARY KEY
 );
 
+INSERT INTO [LANGUAGES] ([language], [lang_id]) VALUES ('Ukrainian', 1), ('Russian', 2), ('English', 3);
+
 CREATE TABLE [PAYMENT_METHOD_TYPES] (
     [pay_method_id] INTEGER PRIMARY KEY,
     [pay_method_type_id] INTEGER,

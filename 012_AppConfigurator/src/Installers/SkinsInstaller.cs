@@ -10,10 +10,12 @@ namespace AppConfigurator.Installers
     {
         public void Install(IWindsorContainer container, IConfigurationStore store)
         {
-            // Every skin of GenericSkin; SkinManager picks among them by name.
+            // Every skin of GenericSkin, one per name: SkinManager and the skin command pick among
+            // them by name, and MinevikSkinOld bears MinevikSkin's name.
             container.Register(
                 Classes.FromAssemblyContaining<SkinBase>().
                     BasedOn<ISkin>().
+                    Unless(t => t == typeof(MinevikSkinOld)).
                     WithServiceBase());
         }
     }
