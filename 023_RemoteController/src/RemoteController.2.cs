@@ -137,7 +137,7 @@ namespace RemoteController
                                         // with the server hash. If the write throws, the service
                                         // is counted in fail and the next pass tries it again.
                                         dbServiceManager.DeleteServiceInfoById(service.ServiceId);
-                                        dbServiceManager.UpdateServicesInfo(info, service.ServiceHash);
+                                        dbServiceManager.UpdateServiceData(info, service.ServiceHash);
 
                                         if (ValidateIntegrity(info.Service.ServiceID, dbServiceManager, dbMultimediaManager))
                                         {

@@ -35,6 +35,13 @@ namespace Garvifen.BusinessObjects.Service
         public List<Commission> PayCommissions { get; set; } = new List<Commission>();
 
         /// <summary>
+        /// As under the data contract, a reply that leaves PayCommissions out leaves it null, so the
+        /// save takes Commissions instead.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context) => PayCommissions = null;
+
+        /// <summary>
         /// Комиссии, подмененные при проверке реквизитов.
         /// </summary>
         public List<Commission> CommissionsOverride { get; set; }
