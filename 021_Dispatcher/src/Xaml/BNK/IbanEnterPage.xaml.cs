@@ -88,6 +88,9 @@
                 this.NextCommand = new RelayCommand(this.ExecuteNext, this.CanExecuteNext);
                 this.BackCommand = new RelayCommand(this.ExecuteBack);
                 this.InitializeComponent();
+                // Next needs a complete phone: the input takes the service's "Phone" settings.
+                this.Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
+                this.Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
                 // The IBAN typed on BNK/UserEnter.
                 this.IBAN.Text = UserVariables["iban"] as string;
 

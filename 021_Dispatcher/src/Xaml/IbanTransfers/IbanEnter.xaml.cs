@@ -42,6 +42,14 @@ namespace Dispatcher.Xaml.IbanTransfers
             NextCommand = new RelayCommand(ExecuteNext, CanExecuteNext);
             BackCommand = new RelayCommand(ExecuteBack);
             InitializeComponent();
+
+            // The IBAN input takes the service's settings for it, as BNK/UserEnter does; Next
+            // follows its IsComplete through NextButtonEnabled (bound in the XAML).
+            var serviceId = ClientServiceContext.CurrentServiceID;
+            IBAN.DisplayPattern = ServiceDictionary.GetValue<string>(serviceId, "IBAN", "DisplayPattern");
+            IBAN.FullMask = ServiceDictionary.GetValue<string>(serviceId, "IBAN", "FullMask");
+            IBAN.CompleteMask = ServiceDictionary.GetValue<string>(serviceId, "IBAN", "CompleteMask");
+            IBAN.ProcessMask = ServiceDictionary.GetValue<string>(serviceId, "IBAN", "ProcessMask");
         }
 
         protected bool IsChangeIbanProcess => ClientService.HasNotNullVariable("is_change_iban_process");

@@ -21,6 +21,9 @@ namespace Dispatcher.Xaml.IbanTransfers
         {
             NextCommand = new RelayCommand(ExecuteNextCommand);
             InitializeComponent();
+            // The service's "Phone" settings, the ones the combined page reads for this service.
+            Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
+            Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
         }
 
         protected override void OnPageLoaded()

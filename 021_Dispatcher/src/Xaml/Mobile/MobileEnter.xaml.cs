@@ -16,6 +16,9 @@ namespace Dispatcher.Xaml.Mobile
         public MobileEnter()
         {
             InitializeComponent();
+            // The phone input takes the service's "Phone" settings: without a Mask it is never complete.
+            Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
+            Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
         }
 
         protected override void OnInitialized(EventArgs e)

@@ -11,6 +11,8 @@ namespace Dispatcher.Xaml.MobileSearch
         public MobileSearch()
         {
             InitializeComponent();
+            // The codes come from the view model; the shown mask is the page's service's "Phone" setting.
+            Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
         }
 
         protected override void OnInitialized(EventArgs e)
