@@ -49,9 +49,7 @@ namespace Program.Tests
 
         [Theory]
         [InlineData(PrState.Receiving, true)]
-        [InlineData(PrState.PaymentProcess, true)]
         [InlineData(PrState.Idle, false)]
-        [InlineData(PrState.Ready, false)]
         public void CardReadIsIgnoredWhileMoneyIsTaken(PrState state, bool blocked)
         {
             Assert.Equal(blocked, state.IsBlockedNfcReadPrState());

@@ -5,8 +5,10 @@ using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Castle.MicroKernel.Registration;
 using ClientServices;
 using Garvifen.BusinessObjects;
@@ -23,9 +25,12 @@ using Interfaces.Certificates;
 using Interfaces.CashValidator.Events;
 using Interfaces.ClientService;
 using Interfaces.DB;
+using Interfaces.Device;
+using Interfaces.Device.CoinAcceptor;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
 using Interfaces.RequisitesValidation;
+using Interfaces.UI;
 using Network;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json.Linq;
@@ -98,7 +103,7 @@ namespace Program.Tests
             DependencyManager.Container.Register(
                 Component.For(typeof(IDBPaymentContext), typeof(IDBPayoutManager), typeof(IDBEventManager), typeof(IDBSettingsConfig),
                         typeof(IDBKioskDeviceManager), typeof(IDBRequestCacheManager), typeof(IDBKioskLockManager),
-                        typeof(IDBCashSnapshotManager), typeof(IDBServiceManager), typeof(IDBManager))
+                        typeof(IDBCashSnapshotManager), typeof(IDBServiceManager), typeof(IDBManager), typeof(IDBBillsManager))
                     .Instance(_db));
             _scope.Add(connection);
             _scope.Add(Fake.Of<IRemoteController>(("get_ReceivePaymentsEnabled", a => true)));
@@ -149,6 +154,33 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void During_a_payment_an_escrowed_bill_is_stacked_and_credited_and_after_it_the_kiosk_rests()
+        {
+            _db.OpenCassette(1000, TerminalId);
+            var receiver = StartReceiver();
+            // Built on no context, as the receiver is: a validator posts to its context while it lives.
+            var validator = Task.Run(() => new StackingValidator()).Result;
+            typeof(PaymentsReceiver).GetProperty(nameof(receiver.Validator)).SetValue(receiver, validator);
+            typeof(PaymentsReceiver).GetMethod("SubscribeToValidatorEvents", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(receiver, new object[] { validator });
+            _scope.Add(Fake.Of<IDeviceSearchManager<ICoinAcceptor>>());
+            _context.LoadServiceOnly(Service(101, 5m));
+            // As the requisites validator leaves the service and the receiver once they pass.
+            _clientServices.CurrentItem.IsValid = true;
+            receiver.SetState(PrState.Enabled);
+
+            receiver.BeginReceive();
+            validator.OnEscrowBill(new EscrowBillEventArgs(100, ValidatorCurrency.UAH));
+
+            Assert.Equal(100m, _clientServices.CurrentItem.TotalCashSum);
+            Assert.True(PaymentProcessing.IsBusy);
+
+            receiver.CloseCurrentItem(false, true);
+            Assert.False(PaymentProcessing.IsBusy);
+            var defaultPage = Fake.Of<IUIManager>(("get_IsDefaultPage", a => true));
+            Assert.True(Task.Run(() => DefaultPageWaiter.Wait(defaultPage)).Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void Requisites_are_validated_on_the_server_which_passes_or_refuses_them()
         {
             StartReceiver();
@@ -181,7 +213,6 @@ namespace Program.Tests
             _context.LoadServiceOnly(Service(101, 5m));
             ((NullValidator)receiver.Validator).OnBillStacked(new BillStackedEventArgs(100m, ValidatorCurrency.UAH, BillType.Paper, false));
             receiver.CloseCurrentItem(false, true);
-            receiver.SetState(PrState.Disabled);
 
             var result = new EncashmentManager().PerformEncash(7, "Collector", "collector", true, printEncashmentCheck: false);
 
@@ -221,6 +252,25 @@ namespace Program.Tests
             }
         }
 
+        /// <summary>
+        /// The receiver's validator with a note in escrow: stacking it reports it stacked.
+        /// </summary>
+        private sealed class StackingValidator : NullValidator
+        {
+            private ulong _escrowed;
+
+            public override void OnEscrowBill(EscrowBillEventArgs e)
+            {
+                _escrowed = e.Denomination;
+                base.OnEscrowBill(e);
+            }
+
+            public override void StackBill()
+            {
+                OnBillStacked(new BillStackedEventArgs(_escrowed, ValidatorCurrency.UAH, BillType.Paper, false));
+            }
+        }
+
         private (int, string) Answer(string path, string body)
         {
             if (path.EndsWith("/Auth/Token"))
@@ -248,7 +298,7 @@ namespace Program.Tests
                 Service = new Service
                 {
                     ServiceID = id, Activated = true, PayMin = 1m, PayMax = 1000m,
-                    Currency = new Currency { CurrencyID = 980, CurrencyShortName = "UAH" }
+                    Currency = new Currency { CurrencyID = (int)ValidatorCurrency.UAH, CurrencyShortName = "UAH" }
                 },
                 PayCommissions = new List<Commission>
                 {

@@ -1,9 +1,12 @@
 namespace Garvifen.BusinessObjects.PR
 {
     /// <summary>
-    /// State of the payments receiver. Several modules name the same state differently: the idle
-    /// state is Idle, PR_STATE_IDLE, PR_IDLESTATE and PrIdling; the error state Error and PrError;
-    /// taking money Receiving and ReceivingPayment.
+    /// State of the payments receiver. Several modules name the same state differently, and each
+    /// other name follows the one it stands for: at rest Idle (also Disabled and CashIsNotInit);
+    /// in error Error; taking money Receiving (also PaymentProcess, Paying, PrPayout, Busy and
+    /// Ready); a validated service waiting for money HasService (Enabled); the requisites being
+    /// validated Collecting (WaitValidateFlag); the payments being closed Validation
+    /// (WaitForPayments).
     /// </summary>
     public enum PrState
     {
@@ -11,28 +14,31 @@ namespace Garvifen.BusinessObjects.PR
         PR_STATE_IDLE = Idle,
         PR_IDLESTATE = Idle,
         PrIdling = Idle,
+        Disabled = Idle,
+        CashIsNotInit = Idle,
         Error,
         PrError = Error,
+        CashInitError = Error,
         Receiving,
         ReceivingPayment = Receiving,
-        Ready,
-        Enabled,
-        Disabled,
-        Disconnected,
-        Busy,
-        Prepare,
+        PaymentProcess = Receiving,
+        Paying = Receiving,
+        PrPayout = Receiving,
+        Busy = Receiving,
+        Ready = Receiving,
         HasService,
-        ServiceChoice,
+        Enabled = HasService,
+        Collecting,
+        WaitValidateFlag = Collecting,
         Validation,
-        WaitValidateFlag,
+        WaitForPayments = Validation,
+        Disconnected,
+        Prepare,
+        ServiceChoice,
         WaitForReady,
-        WaitForPayments,
-        PaymentProcess,
-        Paying,
         PosTerminal,
         DebugOnly,
         Unlocking,
-        Collecting,
         AutoCollecting,
         StacknowledgeAll,
         ManualMovePayoutCash,
@@ -41,11 +47,8 @@ namespace Garvifen.BusinessObjects.PR
         DispatchOutMoneyStackerFull,
         OnCassetteExhausted,
         CashLow,
-        CashIsNotInit,
         CashInitInProgress,
-        CashInitError,
         PreparationPayout,
-        PrPayout,
         PR_PAYM,
         PR_PAYMNCHARGE,
         PR_PAYRECV

@@ -13,8 +13,6 @@ namespace Garvifen.BusinessObjects.PR
                 case PrState.Receiving:
                 case PrState.Validation:
                 case PrState.WaitValidateFlag:
-                case PrState.PaymentProcess:
-                case PrState.Paying:
                 case PrState.PosTerminal:
                 case PrState.PR_PAYM:
                 case PrState.PR_PAYMNCHARGE:
