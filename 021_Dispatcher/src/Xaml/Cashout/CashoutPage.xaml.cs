@@ -81,7 +81,7 @@ namespace Dispatcher.Xaml.Cashout
             {
                 Logger.Info("Розпочинаємо видачу готівки!");
                 // The cast drops any fraction, e.g. 150.75 pays out 150.
-                receiver.PayoutAmount((int)ClientService.UserMoneyInput.GetValueOrDefault());
+                receiver.PayoutAmount((int)ClientService.UserMoneyInput.GetValueOrDefault(), isTestPayout: false);
             }
         }
 
