@@ -5,8 +5,10 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Printing;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Castle.MicroKernel.Registration;
 using ClientServices;
 using Garvifen.BusinessObjects;
@@ -23,10 +25,13 @@ using Interfaces.Certificates;
 using Interfaces.CashValidator.Events;
 using Interfaces.ClientService;
 using Interfaces.DB;
+using Interfaces.Device;
+using Interfaces.Device.CoinAcceptor;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
 using Interfaces.Printers;
 using Interfaces.RequisitesValidation;
+using Interfaces.UI;
 using Network;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json.Linq;
@@ -101,7 +106,7 @@ namespace Program.Tests
             DependencyManager.Container.Register(
                 Component.For(typeof(IDBPaymentContext), typeof(IDBPayoutManager), typeof(IDBEventManager), typeof(IDBSettingsConfig),
                         typeof(IDBKioskDeviceManager), typeof(IDBRequestCacheManager), typeof(IDBKioskLockManager),
-                        typeof(IDBCashSnapshotManager), typeof(IDBServiceManager), typeof(IDBManager))
+                        typeof(IDBCashSnapshotManager), typeof(IDBServiceManager), typeof(IDBManager), typeof(IDBBillsManager))
                     .Instance(_db));
             _scope.Add(connection);
             _scope.Add(Fake.Of<IRemoteController>(("get_ReceivePaymentsEnabled", a => true)));
@@ -151,6 +156,33 @@ namespace Program.Tests
             Assert.Equal(new[] { 50m, 100m }, _db.GetCassetteBillsInfo(cassetteId).Select(b => b.Denomination).OrderBy(d => d).ToArray());
             var sent = Decode(_server.Requests.Single(r => r.Path == "/api/v1.0/Kiosk/Payment/Delivery/Zip").Body);
             Assert.Equal(item.PayId, (long)sent["PayID"]);
+        }
+
+        [Fact]
+        public void During_a_payment_an_escrowed_bill_is_stacked_and_credited_and_after_it_the_kiosk_rests()
+        {
+            _db.OpenCassette(1000, TerminalId);
+            var receiver = StartReceiver();
+            // Built on no context, as the receiver is: a validator posts to its context while it lives.
+            var validator = Task.Run(() => new StackingValidator()).Result;
+            typeof(PaymentsReceiver).GetProperty(nameof(receiver.Validator)).SetValue(receiver, validator);
+            typeof(PaymentsReceiver).GetMethod("SubscribeToValidatorEvents", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(receiver, new object[] { validator });
+            _scope.Add(Fake.Of<IDeviceSearchManager<ICoinAcceptor>>());
+            _context.LoadServiceOnly(Service(101, 5m));
+            // As the requisites validator leaves the service and the receiver once they pass.
+            _clientServices.CurrentItem.IsValid = true;
+            receiver.SetState(PrState.Enabled);
+
+            receiver.BeginReceive();
+            validator.OnEscrowBill(new EscrowBillEventArgs(100, ValidatorCurrency.UAH));
+
+            Assert.Equal(100m, _clientServices.CurrentItem.TotalCashSum);
+            Assert.True(PaymentProcessing.IsBusy);
+
+            receiver.CloseCurrentItem(false, true);
+            Assert.False(PaymentProcessing.IsBusy);
+            var defaultPage = Fake.Of<IUIManager>(("get_IsDefaultPage", a => true));
+            Assert.True(Task.Run(() => DefaultPageWaiter.Wait(defaultPage)).Wait(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
@@ -207,8 +239,7 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// The open cassette after the bills are paid in one payment, closed; the receiver waits
-        /// disabled.
+        /// The open cassette after the bills are paid in one payment, closed; the receiver rests.
         /// </summary>
         private long CassetteWithBills(params decimal[] bills)
         {
@@ -218,7 +249,6 @@ namespace Program.Tests
             foreach (var bill in bills)
                 ((NullValidator)receiver.Validator).OnBillStacked(new BillStackedEventArgs(bill, ValidatorCurrency.UAH, BillType.Paper, false));
             receiver.CloseCurrentItem(false, true);
-            receiver.SetState(PrState.Disabled);
             return cassetteId;
         }
 
@@ -253,6 +283,25 @@ namespace Program.Tests
             }
         }
 
+        /// <summary>
+        /// The receiver's validator with a note in escrow: stacking it reports it stacked.
+        /// </summary>
+        private sealed class StackingValidator : NullValidator
+        {
+            private ulong _escrowed;
+
+            public override void OnEscrowBill(EscrowBillEventArgs e)
+            {
+                _escrowed = e.Denomination;
+                base.OnEscrowBill(e);
+            }
+
+            public override void StackBill()
+            {
+                OnBillStacked(new BillStackedEventArgs(_escrowed, ValidatorCurrency.UAH, BillType.Paper, false));
+            }
+        }
+
         private (int, string) Answer(string path, string body)
         {
             if (path.EndsWith("/Auth/Token"))
@@ -280,7 +329,7 @@ namespace Program.Tests
                 Service = new Service
                 {
                     ServiceID = id, Activated = true, PayMin = 1m, PayMax = 1000m,
-                    Currency = new Currency { CurrencyID = 980, CurrencyShortName = "UAH" }
+                    Currency = new Currency { CurrencyID = (int)ValidatorCurrency.UAH, CurrencyShortName = "UAH" }
                 },
                 PayCommissions = new List<Commission>
                 {
