@@ -2,11 +2,11 @@ namespace Garvifen.BusinessObjects.PR
 {
     /// <summary>
     /// State of the payments receiver. Several modules name the same state differently, and each
-    /// other name follows the one it stands for: at rest Idle (also Disabled and CashIsNotInit);
-    /// in error Error; taking money Receiving (also PaymentProcess, Paying, PrPayout, Busy and
-    /// Ready); a validated service waiting for money HasService (Enabled); the requisites being
-    /// validated Collecting (WaitValidateFlag); the payments being closed Validation
-    /// (WaitForPayments).
+    /// other name follows the one it stands for: at rest Idle (also Disabled, CashIsNotInit and
+    /// DebugOnly, the state the card payment page leaves the receiver in when it closes); in error
+    /// Error; taking money Receiving (also PaymentProcess, Paying, PrPayout, Busy and Ready); a
+    /// validated service waiting for money HasService (Enabled); the requisites being validated
+    /// Collecting (WaitValidateFlag); the payments being closed Validation (WaitForPayments).
     /// </summary>
     public enum PrState
     {
@@ -16,6 +16,7 @@ namespace Garvifen.BusinessObjects.PR
         PrIdling = Idle,
         Disabled = Idle,
         CashIsNotInit = Idle,
+        DebugOnly = Idle,
         Error,
         PrError = Error,
         CashInitError = Error,
@@ -37,7 +38,6 @@ namespace Garvifen.BusinessObjects.PR
         ServiceChoice,
         WaitForReady,
         PosTerminal,
-        DebugOnly,
         Unlocking,
         AutoCollecting,
         StacknowledgeAll,
