@@ -1,4 +1,5 @@
 using Dispatcher.Controls;
+using Dispatcher.Context;
 using Dispatcher.Controls.Commands;
 using Interfaces.DB;
 using Garvifen.BusinessObjects.Client;
@@ -47,6 +48,13 @@ namespace Dispatcher.Xaml.IbanTransfers
         {
             NextCommand = new RelayCommand(ExecuteNext, CanExecuteNext);
             InitializeComponent();
+
+            // The tax number input takes the service's settings for it, as IbanEnter's IBAN does;
+            // Next follows its IsComplete through NextButtonEnabled (bound in the XAML).
+            var serviceId = ClientServiceContext.CurrentServiceID;
+            PayerInn.DisplayPattern = ServiceDictionary.GetValue<string>(serviceId, "PayerInn", "DisplayPattern");
+            PayerInn.CompleteMask = ServiceDictionary.GetValue<string>(serviceId, "PayerInn", "CompleteMask");
+            PayerInn.ProcessMask = ServiceDictionary.GetValue<string>(serviceId, "PayerInn", "ProcessMask");
         }
 
         private void ExecuteNext(object args)
