@@ -31,6 +31,7 @@ using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
 using Interfaces.Printers;
 using Interfaces.RequisitesValidation;
+using Interfaces.Statistic;
 using Interfaces.UI;
 using Network;
 using Network.ServiceClients.Model;
@@ -167,7 +168,8 @@ namespace Program.Tests
             var validator = Task.Run(() => new StackingValidator()).Result;
             typeof(PaymentsReceiver).GetProperty(nameof(receiver.Validator)).SetValue(receiver, validator);
             typeof(PaymentsReceiver).GetMethod("SubscribeToValidatorEvents", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(receiver, new object[] { validator });
-            _scope.Add(Fake.Of<IDeviceSearchManager<ICoinAcceptor>>());
+            _scope.Add(Fake.Of<IDeviceSearchManager<ICoinAcceptor>>(("get_Device", a => Fake.Of<ICoinAcceptor>())));
+            _scope.Add(Fake.Of<IStatisticAccounter>());
             _context.LoadServiceOnly(Service(101, 5m));
             // As the requisites validator leaves the service and the receiver once they pass.
             _clientServices.CurrentItem.IsValid = true;
@@ -179,7 +181,9 @@ namespace Program.Tests
             Assert.Equal(100m, _clientServices.CurrentItem.TotalCashSum);
             Assert.True(PaymentProcessing.IsBusy);
 
-            receiver.CloseCurrentItem(false, true);
+            // Closed as the payment finalizer closes it: the receiver keeps the service.
+            Assert.True(receiver.CompleteReceive(true));
+            Assert.Equal(PrState.HasService, receiver.State);
             Assert.False(PaymentProcessing.IsBusy);
             var defaultPage = Fake.Of<IUIManager>(("get_IsDefaultPage", a => true));
             Assert.True(Task.Run(() => DefaultPageWaiter.Wait(defaultPage)).Wait(TimeSpan.FromSeconds(10)));
@@ -211,10 +215,13 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void An_encashment_closes_the_cassette_on_the_server_and_locally_and_prints_the_check()
+        public void An_encashment_with_the_cassette_taken_out_closes_it_on_the_server_and_locally_and_prints_the_check()
         {
             var cassetteId = CassetteWithBills(200m, 200m, 50m);
-            DependencyManager.Resolve<IPaymentsReceiver>().Printers.AddRange(PrintersTests.SearchPrinters(_printerName, PrintQueueStatus.None));
+            var receiver = DependencyManager.Resolve<IPaymentsReceiver>();
+            receiver.Printers.AddRange(PrintersTests.SearchPrinters(_printerName, PrintQueueStatus.None));
+            ((NullValidator)receiver.Validator).OnCassetteRemoved();
+            Assert.Equal(PrState.PrError, receiver.State);
 
             var result = new EncashmentManager().PerformEncash(7, "Collector", "collector", true);
 

@@ -2,11 +2,12 @@ namespace Garvifen.BusinessObjects.PR
 {
     /// <summary>
     /// State of the payments receiver. Several modules name the same state differently, and each
-    /// other name follows the one it stands for: at rest Idle (also Disabled, CashIsNotInit and
-    /// DebugOnly, the state the card payment page leaves the receiver in when it closes); in error
-    /// Error; taking money Receiving (also PaymentProcess, Paying, PrPayout, Busy and Ready); a
-    /// validated service waiting for money HasService (Enabled); the requisites being validated
-    /// Collecting (WaitValidateFlag); the payments being closed Validation (WaitForPayments).
+    /// other name follows the one it stands for: at rest Idle (also CashIsNotInit and DebugOnly,
+    /// the state the card payment page leaves the receiver in when it closes); put out of work by
+    /// an error Error (also Disabled); taking money Receiving (also PaymentProcess, Paying, PrPayout,
+    /// Busy and Ready); a validated service waiting for money HasService (Enabled, and
+    /// CashInitInProgress: taking none); the requisites being validated Collecting
+    /// (WaitValidateFlag); the payments being closed Validation (WaitForPayments).
     /// </summary>
     public enum PrState
     {
@@ -14,12 +15,12 @@ namespace Garvifen.BusinessObjects.PR
         PR_STATE_IDLE = Idle,
         PR_IDLESTATE = Idle,
         PrIdling = Idle,
-        Disabled = Idle,
         CashIsNotInit = Idle,
         DebugOnly = Idle,
         Error,
         PrError = Error,
         CashInitError = Error,
+        Disabled = Error,
         Receiving,
         ReceivingPayment = Receiving,
         PaymentProcess = Receiving,
@@ -29,6 +30,7 @@ namespace Garvifen.BusinessObjects.PR
         Ready = Receiving,
         HasService,
         Enabled = HasService,
+        CashInitInProgress = HasService,
         Collecting,
         WaitValidateFlag = Collecting,
         Validation,
@@ -47,7 +49,6 @@ namespace Garvifen.BusinessObjects.PR
         DispatchOutMoneyStackerFull,
         OnCassetteExhausted,
         CashLow,
-        CashInitInProgress,
         PreparationPayout,
         PR_PAYM,
         PR_PAYMNCHARGE,
