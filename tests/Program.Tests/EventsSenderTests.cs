@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using Garvifen.BusinessObjects.Event;
+using Garvifen.BusinessObjects.Kiosk;
+using Garvifen.BusinessObjects.Statistic;
 using Interfaces.DB;
 using Interfaces.Event;
 using Xunit;
@@ -71,6 +73,41 @@ namespace Program.Tests
                 sender.Initialize();
                 Assert.True(WaitFor(() => Received(text) && !Unsent(text)));
             }
+        }
+
+        [Fact]
+        public void SurveyVotesAndAClosedKioskLockAreSentOnceAndTheNextPassSendsNone()
+        {
+            var survey = Guid.NewGuid().ToString();
+            var votes = _terminal.Resolve<IDBSurveyManager>();
+            votes.SaveSurveyVote(new SurveyVoteData { SurveyAnswerGuid = survey, SurveyQuestionId = 1, SurveyAnswerId = 2 });
+            votes.SaveSurveyVote(new SurveyVoteData { SurveyAnswerGuid = survey, SurveyQuestionId = 2, SurveyAnswerId = 5 });
+            var locks = _terminal.Resolve<IDBKioskLockManager>();
+            long lockId = new Random().Next(1, int.MaxValue);
+            locks.InsertKioskLock(lockId, 101);
+            locks.MarkKioskLockNeedToClose(lockId);
+
+            using (var sender = new EventsSender.EventsSender())
+            {
+                sender.Initialize();
+                Assert.True(WaitFor(() => SentVotes(survey).Length == 2 && SentLocks(lockId) == 1));
+            }
+            // A sender stopped at once still runs its first pass to the end.
+            using (var sender = new EventsSender.EventsSender())
+                sender.Initialize();
+            Assert.Equal(2, SentVotes(survey).Select(v => v.AnswerGuid).Distinct().Count());
+            Assert.Equal(2, SentVotes(survey).Length);
+            Assert.Equal(1, SentLocks(lockId));
+        }
+
+        private SurveyVoteData[] SentVotes(string survey)
+        {
+            return _terminal.Server.Archived<List<SurveyVoteData>>("/v1.0/Kiosk/Event/SaveVotingStatistic/Zip").SelectMany(x => x).Where(v => v.SurveyAnswerGuid == survey).ToArray();
+        }
+
+        private int SentLocks(long lockId)
+        {
+            return _terminal.Server.Archived<List<KioskLosk>>("/v1.0/Kiosk/Event/NotClosedKioskLocks/Zip").SelectMany(x => x).Count(l => l.kioskLockId == lockId);
         }
 
         private bool Received(string text)

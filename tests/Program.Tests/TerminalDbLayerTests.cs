@@ -98,6 +98,30 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void A_commission_rule_stored_again_with_another_sum_leaves_the_new_rule_beside_the_other_bands()
+        {
+            var layer = _terminal.Open();
+            foreach (var sum in new[] { 5m, 3m, 3m })
+                layer.UpdateServiceData(new ServiceInfo
+                {
+                    Service = new Service
+                    {
+                        ServiceID = 101, ServiceName = "Water", Activated = true,
+                        Currency = new Currency { CurrencyID = 980 }, ServicesGroup = new ServicesGroup { GroupID = 1 }, Provider = new Provider { ProviderID = 1 }
+                    },
+                    PayCommissions = new List<Commission>
+                    {
+                        new Commission { ServiceID = 101, AmountTo = 1000m, CommissionSum = sum, PaymentMethod = PaymentMethod.Cash.GetId() },
+                        new Commission { ServiceID = 101, AmountFrom = 1000m, CommissionRate = 0.01m, PaymentMethod = PaymentMethod.Cash.GetId() }
+                    }
+                }, "hash-101");
+
+            var rules = layer.GetServiceInfo(101).PayCommissions;
+            Assert.Equal(new decimal?[] { 3m, null }, rules.Select(c => c.CommissionSum));
+            Assert.Equal(new decimal?[] { null, 0.01m }, rules.Select(c => c.CommissionRate));
+        }
+
+        [Fact]
         public void An_event_added_to_the_log_is_read_back()
         {
             var layer = _terminal.Open();

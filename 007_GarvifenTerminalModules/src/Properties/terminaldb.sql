@@ -96,6 +96,7 @@ CREATE TABLE [COMMISSIONS_EX] (
     [round_right] INTEGER,
     [round_grain] NUMERIC
 );
+CREATE UNIQUE INDEX [COMMISSIONS_EX_RULE] ON [COMMISSIONS_EX] ([serv_id], [pay_method_id], ifnull([date_from], ''), ifnull([date_to], ''), ifnull([time_from], ''), ifnull([time_to], ''), ifnull([amount_from], ''), ifnull([amount_to], ''));
 
 CREATE TABLE [SERVICES_SERVICE_BUTTONTS] (
     [button_id] INTEGER,
@@ -184,12 +185,12 @@ CREATE TABLE [SURVEY_PROFILE_QUESTIONS] (
 );
 
 CREATE TABLE [SURVEY_DATA] (
-    [survey_answer_guid] INTEGER,
+    [survey_answer_guid] TEXT,
     [survey_question_id] INTEGER,
     [survey_answer_id] INTEGER,
     [answer_data] TEXT,
     [user_id] INTEGER,
-    [answer_guid] INTEGER,
+    [answer_guid] TEXT,
     [create_date] DATETIME,
     [send_date] DATETIME
 );
@@ -256,6 +257,7 @@ CREATE TABLE [KIOSK_UI_RESOURCES_OVERRIDES] (
     [skin_name] TEXT,
     [resource_id] INTEGER PRIMARY KEY AUTOINCREMENT
 );
+CREATE UNIQUE INDEX [KIOSK_UI_RESOURCES_OVERRIDES_RESOURCE] ON [KIOSK_UI_RESOURCES_OVERRIDES] ([resource_key], ifnull([skin_name], ''), ifnull([time_from], ''), ifnull([time_to], ''));
 
 CREATE TABLE [USERS] (
     [user_login] TEXT,
@@ -344,7 +346,7 @@ CREATE TABLE [SERVICE_CARDS] (
     [approved_at] DATETIME,
     [time_sent] DATETIME,
     [registered_at] DATETIME,
-    [registration_id] INTEGER,
+    [registration_id] TEXT,
     [user_id] INTEGER,
     [pin_hash] TEXT,
     [pin_salt] TEXT,
@@ -403,7 +405,7 @@ CREATE TABLE [BILLS] (
     [pay_id] INTEGER,
     [payout_time] DATETIME,
     [bill_id] INTEGER PRIMARY KEY AUTOINCREMENT,
-    [time_stacked] DATETIME,
+    [time_stacked] DATETIME DEFAULT (STRFTIME('%Y-%m-%d %H:%M:%f', 'NOW')),
     [parent_bill_id] INTEGER
 );
 
@@ -472,7 +474,7 @@ CREATE TABLE [KIOSK_LOCKS] (
     [kiosk_lock_value] TEXT,
     [serv_id] INTEGER,
     [time_closed] DATETIME,
-    [need_send] BOOLEAN
+    [need_send] BOOLEAN DEFAULT 1
 );
 
 CREATE TABLE [LANGUAGES] (
