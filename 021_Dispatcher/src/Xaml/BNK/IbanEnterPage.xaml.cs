@@ -91,8 +91,6 @@
                 // Next needs a complete phone: the input takes the service's "Phone" settings.
                 this.Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
                 this.Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
-                // The IBAN typed on BNK/UserEnter.
-                this.IBAN.Text = UserVariables["iban"] as string;
 
                 this._bnkController = DependencyManager.Resolve<IConnectionManager>().BncController;
 
