@@ -23,7 +23,7 @@ namespace Dispatcher.Controls.Inputs
         /// DefaultValue is set.
         /// </summary>
         public static readonly DependencyProperty CountProperty = DependencyProperty.Register("Count", typeof(int?),
-            typeof(CountInputBox), new PropertyMetadata(null, PropertyChangedCallback, CountCoerceValueCallback));        
+            typeof(CountInputBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PropertyChangedCallback, CountCoerceValueCallback));        
 
         public static readonly DependencyProperty IsInfiniteProperty = DependencyProperty.Register("IsInfinite", typeof(bool),
             typeof(CountInputBox), new PropertyMetadata(false, PropertyChangedCallback));

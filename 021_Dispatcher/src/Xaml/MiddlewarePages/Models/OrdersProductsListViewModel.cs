@@ -182,7 +182,7 @@ namespace Dispatcher.Xaml.MiddlewarePages.Models
         /// </summary>
         private bool PayCommandCanExecute(object obj)
         {
-            return SourceList.Any(o => o.IsSelected) &&
+            return SourceList?.Any(o => o.IsSelected) == true &&
                    !SourceList.Any(x => x.IsSelected && x.Cost < decimal.Zero) &&
                    TotalSum <= ClientServiceManager.CurrentItem.PayMaxCategoryLimit;
         }
