@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Dispatcher.Xaml.Communal.ViewModels;
 using Garvifen.BusinessObjects.CommunalProperties;
@@ -45,7 +44,7 @@ namespace Program.Tests
             using (var scope = new TestContainer())
             {
                 scope.Add(Fake.Of<IClientServiceManager>(("get_CurrentItem", a => item)));
-                ForgetResolved();
+                DispatcherMobileTests.ForgetResolved();
                 try
                 {
                     // The list page makes its view model anew each time it is loaded, over the bill
@@ -70,16 +69,9 @@ namespace Program.Tests
                 }
                 finally
                 {
-                    ForgetResolved();
+                    DispatcherMobileTests.ForgetResolved();
                 }
             }
-        }
-
-        private static void ForgetResolved()
-        {
-            foreach (var field in typeof(Dispatcher.App).Assembly.GetType("Dispatcher.Context.ModuleContext", true)
-                .GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.FieldType.IsInterface))
-                field.SetValue(null, null);
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Program.Tests
         /// The program's contexts keep what they first resolved; this has them resolve again from
         /// the container now in force.
         /// </summary>
-        private static void ForgetResolved()
+        internal static void ForgetResolved()
         {
             foreach (var context in new[] { "Dispatcher.Context.ModuleContext", "Dispatcher.Context.DBContext" })
                 foreach (var field in typeof(Dispatcher.App).Assembly.GetType(context, true).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => f.FieldType.IsInterface))

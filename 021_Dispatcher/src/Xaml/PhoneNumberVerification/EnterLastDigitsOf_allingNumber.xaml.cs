@@ -346,8 +346,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
                 this.Code.ProcessMask = KioskData.GetKioskProperty(KioskPropertyKeys.NumberKeyboardProcessMask);
                 this.Code.CueText = KioskData.GetKioskProperty(KioskPropertyKeys.NumberKeyboardCueText);
 
-                // Only the masked label is driven by the number keyboard. In the other mode Code4
-                // stays visible and the keypad is left unattached.
+                // In this mode the number keyboard drives the masked label; in the other mode Code4
+                // stays visible and keeps the keypad the page attaches to it.
                 this.NumPad.AttachedControl = this.Code;
             }
             else
