@@ -40,6 +40,8 @@ namespace Dispatcher.Xaml.MultiplyServices
 			MoneyBox.ContentChanged += MoneyBox_ContentChanged;
 			Unloaded += ServiceAmountEnter_Unloaded;
 			NextCommand = new RelayCommand(ExecuteNextCommand, CanExecuteNextCommand);
+			// The page's Next button is bound to NextCommand during InitializeComponent, before it is set.
+			NotifyPropertyChanged("NextCommand");
 			BackCommand = new RelayCommand(delegate
 			{
 				UIDispatcher.GoToPreviousPage(null, true);

@@ -29,6 +29,9 @@ namespace Dispatcher.Xaml.Cashout.QrCashout
         public MobilePhoneEnter()
         {
             InitializeComponent();
+            // The phone input takes the service's "Phone" settings, as the mobile page's does: without a Mask it is never complete.
+            Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
+            Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
         }
 
         protected override void OnInitialized(EventArgs e)
