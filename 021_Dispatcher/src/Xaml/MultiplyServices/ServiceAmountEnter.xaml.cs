@@ -40,12 +40,13 @@ namespace Dispatcher.Xaml.MultiplyServices
 			MoneyBox.ContentChanged += MoneyBox_ContentChanged;
 			Unloaded += ServiceAmountEnter_Unloaded;
 			NextCommand = new RelayCommand(ExecuteNextCommand, CanExecuteNextCommand);
-			// The page's Next button is bound to NextCommand during InitializeComponent, before it is set.
-			NotifyPropertyChanged("NextCommand");
 			BackCommand = new RelayCommand(delegate
 			{
 				UIDispatcher.GoToPreviousPage(null, true);
 			});
+			// The page's Next and Back buttons are bound during InitializeComponent, before their commands are set.
+			NotifyPropertyChanged("NextCommand");
+			NotifyPropertyChanged("BackCommand");
 			// An amount left from an earlier visit is cleared so the page always opens empty, with
 			// the commission grid reset to match.
 			if (base.ClientService.UserMoneyInput.HasValue)
