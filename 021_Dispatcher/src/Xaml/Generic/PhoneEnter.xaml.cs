@@ -91,6 +91,8 @@ namespace Dispatcher.Xaml.Generic
 
             var binding = new Binding();
             binding.Path = new PropertyPath(varName);
+            // The path is read on this page (its UserVariables): the page has no DataContext.
+            binding.Source = this;
             binding.Mode = BindingMode.TwoWay;
             // Each key press writes straight to the variable. The input shows an empty string
             // while the path cannot be resolved.
