@@ -17,7 +17,10 @@ namespace Dispatcher.MessageBoxes
         {
             InitializeComponent();
             _payment = printPayments?.Payments?.FirstOrDefault(p => p.PayID == selectedPayment);
-            ReceiptText.Text = _payment?.Receipt ?? "Квитанцію не знайдено.";
+            if (_payment?.Receipt != null)
+                CheckDisplayer.Payments = new[] { _payment };
+            else
+                ReceiptText.Text = "Квитанцію не знайдено.";
             PrintButton.Visibility = _payment?.Receipt != null && _payment.ReceiptPrintingAllowed ? Visibility.Visible : Visibility.Collapsed;
         }
 
