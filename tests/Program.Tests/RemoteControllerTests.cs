@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Castle.MicroKernel.Registration;
@@ -29,6 +30,7 @@ using Network.ServiceClients;
 using Network.ServiceClients.Model;
 using Newtonsoft.Json;
 using Repositories.Dictionary;
+using Repositories.Download;
 using SettingsConfig;
 using Utilities;
 using Xunit;
@@ -214,6 +216,57 @@ namespace Program.Tests
             Assert.Null(status.ErrorMessage);
             Assert.Equal(3, Assert.Single(_layer.GetPaymentMethodTypes()).PayMethodId);
             Assert.True(refreshed);
+        }
+
+        [Fact]
+        public void A_picture_the_server_lacks_or_that_fails_its_md5_leaves_its_service_not_whole_with_its_result_code()
+        {
+            // Services 101, 102 and 103 are stored without their pictures; the server has 101's, lacks 102's and sends 103's with other content.
+            var catalog = "Tests" + Guid.NewGuid().ToString("N");
+            string md5;
+            using (var hash = MD5.Create())
+                md5 = BitConverter.ToString(hash.ComputeHash(Encoding.UTF8.GetBytes("picture"))).Replace("-", string.Empty);
+            foreach (var id in new[] { 101, 102, 103 })
+            {
+                _layer.UpdateServiceData(new ServiceInfo
+                {
+                    Service = new Service
+                    {
+                        ServiceID = id, ServiceName = "Water", Activated = true, Currency = new Currency { CurrencyID = 980 },
+                        ServicesGroup = new ServicesGroup { GroupID = 1 }, Provider = new Provider { ProviderID = 1 },
+                        ServiceParams = new List<ServiceParams> { new ServiceParams { PageParamId = 1, PageParamType = 3, NumberValue = id - 30,
+                            Multimedia = new Multimedia { MultimediaId = id - 30, MultimediaCatalog = catalog, MultimediaName = id + ".png", MultimediaMd5 = md5 } } }
+                    },
+                    PayCommissions = new List<Commission>()
+                }, "hash-" + id);
+                _layer.UpdateServiceIntegrity(id, false);
+            }
+
+            try
+            {
+                using (var files = new StandInKioskApi((path, body) => path.EndsWith("/101.png") ? (200, "picture") : path.EndsWith("/103.png") ? (200, "other") : (404, string.Empty)))
+                    Run("UpdateServices", new KioskCommand { KioskCommandID = 8, CommandID = (int)Enu_Command.UpdateServicesInfo },
+                        (path, body) => path.EndsWith("/GetButtonsHashes/Zip") ? ArchiverSerializer.ArchiveObject(new List<ButtonHash>())
+                            : path.EndsWith("/ServicesInfoHashZip") ? ArchiverSerializer.ArchiveObject(new[] { 101, 102, 103 }.Select(id => new ServiceInfoHash { ServiceId = id, ServiceHash = "hash-" + id }).ToList())
+                            : null,
+                        controller =>
+                        {
+                            DependencyManager.Resolve<SettingsManager>().Settings.NetworkSettings.MultimediaServerURL = files.BaseUrl;
+                            DependencyManager.Container.Register(Component.For<IMultimediaDownloadManager>().ImplementedBy<MultimediaDownloader>().IsDefault());
+                        });
+
+                Assert.Equal(new[] { 102, 103 }, _layer.NotValidServicesList.OrderBy(id => id));
+                var logged = _layer.EventLogs.Select(e => e.BinData ?? string.Empty).ToList();
+                Assert.Contains(logged, data => data.StartsWith("ServId:102;72=404;"));
+                Assert.Contains(logged, data => data.StartsWith("ServId:103;73=" + MultimediaDownloader.Md5Mismatch + ";"));
+                Assert.Contains("ServId:102;", logged);
+                Assert.Contains("ServId:103;", logged);
+                Assert.DoesNotContain(logged, data => data.StartsWith("ServId:101;"));
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(Multimedia.SystemDirectory, "Dispatcher", catalog), true);
+            }
         }
 
         /// <summary>

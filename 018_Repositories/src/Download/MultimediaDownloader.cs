@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
+using Garvifen.BusinessObjects.Exceptions;
 using Garvifen.BusinessObjects.Media;
 using Interfaces.Network.Loader;
 using log4net;
@@ -27,6 +28,12 @@ namespace Repositories.Download
         /// </summary>
         public static event EventHandler MultimediaUpdated;
 
+        /// <summary>DownloadResultId of a file whose content does not have the MD5 the server listed.</summary>
+        public const int Md5Mismatch = 1;
+
+        /// <summary>DownloadResultId of a file that no server answer brought or that could not be written.</summary>
+        public const int DownloadFailed = 2;
+
         private SettingsManager _settingsManager;
 
         private SettingsManager SettingsManager => _settingsManager ?? (_settingsManager = DependencyManager.Resolve<SettingsManager>());
@@ -42,6 +49,9 @@ namespace Repositories.Download
             }
             if (downloaded > 0)
                 MultimediaUpdated?.Invoke(this, EventArgs.Empty);
+            var missing = multimedias?.Where(x => x.DownloadResultId == (int)HttpStatusCode.NotFound || x.DownloadResultId == Md5Mismatch).ToList();
+            if (missing?.Count > 0)
+                throw new MultimediaNotFoundException("На сервері немає файлів: " + string.Join(", ", missing.Select(x => $"{x.MultimediaId} ({x.ErrorMessage})")));
             return downloaded;
         }
 
@@ -66,11 +76,13 @@ namespace Repositories.Download
             if (multimedia == null)
                 return false;
             var path = LocalPath(multimedia);
-            if (!File.Exists(path))
-                return false;
-            if (string.IsNullOrEmpty(multimedia.MultimediaMd5))
-                return true;
-            return string.Equals(FileMd5(path), multimedia.MultimediaMd5.Trim(), StringComparison.OrdinalIgnoreCase);
+            return File.Exists(path) && HasMd5(multimedia, path);
+        }
+
+        private static bool HasMd5(IMultimedia multimedia, string path)
+        {
+            return string.IsNullOrEmpty(multimedia.MultimediaMd5)
+                || string.Equals(FileMd5(path), multimedia.MultimediaMd5.Trim(), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -89,12 +101,17 @@ namespace Repositories.Download
 
         /// <summary>
         /// Loads into a temporary file first, so a broken download never replaces a file in use.
+        /// Sets the file's DownloadResultId: 0 when it is on disk with its MD5, else the HTTP status
+        /// the server answered (404: the server has no such file), Md5Mismatch when the content is
+        /// not the one the server listed, DownloadFailed when no answer came or it could not be written.
         /// </summary>
         private bool Download(IMultimedia multimedia)
         {
             var path = LocalPath(multimedia);
             var url = Url(multimedia);
             var temp = path + ".part";
+            multimedia.DownloadResultId = 0;
+            multimedia.ErrorMessage = null;
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -102,6 +119,8 @@ namespace Repositories.Download
                 {
                     client.DownloadFile(url, temp);
                 }
+                if (!HasMd5(multimedia, temp))
+                    throw new InvalidDataException($"MD5 файлу {FileMd5(temp)} замість {multimedia.MultimediaMd5}");
                 if (File.Exists(path))
                     File.Delete(path);
                 File.Move(temp, path);
@@ -110,6 +129,9 @@ namespace Repositories.Download
             catch (Exception e)
             {
                 Logger.Error($"Не вдалося завантажити {url}", e);
+                multimedia.DownloadResultId = e is InvalidDataException ? Md5Mismatch
+                    : (e as WebException)?.Response is HttpWebResponse response ? (int)response.StatusCode : DownloadFailed;
+                multimedia.ErrorMessage = e.Message;
                 if (File.Exists(temp))
                     File.Delete(temp);
                 return false;

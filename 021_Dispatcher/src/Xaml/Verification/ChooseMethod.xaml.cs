@@ -14,6 +14,7 @@ namespace Dispatcher.Xaml.Verification
             var viewModel = new ChooseMethodViewModel();
             InitializeOnLoad = viewModel;
             DataContext = viewModel;
+            viewModel.PropertyChanged += (s, e) => NeedInvokeCloseEvent = viewModel.NeedInvokeCloseEvent;
         }
     }
 }
