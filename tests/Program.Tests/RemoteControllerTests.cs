@@ -239,7 +239,6 @@ namespace Program.Tests
                     },
                     PayCommissions = new List<Commission>()
                 }, "hash-" + id);
-                _layer.UpdateServiceIntegrity(id, false);
             }
 
             try

@@ -47,7 +47,7 @@ CREATE TABLE [SERVICES] (
     [group_id] INTEGER,
     [prov_id] INTEGER,
     [search_keys] TEXT,
-    [integrity_data] BOOLEAN,
+    [integrity_data] BOOLEAN DEFAULT 0,
     [allow_partial_pay] BOOLEAN,
     [pay_max_verified] NUMERIC,
     [verification_allowed] BOOLEAN,
