@@ -4,7 +4,9 @@ namespace Garvifen.BusinessObjects
 {
     /// <summary>
     /// Values are implicit from Temporary = 0, so inserting a member shifts every later number.
-    /// Serialization is by name.
+    /// User and Input stand for UserInput, ValidateAndPaymentParam for ValidateAndPayment: each
+    /// follows the member it names, and Other, Client and VariableBridge keep their numbers.
+    /// Serialization is by name: a value is written under its first-declared name.
     /// </summary>
     [DataContract(Name = "VariableType", Namespace ="")]
     public enum VariableType
@@ -13,6 +15,10 @@ namespace Garvifen.BusinessObjects
         Temporary,
         [EnumMember]
         UserInput,
+        [EnumMember]
+        User = UserInput,
+        [EnumMember]
+        Input = UserInput,
         [EnumMember]
         Payment,
         [EnumMember]
@@ -24,6 +30,8 @@ namespace Garvifen.BusinessObjects
         [EnumMember]
         ValidateAndPayment,
         [EnumMember]
+        ValidateAndPaymentParam = ValidateAndPayment,
+        [EnumMember]
         Local,
         [EnumMember]
         Persistent,
@@ -34,15 +42,11 @@ namespace Garvifen.BusinessObjects
         [EnumMember]
         ReadOnly,
         [EnumMember]
-        Input,
-        [EnumMember]
-        Other,
+        Other = 13,
         [EnumMember]
         System,
         [EnumMember]
-        User,
-        [EnumMember]
-        Client,
+        Client = 16,
         [EnumMember]
         ClientService,
         [EnumMember]
@@ -56,9 +60,7 @@ namespace Garvifen.BusinessObjects
         [EnumMember]
         InternalVariable,
         [EnumMember]
-        ValidateAndPaymentParam,
-        [EnumMember]
-        VariableBridge,
+        VariableBridge = 24,
         [EnumMember]
         Web,
         [EnumMember]

@@ -43,6 +43,32 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void What_the_client_types_is_sent_for_validation_and_a_validate_and_payment_value_with_the_payment()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.AddClientServiceFakes();
+                var manager = scope.Add<IClientServiceManager>(new ClientServiceManager());
+                var context = scope.Add<IClientServiceContext>(new ClientServiceContext());
+                context.LoadServiceOnly(Service(101, 5m));
+
+                // As the input pages' bindings write it, and as the generic page stores a key that
+                // the server names in validate_and_payment_keys.
+                context.UserVariables["acc_number"] = "4411";
+                context.UserVariables["tel_number"] = "380501234567";
+                context.AllVariables["iban", VariableType.ValidateAndPaymentParam] = "UA213223130000026007233566001";
+
+                var service = manager.CurrentItem;
+                Assert.Equal("4411", context.UserVariables["acc_number"]);
+                Assert.Equal("4411", service.Properties["acc_number"]);
+                Assert.Equal("380501234567", service.Properties["tel_number"]);
+                Assert.Equal("4411", service.AccNumProperties["acc_number"]);
+                // The variables that the database layer stores as the payment's parameters.
+                Assert.Contains("iban", service.Variables.Where(v => v.VarType.IsIsPaymentParam()).Select(v => v.Name));
+            }
+        }
+
         private static ServiceInfo Service(int id, decimal commission)
         {
             return new ServiceInfo

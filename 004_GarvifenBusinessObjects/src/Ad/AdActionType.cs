@@ -17,7 +17,7 @@ namespace Garvifen.BusinessObjects.Ad
         /// переход на группу кнопок
         /// </summary>
         GoToGroupButton = 3,
-        None = 0,
+        None = Show,
         Service = GoToService,
         Button = GoToGroupButton,
         Add = 4

@@ -18,6 +18,6 @@ namespace Garvifen.BusinessObjects.ClientCns
         /// </summary>
         Telegram = 2,
         CallYourself = Callyourself,
-        SendCode = 3
+        SendCode = Telegram
     }
 }

@@ -4,7 +4,9 @@ namespace Garvifen.BusinessObjects.Enums
 {
     /// <summary>
     /// Serialized by member name. None is 0, the default. Explicit numbers keep casts stable if
-    /// members are reordered.
+    /// members are reordered. Numeric and ChoiceList stand for NumberWithSelect, TextPassword for
+    /// Password, DatePicker for Date and AmountInputKeyboard for AmountEnter, and are serialized
+    /// under those first names.
     /// </summary>
     [DataContract(Name = "KeyboardType", Namespace = "")]
     public enum KeyboardType
@@ -32,16 +34,16 @@ namespace Garvifen.BusinessObjects.Enums
         [EnumMember]
         Rus = 10,
         [EnumMember]
-        Numeric = 11,
+        Numeric = NumberWithSelect,
         [EnumMember]
-        TextPassword = 12,
+        TextPassword = Password,
         [EnumMember]
-        DatePicker = 13,
+        DatePicker = Date,
         [EnumMember]
-        ChoiceList = 14,
+        ChoiceList = NumberWithSelect,
         [EnumMember]
         Dependent = 15,
         [EnumMember]
-        AmountInputKeyboard = 16
+        AmountInputKeyboard = AmountEnter
     }
 }
