@@ -5,10 +5,13 @@ using ClientServices;
 using Dispatcher.Controls;
 using Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
+using Dispatcher.Xaml.WebWindow.Models;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Service;
 using Interfaces.ClientService;
+using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
+using Interfaces.UI;
 using Xunit;
 
 namespace Program.Tests
@@ -62,6 +65,40 @@ namespace Program.Tests
                 finally
                 {
                     ForgetModules();
+                }
+            }
+        }
+
+        [Fact]
+        public void WebPageSendsTheClientToTheServicesAndPrintsTheChecksItsScriptsAsk()
+        {
+            using (var scope = new TestContainer())
+            {
+                System.EventHandler broken = null;
+                var servicesLoaded = 0;
+                var printed = new List<string>();
+                scope.Add(Fake.Of<IConnectionManager>(("add_ConnectionBroken", a => broken = (System.EventHandler)a[0])));
+                scope.Add(Fake.Of<IUIManager>(("LoadServicesPage", a => servicesLoaded++)));
+                scope.Add(Fake.Of<IPaymentsReceiver>(("PrintCheck", a => { printed.Add((string)a[0]); return true; })));
+                DispatcherMobileTests.ForgetResolved();
+                try
+                {
+                    var bridge = new HtmlBridge();
+                    var page = new WebPageViewModel(bridge);
+                    // The page answers a lost connection as a script's return to the payment menu.
+                    page.ConnectionLost += (sender, e) => bridge.ReturnToPaymentMenu();
+
+                    bridge.PrintCheck("check text");
+                    bridge.ReturnToPaymentMenu();
+                    bridge.InsertCharityMenu();
+                    broken(null, System.EventArgs.Empty);
+
+                    Assert.Equal(new[] { "check text" }, printed);
+                    Assert.Equal(3, servicesLoaded);
+                }
+                finally
+                {
+                    DispatcherMobileTests.ForgetResolved();
                 }
             }
         }

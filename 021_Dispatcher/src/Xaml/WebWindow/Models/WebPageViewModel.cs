@@ -8,8 +8,10 @@ using Utilities;
 namespace Dispatcher.Xaml.WebWindow.Models
 {
     /// <summary>
-    /// View model of the web page: the address the browser shows, and the connection watch that
-    /// sends the client back when the kiosk goes offline.
+    /// View model of the web page: the address the browser shows, the connection watch that
+    /// sends the client back when the kiosk goes offline, and what the page's scripts ask through
+    /// the bridge: the return to the payment menu (the services page), the charity menu (the
+    /// program has no other menu for it, so the same services page) and the printing of a check.
     /// </summary>
     public class WebPageViewModel : PageVM
     {
@@ -18,6 +20,9 @@ namespace Dispatcher.Xaml.WebWindow.Models
         public WebPageViewModel(HtmlBridge bridge)
         {
             _bridge = bridge;
+            _bridge.ReturnToServicesClicked += ReturnToServices;
+            _bridge.InsertCharityClicked += ReturnToServices;
+            _bridge.PrintCheckClicked += (sender, args) => ModuleContext.PaymentsReceiver.PrintCheck(args.Check);
             ModuleContext.ConnectionManager.ConnectionBroken += (sender, args) => OnConnectionLost();
         }
 
@@ -38,6 +43,11 @@ namespace Dispatcher.Xaml.WebWindow.Models
                 e.Cancel = true;
                 OnConnectionLost();
             }
+        }
+
+        private static void ReturnToServices(object sender, EventArgs e)
+        {
+            ModuleContext.UiManager.LoadServicesPage();
         }
 
         private void OnConnectionLost()
