@@ -12,6 +12,14 @@ namespace Dispatcher.Xaml.Accounts
         {
             InitializeComponent();
             DataContext = new CredentialsEnterVM();
+
+            // The account input takes the service's settings for it, as BNK/UserEnter's IBAN does;
+            // its complete mask is what makes IsComplete, and so Next, follow the typed number.
+            var serviceId = ClientServiceContext.CurrentServiceID;
+            AccountID.DisplayPattern = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "DisplayPattern");
+            AccountID.FullMask = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "FullMask");
+            AccountID.CompleteMask = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "CompleteMask");
+            AccountID.ProcessMask = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "ProcessMask");
         }
     }
 }

@@ -90,6 +90,7 @@ namespace Dispatcher.Xaml.CityID
         private void InitComponents()
         {
             Qr = ServiceParametersProvider.GetValue<string>("QrUrl");
+            QrCode.Text = Qr;
 
             ImageSource image;
             PopupImageMode = ServicePopupImageLoader.TryLoad(ServiceParametersProvider, out image);

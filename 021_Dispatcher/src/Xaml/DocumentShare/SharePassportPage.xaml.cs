@@ -21,6 +21,16 @@ namespace Dispatcher.Xaml.DocumentShare
             NextCommand = new RelayCommand(NextCommandExecute, NextCommandCanExecute);
 
             InitializeComponent();
+
+            // The passport's series and number take the service's settings for their two parts,
+            // as IbanEnter's IBAN does; Next waits until both are complete.
+            string Setting(string name) => ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "TbxPassportEnter", name);
+            TbxPassportEnter.FirstInputDisplayPattern = Setting("FirstInputDisplayPattern");
+            TbxPassportEnter.FirstInputProcessMask = Setting("FirstInputProcessMask");
+            TbxPassportEnter.FirstInputCompleteMask = Setting("FirstInputCompleteMask");
+            TbxPassportEnter.SecondInputDisplayPattern = Setting("SecondInputDisplayPattern");
+            TbxPassportEnter.SecondInputProcessMask = Setting("SecondInputProcessMask");
+            TbxPassportEnter.SecondInputCompleteMask = Setting("SecondInputCompleteMask");
         }
 
         public SharePassportPage(PassportType passportType)

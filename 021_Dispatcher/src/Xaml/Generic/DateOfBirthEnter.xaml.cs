@@ -100,6 +100,8 @@ namespace Dispatcher.Xaml.Generic
 
             Binding binding = new Binding();
             binding.Path = new PropertyPath(path);
+            // The path is read on this page (its UserVariables): the page has no DataContext.
+            binding.Source = this;
             binding.Mode = BindingMode.TwoWay;
             // Every keystroke is written back to the variable. FallbackValue shows empty text when
             // the path cannot be resolved.

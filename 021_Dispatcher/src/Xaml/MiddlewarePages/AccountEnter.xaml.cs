@@ -33,6 +33,14 @@ namespace Dispatcher.Xaml.MiddlewarePages
 		public AccountEnter()
 		{
 			InitializeComponent();
+
+			// The account input takes the service's settings for it, as the account page of an
+			// account service (Accounts/CredentialsEnter) does.
+			var serviceId = ClientServiceContext.CurrentServiceID;
+			AccountID.DisplayPattern = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "DisplayPattern");
+			AccountID.FullMask = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "FullMask");
+			AccountID.CompleteMask = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "CompleteMask");
+			AccountID.ProcessMask = ServiceDictionary.GetValue<string>(serviceId, "AccountID", "ProcessMask");
 		}
 	}
 }

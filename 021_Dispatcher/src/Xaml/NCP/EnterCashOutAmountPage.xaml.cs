@@ -5,7 +5,6 @@ namespace Dispatcher.Xaml.NCP
     using System.Windows.Controls;
     using System.Windows.Input;
     using Dispatcher.Controls.Base;
-    using Dispatcher.Xaml.MoneyTransfers;
     using Dispatcher.Xaml.NCP.ViewModels;
     using Dispatcher.Commands;
 
@@ -17,7 +16,7 @@ namespace Dispatcher.Xaml.NCP
         public static readonly DependencyProperty BackCommandProperty =
             DependencyProperty.Register(nameof(BackCommand),
                                         typeof(ICommand),
-                                        typeof(EnterCardholderName),
+                                        typeof(EnterCashOutAmountPage),
                                         new PropertyMetadata(WindowCommands.LoadPreviousPage, PropertyChangedCallback));
 
         /// <summary>

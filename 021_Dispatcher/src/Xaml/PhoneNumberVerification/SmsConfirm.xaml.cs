@@ -252,8 +252,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
 
             // Only while more than one attempt is left is the counter lowered and the countdown
             // restarted. With the setting at 3, the first two resends take it 3→2→1 and restart
-            // the timer, and the third does not. With 1, even the first resend skips it. Nothing
-            // in this page sets ResendButtonEnabled back to true.
+            // the timer, and the third does not. With 1, even the first resend skips it. The
+            // timer's TimeIsUp sets ResendButtonEnabled back to true when its countdown ends.
             if (_numberOfSMSSendingAttempts > 1)
             {
                 _numberOfSMSSendingAttempts--;

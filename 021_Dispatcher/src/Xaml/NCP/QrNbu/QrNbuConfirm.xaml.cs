@@ -17,6 +17,8 @@ namespace Dispatcher.Xaml.NCP.QrNbu
             // together.
             Timeout = viewModel.QrTimeout;
             DataContext = viewModel;
+            // The QR control is a WinForms control: it takes the view model's QR as its text.
+            QrCode.Text = viewModel.Qr;
             UninitializeOnUnload = viewModel;
 
             QrTimer.Timeout = Timeout;
