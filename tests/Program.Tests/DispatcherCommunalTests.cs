@@ -40,6 +40,74 @@ namespace Program.Tests
             var meter = new Counter { Tariff = 2m };
             var utility = new CommunalUtility { Name = "Water", PayAmount = 40m, Counters = new List<Counter> { meter } };
             var bill = new CommunalInfo { CommunalUtilities = new List<CommunalUtility> { utility, new CommunalUtility { Name = "Gas" } } };
+            OnTheBill(bill, () =>
+            {
+                // The list page makes its view model anew each time it is loaded, over the bill
+                // the client service keeps.
+                bool NextOnTheList()
+                {
+                    var list = new CommunalItemsListViewModel();
+                    Run(list, "LoadInfo", "NotifyServiceChagnged");
+                    return list.CanExecuteNextCommand(null);
+                }
+
+                utility.UtilityToPay = true;
+                Assert.False(NextOnTheList());
+
+                // The counters page's save: the utility takes the entered copies of its meters.
+                var entered = meter.Copy();
+                entered.IsEntered = true;
+                utility.Counters = new List<Counter> { entered };
+                Assert.True(NextOnTheList());
+            });
+        }
+
+        [Fact]
+        public void A_required_period_holds_the_bill_until_the_period_dialog_saves_it()
+        {
+            var bill = new CommunalInfo
+            {
+                RequiredEnterPeriod = true,
+                CommunalUtilities = new List<CommunalUtility> { new CommunalUtility { Name = "Water", PayAmount = 40m, UtilityToPay = true } }
+            };
+            OnTheBill(bill, () =>
+            {
+                var list = new CommunalItemsListViewModel();
+                Run(list, "LoadInfo", "NotifyServiceChagnged");
+                Assert.False(list.CanExecuteNextCommand(null));
+
+                // The list hands the period dialog the bill it shows; the dialog's Save writes the
+                // typed dates to it, and its closing has the list work out Next again.
+                bill.DateFrom = new DateTime(2021, 3, 1);
+                Run(list, "NotifyServiceChagnged");
+                Assert.False(list.CanExecuteNextCommand(null));
+
+                bill.DateTo = new DateTime(2021, 3, 31);
+                Run(list, "NotifyServiceChagnged");
+                Assert.True(list.CanExecuteNextCommand(null));
+            });
+        }
+
+        [Fact]
+        public void The_amount_page_keeps_every_digit_typed()
+        {
+            var utility = new CommunalUtility { Name = "Water" };
+            var amount = new EnterAmountPageViewModel(utility);
+
+            // The pad adds each key to the text the input shows, which the view model gives back.
+            foreach (var digit in "125")
+                amount.AmountText += digit;
+
+            Assert.Equal("125", amount.AmountText);
+            Assert.Equal(125m, utility.PayAmount);
+            Assert.True(utility.UtilityToPay);
+        }
+
+        /// <summary>
+        /// Runs the body with the bill as the current client service's, where the list page reads it.
+        /// </summary>
+        private static void OnTheBill(CommunalInfo bill, Action body)
+        {
             var item = Fake.Of<IClientService>(("get_CommunalInfoContext", a => bill));
             using (var scope = new TestContainer())
             {
@@ -47,31 +115,23 @@ namespace Program.Tests
                 DispatcherMobileTests.ForgetResolved();
                 try
                 {
-                    // The list page makes its view model anew each time it is loaded, over the bill
-                    // the client service keeps; Initialize's steps past its WPF part (UIDispatcher)
-                    // read the bill and work out whether Next may run.
-                    bool NextOnTheList()
-                    {
-                        var list = new CommunalItemsListViewModel();
-                        foreach (var step in new[] { "LoadInfo", "NotifyServiceChagnged" })
-                            typeof(CommunalItemsListViewModel).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, null);
-                        return list.CanExecuteNextCommand(null);
-                    }
-
-                    utility.UtilityToPay = true;
-                    Assert.False(NextOnTheList());
-
-                    // The counters page's save: the utility takes the entered copies of its meters.
-                    var entered = meter.Copy();
-                    entered.IsEntered = true;
-                    utility.Counters = new List<Counter> { entered };
-                    Assert.True(NextOnTheList());
+                    body();
                 }
                 finally
                 {
                     DispatcherMobileTests.ForgetResolved();
                 }
             }
+        }
+
+        /// <summary>
+        /// Steps of the list's Initialize past its WPF part (UIDispatcher): reading the bill, working
+        /// out whether Next may run.
+        /// </summary>
+        private static void Run(CommunalItemsListViewModel list, params string[] steps)
+        {
+            foreach (var step in steps)
+                typeof(CommunalItemsListViewModel).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, null);
         }
     }
 }

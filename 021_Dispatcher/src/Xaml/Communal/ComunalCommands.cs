@@ -28,7 +28,14 @@ namespace Dispatcher.Xaml.Communal
 
         public static readonly ICommand GoToDetailsPage = LoadPageFor<CommunalUtility>(utility => new CommunalDetailsPage(utility));
 
-        public static readonly ICommand GoToEnterPeriodPage = LoadPageFor<CommunalInfo>(communalInfo => new PeriodEnterPage(communalInfo));
+        /// <summary>Opens the period page as a dialog over the bill: its Save and timeout close the dialog.</summary>
+        public static readonly ICommand GoToEnterPeriodPage = new RelayCommand(o =>
+        {
+            if (o is CommunalInfo communalInfo)
+            {
+                UIDispatcher.ShowMessageBox(new PeriodEnterPage(communalInfo));
+            }
+        });
 
         /// <summary>A command that opens the page made for its parameter; other parameters are ignored.</summary>
         private static ICommand LoadPageFor<T>(Func<T, Page> createPage) where T : class

@@ -211,6 +211,9 @@ namespace Dispatcher.Xaml.Communal.ViewModels
             object sender,
             EventArgs e)
         {
+            // The period dialog saves the dates that a required period holds Next on.
+            if (sender is PeriodEnterPage)
+                NotifyServiceChagnged();
             // Only the rest-service popup can change the rows, so other dialogs are ignored.
             if (sender.GetType() != typeof(ChooseServiceForRestPopup))
                 return;

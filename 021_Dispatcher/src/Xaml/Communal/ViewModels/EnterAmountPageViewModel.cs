@@ -35,11 +35,20 @@ namespace Dispatcher.Xaml.Communal.ViewModels
             }
         }
 
-        /// <summary>The sum as it is typed; text that is not a number clears the sum.</summary>
+        private string _amountText;
+
+        /// <summary>
+        /// The sum as it is typed, kept as typed so that the next digit adds to it; before any key
+        /// the utility's sum. Text that is not a number clears the sum.
+        /// </summary>
         public string AmountText
         {
-            get => Amount?.ToString("0.00", CultureInfo.CurrentCulture) ?? string.Empty;
-            set => Amount = decimal.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out var amount) ? amount : (decimal?)null;
+            get => _amountText ?? Amount?.ToString("0.00", CultureInfo.CurrentCulture) ?? string.Empty;
+            set
+            {
+                _amountText = value;
+                Amount = decimal.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out var amount) ? amount : (decimal?)null;
+            }
         }
 
         public void Initialize()
