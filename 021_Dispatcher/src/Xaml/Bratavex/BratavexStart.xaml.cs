@@ -1,4 +1,6 @@
+using System.Windows.Input;
 using Dispatcher.Controls;
+using Dispatcher.Helpers;
 
 namespace Dispatcher.Xaml.Bratavex
 {
@@ -8,12 +10,16 @@ namespace Dispatcher.Xaml.Bratavex
     public partial class BratavexStart : Page
     {
         /// <summary>
-        /// Page with an empty layout; the constructor only loads its XAML.
+        /// Start page of the Cinema skin (its StartPage): a touch anywhere opens the services page.
         /// </summary>
         public BratavexStart()
         {
             InitializeComponent();
         }
 
+        private void StartMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            UIDispatcher.LoadServicesPage();
+        }
     }
 }

@@ -1,12 +1,21 @@
+using System.Windows;
+using Dispatcher.Helpers;
+
 namespace Dispatcher.Xaml.StartPages
 {
     public partial class LifeStart
     {
         /// <summary>
-        /// Empty start page with no code-behind logic.
+        /// Start page of the Life skin (its StartPage): a touch anywhere, the card-dispenser button
+        /// too, opens the services page.
         /// </summary>
         public LifeStart()
         {
+        }
+
+        private void StartTap(object sender, RoutedEventArgs e)
+        {
+            UIDispatcher.LoadServicesPage();
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
+using Garvifen.BusinessObjects.Validation;
 using Interfaces.UI.Interfaces;
 
 namespace Dispatcher.Xaml.TicketsUA
@@ -29,6 +30,14 @@ namespace Dispatcher.Xaml.TicketsUA
         private void StationGotFocus(object sender, RoutedEventArgs e)
         {
             UIDispatcher.ShowAutoCompleteKeyboard((ITextInput)sender, viewModel.UaRoutes, viewModel.RuRoutes, viewModel.EnRoutes);
+        }
+
+        /// <summary>
+        /// The validated trip's reply holds its trains: the train list goes on with them.
+        /// </summary>
+        protected override void ValidationComplete(ValidationParam parameters)
+        {
+            UIDispatcher.LoadPage("TicketsUA/SelectTrainView");
         }
     }
 }
