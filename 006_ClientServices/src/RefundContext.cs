@@ -21,7 +21,7 @@ namespace ClientServices
         private string _phoneNumber;
         private string _welvitoCode;
         private byte _genWelvitoAttempts;
-        private List<Payment> _refundedPayments;
+        private List<Payment> _refundedPayments = new List<Payment>();
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -53,7 +53,7 @@ namespace ClientServices
             PhoneNumber = null;
             WelvitoCode = null;
             GenWelvitoAttempts = 0;
-            RefundedPayments = null;
+            RefundedPayments = new List<Payment>();
         }
 
         private void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
