@@ -5,7 +5,20 @@ namespace Dispatcher.MessageBoxes.Encash
     /// </summary>
     public class BaseEncashErrorPopupBox : BaseEncashPopupBox
     {
-        public string Message { get; set; }
+        private string _message;
+
+        /// <summary>
+        /// Set by the opener after the dialog is built, so it notifies the dialog's binding.
+        /// </summary>
+        public string Message
+        {
+            get { return _message; }
+            set
+            {
+                _message = value;
+                NotifyPropertyChanged();
+            }
+        }
 
         public string Details { get; set; }
     }

@@ -164,6 +164,7 @@ namespace Dispatcher.Xaml.PopupPages
             if (qrUrl != null)
             {
                 this.URL = qrUrl;
+                this.QrCode.Text = qrUrl;
             }
 
             var QRLabelUid = this.ServiceParametersProvider.GetValue<string>("QRLabel");
