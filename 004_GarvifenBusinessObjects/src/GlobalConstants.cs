@@ -15,6 +15,7 @@ namespace Garvifen.BusinessObjects
         {
             "CodeSender",
             "CallCnsUsed",
+            "CallYourselfUsed",
             "TelegramCnsUsed",
             "ForceCnsMethodUsed",
             "try_send_telegram_code",

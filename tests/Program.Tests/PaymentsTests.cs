@@ -44,6 +44,7 @@ using PaymentsSender.Senders;
 using PrintersManager;
 using SettingsConfig;
 using Utilities;
+using Utilities.ExtensionHelpers;
 using Xunit;
 
 namespace Program.Tests
@@ -157,6 +158,30 @@ namespace Program.Tests
             Assert.Equal(new[] { 50m, 100m }, _db.GetCassetteBillsInfo(cassetteId).Select(b => b.Denomination).OrderBy(d => d).ToArray());
             var sent = Decode(_server.Requests.Single(r => r.Path == "/api/v1.0/Kiosk/Payment/Delivery/Zip").Body);
             Assert.Equal(item.PayId, (long)sent["PayID"]);
+        }
+
+        [Fact]
+        public void A_payment_method_stored_with_type_1_is_cash_and_its_payment_is_sent_as_a_cash_one()
+        {
+            _db.UpdatePaymentMethodTypes(new List<PaymentMethodType>
+            {
+                new PaymentMethodType { PayMethodId = PaymentMethod.Cash.GetId(), PayMethodTypeId = 1 },
+                new PaymentMethodType { PayMethodId = PaymentMethod.CashOnly.GetId(), PayMethodTypeId = 1 }
+            });
+            _scope.Add<IPaymentMethodTypeProvider>(new PaymentMethodTypeManager(_db));
+            _db.OpenCassette(1000, TerminalId);
+            var receiver = StartReceiver();
+            _context.LoadServiceOnly(Service(101, 5m));
+            _context.PayMethod = PaymentMethod.CashOnly.GetId();
+
+            ((NullValidator)receiver.Validator).OnBillStacked(new BillStackedEventArgs(100m, ValidatorCurrency.UAH, BillType.Paper, false));
+            var item = _clientServices.CurrentItem;
+            receiver.CloseCurrentItem(false, true);
+
+            Assert.Equal(PaymentMethodTypes.Cash, PaymentMethod.CashOnly.Type());
+            Assert.True(receiver.DeliverCurrentPayment(item));
+            Assert.Equal(PaymentMethod.CashOnly.GetId(), _db.GetPayment(item.PayId).PayMethodID);
+            Assert.Equal(item.PayId, (long)Decode(_server.Requests.Single(r => r.Path == "/api/v1.0/Kiosk/Payment/Delivery/Zip").Body)["PayID"]);
         }
 
         [Fact]

@@ -84,6 +84,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ThePosStoredByItsSearchIsFoundByTheLookupWith12()
+        {
+            using (var terminal = new TestTerminal(5150))
+            {
+                var db = terminal.Open();
+                using (var pos = new ComDeviceSearchManager<IPosTerminal>(new PosTerminalBuilder(_settings), db))
+                {
+                    Assert.True(pos.Initialize());
+
+                    var manager = new PosPaymentManager(EventLog, _settings, db, pos);
+                    Assert.True(manager.Open());
+
+                    Assert.NotNull(db.GetKioskDevicesBySerial(12, manager.LastSerial).LastInteractionTime);
+                }
+            }
+        }
+
+        [Fact]
         public void DeclinedCardPaymentIsNotConfirmed()
         {
             AxECRClass98Class.HostResponseCode = 14;

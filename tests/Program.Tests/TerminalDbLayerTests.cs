@@ -102,23 +102,28 @@ namespace Program.Tests
         {
             var layer = _terminal.Open();
             foreach (var sum in new[] { 5m, 3m, 3m })
-                layer.UpdateServiceData(new ServiceInfo
-                {
-                    Service = new Service
-                    {
-                        ServiceID = 101, ServiceName = "Water", Activated = true,
-                        Currency = new Currency { CurrencyID = 980 }, ServicesGroup = new ServicesGroup { GroupID = 1 }, Provider = new Provider { ProviderID = 1 }
-                    },
-                    PayCommissions = new List<Commission>
-                    {
-                        new Commission { ServiceID = 101, AmountTo = 1000m, CommissionSum = sum, PaymentMethod = PaymentMethod.Cash.GetId() },
-                        new Commission { ServiceID = 101, AmountFrom = 1000m, CommissionRate = 0.01m, PaymentMethod = PaymentMethod.Cash.GetId() }
-                    }
-                }, "hash-101");
+                layer.UpdateServiceData(Water(
+                    new Commission { ServiceID = 101, AmountTo = 1000m, CommissionSum = sum, PaymentMethod = PaymentMethod.Cash.GetId() },
+                    new Commission { ServiceID = 101, AmountFrom = 1000m, CommissionRate = 0.01m, PaymentMethod = PaymentMethod.Cash.GetId() }), "hash-101");
 
             var rules = layer.GetServiceInfo(101).PayCommissions;
             Assert.Equal(new decimal?[] { 3m, null }, rules.Select(c => c.CommissionSum));
             Assert.Equal(new decimal?[] { null, 0.01m }, rules.Select(c => c.CommissionRate));
+        }
+
+        [Fact]
+        public void A_service_update_with_page_texts_and_name_translations_keeps_both()
+        {
+            var layer = _terminal.Open();
+            var water = Water();
+            water.Service.Language = new List<ServicePageLangParam> { new ServicePageLangParam { LangID = 1, LangDictID = 5001, LangServID = 101, Value = "Enter the account" } };
+            water.Service.ServiceLanguage = new ServiceLanguageDictionaryParam { LanguageId = 5002, UaLanguage = "Вода", RuLanguage = "Вода", EnLanguage = "Water" };
+
+            layer.UpdateServiceData(water, "hash-101");
+
+            var texts = layer.FillLanguageDictionary(1);
+            Assert.Equal("Enter the account", texts[5001]["Text"][101]);
+            Assert.Equal("Вода", texts[5002]["Text"].Values.Single());
         }
 
         [Fact]
@@ -149,6 +154,19 @@ namespace Program.Tests
             Assert.Equal(111, layer.DbVersion);
             var damaged = layer.GetLastEvent(EventSource.SystemAgent, EventCode.DbDamaged);
             Assert.StartsWith("БД повреждена", damaged.BinData);
+        }
+
+        private static ServiceInfo Water(params Commission[] commissions)
+        {
+            return new ServiceInfo
+            {
+                Service = new Service
+                {
+                    ServiceID = 101, ServiceName = "Water", Activated = true,
+                    Currency = new Currency { CurrencyID = 980 }, ServicesGroup = new ServicesGroup { GroupID = 1 }, Provider = new Provider { ProviderID = 1 }
+                },
+                PayCommissions = commissions.ToList()
+            };
         }
 
         private static string ReadDbVersion(string password)

@@ -6,7 +6,7 @@ namespace Garvifen.BusinessObjects.Payments
     /// </summary>
     public enum PaymentMethodTypes
     {
-        Cash,
+        Cash = 1,
         Pos,
         POS = Pos,
         PosTerminal,

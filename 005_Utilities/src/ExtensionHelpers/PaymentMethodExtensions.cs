@@ -19,7 +19,7 @@ namespace Utilities.ExtensionHelpers
         /// </summary>
         public static Garvifen.BusinessObjects.Payments.PaymentMethodTypes Type(this Garvifen.BusinessObjects.Payments.PaymentMethod method)
         {
-            return (Garvifen.BusinessObjects.Payments.PaymentMethodTypes)(((int)method).PayMethodType() ?? 0);
+            return (Garvifen.BusinessObjects.Payments.PaymentMethodTypes)(((int)method).PayMethodType() ?? (int)Garvifen.BusinessObjects.Payments.PaymentMethodTypes.Cash);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Garvifen.Terminal.Modules.Helper
 
         public const string LangIdField = "lang_id";
 
-        public const string ServIdField = "lang_serv_id";
+        public const string ServIdField = "serv_id";
 
         public const string LangButtonIdField = "lang_button_id";
 

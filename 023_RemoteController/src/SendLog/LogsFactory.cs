@@ -26,17 +26,18 @@ namespace RemoteController.SendLog
             return CreateEventLog("Application", dateFrom, dateTo);
         }
 
-        /// <summary>The program's configuration file.</summary>
+        /// <summary>The program's settings file (garvifen.config in SettingsManager.SettingsPath).</summary>
         public static byte[] CreateConfig()
         {
-            var path = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            var path = DependencyManager.Resolve<SettingsConfig.SettingsManager>().FullSettingsPath;
             return File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
         }
 
-        /// <summary>The program's log files written between the dates, by file name.</summary>
+        /// <summary>The program's log files written between the dates, by file name: log4net writes
+        /// them to Dispatcher\Logs on the system drive (App.ConfigureLog4Net).</summary>
         public static Dictionary<string, byte[]> CreateLogs(DateTime dateFrom, DateTime dateTo)
         {
-            return ReadLogs(Path.Combine(DispatcherPathProvider.AppFolder, LogsFolder), dateFrom, dateTo);
+            return ReadLogs(Path.GetPathRoot(Environment.SystemDirectory) + @"Dispatcher\" + LogsFolder, dateFrom, dateTo);
         }
 
         /// <summary>The watchdog's log files written between the dates, by file name.</summary>

@@ -14,7 +14,8 @@ namespace Interfaces.DB.Enums
         CallConfirmationPeriod,
         CanBeEncashedWithoutCassette,
         CasetteCapacity,
-        CassetteCapacity,
+        // One key for both names: the service menu stores nameof(CasetteCapacity).
+        CassetteCapacity = CasetteCapacity,
         ChangeGarlandStatus,
         CheckInnInBnk,
         CheckNeedConfirmFullNameAlg,
