@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Input;
+using Dispatcher.Xaml.Generic.Data.Inputs;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.GenericPageProperties.Properties;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
@@ -50,6 +55,29 @@ namespace Program.Tests
             var stored = JsonConvert.DeserializeObject<List<OrderProducts>>(property.SerializeValue());
 
             Assert.Equal(180, Assert.Single(stored).Amount);
+        }
+
+        [Fact]
+        public void NextOpensOnceARequiredPeriodIsEntered()
+        {
+            var type = typeof(Dispatcher.App).Assembly.GetType("Dispatcher.Xaml.Generic.ViewModels.ServiceGenericPageViewModel", true);
+            var page = Activator.CreateInstance(type, true);
+            var fields = JsonConvert.DeserializeObject<List<Property>>(@"[{""Type"":""PeriodProperty"",""Key"":""period"",""IsRequired"":true,""Begin"":{},""End"":{}}]");
+            var period = Assert.IsType<PeriodInput>(Assert.Single(DispatcherStartTests.ProgramMapper.Map<List<BaseInput>>(fields)));
+
+            // CreateInputFields' steps past its WPF part: the fields become the page's list, which
+            // the view model watches.
+            var inputs = new BindingList<BaseInput> { period };
+            type.BaseType.GetProperty("Inputs").SetValue(page, inputs);
+            inputs.ListChanged += (ListChangedEventHandler)Delegate.CreateDelegate(typeof(ListChangedEventHandler), page,
+                type.BaseType.GetMethod("OnInputsOnListChanged", BindingFlags.NonPublic | BindingFlags.Instance));
+            var next = (ICommand)type.GetProperty("NextCommand").GetValue(page);
+
+            // The page's two date boxes write the period's ends.
+            period.Begin.Date = "01.03.2021";
+            Assert.False(next.CanExecute(null));
+            period.End.Date = "31.03.2021";
+            Assert.True(next.CanExecute(null));
         }
     }
 }

@@ -23,12 +23,12 @@ namespace Dispatcher.Xaml.MultiplyServices
     {
         public PaymentSummary()
         {
-            InitializeComponent();
             ShowReceiptCommand = new RelayCommand(o => UIDispatcher.ShowReceiptPopup(PageParameter, o.ToNullableLong() ?? 0));
             SendEmailNotificationCommand = new RelayCommand(o => UIDispatcher.ShowMessageBox(new EmailEnter(o.ToNullableLong(), NotificationContentType.Payment)));
             SendSmsNotificationCommand = new RelayCommand(o => UIDispatcher.ShowMessageBox(new PhoneEnter(o.ToNullableLong())));
             SavePaymentAsTemplate = new SavePaymentAsTemplateCommand(ModuleContext.ConnectionManager.PersonalAreaService,
                 DependencyManager.Resolve<PersonalAreaSession>()).SavePaymentAsTemplate;
+            InitializeComponent();
         }
 
         public RelayCommand ShowReceiptCommand { get; }

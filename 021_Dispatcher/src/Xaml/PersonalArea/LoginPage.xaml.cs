@@ -13,6 +13,9 @@ namespace Dispatcher.Xaml.PersonalArea
             InitializeComponent();
             var viewModel = new LoginPageViewModel();
             DataContext = viewModel;
+            // The password keyboard shows the input's text as bullets: the typed password is its
+            // unmasked text.
+            PasswordInput.TextChanged += (sender, args) => viewModel.Password = PasswordInput.UnmaskedText;
         }
     }
 }

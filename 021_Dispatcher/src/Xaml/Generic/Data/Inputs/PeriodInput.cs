@@ -11,6 +11,7 @@ namespace Dispatcher.Xaml.Generic.Data.Inputs
             set
             {
                 _begin = value;
+                PassOnChanges(value);
                 OnPropertyChanged("Begin");
                 OnPropertyChanged("IsInputComplete");
             }
@@ -22,6 +23,7 @@ namespace Dispatcher.Xaml.Generic.Data.Inputs
             set
             {
                 _end = value;
+                PassOnChanges(value);
                 OnPropertyChanged("End");
             }
         }
@@ -35,5 +37,15 @@ namespace Dispatcher.Xaml.Generic.Data.Inputs
         /// One filled end is enough for HasValue.
         /// </summary>
         public override bool HasValue => Begin?.HasValue == true || End?.HasValue == true;
+
+        /// <summary>
+        /// The page types into the ends' Date: a change of either end is a change of the period,
+        /// so the page's field list sees it and recomputes whether Next may run.
+        /// </summary>
+        private void PassOnChanges(DateInput end)
+        {
+            if (end != null)
+                end.PropertyChanged += (sender, args) => OnPropertyChanged("IsInputComplete");
+        }
     }
 }
