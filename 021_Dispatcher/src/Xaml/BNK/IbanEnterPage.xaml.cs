@@ -5,10 +5,12 @@
         using System.Linq;
         using System.Threading;
         using System.Windows.Controls;
+        using System.Windows.Data;
         using System.Windows.Input;
 
         using Controls;
         using Controls.Commands;
+        using Controls.Inputs;
         using Context;
         using Dispatcher.Commands;
 
@@ -91,6 +93,8 @@
                 // Next needs a complete phone: the input takes the service's "Phone" settings.
                 this.Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
                 this.Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
+                // Bound after the mask, so that a stored number is laid into the mask's places.
+                this.Phone.SetBinding(PhoneInput.TextProperty, new Binding("UserVariables[tel_number]") { Source = this, Mode = BindingMode.TwoWay });
 
                 this._bnkController = DependencyManager.Resolve<IConnectionManager>().BncController;
 
@@ -166,6 +170,8 @@
                                         if (payerInfo != null && !string.IsNullOrEmpty(payerInfo.Fio))
                                         {
                                             UserVariables["payer_name"] = payerInfo.Fio;
+                                            // The variable announces no change, so the input takes the name too.
+                                            PayerName.Text = payerInfo.Fio;
                                             needUpdateEmptyFields = true;
                                         }
 

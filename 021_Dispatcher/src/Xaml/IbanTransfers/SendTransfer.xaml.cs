@@ -2,8 +2,10 @@ using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
+using Dispatcher.Controls.Inputs;
 using Dispatcher.Helpers;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using Garvifen.BusinessObjects.MoneyTransfer.Iban;
 using Utilities.ExtensionHelpers;
@@ -24,6 +26,8 @@ namespace Dispatcher.Xaml.IbanTransfers
             // The service's "Phone" settings, the ones the combined page reads for this service.
             Phone.Mask = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Mask");
             Phone.Codes = ServiceDictionary.GetValue<string>(ClientServiceContext.CurrentServiceID, "Phone", "Codes");
+            // Bound after the mask, so that a stored number is laid into the mask's places.
+            Phone.SetBinding(PhoneInput.TextProperty, new Binding("UserVariables[receiver_phone]") { Source = this, Mode = BindingMode.TwoWay });
         }
 
         protected override void OnPageLoaded()

@@ -120,6 +120,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             this.Unloaded += this.EnterLastDigitsOfСallingNumber_Unloaded;
 
             NotifyPropertyChanged(nameof(this.ReCallCommand));
+            NotifyPropertyChanged(nameof(this.BackCommand));
+            NotifyPropertyChanged(nameof(this.NextCommand));
 
             this._messagePoller = new MessagePoller();
 

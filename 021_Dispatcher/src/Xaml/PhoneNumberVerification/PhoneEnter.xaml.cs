@@ -1,11 +1,13 @@
 using System;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Commands;
+using Dispatcher.Controls.Inputs;
 using Dispatcher.Helpers;
 using Dispatcher.Helpers.Router;
 using Dispatcher.Xaml.PhoneNumberVerification.Base;
@@ -246,6 +248,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification
             }
             Phone.Mask = KioskData.GetKioskProperty(KioskPropertyKeys.PhoneInputMask);
             Phone.Codes = KioskData.GetKioskProperty(KioskPropertyKeys.PhoneInputCodes);
+            // Bound after the mask, so that a stored number is laid into the mask's places.
+            Phone.SetBinding(PhoneInput.TextProperty, new Binding("UserVariables[fin_tel_number]") { Source = this, Mode = BindingMode.TwoWay });
             InitItsYourNumber();
             base.OnInitialized(e);
         }

@@ -1,5 +1,6 @@
 using System;
 using Dispatcher.Commands;
+using Dispatcher.Context;
 using Dispatcher.Controls;
 using System.Windows;
 using Dispatcher.Helpers;
@@ -8,6 +9,7 @@ using Gma.QrCodeNet.Encoding;
 using log4net;
 using Garvifen.BusinessObjects.Payments;
 using Dispatcher.Xaml.VelroTia.ViewModels;
+using Interfaces.DB.Enums;
 
 namespace Dispatcher.Xaml.VelroTia
 {
@@ -48,6 +50,9 @@ namespace Dispatcher.Xaml.VelroTia
             // page.
             base.OnInitialized(e);
             RequisitesValidator.CloseKioskLock();
+            // The phone pages' mask and codes: without a Mask the number is never complete.
+            Phone.Mask = DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.PhoneInputMask);
+            Phone.Codes = DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.PhoneInputCodes);
         }
     }
 }

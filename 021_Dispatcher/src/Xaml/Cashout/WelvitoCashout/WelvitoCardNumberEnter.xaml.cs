@@ -30,6 +30,8 @@ namespace Dispatcher.Xaml.Cashout.WelvitoCashout
             if (cardNumber != null)
             {
                 this.UserVariables["card_number"] = cardNumber;
+                // The variable announces no change to the input's binding, and Next reads the input.
+                this.SetCardNumberValue(cardNumber.ToString());
             }
         }
 

@@ -1,5 +1,6 @@
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Buttons;
+using Dispatcher.Controls.Inputs;
 using Dispatcher.Xaml.InfoPages.Refund.Base;
 using Interfaces.ClientService;
 using Interfaces.DB;
@@ -9,6 +10,7 @@ using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.RefundPaymentData;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Threading;
 using Utilities;
 
@@ -29,6 +31,8 @@ namespace Dispatcher.Xaml.InfoPages.Refund
             PhoneNumberInput.Mask = KioskData.GetKioskProperty(KioskPropertyKeys.PhonesRefundPaymentMask);
             PhoneNumberInput.Codes = KioskData.GetKioskProperty(KioskPropertyKeys.ListCodesPhonesRefundPayment);
             PhoneNumberInput.Text = RefundContext.PhoneNumber ?? string.Empty;
+            // What the client types goes back to the refund context, bound only now that the mask is set.
+            PhoneNumberInput.SetBinding(PhoneInput.TextProperty, new Binding("RefundContext.PhoneNumber") { Source = this, Mode = BindingMode.TwoWay });
         }
 
         #endregion
