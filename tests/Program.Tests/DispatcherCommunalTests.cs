@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Dispatcher.Xaml.Communal;
 using Dispatcher.Xaml.Communal.ViewModels;
 using Garvifen.BusinessObjects.CommunalProperties;
 using Garvifen.BusinessObjects.CommunalProperties.DTO;
@@ -61,10 +62,14 @@ namespace Program.Tests
                     utility.UtilityToPay = true;
                     Assert.False(NextOnTheList());
 
-                    // The counters page's save: the utility takes the entered copies of its meters.
-                    var entered = meter.Copy();
-                    entered.IsEntered = true;
-                    utility.Counters = new List<Counter> { entered };
+                    // The counters page (WPF) edits copies of the meters, held by its CounterView items;
+                    // the meter card's input writes the sum typed into the copy's PaySum.
+                    var onThePage = new CounterView { Counter = meter.Copy() };
+                    onThePage.Counter.PaySum = 30m;
+                    Assert.False(NextOnTheList());
+
+                    // Save hands the edited copies back to the utility.
+                    utility.Counters = new List<Counter> { onThePage.Counter };
                     Assert.True(NextOnTheList());
                 }
                 finally

@@ -17,7 +17,10 @@ namespace Garvifen.BusinessObjects.CommunalProperties
 
         public decimal? Tariff { get; set; }
 
-        public bool IsEntered { get; set; }
+        /// <summary>
+        /// A sum has been entered for the meter (the counters page's input writes PaySum).
+        /// </summary>
+        public bool IsEntered => PaySum.HasValue;
 
         public decimal? PaySum
         {

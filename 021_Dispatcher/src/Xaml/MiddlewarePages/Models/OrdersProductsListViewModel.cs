@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Input;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Validation;
 using Utilities.ExtensionHelpers;
@@ -291,6 +292,8 @@ namespace Dispatcher.Xaml.MiddlewarePages.Models
             NotifyPropertyChanged("HideTotalOrdersCount");
             NotifyPropertyChanged("HideTotalPaidSum");
             NotifyPropertyChanged("HideTotalSum");
+            // Pay's can-execute reads the selection: the list loaded or changed, it is asked again.
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 }
