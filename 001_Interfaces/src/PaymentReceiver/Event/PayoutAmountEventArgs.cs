@@ -6,9 +6,9 @@ namespace Interfaces.PaymentReceiver.Event
 {
 	public class PayoutAmountEventArgs: EventArgs
 	{
-		private decimal Amount { get; set; }
+		public decimal Amount { get; private set; }
 
-		private IClientService ClientService { get; set; }
+		public IClientService ClientService { get; private set; }
 
 		public PayoutAmountEventArgs(decimal amount, IClientService clientService)
 		{
