@@ -375,7 +375,7 @@ namespace Interfaces.Printers
 		public static byte[] None = new byte[1];
 
 		public static byte[] LF = { 0x0A };
-		public static byte[] FF = { 0x12 };
+		public static byte[] FF = { 0x0C };
 		public static byte[] CR = { 0x0D };
 		public static byte[] RS = { 0x1E };
 		public static byte[] ENQ = { 0x05 };
