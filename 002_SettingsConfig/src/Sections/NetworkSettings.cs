@@ -84,7 +84,7 @@ namespace SettingsConfig.Sections
                                                  new ATCommandData
                                                      {
                                                          CommandName = "Режим увімкнення 2G і 3G",
-                                                         Command = "AT^SYSCFG=2,2,3fffff ff,0,2",
+                                                         Command = "AT^SYSCFG=2,2,3fffffff,0,2",
                                                          Timeout = 10
                                                      },
 
