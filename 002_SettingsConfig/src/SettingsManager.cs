@@ -93,9 +93,11 @@ namespace SettingsConfig
                 info.Attributes |= FileAttributes.Hidden | FileAttributes.System;
             }
 
+            bool loaded = false;
             try
             {
                 Settings = Load();
+                loaded = Settings != null;
                 // True only when the main file itself deserialized. Otherwise Settings came from a
                 // fallback source, and the main and temporary files are rewritten from it below.
                 if (isFullySuccesfull && File.Exists(FullSettingsPath))
@@ -139,10 +141,11 @@ namespace SettingsConfig
             }
             catch (Exception exc)
             {
-                // Reached when every source in Load failed or the code above threw. The main file,
-                // or failing that the backup file, is then read as the older "Configuration"
-                // format. If that also fails, defaults are used.
-                if (!MigrateOldSettings())
+                // Reached when every source in Load failed or the code above threw. If Load failed,
+                // the main file, or failing that the backup file, is then read as the older
+                // "Configuration" format. If that also fails, defaults are used.
+                Logger.Error("Помилка ініціалізації налаштувань", exc);
+                if (!loaded && !MigrateOldSettings())
                 {
                     Logger.Info("Миграция неуспешна.Запись настроек по умолчанию");
                     Settings = new Settings();
