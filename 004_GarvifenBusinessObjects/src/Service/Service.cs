@@ -290,11 +290,21 @@ namespace Garvifen.BusinessObjects.Service
             set
             {
                 // The setter stores only the flag, so the getter can still return false. The field
-                // is not a data member, and its true initializer runs only through a constructor.
+                // is not a data member, and its true initializer runs through a constructor.
                 // DataContractSerializer creates instances without running initializers, so
-                // deserialized objects start with false here until the flag is set.
+                // SetDefaultsOnDeserializing sets the flag to true for deserialized objects.
                 this._useMaxNonIdentifiedSum = value;
             }
+        }
+
+        /// <summary>
+        /// Задает значения по умолчанию для полей, не входящих в контракт данных, при десериализации.
+        /// </summary>
+        /// <param name="context">Контекст сериализации.</param>
+        [OnDeserializing]
+        private void SetDefaultsOnDeserializing(StreamingContext context)
+        {
+            this._useMaxNonIdentifiedSum = true;
         }
 
         /// <summary>
