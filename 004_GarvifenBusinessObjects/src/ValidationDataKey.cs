@@ -878,7 +878,8 @@ namespace Garvifen.BusinessObjects
                 Passport,
                 TaxNumber,
                 Address,
-                Birthdate
+                Birthdate,
+                Birthplace
             };
         }
 
