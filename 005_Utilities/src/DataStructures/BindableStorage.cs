@@ -187,27 +187,30 @@ namespace Utilities.DataStructures
 
         public bool Remove(string name)
         {
-            var variable = Variables.FirstOrDefault(x =>
+            lock (lockObj)
             {
-                if (String.Equals(x.Name, name, StringComparison.InvariantCultureIgnoreCase))
+                var variable = Variables.FirstOrDefault(x =>
                 {
-                    if (_variableFilter.HasValue)
+                    if (String.Equals(x.Name, name, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        return x.VarType == _variableFilter.Value;
+                        if (_variableFilter.HasValue)
+                        {
+                            return x.VarType == _variableFilter.Value;
+                        }
+                        return true;
                     }
-                    return true;
+                    return false;
+                });
+
+                if (variable == null)
+                {
+                    return false;
                 }
-                return false;
-            });
 
-            if (variable == null)
-            {
-                return false;
+                // Only the first matching variable is removed.
+                Variables.Remove(variable);
+                return true;
             }
-
-            // Only the first matching variable is removed.
-            Variables.Remove(variable);
-            return true;
         }
 
         public void RemoveWhere(Func<Variable, bool> expr)
@@ -232,7 +235,7 @@ namespace Utilities.DataStructures
         }
 
         /// <summary>
-        /// Static, so every instance shares this one lock; only the indexers take it.
+        /// Static, so every instance shares this one lock; only the indexers and Remove take it.
         /// </summary>
         private static object lockObj = new object();
     }
