@@ -146,9 +146,9 @@ namespace Utilities.ExtensionHelpers
         public static bool ValueForOrDefault<T>(this IEnumerable<Variable> items, string name, out T value, T defValue = null, VariableType? variableType = null) where T : class
         {
             var variable = items?.FirstOrDefault(x => x.Name == name && (variableType == null || x.VarType == variableType));
-            value = variable?.Value as T;
+            value = variable?.Value as T ?? defValue;
          
-            return value != null;
+            return variable?.Value is T;
         }
 
         public static T? ValueOrDefault<T>(this IEnumerable<Variable> items, string name, T defValue = default(T), VariableType? variableType = null) where T : struct
