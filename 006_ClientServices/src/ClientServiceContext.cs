@@ -795,8 +795,8 @@ namespace ClientServices
             var page = string.Empty;
             if (ClientServiceManager.CurrentItem.EntryPage == "BNK/UserEnter")
             {
-                if (!string.IsNullOrEmpty(ClientServiceManager.CurrentItem["iban"].ToString()) ||
-                    !string.IsNullOrEmpty(ClientServiceManager.CurrentItem["dest_okpo"].ToString()))
+                if (!string.IsNullOrEmpty(ClientServiceManager.CurrentItem["iban"]?.ToString()) ||
+                    !string.IsNullOrEmpty(ClientServiceManager.CurrentItem["dest_okpo"]?.ToString()))
                 {
                     page = "BNK/IbanEnterPage";
                 }
