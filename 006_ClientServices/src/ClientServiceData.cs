@@ -127,8 +127,8 @@ namespace ClientServices
 		{
 			Variables = new List<Variable>();
 			CommissionProcessor = new CommissionProcessorStandart();
-			Service = serviceInfo;
 			_paymentMethodTypeProvider = DependencyManager.Resolve<IPaymentMethodTypeProvider>();
+			Service = serviceInfo;
 		}
 
 		private int _paymentMethod = Garvifen.BusinessObjects.Payments.PaymentMethod.Terminal.GetId();
@@ -1187,11 +1187,10 @@ namespace ClientServices
 					return (PayMinPartialPay.Value - UserMoneyCash ?? 0);
 				}
 
-				// A known cash amount is returned whole, without subtracting cash already
-				// received.
+				// A known cash amount is reduced by the cash already received.
 				if (UserMoneyCash != null)
 				{
-					return UserMoneyCash.Value;
+					amount = UserMoneyCash.Value;
 				}
 				else
 				{
