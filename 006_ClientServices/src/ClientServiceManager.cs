@@ -114,6 +114,9 @@ namespace ClientServices
                 case nameof(IClientService.UserMoneyInput):
                     NotifyPropertyChanged(nameof(AllMoneyReceived));
                     NotifyPropertyChanged(nameof(GroupedTotalPaySumWithCommission));
+                    NotifyPropertyChanged(nameof(TotalPaySum));
+                    NotifyPropertyChanged(nameof(TotalPaySumWithCommission));
+                    NotifyPropertyChanged(nameof(GroupedTotalPaySumWithoutCommission));
                     break;
                 case nameof(IClientService.IsDelivery):
                     NotifyPropertyChanged(nameof(HasPaymentForDelivery));
