@@ -139,7 +139,7 @@ namespace Garvifen.Terminal.Modules
                         {
                             // The lookup is by the ArmyAssistanceService page parameter, filtered
                             // by the pay method and payout flag passed in.
-                            var servInfo = GetServicesByPageParamName(new List<string>() { "ArmyAssistanceService" }, null, payMethodId, includePayoutService, false);
+                            var servInfo = GetServicesByPageParamName(new List<string>() { "ArmyAssistanceService" }, null, payMethodId, includePayoutService, isCart);
                             if (servInfo == null)
                             {
                                 return null;
