@@ -526,7 +526,7 @@ namespace Garvifen.Terminal.Modules
                              ifnull(importance, 999), 
                              ifnull(min_serv_id, 0)
                     limit 60";
-            return GetServiceDefinitionWrapper(q, limitPageSize, filter, withoutPayMethodId, includePayoutService, enablePayoutService);
+            return GetServiceDefinitionWrapper(q, limitPageSize, filter, withoutPayMethodId, includePayoutService, enablePayoutService, isCart);
         }
     }
 
