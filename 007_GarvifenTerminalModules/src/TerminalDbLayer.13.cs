@@ -55,7 +55,6 @@ namespace Garvifen.Terminal.Modules
                     excludeServiceIds.Add(item.Service.ServiceID);
                 }
             }
-            includePayoutService = true;
             // Placeholders: {0} and {1} exclude service ids and top button ids, {2} and {3} drop
             // Dynamic and NotPrinted positions, {4} applies the payment method to services, {5} is
             // the payout filter, {6} is the cart filter, and {7} applies the payment method to a
