@@ -151,6 +151,7 @@ ORDER  BY srp.[serv_id],
                         // the remaining rows.
                         var unsortedQueue = groupData.Value.ToQueue();
                         var dic = new Dictionary<int, ServiceParameter>();
+                        var deferred = 0;
 
                         while (unsortedQueue.Count > 0)
                         {
@@ -161,18 +162,21 @@ ORDER  BY srp.[serv_id],
                                 if (parent != null)
                                 {
                                     parent.InnerParameters.Add(parameter);
+                                    deferred = 0;
                                     continue;
                                 }
                                 unsortedQueue.Enqueue(parameter);
-                                // A single leftover child whose parent never appeared is dropped
-                                // here. For example, with a root 10 and children 11→10 and 12→99,
+                                // Leftover children whose parent never appeared are dropped here,
+                                // once a full pass over the queue attaches nothing. For example,
+                                // with a root 10 and children 11→10 and 12→99,
                                 // 11 attaches to 10 and 12 is discarded.
-                                if (unsortedQueue.Count == 1)
+                                if (++deferred >= unsortedQueue.Count)
                                     break;
                             }
                             else
                             {
                                 dic[parameter.ParameterId] = parameter;
+                                deferred = 0;
                             }
                         }
 
