@@ -98,10 +98,10 @@ namespace Garvifen.Terminal.Modules
                 {
 
                 // If rating_type is a unique key, SQLite's REPLACE deletes the old row and inserts
-                // a new one. Columns not listed here, such as start_time, are then not carried
-                // over from the old row.
+                // a new one. start_time is therefore written too, from the config, which holds the
+                // stored start time or the one just set.
                 const string query =
-                    @"REPLACE INTO TERMINAL_EVALUATION_COUNT (rating_type, cient_interval_counter)   VALUES (@rating_type, @cient_interval_counter);";
+                    @"REPLACE INTO TERMINAL_EVALUATION_COUNT (rating_type, cient_interval_counter, start_time)   VALUES (@rating_type, @cient_interval_counter, @start_time);";
 
                     using (var command = new SQLiteCommand(query, Connection))
                     {
@@ -110,6 +110,8 @@ namespace Garvifen.Terminal.Modules
                         command.Parameters.Add("@cient_interval_counter", DbType.String);
                         command.Parameters["@cient_interval_counter"].Value =
                             evaluationConfig.CientIntervalCounter;
+                        command.Parameters.Add("@start_time", DbType.DateTime);
+                        command.Parameters["@start_time"].Value = evaluationConfig.StartTime;
                         command.ExecuteNonQuery();
                     }
                 }
