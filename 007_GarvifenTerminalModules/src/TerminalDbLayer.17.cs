@@ -834,9 +834,13 @@ namespace Garvifen.Terminal.Modules
                         "Не удалось подключиться и изменить пароль на бд. Возможно мошенничество. База данных будет пересоздана.",
                         ex);
                 }
+                catch (SQLiteException ex)
+                {
+                    throw new SqliteCryptoExeption("Не удалось изменить пароль на БД.", ex);
+                }
                 catch (Exception ex)
                 {
-                    // Non-crypto failures are only logged; the password and connection string may
+                    // Other failures are only logged; the password and connection string may
                     // then be out of step.
                     Logger.Error(ex.Message);
                 }
@@ -873,6 +877,10 @@ namespace Garvifen.Terminal.Modules
                     throw new SqliteCryptoExeption(
                         "Не удалось подключиться и изменить пароль на бд. Возможно мошенничество. База данных будет пересоздана.",
                         ex);
+                }
+                catch (SQLiteException ex)
+                {
+                    throw new SqliteCryptoExeption("Не удалось изменить пароль на БД.", ex);
                 }
                 catch (Exception ex)
                 {
