@@ -647,6 +647,8 @@ namespace Garvifen.Terminal.Modules
                     if (Exists)
                     {
                         Uninitialize();
+                        Connection.Close();
+                        _connection = null;
                         // The same certificate supplies both the terminal id in the backup name
                         // and the new key.
                         certificate = certificate ?? Certificates.GetTerminalCertificate();
