@@ -57,12 +57,12 @@ namespace Garvifen.Terminal.Modules
 			// Only the newest row with equal amounts is checked. If its denominations differ, the
 			// result is false even when an older row would match. On a match, snapshot.Id is set
 			// to that row.
-			using (SQLiteCommand sQLiteCommand = new SQLiteCommand("SELECT id\r\n                              FROM CASH_BALANCE_SNAPSHOTS\r\n                              WHERE cassette_id = @cassette_id\r\n                                AND db_stacker_amount = @db_stacker_amount\r\n                                AND db_payout_amount = @db_payout_amount\r\n                                AND payout_validator_amount = @payout_validator_amount\r\n                              ORDER BY id DESC\r\n                              LIMIT 1;", Connection))
+			using (SQLiteCommand sQLiteCommand = new SQLiteCommand("SELECT id\r\n                              FROM CASH_BALANCE_SNAPSHOTS\r\n                              WHERE cassette_id = @cassette_id\r\n                                AND db_stacker_amount IS @db_stacker_amount\r\n                                AND db_payout_amount IS @db_payout_amount\r\n                                AND payout_validator_amount IS @payout_validator_amount\r\n                              ORDER BY id DESC\r\n                              LIMIT 1;", Connection))
 			{
 				sQLiteCommand.Parameters.AddWithValue("@cassette_id", snapshot.CassetteID);
 				sQLiteCommand.Parameters.AddWithValue("@db_stacker_amount", snapshot.DBStackerAmount);
-				sQLiteCommand.Parameters.AddWithValue("@db_payout_amount", snapshot.DBPayoutAmount);
-				sQLiteCommand.Parameters.AddWithValue("@payout_validator_amount", snapshot.PayoutValidatorAmount);
+				sQLiteCommand.Parameters.AddWithValue("@db_payout_amount", (object)snapshot.DBPayoutAmount ?? DBNull.Value);
+				sQLiteCommand.Parameters.AddWithValue("@payout_validator_amount", (object)snapshot.PayoutValidatorAmount ?? DBNull.Value);
 				sQLiteCommand.Parameters.AddWithValue("@timestamp", snapshot.TimeStamp);
 				object obj = sQLiteCommand.ExecuteScalar();
 				if (obj != null && obj != DBNull.Value)
