@@ -58,13 +58,16 @@ namespace Garvifen.Terminal.Modules
                 }
 
                 // The NOT EXISTS check runs over every row of the same type, so only the newest
-                // row per type in filterType can come back. With the flag set, that newest row
+                // row per type in filterType (or deviceType when filterType is empty) can come
+                // back. With the flag set, that newest row
                 // must also have a non-empty serial; if the newest row's serial is empty, nothing
                 // is read at all.
                 string getQuery =
                     "SELECT kiosk_dev_id, dev_type_id, dev_model, dev_serial, dev_description, time_removed, extra_params" +
                     "\n FROM KIOSK_DEVICES AS kd1" +
-                    "\n WHERE dev_type_id IN (" + String.Join(", ", filterType.Select(x => ((int) x) + "").ToArray()) + ")" +
+                    "\n WHERE dev_type_id IN (" + (filterType.Length > 0
+                        ? String.Join(", ", filterType.Select(x => ((int) x) + "").ToArray())
+                        : "@dev_type_id") + ")" +
                     "\n " + (сheckLastNonEmptySerialNumber
                         ? "AND IFNULL(LENGTH(dev_serial), 0) != 0"
                         : String.Empty) +
