@@ -52,7 +52,7 @@ namespace Garvifen.Terminal.Modules
                         var dictId = DbValueHelper.SafeValue<int>(reader, "lang_dict_id");
                         var servId = DbValueHelper.SafeValue<int?>(reader, "lang_serv_id");
 
-                        var finalValue = DbValueHelper.SafeValue<string>(reader, "value");
+                        var finalValue = DbValueHelper.SafeValue<string>(reader, "value") ?? string.Empty;
 
                         string langTag = null;
                         // Markers are cut out in a fixed order: Tag, then Content, then Text. The
@@ -647,7 +647,7 @@ namespace Garvifen.Terminal.Modules
                     var query =
                         @"delete FROM MULTIMEDIA WHERE multimedia_id not in (SELECT s.number_value FROM SERVICE_PARAMS S 
                                          WHERE s.page_param_type = 3 AND s.number_value IS NOT NULL) 
-                                         and multimedia_id not in (select univarsal_image from SERVICES_BUTTONS)";
+                                         and multimedia_id not in (select univarsal_image from SERVICES_BUTTONS WHERE univarsal_image IS NOT NULL)";
 
                     using (var command = new SQLiteCommand(query, Connection, transaction))
                     {
@@ -697,10 +697,9 @@ namespace Garvifen.Terminal.Modules
         {
             var query = $@"  UPDATE SERVICES SET integrity_data = 0 
                     WHERE {TbServices.ServIdField} in
-                    (   SELECT  sp.{TbServiceParams.ServIdField} FROM SERVICE_PARAMS sp, MULTIMEDIA m 
-                        WHERE   m.{TbMultimedia.MultimediaIdField} = sp.number_value 
+                    (   SELECT  sp.{TbServiceParams.ServIdField} FROM SERVICE_PARAMS sp 
+                        WHERE   sp.number_value NOT IN (SELECT m.{TbMultimedia.MultimediaIdField} FROM MULTIMEDIA m) 
                         AND     sp.{TbServiceParams.PageParamTypeField} = 3 
-                        AND     sp.number_value is NULL
                     )";
 
             using (var command = new SQLiteCommand(query, Connection))
