@@ -90,7 +90,7 @@ namespace Garvifen.Terminal.Modules
                             insertCommand.Parameters.Add("@currency_short_name", System.Data.DbType.String);
                             // Only the first three characters of the name are stored. A null or
                             // empty name is stored as an empty string.
-                            insertCommand.Parameters["@currency_short_name"].Value = string.IsNullOrEmpty(item.CurrencyName) ? string.Empty : item.CurrencyName.Substring(0, 3);
+                            insertCommand.Parameters["@currency_short_name"].Value = string.IsNullOrEmpty(item.CurrencyName) ? string.Empty : item.CurrencyName.Substring(0, Math.Min(3, item.CurrencyName.Length));
                             insertCommand.Parameters.Add("@cash_buy", System.Data.DbType.Currency);
                             insertCommand.Parameters["@cash_buy"].Value = item.CashBuy;
                             insertCommand.Parameters.Add("@cash_buy_dynamic", System.Data.DbType.Currency);
@@ -328,6 +328,7 @@ namespace Garvifen.Terminal.Modules
             {
                 // When no transaction is passed, one is started here and returned. The caller must
                 // commit or roll it back.
+                bool ownsTransaction = transaction == null;
                 if (transaction == null)
                 {
                     transaction = Connection.BeginTransaction();
@@ -335,6 +336,8 @@ namespace Garvifen.Terminal.Modules
                 // The payout is tied to whichever cassette is open at insert time.
                 var cassId = LastOpenCassetteId;
                 Logger.InfoFormat("PAYOUT_ID = {0}", service.PayoutId);
+                try
+                {
                 using (SQLiteCommand command = new SQLiteCommand(
                                                     "INSERT INTO PAYOUTS (payout_id, status_code_id, serv_id, properties, ncp_id, payout_amount, cass_id, time_opened) VALUES " +
                                                              "(@payout_id, @status_code_id, @serv_id, @properties, @ncp_id, @payout_amount, @cass_id, strftime('%Y-%m-%d %H:%M:%f', 'now'))", Connection, transaction))
@@ -357,6 +360,16 @@ namespace Garvifen.Terminal.Modules
                     command.Parameters.Add("@cass_id", System.Data.DbType.Int64);
                     command.Parameters["@cass_id"].Value = cassId;
                     command.ExecuteNonQuery();
+                }
+                }
+                catch
+                {
+                    if (ownsTransaction)
+                    {
+                        transaction.Rollback();
+                        transaction.Dispose();
+                    }
+                    throw;
                 }
                 return transaction;
             }
