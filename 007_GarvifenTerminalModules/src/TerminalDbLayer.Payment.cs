@@ -27,10 +27,14 @@ namespace Garvifen.Terminal.Modules
                 {
                     Logger.DebugFormat("Добавляем купюру в БД (payid={0}, denom={1}", payId, denomination);
 
+                    var ownsTransaction = transaction == null;
                     if (transaction == null)
                     {
                         transaction = Connection.BeginTransaction();
                     }
+
+                    try
+                    {
 
                     // The bill is tied to whatever LastOpenCassetteId yields at insert time, read
                     // while the lock is held.
@@ -86,6 +90,15 @@ namespace Garvifen.Terminal.Modules
 
                             sqLiteCommandUP.ExecuteNonQuery();
                         }
+                    }
+                    }
+                    catch
+                    {
+                        if (ownsTransaction)
+                        {
+                            transaction.Dispose();
+                        }
+                        throw;
                     }
 
                     Logger.DebugFormat("Купюра в БД добавлена (payid={0}, denom={1}", payId, denomination);
