@@ -122,8 +122,11 @@ namespace Garvifen.Terminal.Modules
                                                        lock (_locker)
                                                        {
                                                            // открываем транзакцию
-                                                           if (transaction == null)
+                                                           var ownTransaction = transaction == null;
+                                                           if (ownTransaction)
                                                                transaction = Connection.BeginTransaction();
+                                                           try
+                                                           {
 
                                                            Logger.InfoFormat("PAY_ID = {0}", service.PayId);
 
@@ -161,7 +164,7 @@ namespace Garvifen.Terminal.Modules
                                                                command.Parameters.Add("@cass_id", DbType.Int64);
                                                                command.Parameters["@cass_id"].Value = ncpId;
                                                                var commId = service.UsedCommission?.CommissionID;
-                                                               command.Parameters.AddWithValue("@ncp_id", NcpContext.NCPId);
+                                                               command.Parameters.AddWithValue("@ncp_id", NcpContext?.NCPId);
                                                                command.Parameters.AddWithValue("@comm_id", commId);
                                                                command.Parameters.Add("@source_type", DbType.Int32);
                                                                command.Parameters["@source_type"].Value = service.PaymentSource;
@@ -188,6 +191,16 @@ namespace Garvifen.Terminal.Modules
                                                                InsertPaymentParam(service.PayId, variable.Name, variable.Value.SafeString(), transaction);
 
                                                            return transaction;
+                                                           }
+                                                           catch
+                                                           {
+                                                               if (ownTransaction)
+                                                               {
+                                                                   transaction.Dispose();
+                                                                   transaction = null;
+                                                               }
+                                                               throw;
+                                                           }
                                                        }
                                                    });
         }
@@ -357,7 +370,8 @@ namespace Garvifen.Terminal.Modules
                 lock (_locker)
                 {
                     // открываем транзакцию
-                    var transaction = Connection.BeginTransaction();
+                    using (var transaction = Connection.BeginTransaction())
+                    {
                     // выполняем запрос на обновление
                     using (var command = new SQLiteCommand(@"UPDATE PAYMENTS 
                                             SET time_opened = strftime('%Y-%m-%d %H:%M:%f', @time_opened), 
@@ -372,6 +386,7 @@ namespace Garvifen.Terminal.Modules
                     }
                     // фиксируем транзакцию
                     transaction.Commit();
+                    }
                 }
             });
         }
