@@ -382,7 +382,7 @@ namespace Garvifen.Terminal.Modules
                 sql.Append("select * ");
                 sql.Append(" from     [KIOSK_STATISTICS]");
                 sql.Append(" where    [KIOSK_STATISTICS].[statistic_type_id] = @statistic_type_id");
-                sql.Append(" and      [KIOSK_STATISTICS].[statistic_object_id] = @statistic_object_id");
+                sql.Append(" and      [KIOSK_STATISTICS].[statistic_object_id] " + (objId.HasValue ? "= @statistic_object_id" : "IS NULL"));
                 // The lookup key is the type, object and accounting date together. The date must
                 // equal the stored accounting_date exactly, so callers must pass the same value
                 // that InsertKioskStatistic stored.
