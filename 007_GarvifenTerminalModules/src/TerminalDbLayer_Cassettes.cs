@@ -59,7 +59,7 @@ namespace Garvifen.Terminal.Modules {
                             AND payout_time IS NULL AND payout_id IS NULL " 
                             + (includePayoutBills.HasValue ? (includePayoutBills.Value
                             ? " AND is_in_payout = 1 "
-                            : " AND is_in_payout != 1 "): string.Empty) + " GROUP BY denomination";
+                            : " AND (is_in_payout IS NULL OR is_in_payout != 1) "): string.Empty) + " GROUP BY denomination";
                     using (var cmd = new SQLiteCommand(separatedQuery, Connection))
                     {
                         cmd.Parameters.Add("@cass_id", DbType.Int64);
@@ -140,7 +140,7 @@ namespace Garvifen.Terminal.Modules {
                     WHERE cass_id = @cass_id AND BILLS.payout_time IS NULL AND BILLS.payout_id IS NULL " +
                             (includePayoutBills.HasValue ? (includePayoutBills.Value
                                 ? " AND BILLS.is_in_payout = 1 "
-                                : " AND BILLS.is_in_payout != 1 ") : string.Empty) +
+                                : " AND (BILLS.is_in_payout IS NULL OR BILLS.is_in_payout != 1) ") : string.Empty) +
                             @"GROUP BY BILLS.denomination, CURRENCIES.currency_short_name, CURRENCIES.currency_name, CURRENCIES.currency_id
                     ORDER BY CURRENCIES.currency_id, BILLS.denomination";
                 using (var dbCommand = new SQLiteCommand(query, Connection)) {
