@@ -32,10 +32,10 @@ namespace Garvifen.Terminal.Modules
 
         public List<ServiceInfo> GetServicesForButton(int buttonId, int payMethodId = 0, int withoutPayMethodId = 0, bool includePayoutService = false, bool enablePayoutService = false, bool isCart = false)
         {
-            // The key is the method name plus buttonId, payMethodId, withoutPayMethodId and
-            // isCart. GetCurrentMethod is evaluated here, not in the local function, so the name
+            // The key is the method name plus buttonId, payMethodId, withoutPayMethodId, isCart,
+            // includePayoutService and enablePayoutService. GetCurrentMethod is evaluated here, not in the local function, so the name
             // part is "GetServicesForButton". The lifetime argument is 12 * 60 = 720.
-            return ServicesCacheManager.GetCache($"{MethodBase.GetCurrentMethod().Name}({buttonId},{payMethodId},{withoutPayMethodId}, {isCart})", () => GetServices(), 12 * 60);
+            return ServicesCacheManager.GetCache($"{MethodBase.GetCurrentMethod().Name}({buttonId},{payMethodId},{withoutPayMethodId}, {isCart},{includePayoutService},{enablePayoutService})", () => GetServices(), 12 * 60);
             List<ServiceInfo> GetServices()
             {
                 return ExecuteWithExceptionHandler(() =>
@@ -166,7 +166,7 @@ namespace Garvifen.Terminal.Modules
                                                                                                 SELECT s.serv_id AS button_id
                                                                                                 FROM generation_buttons g
                                                                                                 JOIN SERVICES s ON s.button_id = g.button_id
-                                                                                                WHERE s.group_priority >=0 AND s.in_technical_brake IS NOT 1 and {HasNoFlag("s.position", Position.hideServIfLastUsedButtonLevel)} {(includePayoutService ? string.Empty : "AND s.is_payout_service != 1")})) serv_id,	                    									
+                                                                                                WHERE s.group_priority >=0 AND s.in_technical_brake IS NOT 1 and {HasNoFlag("s.position", Position.hideServIfLastUsedButtonLevel)} {(includePayoutService ? string.Empty : "AND s.is_payout_service != 1")} {(isCart ? "AND (s.is_excluded_from_cart IS NULL OR s.is_excluded_from_cart != 1)" : string.Empty)})) serv_id,	                    									
                                                                 min(s.importance) importance,
                                                                 s.is_payout_service,
                                                                 s.is_excluded_from_cart
