@@ -163,7 +163,7 @@ namespace Garvifen.Terminal.Modules
                                                 ID = idButton,
                                                 GroupId = dr.SafeValue<int>("group_id"),
                                                 Name = dr.SafeValue<string>("name"),
-                                                Activated = dr.SafeValue<int>("activated_count") != 0,
+                                                Activated = dr.SafeValue<int>("activated") != 0,
                                                 TypeID = dr.SafeValue<int>("type_id"),
                                                 UniversalImage = universalImageId == null ? null : GetMultimedia(universalImageId.Value),
                                                 TopButtonImage = topButtonImageId == null ? null : GetMultimedia(topButtonImageId.Value),
