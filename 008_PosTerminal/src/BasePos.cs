@@ -370,7 +370,7 @@ namespace PosTerminal
                     // Purchases wait twice the configured timeout, for example 30 s configured
                     // gives 60 s.
                     return WaitResultEx(_waitOperationTimeoutSeconds * 2, okStatuses) == OkResult ||
-                           okStatuses.Contains((byte)_currentState);
+                           okStatuses.Contains(_lib.LastStatMsgCode);
                 });
         }
 
