@@ -76,12 +76,15 @@ namespace PosTerminal
         public override void TryCreateLib(bool enableLogs)
         {
             // The object is created and its events wired on a pool thread. The caller waits until
-            // the worker sets mre after setup.
+            // the worker sets mre: after setup, after a failure, or at once when the object exists.
             var mre = new ManualResetEvent(false);
             ThreadPool.QueueUserWorkItem(o =>
             {
                 if (_lib != null)
+                {
+                    mre.Set();
                     return;
+                }
 
                 try
                 {
@@ -102,6 +105,7 @@ namespace PosTerminal
                 catch (Exception exc)
                 {
                     Logger.Error("Не удалось создать объект POS verifone", exc);
+                    mre.Set();
                 }
             });
 
@@ -118,6 +122,7 @@ namespace PosTerminal
             try
             {
                 _lib.PosOpen(comPortNumber);
+                _isOpen = true;
                 // Serial-port connection: IsInitialized stays false until OpenPing.
                 _tcpConnectionUsed = false;
                 return true;
@@ -313,6 +318,7 @@ namespace PosTerminal
                 // Keeps the current connection, with no reconnect before and no close after.
                 return ExecuteCommand(() =>
                 {
+                    ResponseEvent.Reset();
                     _lib.PosConfirm();
                     return WaitResponse(out var authCode) && authCode == OkResult;
                 }, needOpenConnection: false, needCloseConnection: false);
