@@ -87,10 +87,10 @@ namespace PaymentModules.Encashment.Providers
                 stringDictionary.Add("footer", KioskData.GetKioskProperty(KioskPropertyKeys.InfoFooterForEncashCheck));
                 stringDictionary.Add("terminal_addr", KioskData.GetKioskProperty(KioskPropertyKeys.TerminalAddress));
                 stringDictionary.Add("terminal_id", Certificates.TerminalID.ToString(CultureInfo.InvariantCulture));
-                // Built from LastRemovedCassette, not from the cassette_id parameter used for the
-                // bill rows and time. It stays under the cassette_id_base36 key because the
+                // Built from the cassette_id parameter, the same one used for the bill rows and
+                // time. It stays under the cassette_id_base36 key because the
                 // template's barcode reads that placeholder.
-                var cassetteIdBase36 = BarCodeDesigner.MakeBarCode(PaymentContextManager.LastRemovedCassette);
+                var cassetteIdBase36 = BarCodeDesigner.MakeBarCode(new Cassette { CassetteID = cassetteId });
                 stringDictionary.Add("cassette_id_base36", cassetteIdBase36);
                 // The removal time is preferred, then the last partial encashment. With neither,
                 // DateTime.MinValue prints as 01/01/0001 00:00:00. The '/' and ':' follow the
