@@ -256,7 +256,7 @@ namespace PaymentModules
                     // No server request: the service counts as valid at once, and the
                     // advertisement callback gets null args.
                     UpdateServiceValidationState(validationParam, state: true);
-                    OnValidationChanged(ValidationStatus.Success, validationParam);
+                    _asyncOperation.Post(o => OnValidationChanged(ValidationStatus.Success, validationParam), null);
 
                     _asyncOperation.Post(_advertisementValidationCallback, null);
                 }
@@ -270,7 +270,7 @@ namespace PaymentModules
                     IsLastServiceValid = false;
                 }
 
-                OnValidationChanged(ValidationStatus.FailedPending, validationParam, ex.Message);
+                _asyncOperation.Post(o => OnValidationChanged(ValidationStatus.FailedPending, validationParam, ex.Message), null);
 
                 _asyncOperation.Post(_advertisementValidationCallback, null);
             }
@@ -708,8 +708,11 @@ namespace PaymentModules
         {
             // For a service without online validation the answer carries no FinMon data, so only
             // the checks without a server limit apply.
-            var res = ValidateInternal(clientService, out _);
-            CheckCommonCategoryLimits(res);
+            var res = ValidateInternal(clientService, out var validationParams);
+            if (validationParams == null)
+            {
+                CheckCommonCategoryLimits(res, clientService);
+            }
 
             return res;
         }
@@ -817,6 +820,11 @@ namespace PaymentModules
                     // validateAction sees the raw answer, before overrides and limits are applied
                     // to it.
                     validateAction?.Invoke(service, outValidateArgs);
+
+                    if (outValidateArgs != null && validationParams == null && outValidateArgs.ValidateResult)
+                    {
+                        continue;
+                    }
 
                     if (outValidateArgs != null && validationParams != null)
                     {
@@ -1036,14 +1044,11 @@ namespace PaymentModules
                     {
                         Logger.InfoFormat("С сервера получен ответ который необходимо закешировать. (ServiceID = {0}, RequestType = {1}, CurrentLanguage = {2}, СacheExpirationDate = {3}, СacheKeyVars = {4})", inArgs.ServiceID, inArgs.RequestType, inArgs.CurrentLanguage, outValidateArgs.СacheExpirationDate.Value.ToString("dd.MM.yyyy HH:mm:ss"), String.IsNullOrEmpty(outValidateArgs.СacheKeyVars) ? "Любое значение" : outValidateArgs.СacheKeyVars);
 
-                        // Only successful answers with an expiration date are stored. Storing runs
-                        // on the thread pool, so the caller does not wait for the write. A cached
+                        // Only successful answers with an expiration date are stored. Storing
+                        // finishes before the answer is checked and changed below. A cached
                         // answer returned later skips the server, the retries and their
                         // statistics.
-                        ThreadPool.QueueUserWorkItem(o =>
-                        {
-                            requestManager.SaveCachedRequest(inArgs, outValidateArgs);
-                        });
+                        requestManager.SaveCachedRequest(inArgs, outValidateArgs);
                     }
                 }
                 else
@@ -1317,11 +1322,11 @@ namespace PaymentModules
 
             Logger.InfoFormat("Сервис: {0}. Платеж #{1}. Тип запроса: {2}. Реквизиты: {3}", clientService.ServiceId, clientService.KioskLockId, validationParam.RequestType, clientService.PropsStrHidden);
 
-            // An inactive service gets no server request; the failure is posted with null args.
+            // An inactive service gets no server request; the failure is posted with no answer.
             if (!clientService.Service.Service.Activated)
             {
                 PaymentsReceiver.SetState(PrState.Enabled);
-                _asyncOperation.Post(_validationFailedCallback, null);
+                _asyncOperation.Post(_validationFailedCallback, new ValidationEventArgs(null, validationParam));
                 Logger.WarnFormat("Сервис #{0} неактивен. Проверка реквизитов невозможна", clientService.ServiceId);
                 return;
             }
