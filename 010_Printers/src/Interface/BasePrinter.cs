@@ -604,9 +604,10 @@ namespace Printers.Interface
         {
             var buffer = new byte[8];
             bytes = bytes ?? new List<byte>();
-            if (printer.ReadResponse(buffer, 0, buffer.Length) > 0)
+            var read = printer.ReadResponse(buffer, 0, buffer.Length);
+            if (read > 0)
             {
-                foreach (var b in buffer)
+                foreach (var b in buffer.Take(read))
                 {
                     // Bytes before the first splitter are skipped. The reply is the bytes between
                     // the first and second splitter, and anything after that in the chunk is
@@ -619,9 +620,9 @@ namespace Printers.Interface
                     else if (comandStarted) bytes.Add(b);
                 }
             }
-            // Returns null only when nothing has been collected and no opening splitter has
-            // arrived.
-            if (!comandStarted && bytes.Count == 0) return null;
+            // Returns null when a read brings nothing, or when nothing has been collected and no
+            // opening splitter has arrived.
+            if (read <= 0 || (!comandStarted && bytes.Count == 0)) return null;
             return GetResponse(splitter, bytes, true);
         }
 
@@ -660,6 +661,7 @@ namespace Printers.Interface
         private Graphics NewImage(Graphics graphics, Size size)
         {
             var former = dummImage;
+            graphics.Dispose();
             dummImage = new Bitmap(size.Width, size.Height);
             graphics = Graphics.FromImage(dummImage);
             graphics.Clear(Color.White);
@@ -669,6 +671,7 @@ namespace Printers.Interface
             graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
             graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
             graphics.DrawImageUnscaled(former, new Point(0, 0));
+            former.Dispose();
             return graphics;
         }
 
