@@ -205,7 +205,6 @@ namespace Printers.Printers.WindowsPrinter
                     start = end + 2;
                     if (s != string.Empty)
                     {
-                        this.Bold = false;
                         this.SendString(s, this.Bold ? 1 : 0);
                     }
 
@@ -215,7 +214,6 @@ namespace Printers.Printers.WindowsPrinter
                 s = text.Substring(start, text.Length - start);
                 if (s != string.Empty)
                 {
-                    this.Bold = true;
                     this.SendString(s, this.Bold ? 1 : 0);
                 }
 
@@ -364,15 +362,15 @@ namespace Printers.Printers.WindowsPrinter
         /// </summary>
         public void Dispose()
         {
+            if (this.statusCodeThread != null && this.statusCodeThread.IsAlive)
+            {
+                exitEvent.Set();
+                this.statusCodeThread.Join();
+                this.statusCodeThread = null;
+            }
+
             if (this.IsOpen)
             {
-
-                if (this.statusCodeThread != null && this.statusCodeThread.IsAlive)
-                {
-                    exitEvent.Set();
-                    this.statusCodeThread.Join();
-                    this.statusCodeThread = null;
-                }
 
                 base.Close();
                 SetDefaultPrinterStates();
