@@ -44,7 +44,7 @@ namespace Garvifen.Terminal.Modules
                             Thread.Sleep(1000);
                     }
 
-                    if (_state == PrState.ReceivingPayment)
+                    if (CouldBeClosed())
                     {
                         // Lets a bill that is being accepted or returned finish before the payment
                         // is closed.
@@ -101,7 +101,18 @@ namespace Garvifen.Terminal.Modules
                             Logger.Info("...деинициализируем принтер 2...");
                             // The second printer closes on a pool thread. Shutdown does not wait
                             // for it.
-                            ThreadPool.QueueUserWorkItem(w => Printers[1].Close());
+                            ThreadPool.QueueUserWorkItem(w =>
+                            {
+                                try
+                                {
+                                    Printers[1].Close();
+                                }
+                                catch (PrinterException ipe)
+                                {
+                                    Logger.ErrorFormat("{0}. Статус: {1}", ipe.Message, ipe.StatusCode);
+                                    EventManager.AddToEventLog(EventSource.TerminalReceiver, EventCode.TR_PRINTER_ERROR);
+                                }
+                            });
                         }
                     }
                     catch (PrinterException pe)
@@ -323,16 +334,16 @@ namespace Garvifen.Terminal.Modules
         /// </summary>
         private void EnableReceive()
         {
+            // Checked before taking the lock, so a request made during a close returns at
+            // once.
+            if (State == PrState.Validation)
+            {
+                Logger.Warn("Модуль в процесі закриття платежу. Прийом платежу неможливий.");
+                return;
+            }
+
             try
             {
-                // Checked before taking the lock, so a request made during a close returns at
-                // once.
-                if (State == PrState.Validation)
-                {
-                    Logger.Warn("Модуль в процесі закриття платежу. Прийом платежу неможливий.");
-                    return;
-                }
-
                 EnableReciveLocker.Enter();
 
                 // Payment-allowed is raised only when the validator is neither holding nor
@@ -379,6 +390,7 @@ namespace Garvifen.Terminal.Modules
                             // current service.
                             if (ClientServiceManager.CurrentItem.IsFixedPrice)
                                 CoinAcceptorManager.Device.SetMaxNominal(ClientServiceManager.CurrentItem.MaxPossibleCash);
+                            CoinAcceptorManager.Device.CoinAccepted -= DeviceOnCoinAccepted;
                             CoinAcceptorManager.Device.CoinAccepted += DeviceOnCoinAccepted;
                         }
                     });
