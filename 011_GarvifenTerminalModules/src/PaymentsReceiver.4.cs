@@ -303,10 +303,9 @@ namespace Garvifen.Terminal.Modules
                 _deviceErrorType &= ~setErrorType;
             }
 
-            // PR_ERR_DEVICE is set only when the device flags equal exactly cassette absent,
-            // offline and jam together. Any other combination clears it, including one of them
-            // alone or all three plus another flag.
-            SetErrorType(PR_ERROR_TYPE.PR_ERR_DEVICE, _deviceErrorType == (PR_DEVICE_ERROR_TYPE.PRD_ERR_CASSETE_ABSENT | PR_DEVICE_ERROR_TYPE.PRD_ERR_DEVICE_OFFLINE | PR_DEVICE_ERROR_TYPE.PRD_ERR_GENERAL_JAM));
+            // PR_ERR_DEVICE is set when any of cassette absent, offline or jam is present, alone
+            // or together with other flags. It is cleared when none of them is present.
+            SetErrorType(PR_ERROR_TYPE.PR_ERR_DEVICE, (_deviceErrorType & (PR_DEVICE_ERROR_TYPE.PRD_ERR_CASSETE_ABSENT | PR_DEVICE_ERROR_TYPE.PRD_ERR_DEVICE_OFFLINE | PR_DEVICE_ERROR_TYPE.PRD_ERR_GENERAL_JAM)) != 0);
             Logger.InfoFormat("Тип ошибки модуля: {0}", _errorType);
         }
 
