@@ -210,7 +210,7 @@ namespace Garvifen.Terminal.Modules
         {
             // This is a non-blocking test. A call made while another reinitialisation is running
             // returns at once instead of queueing.
-            if (!_validatorReInitializationLock.WaitOne(0) || !IsInitialized)
+            if (!IsInitialized || !_validatorReInitializationLock.WaitOne(0))
                 return;
             var reInitialized = false;
             try
