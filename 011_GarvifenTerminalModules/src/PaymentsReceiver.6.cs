@@ -353,6 +353,8 @@ namespace Garvifen.Terminal.Modules
         private void ValidatorOnBillDispensing(object sender, DispensingBillEventArgs e)
         {
             var bill = e.Bills?.FirstOrDefault();
+            if (bill == null)
+                return;
 
             if (CurrentItem.PayoutId != 0)
             {
@@ -410,7 +412,8 @@ namespace Garvifen.Terminal.Modules
                 catch (Exception ex)
                 {
                     Logger.Error(ex.Message);
-                    _transaction.Rollback();
+                    _transaction?.Rollback();
+                    _transaction = null;
                     throw new Exception(ex.Message);
                 }
 
@@ -440,11 +443,12 @@ namespace Garvifen.Terminal.Modules
                     ValidatorOnBillDispensing(sender, e);
                 }
 
-                Logger.Info($"Видача завершена. Видано: {bill.UlDenomination} {bill.ValidatorCurrency}");
+                Logger.Info($"Видача завершена. Видано: {bill?.UlDenomination} {bill?.ValidatorCurrency}");
 
                 if (CurrentItem.PayoutId != 0)
                 {
-                    CurrentItem.DispensedAmount = bill.UlDenomination;
+                    if (bill != null)
+                        CurrentItem.DispensedAmount = bill.UlDenomination;
                     var ncpId = ClientServiceContext.NCPContext?.NCPId;
                     PayoutContextManager.ChangePayout(CurrentItem.PayoutId, (int)PayoutStatus.IsCompleted, CurrentItem.TotalPaySum, CurrentItem.DispensedAmount, ncpId);
 
@@ -452,7 +456,7 @@ namespace Garvifen.Terminal.Modules
                 }
             }
 
-            OnBillDispensed((decimal)bill.UlDenomination);
+            OnBillDispensed((decimal)(bill?.UlDenomination ?? CurrentItem.DispensedAmount));
         }
 
         private void ValidatorOnNoteHeldInBezel(object sender, NoteHeldInBezelEventArgs e)
