@@ -531,7 +531,7 @@ namespace Garvifen.Terminal.Modules
                                         if (denom != 0)
                                         {
 
-                                            PaymentContextManager.AddPaymentBill(
+                                            _transaction = PaymentContextManager.AddPaymentBill(
                                                 _transaction,
                                                 currentItem.PayId,
                                                 _parentPayId,
