@@ -345,9 +345,10 @@ namespace Garvifen.Terminal.Modules
         {
             Logger.Info($"Закрытие {clientServices.Count} платежей");
 
+            var remaining = clientServices.Count;
             foreach (var item in clientServices)
             {
-                CloseItem(item, printChecks, isPaid);
+                CloseItem(item, printChecks && --remaining == 0, isPaid);
             }
 
             SetState(PrState.PR_IDLESTATE);
@@ -411,8 +412,12 @@ namespace Garvifen.Terminal.Modules
             var terminalID = Certificates.GetTerminalID();
 
             // When a kiosk lock exists, its id becomes the PayId and the lock is marked as sent.
-            // Otherwise a new id is made from the terminal id.
-            if (clientService.KioskLockId != 0)
+            // Otherwise a new id is made from the terminal id. An id already made for this item
+            // as the parent is kept.
+            if (parentPayId.HasValue && clientService.PayId == parentPayId.Value)
+            {
+            }
+            else if (clientService.KioskLockId != 0)
             {
                 Logger.Info("Для формирования номера платежа используется блокировка");
                 clientService.PayId = clientService.KioskLockId;
