@@ -196,8 +196,17 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                 }
                 else
                 {
-                    InitializeBillTable();
-                    UpdateBillTable(); 
+                    try
+                    {
+                        InitializeBillTable();
+                        UpdateBillTable(); 
+                    }
+                    catch
+                    {
+                        ClosePort();
+                        SerialPortManager.ReleasePort(m_PortName);
+                        throw;
+                    }
                 }
                     
                 
@@ -1311,7 +1320,14 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
 
             // The device is reset once before the first poll. Reset does nothing while the device
             // is blocked.
-            Reset();
+            try
+            {
+                Reset();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Reset перед опитуванням не вдався: " + ex.Message, ex);
+            }
 
             Stopwatch stopwatch = new Stopwatch();
             while (true)
@@ -1486,8 +1502,15 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
 
                             // Sends the configured security mode for every bill in the table, then
                             // reads the enabled and security flags back from the device.
-                            SetSecurity(settings.ValidatorSettings.SecureMode);
-                            UpdateBillTable();
+                            try
+                            {
+                                SetSecurity(settings.ValidatorSettings.SecureMode);
+                                UpdateBillTable();
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error("Не вдалось налаштувати купюри: " + ex.Message, ex);
+                            }
                             if (m_CallEventsAsync)
                                 m_AsyncOperation.Post(m_OnInitializingCallback, null);
                             else
@@ -1611,6 +1634,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                             // In this state and in Bill_Stacked, the data byte is the bill table
                             // index. GetBillInfo throws ValidatorException for an index not in the
                             // table, and it may rescale the stored denomination.
+                            if (!IsBillSupported(data))
+                            {
+                                Logger.Error($"Невідомий індекс купюри {data} у стані {validatorState}.");
+                                break;
+                            }
                             BillInfo bill = GetBillInfo(data);
                             EscrowBillEventArgs e = new EscrowBillEventArgs(bill.UlDenomination, bill.ValidatorCurrency);
                             if (m_CallEventsAsync)
@@ -1621,6 +1649,11 @@ namespace Garvifen.Terminal.Devices.Validators.CashCode
                         break;
                     case ValidatorState.Bill_Stacked:
                         {
+                            if (!IsBillSupported(data))
+                            {
+                                Logger.Error($"Невідомий індекс купюри {data} у стані {validatorState}.");
+                                break;
+                            }
                             BillInfo bill = GetBillInfo(data);
                             BillStackedEventArgs e = new BillStackedEventArgs(bill.UlDenomination, bill.ValidatorCurrency, BillType.Serial, bill.BFake);
                             if (m_CallEventsAsync)
