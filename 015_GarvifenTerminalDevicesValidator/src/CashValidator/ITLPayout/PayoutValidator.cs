@@ -759,7 +759,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
 
         public override bool IsBillSupported(int index)
         {
-            return m_UnitDataList.Count <= index;
+            return index >= 0 && index < m_UnitDataList.Count;
         }
 
         /// <summary>
@@ -773,7 +773,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
 
         public override BillInfo GetBillInfo(ulong ulDenom, ValidatorCurrency validatorCurrency)
         {
-            return ulDenom < 0x01 || ulDenom > (ulong)m_NumberOfChannels
+            return ulDenom < 0x01
                 ? new BillInfo()
                 : m_UnitDataList.FirstOrDefault(d => d.UlDenomination == ulDenom);
         }
@@ -790,7 +790,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
 
         public override int GetBillIndex(ulong ulDenom, ValidatorCurrency validatorCurrency)
         {
-            return ulDenom < 0x01 || ulDenom > (ulong)m_NumberOfChannels
+            return ulDenom < 0x01
                 ? -1
                 : m_UnitDataList.FindIndex(o => o.UlDenomination == ulDenom);
         }
@@ -877,6 +877,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                                 if (protocol > 8)
                                 {
                                     GetDispensingDenom(cmd, i + 1).TryGetValue(ValidatorCurrency.UAH.ToString(), out denom);
+                                    denom = GetCurrencyChannelValue(denom);
                                     i += (byte)((cmd.ResponseData[i + 1] * 7) + 1);
                                 }
                                 else
@@ -899,6 +900,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                             if (protocol > 8)
                             {
                                 GetDispensingDenom(cmd, i + 1).TryGetValue(ValidatorCurrency.UAH.ToString(), out denom);
+                                denom = GetCurrencyChannelValue(denom);
                                 i += (byte)((cmd.ResponseData[i + 1] * 7) + 1);
                             }
                             else
@@ -1195,7 +1197,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                     i++; // Upgrade protocol version
                     if (i > 0x0c) // This software supports up to protocol 12
                     {
-                        currentVersion = 0x06;
+                        currentVersion = 0x0c;
                         break;
                     }
                 }
@@ -1317,9 +1319,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
         // Закрывает соединение с купюроприемником
         public override void Dispose()
         {
-            if (IsOpen)
+            if (m_PollThread != null)
             {
-                // The poll thread is only signalled and joined while the port is open. The event
+                // The poll thread is signalled and joined whenever it was started. The event
                 // is reset afterwards so that a later Open can start a new thread.
                 m_ExitEvent.Set();
                 m_PollThread.Join();
@@ -1472,9 +1474,9 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator.ITLPayout
                 Array.Copy(denomBytes, 0, cmd.CommandData, 1, denomBytes.Length);
 
                 var currencyBytes = CHelpers.ConvertAsciiStrToByteArray(currency.ToString());
-                Array.Copy(currencyBytes, 0, cmd.CommandData, 6, currencyBytes.Length);
+                Array.Copy(currencyBytes, 0, cmd.CommandData, 5, currencyBytes.Length);
 
-                cmd.CommandDataLength = 9;
+                cmd.CommandDataLength = 8;
                 cmd.EncryptionStatus = true;
 
                 // The count is the single byte after the status byte.
