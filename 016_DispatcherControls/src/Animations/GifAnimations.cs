@@ -102,7 +102,7 @@ namespace Dispatcher.Controls.Animations
 					if (UseStaticImageToPause)
 					{
 						// Rewinds so the paused control shows the first frame.
-						controller.GotoFrame(0);
+						controller?.GotoFrame(0);
 					}
 				}
 			}
