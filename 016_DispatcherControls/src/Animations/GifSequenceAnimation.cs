@@ -32,8 +32,10 @@ namespace Dispatcher.Controls.Animations
 		public GifSequenceAnimation()
 		{
 			Unloaded += GifSequenceAnimation_Unloaded;
-			// The timer is created only here, using the FPS value at construction (default 8,
-			// which gives 125 ms). Later FPS changes go through SetFps.
+			Loaded += GifSequenceAnimation_Loaded;
+			// The timer is created here, using the FPS value at construction (default 8,
+			// which gives 125 ms), and again when the control is loaded after an unload.
+			// Later FPS changes go through SetFps.
 			InitializeTimer();
 		}
 		#region DependencyProperty
@@ -209,6 +211,22 @@ namespace Dispatcher.Controls.Animations
 			StopAnimation();
 			frameCache.Clear();
 			animationTimer.Dispose();
+			animationTimer = null;
+		}
+
+		private void GifSequenceAnimation_Loaded(object sender, RoutedEventArgs e)
+		{
+			if (animationTimer != null)
+			{
+				return;
+			}
+			Unloaded += GifSequenceAnimation_Unloaded;
+			InitializeTimer();
+			PreloadFrames(currentFrameIndex);
+			if (UiManager.IsAnimationsEnabled && IsPlayed)
+			{
+				StartAnimation();
+			}
 		}
 
 		private void PreloadFrames(int startFrameIndex)
