@@ -83,6 +83,16 @@ namespace Dispatcher.Controls.AttachedProperties
 
 			private void OnLoaded(object sender, RoutedEventArgs e)
 			{
+				if (!GetEnableAutoFontSize(_textBlock) || (_handlers.TryGetValue(_textBlock, out var current) && current != this))
+				{
+					_textBlock.Loaded -= OnLoaded;
+					_textBlock.Unloaded -= OnUnloaded;
+					return;
+				}
+
+				_handlers[_textBlock] = this;
+				_textBlock.SizeChanged -= OnSizeChanged;
+				_textBlock.SizeChanged += OnSizeChanged;
 				AdjustFontSize(_textBlock);
 			}
 
@@ -93,9 +103,10 @@ namespace Dispatcher.Controls.AttachedProperties
 
 			private void OnUnloaded(object sender, RoutedEventArgs e)
 			{
-				// Unloading removes the entry and the events. A block loaded again is not adjusted
-				// until EnableAutoFontSize goes false and then true.
-				Detach();
+				// Unloading removes the entry and the size event. Loaded stays subscribed, so a block
+				// loaded again is registered and adjusted again.
+				_textBlock.SizeChanged -= OnSizeChanged;
+				_handlers.Remove(_textBlock);
 			}
 		}
 
@@ -143,7 +154,7 @@ namespace Dispatcher.Controls.AttachedProperties
 			)
 			{
 				MaxTextWidth = textBlock.ActualWidth,
-				MaxTextHeight = textBlock.ActualHeight,
+				MaxTextHeight = double.MaxValue,
 				TextAlignment = textBlock.TextAlignment,
 				Trimming = TextTrimming.None
 			};
