@@ -51,7 +51,7 @@ namespace Dispatcher.Controls.AttachedProperties
 		#region ServiceInfo
 
 		public static readonly DependencyProperty ServiceInfoProperty =
-			DependencyProperty.RegisterAttached("ServiceInfo", typeof(ServiceInfo), typeof(FallbackValue),
+			DependencyProperty.RegisterAttached("ServiceInfo", typeof(object), typeof(FallbackValue),
 				new PropertyMetadata(default(ServiceInfo), ValueChanged));
 
 		public static void SetServiceInfo(DependencyObject element, string value)
