@@ -269,12 +269,12 @@ namespace Dispatcher.Controls.Buttons.Keyboard
 	class DisabledSymbolsConverter : IMultiValueConverter
 	{
 		/// <summary>
-		/// values[0] has to be a string or null, and values[2] a bool. A false IsEnabledKey
+		/// values[0] is read as a string (other content counts as none), and values[2] has to be a bool. A false IsEnabledKey
 		/// disables the key whatever its symbol.
 		/// </summary>
 		public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
 		{
-			var symbolValue = (string) values[0];
+			var symbolValue = values[0] as string;
 			var allowedSymbols = values[1] as ICollection<char>;
 			var isEnabled = (bool) values[2];
 
