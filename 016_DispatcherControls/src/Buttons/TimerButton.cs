@@ -48,6 +48,7 @@ namespace Dispatcher.Controls.Buttons
 			timer.Elapsed += TimerTick;
 
 			Unloaded += TimerButton_Unloaded;
+			Loaded += TimerButton_Loaded;
 
 			if (AutoStart)
 			{
@@ -60,6 +61,14 @@ namespace Dispatcher.Controls.Buttons
 			timer.Elapsed -= TimerTick;
 			timer.Stop();
 			Unloaded -= TimerButton_Unloaded;
+		}
+
+		private void TimerButton_Loaded(object sender, RoutedEventArgs e)
+		{
+			timer.Elapsed -= TimerTick;
+			timer.Elapsed += TimerTick;
+			Unloaded -= TimerButton_Unloaded;
+			Unloaded += TimerButton_Unloaded;
 		}
 
 		public int Timeout
