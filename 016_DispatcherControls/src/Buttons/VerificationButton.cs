@@ -17,10 +17,10 @@ namespace Dispatcher.Controls.Buttons
 				new PropertyMetadata(new CornerRadius(), PropertyChangedCallback));
 
 		/// <summary>
-		/// Typed as System.Drawing.Brush, with null until a value is set.
+		/// Typed as System.Windows.Media.Brush, with null until a value is set.
 		/// </summary>
 		public static readonly DependencyProperty ShadowBrushProperty =
-			DependencyProperty.Register("ShadowBrush", typeof(System.Drawing.Brush), typeof(VerificationButton),
+			DependencyProperty.Register("ShadowBrush", typeof(System.Windows.Media.Brush), typeof(VerificationButton),
 				new PropertyMetadata(null, PropertyChangedCallback));
 
 		static VerificationButton()
@@ -35,9 +35,9 @@ namespace Dispatcher.Controls.Buttons
 			set { SetValue(CornerRadiusProperty, value); }
 		}
 
-		public System.Drawing.Brush ShadowBrush
+		public System.Windows.Media.Brush ShadowBrush
 		{
-			get { return (System.Drawing.Brush)GetValue(ShadowBrushProperty); }
+			get { return (System.Windows.Media.Brush)GetValue(ShadowBrushProperty); }
 			set { SetValue(ShadowBrushProperty, value); }
 		}
 	}
