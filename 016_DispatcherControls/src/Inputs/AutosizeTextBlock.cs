@@ -27,12 +27,12 @@ namespace Dispatcher.Controls.Inputs
             Typeface typeface = new Typeface(FontFamily, FontStyle, FontWeight, FontStretch);
             var fontSize = FontSize;
             // Starts from the current FontSize and steps down by 1 until the text fits
-            // ActualWidth. Example: at size 20, text that first fits at 17 ends at 17. Because it
+            // ActualWidth or the size is no more than 1. Example: at size 20, text that first fits at 17 ends at 17. Because it
             // never starts larger, a later wider layout does not enlarge the font again.
             do
             {
                 var formattedText = new FormattedText(Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, Foreground);
-                if (formattedText.Width <= width) break;
+                if (formattedText.Width <= width || fontSize <= 1) break;
                 
                 fontSize--;
             } while (fontSize > 0);
