@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -221,9 +222,11 @@ namespace Dispatcher.Controls.Inputs
 
             // The Text setter can only fill boxes that exist, so text held in InputText is pushed
             // into them once the template supplies them.
-            if (!string.IsNullOrEmpty(InputText) && InputText != Text)
+            var presetText = InputText;
+            if (!string.IsNullOrEmpty(presetText) && presetText != Text)
             {
-                this.Text = InputText;
+                this.Text = presetText;
+                this.InputText = this.Text;
             }
 
             // A SetInput assigned before the template was applied takes effect here.
@@ -376,11 +379,16 @@ namespace Dispatcher.Controls.Inputs
                     if (!collection.Any())
                     {
                         // Without a separator the value is cut by width: "01021990" with widths 2,
-                        // 2, 4 gives "01", "02", "1990". The value must be at least as long as the
-                        // summed widths, otherwise Substring throws ArgumentOutOfRangeException.
+                        // 2, 4 gives "01", "02", "1990". A shorter value fills only the boxes it
+                        // reaches, the last of them possibly in part.
                         for (int i = 0; i < DigitCount.Length; i++)
                         {
-                            var val = value.Substring(DigitCount.Take(i).Sum(), DigitCount[i]);
+                            var start = DigitCount.Take(i).Sum();
+                            if (start >= value.Length)
+                            {
+                                break;
+                            }
+                            var val = value.Substring(start, Math.Min(DigitCount[i], value.Length - start));
                             collection.Add(val);
                         }
                     }
@@ -489,7 +497,11 @@ namespace Dispatcher.Controls.Inputs
             // TryParse uses the current culture, so day and month order follows that culture. Only
             // the year is bounded below: in year Y, any date in Y-100 is accepted, up to and
             // including today.
-            bool isValid = DateTime.TryParse(Text, out var birthDate) && birthDate.Year >= DateTime.Today.Year - 100 && birthDate <= DateTime.Today;
+            var text = Text;
+            var dateText = string.IsNullOrEmpty(TextSeparator) && Inputs != null
+                ? string.Join(CultureInfo.CurrentCulture.DateTimeFormat.DateSeparator, Inputs.Select(o => o.Text))
+                : text;
+            bool isValid = DateTime.TryParse(dateText, out var birthDate) && birthDate.Year >= DateTime.Today.Year - 100 && birthDate <= DateTime.Today;
             HasError = !isValid;
             return isValid;
         }
