@@ -190,12 +190,13 @@ namespace Dispatcher.Controls.Inputs
                         Inputs[i].ProcessMask = $"^\\d{{{0},{DigitCount}}}$";
                     }
                     //restore text state if user left screen before enter full code
-                    if (!string.IsNullOrEmpty(InputText) && InputText != Text)
+                    var savedText = InputText;
+                    if (!string.IsNullOrEmpty(savedText) && savedText != Text)
                     {
                         // The setter takes its argument before ClearAll rewrites InputText, so the
                         // saved digits survive the clear and are laid back into the groups. This
                         // restore runs only when no DisplayPattern is set.
-                        Text = InputText;
+                        Text = savedText;
                     }
                 }
                 else
@@ -211,9 +212,9 @@ namespace Dispatcher.Controls.Inputs
 
                     for (var i = 0; i < Inputs.Length; i++)
                     {
-                        // When there is exactly one chunk, every group shares it. Otherwise group
-                        // i takes chunk i.
-                        Inputs[i].DisplayPattern = patterns[patterns.Length == 1 ? 0 : i];
+                        // Group i takes chunk i, and groups beyond the last chunk reuse the last
+                        // chunk. With no chunks, every group takes the whole pattern.
+                        Inputs[i].DisplayPattern = patterns.Length == 0 ? DisplayPattern : patterns[Math.Min(i, patterns.Length - 1)];
                         Inputs[i].CompleteMask = Inputs[i].FullMask = $"^\\d{{{DigitCount}}}$";
                         Inputs[i].ProcessMask = $"^\\d{{{0},{DigitCount}}}$";
                     }
@@ -458,11 +459,13 @@ namespace Dispatcher.Controls.Inputs
         {
             
             // Changing DigitCount rewrites the control-wide masks and replaces DisplayPattern with
-            // bullets. DigitCount 6 gives "^\d{6}$", "^\d{0,6}$" and "••••••". A DisplayPattern
+            // bullets. DigitCount 6 gives "^\d{6}$" for FullMask, "^\d{0,6}$" and "••••••", and
+            // CompleteMask accepts the joined groups of six digits. A DisplayPattern
             // set before DigitCount is therefore overwritten.
             if (ReferenceEquals(args.Property, DigitCountProperty))
             {
-                FullMask = CompleteMask = $"^\\d{{{DigitCount}}}$";
+                FullMask = $"^\\d{{{DigitCount}}}$";
+                CompleteMask = $"^\\d{{{DigitCount}}}(\\D*\\d{{{DigitCount}}})*$";
                 ProcessMask = $"^\\d{{{0},{DigitCount}}}$";
                 DisplayPattern = new string('•', DigitCount);
             }
