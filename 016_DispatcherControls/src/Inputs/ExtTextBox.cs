@@ -339,7 +339,7 @@ namespace Dispatcher.Controls.Inputs
 
         private void ClearTarget(object sender, RoutedEventArgs routedEventArgs)
         {
-            Text = null;
+            InnerText = string.Empty;
         }
 
         protected override void OnMouseUp(System.Windows.Input.MouseButtonEventArgs e)
