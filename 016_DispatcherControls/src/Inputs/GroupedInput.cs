@@ -401,6 +401,11 @@ namespace Dispatcher.Controls.Inputs
                     Inputs[i].Text = parts[i];
                 }
 
+                for (int i = ppLength; i < InputCount; i++)
+                {
+                    Inputs[i].ClearAll();
+                }
+
                 var o = Inputs;
                 // The first incomplete box becomes active, or the last box when all are complete.
                 CurrentInputIdx = Array.IndexOf(o, Inputs?.FirstOrDefault(x => !x.IsComplete) ?? Inputs.Last());
