@@ -439,7 +439,7 @@ namespace Dispatcher.Controls.Inputs
                 }
                 else
                 {
-                    InputComplete();
+                    InputError();
                 }
             }
             else
