@@ -133,7 +133,13 @@ namespace Dispatcher.Controls.Inputs
 
         private void UpdateProcessMask()
         {
+            if (string.IsNullOrEmpty(Value))
+            {
+                return;
+            }
+
             Value = string.Empty;
+            UpdateContentValue();
         }
 
         public bool AutoShift
