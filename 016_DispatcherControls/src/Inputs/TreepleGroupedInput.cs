@@ -565,7 +565,8 @@ namespace Dispatcher.Controls.Inputs
                        DigitCount));
                     }
 
-                    if ((!string.IsNullOrEmpty(InputText)) && InputText != Text) Text = InputText;
+                    var presetText = InputText;
+                    if ((!string.IsNullOrEmpty(presetText)) && presetText != Text) { Text = presetText; InputText = Text; }
 
                     // SetInput assigned before the template existed was only stored, so it is
                     // applied here once the inputs exist.
@@ -603,7 +604,8 @@ namespace Dispatcher.Controls.Inputs
                 }
             }
 
-            if ((!string.IsNullOrEmpty(InputText)) && InputText != Text) Text = InputText;
+            var presetInputText = InputText;
+            if ((!string.IsNullOrEmpty(presetInputText)) && presetInputText != Text) { Text = presetInputText; InputText = Text; }
 
             if (!string.IsNullOrEmpty(SetInput))
             {
