@@ -104,7 +104,7 @@ namespace Dispatcher.Controls.Keyboards
             typeof(TextKeyboard), new PropertyMetadata(false, PropertyChangedCallback));
 
         public static readonly DependencyProperty CapsLockedProperty = DependencyProperty.Register("CapsLocked", typeof(bool),
-            typeof(TextKeyboard), new PropertyMetadata(false));
+            typeof(TextKeyboard), new PropertyMetadata(false, PropertyChangedCallback));
 
         public static readonly DependencyProperty TargetIsEmptyProperty = DependencyProperty.Register("TargetIsEmpty", typeof(bool),
             typeof(TextKeyboard), new PropertyMetadata(false, TargetIsEmptyPropertyChangedCallback));
@@ -310,6 +310,7 @@ namespace Dispatcher.Controls.Keyboards
                     OnCultureChanged(Culture);
                     break;
                 case "IsCapsed":
+                case "CapsLocked":
                     // Keys show shifted while either the computed shift or caps lock is on.
                     TextKeyboardButton.SetIsShifted(this, IsCapsed || CapsLocked);
                     break;
