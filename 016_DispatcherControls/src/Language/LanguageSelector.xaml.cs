@@ -46,7 +46,7 @@ namespace Dispatcher.Controls.Language
         /// </summary>
         private int NextVisibleIndex { get { return Array.IndexOf(_buttons, CurrentItem); } }
 
-        private LanguageButton VisibleButton => _buttons[NextVisibleIndex];
+        private LanguageButton VisibleButton => NextVisibleIndex >= 0 ? _buttons[NextVisibleIndex] : null;
 
         private LanguageButton NextButton => _buttons[NextIndex];
 
