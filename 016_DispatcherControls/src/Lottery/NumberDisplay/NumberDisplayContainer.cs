@@ -109,10 +109,12 @@ namespace Dispatcher.Controls.Lottery.NumberDisplay
 
             control.SyncCombinationCount();
 
-            if (control.ActiveCombinations == 1)
+            if (control.ActiveCombinations == 1 || (control.current != null && !control.current.IsActive))
             {
                 control.SetCurrentItem();
             }
+
+            control.UpdateCombinationsInfo();
 
             control.NotifyPropertyChanged("ActiveCombinations");
         }
