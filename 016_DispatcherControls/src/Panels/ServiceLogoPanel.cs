@@ -88,7 +88,7 @@ namespace Dispatcher.Controls.Panels
             }
 
             //update pay method if need
-            PayMethod = ClientServiceManager.CurrentItem.PaymentMethod;
+            PayMethod = ClientServiceManager?.CurrentItem?.PaymentMethod ?? PayMethod;
 
 
             base.OnInitialized(e);
@@ -108,7 +108,7 @@ namespace Dispatcher.Controls.Panels
             ServiceName = serviceInfo?.Service?.ServiceName ?? ClientServiceManager?.CurrentItem?.Service?.Service?.ServiceName;
 
             // Pay method is always re-read from the current item, even when an argument is passed.
-            PayMethod = ClientServiceManager.CurrentItem.PaymentMethod;
+            PayMethod = ClientServiceManager?.CurrentItem?.PaymentMethod ?? PayMethod;
         }
 
     }
