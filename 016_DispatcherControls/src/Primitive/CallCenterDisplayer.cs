@@ -55,7 +55,7 @@ namespace Dispatcher.Controls.Primitive
 			string[] operatorCodes = KioskData.GetKioskProperty("HeaderPhoneOperatorCodes")?.Split(new[] { '\r', '\n', '/' }).Where(x => !string.IsNullOrEmpty(x)).ToArray();
 			string[] phoneNumbersBefore12 = KioskData.GetKioskProperty("HeaderPhoneNumber")?.Split(new[] { '\r', '\n', '/' }).Where(x => !string.IsNullOrEmpty(x)).ToArray();
 
-			if (operatorCodes == null || phoneNumbersBefore12 == null)
+			if (operatorCodes == null || phoneNumbersBefore12 == null || (operatorCodes.Length > 0 && phoneNumbersBefore12.Length == 0))
 				return;
 
 			int iterator = 0;
@@ -63,8 +63,8 @@ namespace Dispatcher.Controls.Primitive
 			{
 				// Codes pair with numbers by position. Spare codes reuse the first number, and
 				// spare numbers are ignored. With 3 codes and 1 number, all three get that number.
-				// This needs at least one number whenever any code exists, otherwise index 0
-				// throws.
+				// The check above returns early when codes exist but no number does, so index 0
+				// is always present here.
 				string civility = phoneNumbersBefore12.Length - 1 >= iterator ? phoneNumbersBefore12[iterator] : phoneNumbersBefore12[0];
 				phoneNumbers.Add(new PhoneNumberDisplay { OperatorCode = operatorCode, PhoneNumber = civility });
 				iterator++;
