@@ -174,6 +174,8 @@ namespace Dispatcher.Controls.Primitive
 		public void Start()
 		{
 			TimeIsEnding = false;
+			TimeIsEnd = false;
+			NotifyPropertyChanged("AnimationIsEnabled");
 			_interval = TimeSpan.FromSeconds(this.Interval);
 			// MaxValue is in milliseconds: 120 s gives 120000.
 			CurrentValue = MaxValue = _interval.TotalMilliseconds;
