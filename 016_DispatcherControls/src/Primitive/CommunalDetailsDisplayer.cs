@@ -41,10 +41,11 @@ namespace Dispatcher.Controls.Primitive
 		private readonly IUIManager _uiManager = DependencyManager.Resolve<IUIManager>();
 
 		/// <summary>
-		/// The language handler is attached only here and removed on the first Unloaded.
+		/// The language handler is attached here and on each Loaded, and removed on Unloaded.
 		/// </summary>
 		public CommunalDetailsDisplayer()
 		{
+			Loaded += CommunalDetailsDisplayer_Loaded;
 			Unloaded += CommunalDetailsDisplayer_Unloaded;
 			if (LanguageContext != null)
 				LanguageContext.PropertyChanged += OnLanguageChanged;
@@ -81,6 +82,17 @@ namespace Dispatcher.Controls.Primitive
 		#endregion
 
 		#region Методы
+
+		private void CommunalDetailsDisplayer_Loaded(object sender, RoutedEventArgs e)
+		{
+			if (LanguageContext != null)
+			{
+				LanguageContext.PropertyChanged -= OnLanguageChanged;
+				LanguageContext.PropertyChanged += OnLanguageChanged;
+			}
+			Unloaded -= CommunalDetailsDisplayer_Unloaded;
+			Unloaded += CommunalDetailsDisplayer_Unloaded;
+		}
 
 		private void CommunalDetailsDisplayer_Unloaded(object sender, RoutedEventArgs e)
 		{
