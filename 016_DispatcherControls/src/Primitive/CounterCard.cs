@@ -32,12 +32,24 @@ namespace Dispatcher.Controls.Primitive
 		public CounterCard()
 		{
 			Unloaded += CounterCard_Unloaded;
+			Loaded += CounterCard_Loaded;
+		}
+
+		private void CounterCard_Loaded(object sender, RoutedEventArgs e)
+		{
+			if (Counter != null)
+			{
+				Counter.PropertyChanged -= Counter_PropertyChanged;
+				Counter.PropertyChanged += Counter_PropertyChanged;
+			}
+			Unloaded -= CounterCard_Unloaded;
+			Unloaded += CounterCard_Unloaded;
 		}
 
 		private void CounterCard_Unloaded(object sender, RoutedEventArgs e)
 		{
-			// Detaches from the current counter. The handler is attached again only when Counter
-			// changes, not when the card reloads.
+			// Detaches from the current counter. The handler is attached again when Counter
+			// changes or when the card reloads.
 			if (Counter != null)
 				Counter.PropertyChanged -= Counter_PropertyChanged;
 			Unloaded -= CounterCard_Unloaded;
