@@ -104,10 +104,22 @@ namespace Dispatcher.Controls.Primitive
 		{
 			ShowPaymentDetails = new RelayCommand(ExecuteShowPaymentDetails);
 
-			if (LanguageContext != null)
+			Loaded += (s, e) =>
 			{
-				LanguageContext.PropertyChanged += OnLanguageChanged;
-			}
+				if (LanguageContext != null)
+				{
+					LanguageContext.PropertyChanged -= OnLanguageChanged;
+					LanguageContext.PropertyChanged += OnLanguageChanged;
+					Update();
+				}
+			};
+			Unloaded += (s, e) =>
+			{
+				if (LanguageContext != null)
+				{
+					LanguageContext.PropertyChanged -= OnLanguageChanged;
+				}
+			};
 		}
 
 		public void Update()
