@@ -102,11 +102,11 @@ namespace Dispatcher.Controls.Primitive
 		public void RefreshCurrentPage()
 		{
 			var page = _currentPage;
-			// If the page would start exactly at the end of the list, step back one page. E.g. 20
+			// If the page would start at or past the end of the list, step back to the last page. E.g. 20
 			// items at 10 per page on page 2 go back to page 1.
-			if (AllItems.Count == _currentPage * ItemsOnPage)
+			if (AllItems.Count <= _currentPage * ItemsOnPage)
 			{
-				page = page - 1 < 0 ? 0 : page - 1;
+				page = _countPage - 1 < 0 ? 0 : _countPage - 1;
 			}
 
 		    var item = GetItemToScroll?.Invoke(AllItems);
@@ -157,7 +157,7 @@ namespace Dispatcher.Controls.Primitive
 		private void AllItemsListChanged(object sender, ListChangedEventArgs e)
 		{
 			// The refresh is queued to the UI thread at normal priority, not run inline.
-			Run.OnUiThread(null, () => { UpdateState(); }, DispatcherPriority.Normal);
+			Run.OnUiThread(null, () => { if (AllItems != null && Items != null) UpdateState(); }, DispatcherPriority.Normal);
 		}
 
 		private void ItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
