@@ -83,7 +83,10 @@ namespace Dispatcher.Controls.Primitive
 					items.Add(new PayerInfoData() {PayerInfo = payerInfo});
 				}
 
-				items.Last().IsLast = true;
+				if (items.Any())
+				{
+					items.Last().IsLast = true;
+				}
 			}
 
 			// An empty result sets ItemsSource to null rather than to an empty list.
