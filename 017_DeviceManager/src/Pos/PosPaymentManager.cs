@@ -376,10 +376,11 @@ namespace DeviceManager.Pos
                         // A removed device is re-added and looked up again, so the update targets
                         // the new record.
                         _dBKioskDeviceManager.AddToKioskDevices((DeviceType)item.DeviceTypeID, item.DeviceModel, item.DeviceSerial, item.DeviceDescription,false);
-                        item = _dBKioskDeviceManager.GetKioskDevicesBySerial(12, LastSerial);
+                        item = _dBKioskDeviceManager.GetKioskDevicesBySerial(12, item.DeviceSerial);
                     }
 
-                    _dBKioskDeviceManager.UpdateLastInteractionTime(item.KioskDeviceID, LastSerial);
+                    if (item != null)
+                        _dBKioskDeviceManager.UpdateLastInteractionTime(item.KioskDeviceID, LastSerial);
                 }
             }
         }
