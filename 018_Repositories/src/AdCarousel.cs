@@ -39,7 +39,7 @@ namespace Repositories
         {
             Remove();
             TerminalAd selectedAd;
-            return SearchForTags(place, serviceId, out selectedAd, AdDataQueue) != null || SearchFor(place, serviceId, out selectedAd, AdDataQueue) != null;
+            return (Tags != null && Tags.Any() && SearchForTags(place, serviceId, out selectedAd, AdDataQueue) != null) || SearchFor(place, serviceId, out selectedAd, AdDataQueue) != null;
         }
 
         /// <summary>
