@@ -94,9 +94,9 @@ namespace Repositories.Dictionary
                     }
                 )
                     .Select(o => ServiceDataProvider.GetServiceInfo(o.Key))
-                    .Where(o => !needAddAmount.HasValue ||
+                    .Where(o => (o != null) && (!needAddAmount.HasValue ||
                                 (o.Service.PayMax.GetValueOrDefault() >= needAddAmount.Value &&
-                                 o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value))
+                                 o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value)))
                     .FirstOrDefault(InsureServiceValid);
 
             // Second pass: a service whose CardBINs parameter is present but empty serves any
@@ -118,9 +118,9 @@ namespace Repositories.Dictionary
                     }
                     )
                         .Select(o => ServiceDataProvider.GetServiceInfo(o.Key))
-                        .Where(o => !needAddAmount.HasValue ||
+                        .Where(o => (o != null) && (!needAddAmount.HasValue ||
                                     (o.Service.PayMax.GetValueOrDefault() >= needAddAmount.Value &&
-                                     o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value))
+                                     o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value)))
                         .FirstOrDefault(InsureServiceValid);
             }
             return ret;
@@ -152,9 +152,9 @@ namespace Repositories.Dictionary
                 }
                 )
                     .Select(o => ServiceDataProvider.GetServiceInfo(o.Key))
-                    .Where(o => !needAddAmount.HasValue ||
+                    .Where(o => (o != null) && (!needAddAmount.HasValue ||
                                 (o.Service.PayMax.GetValueOrDefault() >= needAddAmount.Value &&
-                                 o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value))
+                                 o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value)))
                     .FirstOrDefault(InsureServiceValid);
 
             if (ret == null)
@@ -174,9 +174,9 @@ namespace Repositories.Dictionary
                     }
                     )
                         .Select(o => ServiceDataProvider.GetServiceInfo(o.Key))
-                        .Where(o => !needAddAmount.HasValue ||
+                        .Where(o => (o != null) && (!needAddAmount.HasValue ||
                                     (o.Service.PayMax.GetValueOrDefault() >= needAddAmount.Value &&
-                                     o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value))
+                                     o.Service.PayMin.GetValueOrDefault() <= needAddAmount.Value)))
                         .FirstOrDefault(InsureServiceValid);
             }
             return ret;
@@ -370,7 +370,7 @@ namespace Repositories.Dictionary
                 return false;
             }
 
-            return binsArray.Where(x => !string.IsNullOrEmpty(x)).Select(x => x.Trim()).Any(x => pan.StartsWith(x));
+            return binsArray.Select(x => x.Trim()).Where(x => !string.IsNullOrEmpty(x)).Any(x => pan.StartsWith(x));
         }
     }
 }
