@@ -109,7 +109,7 @@ namespace AdvertisementMonitor.Marquee
             get
             {
                 var items = TextSource;
-                if (items.Count == 0)
+                if (items == null || items.Count == 0)
                 {
                     return null;
                 }
@@ -138,7 +138,10 @@ namespace AdvertisementMonitor.Marquee
             currentQueue.Clear();
             currentQueue.Add(Next);
             currentQueue.Add(Next);
-            renderTimer.Start();
+            if (renderTimer != null)
+            {
+                renderTimer.Start();
+            }
         }
 
         public void Stop()
@@ -195,6 +198,10 @@ namespace AdvertisementMonitor.Marquee
 
         private void PerformWait()
         {
+            if (renderTimer == null)
+            {
+                return;
+            }
             renderTimer.Stop();
             waitTimer.Start();
         }
