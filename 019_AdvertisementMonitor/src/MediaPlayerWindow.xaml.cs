@@ -129,7 +129,7 @@ namespace AdvertisementMonitor
             get
             {
                 skinDependencyPhoneUid = "1645";
-                if (settingsManager.Settings.UISettings.Skin == "TAC") skinDependencyPhoneUid = "1812";
+                if (SettingsManager.Settings.UISettings.Skin == "TAC") skinDependencyPhoneUid = "1812";
                 return skinDependencyPhoneUid;
             }
         }
