@@ -31,6 +31,7 @@ namespace PrintersManager
         private StringDictionary _parameters;
         private int _iteratorValue;
         private string _printData;
+        private readonly HashSet<XmlNode> _skippedWhitespace = new HashSet<XmlNode>();
 
         public CheckPrint()
         {
@@ -154,7 +155,7 @@ namespace PrintersManager
                             element.InnerText = GetSignature();
                             DigitalSignature = element.InnerText;
                             PrintElement(element);
-                            break;
+                            return;
                         case "barcodetypec":
                             _printer.FontSettings.BarcodeTypeC = true;
                             break;
@@ -445,6 +446,10 @@ namespace PrintersManager
                 // Each whitespace-only node prints exactly one line break, however many breaks it
                 // contains. This includes a single space between two tags.
                 case XmlNodeType.Whitespace:
+                    if (_skippedWhitespace.Remove(element))
+                    {
+                        break;
+                    }
                     SetFontSize(element);
                     _printer.PrintText(Environment.NewLine, false);
                     break;
@@ -472,14 +477,14 @@ namespace PrintersManager
         }
 
         /// <summary>
-        /// This removes at most one whitespace node, and only the one immediately after the
-        /// element.
+        /// This skips at most one whitespace node, and only the one immediately after the
+        /// element, on its next visit.
         /// </summary>
         private void DeleteExtraWhitespace(XmlNode element)
         {
             if (element.NextSibling != null && element.NextSibling.NodeType == XmlNodeType.Whitespace)
             {
-                element.ParentNode?.RemoveChild(element.NextSibling);
+                _skippedWhitespace.Add(element.NextSibling);
             }
         }
 
