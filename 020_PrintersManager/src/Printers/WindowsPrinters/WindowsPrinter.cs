@@ -738,7 +738,6 @@ namespace PrintersManager.Printers.WindowsPrinters
 					pos = pos2 + 2;
 					if (s != string.Empty)
 					{
-						FontSettings.Bold = false;
 						SendString(s, FontSettings.Bold ? 1 : 0);
 					}
 					SendString(Environment.NewLine, true);
@@ -746,7 +745,6 @@ namespace PrintersManager.Printers.WindowsPrinters
 				s = text.Substring(pos, text.Length - pos);
 				if (s != string.Empty)
 				{
-					FontSettings.Bold = true;
 					SendString(s, FontSettings.Bold ? 1 : 0);
 				}
 				if (lineFeed)
@@ -833,10 +831,18 @@ namespace PrintersManager.Printers.WindowsPrinters
 		}
 		protected override void BottomPaddingFeedPaper()
 		{
-			// Runs BottomPadding + 1 times, each an unbuffered print.
+			// Runs BottomPadding + 1 times: a buffered line break with UseCommands, otherwise an
+			// unbuffered print.
 			for (int i = 0; i <= BottomPadding; i++)
 			{
-				SendString(string.Empty, false);
+				if (UseCommands)
+				{
+					PrintText(Environment.NewLine, false);
+				}
+				else
+				{
+					SendString(string.Empty, false);
+				}
 			}
 		}
 		protected override void TopPaddingFeedPaper()
