@@ -115,7 +115,7 @@ namespace Dispatcher.Controls
                 // Numbers start at 1 and run over the whole list, not per page.
                 int p = 1;
                 var list = new List<PaymentItem>();
-                foreach (var v in value)
+                foreach (var v in value ?? Enumerable.Empty<Payment>())
                 {
                     list.Add(new PaymentItem { Number = p, Payment = v });
 
@@ -132,6 +132,7 @@ namespace Dispatcher.Controls
                         : (((list.Count - (_receiptsCount * (list.Count <= _receiptsCount * 2 ? 1 : 2))) - 1) / (_receiptsCount - 1)) + 1 + (list.Count <= _receiptsCount * 2 ? 1 : 2)
                         )
                     : 0;
+                _currentPage = 0;
 
 
                 TakePayments();
@@ -257,7 +258,9 @@ namespace Dispatcher.Controls
             var item = PaymentsItmesList.FirstOrDefault(x => x.Payment.PayID == payId);
             // A payment without a receipt can never be made active.
             if (string.IsNullOrEmpty(item?.Payment?.Receipt)) return;
-            var page = (int)((item.Number - 1) / _receiptsCount);
+            var page = (int)(item.Number <= _receiptsCount
+                ? 0
+                : Math.Min((item.Number - _receiptsCount - 1) / (_receiptsCount - 1) + 1, _pageSize - 1));
             if (page != _currentPage)
             {
                 _currentPage = page;
