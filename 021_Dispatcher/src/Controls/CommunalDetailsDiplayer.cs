@@ -118,10 +118,9 @@ namespace Dispatcher.Controls
         {
             Run.OnUiThread(this, () =>
             {
-                // The list is rebuilt only when the number of services differs from the cached
-                // list. A change that keeps the count keeps the old items. On a first load with no
-                // services, ServiceItems stays null.
-                if (_clientServiceManager.ClientServices.Count == _serviceItems.Count) return;
+                // The list is rebuilt only when the services differ from the cached list. On a
+                // first load with no services, ServiceItems stays null.
+                if (_clientServiceManager.ClientServices.SequenceEqual(_serviceItems.Select(s => s.Service))) return;
 
                 _serviceItems = new List<ServiceItem>();
                 // Ids are 1-based positions in the list.
@@ -140,6 +139,7 @@ namespace Dispatcher.Controls
                 // Paging appears only when there is more than one page: 4 items show it, 3 do not.
                 ShowPagingButtons = _serviceItems.Count > ItemsOnPage;
                 // Shows the first page after a rebuild.
+                _currentPage = 0;
                 ServiceItems = _serviceItems.Take(ItemsOnPage);
             });
         }
