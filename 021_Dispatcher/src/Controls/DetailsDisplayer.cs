@@ -196,12 +196,6 @@ namespace Dispatcher.Controls
                 }
                 else
                 {
-                    // serviceItems is still empty here, so this returns only when there are no
-                    // client services. The previous PagingService and ShowPagingButtons then stay
-                    // as they were.
-                    if (_clientServiceManager.ClientServices.Count == serviceItems.Count)
-                        return;
-
                     foreach (var service in _clientServiceManager.ClientServices)
                     {
                         serviceItems.Add(new ServiceItem
