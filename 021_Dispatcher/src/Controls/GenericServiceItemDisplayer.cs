@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using Dispatcher.Controls.Primitive;
 using Garvifen.BusinessObjects.GenericPageProperties;
 
@@ -11,15 +12,16 @@ namespace Dispatcher.Controls
 {
     /// <summary>
     /// Paged picker over GenericServicesItems. A click on a service in a ListBox sets
-    /// GenericServiceItem on the displayer that Selector currently points to.
+    /// GenericServiceItem on the displayer that contains that ListBox, or else on the one
+    /// Selector currently points to.
     /// </summary>
     public class GenericServiceItemDisplayer : Base.BaseControl
     {
         private delegate void SelectService(GenericServiceItem service);
         private const int _itemsOnPage = 5;
         /// <summary>
-        /// Static, so it points at the most recently constructed displayer. Unloading any instance
-        /// sets it to null, which stops selection for all of them.
+        /// Static, so it points at the most recently constructed displayer. Unloading that instance
+        /// sets it to null; lists inside a displayer still select through their own displayer.
         /// </summary>
         private static SelectService Selector;
         
@@ -82,11 +84,22 @@ namespace Dispatcher.Controls
             var item = list?.SelectedItem as GenericServiceItem;
             if (item != null)
             {
-                Selector?.Invoke(item);
+                var owner = FindDisplayer(list);
+                if (owner != null)
+                    owner.SelectGenericServiceItemInternal(item);
+                else
+                    Selector?.Invoke(item);
                 // Cleared so a later mouse-up on this list with nothing selected does not resend
                 // the previous service.
                 list.SelectedItem = null;
             }
+        }
+
+        private static GenericServiceItemDisplayer FindDisplayer(DependencyObject element)
+        {
+            while (element != null && !(element is GenericServiceItemDisplayer))
+                element = VisualTreeHelper.GetParent(element);
+            return element as GenericServiceItemDisplayer;
         }
 
         public GenericServiceItemDisplayer()
@@ -111,7 +124,8 @@ namespace Dispatcher.Controls
 
         private void GenericServiceItemDisplayer_Unloaded(object sender, RoutedEventArgs e)
         {
-            Selector = null;
+            if (Selector?.Target == this)
+                Selector = null;
             // Detached after the first unload, so a later reload does not run the initial build
             // again.
             Loaded -= GenericServiceItemDisplayerLoaded;
@@ -124,8 +138,7 @@ namespace Dispatcher.Controls
 
         public void LoadGenericServiceItems(string nameStartWith = null)
         {
-            // With a null or empty source nothing is rebuilt, and the previous pages and flags
-            // stay as they were.
+            // With a null or empty source the pages are emptied and the flags cleared.
             if (GenericServicesItems?.Any() ?? false)
             {
                 // StartsWith(string) is case-sensitive and uses the current culture. The filter is
@@ -139,6 +152,12 @@ namespace Dispatcher.Controls
                 ShowPagingButtons = services.Count() > ItemsOnPage;
                 // False when the filter matches nothing, even though the source has items.
                 HasItems = services.Any();
+            }
+            else
+            {
+                PagingService = new PagingItems<GenericServiceItem>(Enumerable.Empty<GenericServiceItem>(), ItemsOnPage);
+                ShowPagingButtons = false;
+                HasItems = false;
             }
         }
 
