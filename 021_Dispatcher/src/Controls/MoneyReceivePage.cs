@@ -95,7 +95,7 @@ namespace Dispatcher.Controls
                 ClientServiceContext.ClearNcpContext();
 
                 // Any client service carrying this variable disables the back button while paying.
-                EnabledBackButton = !ClientServiceManager.ClientServices.Any(x => x.Variables.HasVariable(" block_back_button_on_pay"));
+                EnabledBackButton = !ClientServiceManager.ClientServices.Any(x => x.Variables.HasVariable("block_back_button_on_pay"));
 
                 var payService = ModuleContext.PaymentsReceiver;
                 if (payService != null)
@@ -212,7 +212,7 @@ namespace Dispatcher.Controls
 
             // A paused payment is left open so OnPageLoaded can resume it through ContinuePayment
             // and ContinueReceive; any other payment is closed without final-page handling.
-            if (!ClientServiceContext.IsPaymentPaused)
+            if (ClientServiceContext != null && !ClientServiceContext.IsPaymentPaused)
             {
                 CompleteReceive(false);
             }
