@@ -553,6 +553,7 @@ namespace Dispatcher.Controls
 
         protected virtual void BarcodeRead(object sender, BarcodeReadEventArgs e)
         {
+            var gateTaken = false;
             try
             {
                 // Every scanned barcode restarts the idle timer, even one that is then ignored.
@@ -564,9 +565,9 @@ namespace Dispatcher.Controls
 
                 // WaitOne(0) never blocks. It returns false when the static AutoResetEvent is
                 // unsignalled, and a true result resets the event in the same call. The finally
-                // block below always sets it again, including after the early return for an
-                // ignored barcode.
-                if (validationInProgress || !OnBarcodeReaded.WaitOne(0))
+                // block below sets it again only when this call took it, so an ignored barcode
+                // leaves the gate as it was.
+                if (validationInProgress || !(gateTaken = OnBarcodeReaded.WaitOne(0)))
                 {
                     Logger.Info($"Потік {(validationInProgress ? "валідації" : "обробки barcode")} ще не завершив роботу.Barcode буде проігноровано.");
                     return;
@@ -581,7 +582,8 @@ namespace Dispatcher.Controls
             }
             finally
             {
-                OnBarcodeReaded.Set();
+                if (gateTaken)
+                    OnBarcodeReaded.Set();
             }
         }
 
