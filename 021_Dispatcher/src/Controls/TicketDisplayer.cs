@@ -61,7 +61,7 @@ namespace Dispatcher.Controls
             DependencyProperty.Register(
                 "TicketItmes",
                 typeof(IEnumerable<TicketItem>),
-                typeof(CheckDisplayer),
+                typeof(TicketDisplayer),
                 new PropertyMetadata(null, PropertyChangedCallback));
 
         public static readonly DependencyProperty CurrentItemProperty =
@@ -123,7 +123,7 @@ namespace Dispatcher.Controls
                 SetValue(TicketsProperty, value);
                 var i = 1;
                 var ticketsList = new List<TicketItem>();
-                foreach (var ticket in value)
+                foreach (var ticket in value ?? Enumerable.Empty<Ticket>())
                 {
                     ticketsList.Add(new TicketItem
                     {
@@ -135,6 +135,7 @@ namespace Dispatcher.Controls
                 }
 
                 TicketItmesList = ticketsList;
+                _currentPage = 0;
                 // Page count for _ticketsCount of 8. Up to 8 tickets gives 0 (one page, no
                 // paging). Exactly 16 gives 2. 12 gives (12-8-1)/7+1+1 = 2. 20 gives
                 // (20-16-1)/7+1+2 = 3. 24 gives (24-16-1)/7+1+2 = 4. This must be set before
@@ -437,9 +438,9 @@ namespace Dispatcher.Controls
 
         private static class Constants
         {
-            public const string BARCODE = @"<barcode>(.*)</barcode>";
-            public const string BARCODE_TYPE_C = @"<barcodeTypeC>(.*)</barcodeTypeC>";
-            public const string QRCODE = @"<qrcode>(.*)</qrcode>";
+            public const string BARCODE = @"<barcode>(.*?)</barcode>";
+            public const string BARCODE_TYPE_C = @"<barcodeTypeC>(.*?)</barcodeTypeC>";
+            public const string QRCODE = @"<qrcode>(.*?)</qrcode>";
         }
     }
 
