@@ -34,6 +34,8 @@ namespace Dispatcher.Extensions
                         serviceVariable.IsUserSelected = false;
                         value = keyValuePair.Value;
                     }
+                    if (value == null)
+                        value = keyValuePair.Value;
                 }
                 else
                     value = keyValuePair.Value;
