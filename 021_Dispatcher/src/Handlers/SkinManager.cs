@@ -669,7 +669,7 @@ namespace Dispatcher.Handlers
                 return;
             }
 
-            if (e.Property.Name == "UISettings")
+            if (e.Property.Name == "DisableAutoSkinSwitching")
             {
                 skinManager.SetLightThemeTimer();
             }
@@ -677,6 +677,7 @@ namespace Dispatcher.Handlers
             {
                 // A change to either bound re-evaluates the active skin against the new period.
                 skinManager.ChangeSkin(null);
+                skinManager.SetLightThemeTimer();
             }
 
             // Written for every change of the three bound settings, even when the skin stays the
