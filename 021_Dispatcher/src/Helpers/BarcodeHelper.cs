@@ -71,7 +71,8 @@ namespace Dispatcher.Helpers
             {
                 // Scanning needs all of these: the global setting, a found device, and the
                 // per-service BarcodeReader/UseBarcodeReader flag.
-                if (_settings.BarcodeReaderSettings.UseBarcodeReader && BarcodeReader?.ІsFound == true && BarcodeDevice != null && Context.ModuleContext.ServiceDictionary.GetValue<bool>(service.ServiceId, "BarcodeReader", "UseBarcodeReader", false))
+                service = service == null ? Context.ModuleContext.ClientServiceManager.CurrentItem : service;
+                if (_settings.BarcodeReaderSettings.UseBarcodeReader && BarcodeReader?.ІsFound == true && BarcodeDevice != null && service != null && Context.ModuleContext.ServiceDictionary.GetValue<bool>(service.ServiceId, "BarcodeReader", "UseBarcodeReader", false))
                 {
                     if (BarcodeDevice.Open(false))
                     {
@@ -84,7 +85,7 @@ namespace Dispatcher.Helpers
             }
             else
             {
-                if (BarcodeReader.IsInitialized)
+                if (BarcodeReader?.IsInitialized == true)
                 {
                     // Default settings are sent before StopScan and Close, while the device is
                     // still open to receive them.
@@ -117,7 +118,7 @@ namespace Dispatcher.Helpers
                     return _barcodeReaderUsed = true;
                 }
             }
-            if (BarcodeReader.IsInitialized)
+            if (BarcodeReader?.IsInitialized == true)
             {
                 RestoreDefaultSettings();
                 BarcodeReader.StopScan();
