@@ -132,7 +132,7 @@ namespace Dispatcher.Helpers
                     else
                     {
                         Log.Info($"Верифікація недоступна.");
-                        UIDispatcher.ShowMessageBoxLimitExceededMessageBox(paySum, 10, clearCurrentPage: true, canBeVerified: true);
+                        UIDispatcher.ShowMessageBoxLimitExceededMessageBox(paySum, 10, clearCurrentPage: true, canBeVerified: false);
                     }
                     return false;
                 }
