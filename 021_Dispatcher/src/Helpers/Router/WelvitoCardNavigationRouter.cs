@@ -76,7 +76,7 @@ namespace Dispatcher.Helpers.Router
             }
 
             var idx = Array.IndexOf(PageOrder, currentPage);
-            if (idx != 0)
+            if (idx > 0)
             {
                 UIDispatcher.LoadPage(PageOrder[idx - 1]);
             }
