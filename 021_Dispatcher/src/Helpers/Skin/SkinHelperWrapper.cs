@@ -44,22 +44,22 @@ namespace Dispatcher.Helpers.Skin
         /// <summary>
         /// Информация о возможности получения товаров через телеграм бота
         /// </summary>
-        public string InfoPsTgBot => LanguageContext?.Translate(ActiveSkin.InfoPsTgBotUid);
+        public string InfoPsTgBot => ActiveSkin == null ? null : LanguageContext?.Translate(ActiveSkin.InfoPsTgBotUid);
 
         /// <summary>
         /// Адрес телеграм бота
         /// </summary>
-        public string InfoPsTgBotAddress => LanguageContext?.Translate(ActiveSkin.InfoPsTgBotAddressUid);
+        public string InfoPsTgBotAddress => ActiveSkin == null ? null : LanguageContext?.Translate(ActiveSkin.InfoPsTgBotAddressUid);
 
         /// <summary>
         /// Адрес QR кода для телеграм бота
         /// </summary>
-        public string InfoPsTgBotQRAddress => LanguageContext?.Translate(ActiveSkin.InfoPsTgBotQRAddressUid);
+        public string InfoPsTgBotQRAddress => ActiveSkin == null ? null : LanguageContext?.Translate(ActiveSkin.InfoPsTgBotQRAddressUid);
 
         /// <summary>
         /// Адрес QR кода для телеграм бота получения статуса оплаты
         /// </summary>
-        public string InfoPsPayStatusQRAddress => LanguageContext?.Translate(ActiveSkin.InfoPsPayStatusQRAddressUid);
+        public string InfoPsPayStatusQRAddress => ActiveSkin == null ? null : LanguageContext?.Translate(ActiveSkin.InfoPsPayStatusQRAddressUid);
 
         /// <summary>
         /// Occurs when a property value changes
