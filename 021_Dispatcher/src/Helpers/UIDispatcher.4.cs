@@ -529,7 +529,7 @@ namespace Dispatcher.Helpers
         public static void LoadSmsEnterPage(ICommand nextCommand = null,
             ICommand backCommand = null)
         {
-            LoadPage("Generic/PhoneEnter", false);
+            LoadPage("Generic/SmsConfirm", false);
 
             // The commands can only be set after LoadPage, because ScreenContent is the page it
             // just loaded. A null command leaves the page's own command in place.
