@@ -605,6 +605,8 @@ namespace Dispatcher.Helpers
                 return;
             }
 
+            try
+            {
             switch (e.Result)
             {
                 case Interfaces.OperationResult.Success:
@@ -650,10 +652,13 @@ namespace Dispatcher.Helpers
                     ShowInfoMessageBox(2077);
                     break;
             }
-
+            }
+            finally
+            {
             // The handle is set again after every branch of the switch, so the next card can only
             // be processed after this one has been fully handled.
             _onCardInserted.Set();
+            }
         }
 
         private static string MaskPanForLog(string number)
