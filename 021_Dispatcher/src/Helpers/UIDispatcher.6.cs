@@ -47,9 +47,11 @@ namespace Dispatcher.Helpers
 			// past this check signals the event again at the end.
 			if (validationInProgress || !_onCardInserted.WaitOne(0))
 			{
-				Logger.Warn(string.Format("Потік {0} ще не завершив роботу. Відсканована карка буде проігнорована.\nResult:{1}{2}.", validationInProgress ? "валідації" : "обробки номеру карти", (e != null) ? new OperationResult?(e.Result) : null, (e != null && e.Result == OperationResult.Success) ? string.Format(", PAN:{0}, Issuer:{1}, ValidTill:{2}", ((e != null) ? e.Value : null)?.Number, ((e != null) ? e.Value : null)?.Issuer, ((e != null) ? e.Value : null)?.ValidTill) : string.Empty));
+				Logger.Warn(string.Format("Потік {0} ще не завершив роботу. Відсканована карка буде проігнорована.\nResult:{1}{2}.", validationInProgress ? "валідації" : "обробки номеру карти", (e != null) ? new OperationResult?(e.Result) : null, (e != null && e.Result == OperationResult.Success) ? string.Format(", PAN:{0}, Issuer:{1}", ((e != null) ? e.Value : null)?.Number?.HidePan(), ((e != null) ? e.Value : null)?.Issuer) : string.Empty));
 				return;
 			}
+			try
+			{
 			switch (e.Result)
 			{
 			case OperationResult.Success:
@@ -89,7 +91,11 @@ namespace Dispatcher.Helpers
 				ShowInfoMessageBox(2077);
 				break;
 			}
-			_onCardInserted.Set();
+			}
+			finally
+			{
+				_onCardInserted.Set();
+			}
 		}
 
 		/// <summary>
