@@ -402,11 +402,11 @@ namespace Dispatcher.PageContext
         #region Листание пользователем
 
         /// <summary>
-        /// True while groups beyond the current window remain. The window ends at GroupOffset +
-        /// DisplayGroupCount.
+        /// True while groups beyond the current window remain. The window ends at GroupOffset plus
+        /// the number of groups shown, which excludes the Others slot outside multi-service mode.
         /// </summary>
         private bool NeedGroupOffset =>
-            GroupOffset + DisplayGroupCount < GroupsCount;
+            GroupOffset + (ClientServiceContext.IsMultiService ? DisplayGroupCount : DisplayGroupCount - 1) < GroupsCount;
 
         private void MoveGroupOffset()
         {
@@ -768,6 +768,8 @@ namespace Dispatcher.PageContext
             if (universal != null)
             {
                 UniversalService = universal;
+                NotifyPropertyChanged(nameof(UniversalService));
+                NotifyPropertyChanged(nameof(CanGoUniversalService));
             }
             else
             {
@@ -783,6 +785,8 @@ namespace Dispatcher.PageContext
             if (universal != null)
             {
                 ArmyAssistanceService = universal;
+                NotifyPropertyChanged(nameof(ArmyAssistanceService));
+                NotifyPropertyChanged(nameof(CanGoArmyAssistanceService));
             }
             else
             {
