@@ -66,7 +66,22 @@ namespace Dispatcher.ServiceMenu
             // worker re-enables them once the check returns.
             EnablePingButtons(false);
             Console.Text = $"Перевірка з'єднання ...\nАктивний адаптер: {ModuleContext.ConnectionManager?.CurrentInterface?.Name}";
-            ThreadPool.QueueUserWorkItem(w => { UpdateConnectionStatus(ModuleContext.ConnectionManager.CheckConnectionExists(false)); EnablePingButtons(true); });
+            ThreadPool.QueueUserWorkItem(w =>
+                {
+                    try
+                    {
+                        UpdateConnectionStatus(ModuleContext.ConnectionManager?.CheckConnectionExists(false) == true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error(ex.Message, ex);
+                        PrintConsole(ex.Message);
+                    }
+                    finally
+                    {
+                        EnablePingButtons(true);
+                    }
+                });
         }
 
         void UpdateConnectionStatus(bool status)
