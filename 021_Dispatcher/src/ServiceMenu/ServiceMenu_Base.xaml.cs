@@ -1595,8 +1595,14 @@ namespace Dispatcher.ServiceMenu
 
             // Synchronous path, used when sender is null. The caller's thread does the work and
             // the caller unlocks the tabs.
-            PartialEncashmentButton_ClickInternal(sender, e, isPartialEncashment);
-            _partialEncashProcessEvent.Set();
+            try
+            {
+                PartialEncashmentButton_ClickInternal(sender, e, isPartialEncashment);
+            }
+            finally
+            {
+                _partialEncashProcessEvent.Set();
+            }
         }
 
         /// <summary>
@@ -1692,27 +1698,49 @@ namespace Dispatcher.ServiceMenu
                             break;
                     }
 
+                    validator.AcceptingBill -= ValidatorOnAcceptingBill;
                     validator.AcceptingBill += ValidatorOnAcceptingBill;
+                    validator.BillJammed -= ValidatorOnBillJammed;
                     validator.BillJammed += ValidatorOnBillJammed;
+                    validator.BillReturned -= ValidatorOnBillReturned;
                     validator.BillReturned += ValidatorOnBillReturned;
+                    validator.Busy -= ValidatorOnBusy;
                     validator.Busy += ValidatorOnBusy;
+                    validator.CassetteFull -= ValidatorOnCassetteFull;
                     validator.CassetteFull += ValidatorOnCassetteFull;
+                    validator.CassetteRemoved -= ValidatorOnCassetteRemoved;
                     validator.CassetteRemoved += ValidatorOnCassetteRemoved;
+                    validator.Cheated -= ValidatorOnCheated;
                     validator.Cheated += ValidatorOnCheated;
+                    validator.Disabled -= ValidatorOnDisabled;
                     validator.Disabled += ValidatorOnDisabled;
+                    validator.EscrowBill -= ValidatorOnEscrowBill;
                     validator.EscrowBill += ValidatorOnEscrowBill;
+                    validator.Failure -= ValidatorOnFailure;
                     validator.Failure += ValidatorOnFailure;
+                    validator.HoldingBill -= ValidatorOnHoldingBill;
                     validator.HoldingBill += ValidatorOnHoldingBill;
+                    validator.Idling -= ValidatorOnIdling;
                     validator.Idling += ValidatorOnIdling;
+                    validator.Initializing -= ValidatorOnInitializing;
                     validator.Initializing += ValidatorOnInitializing;
+                    validator.Pause -= ValidatorOnPause;
                     validator.Pause += ValidatorOnPause;
+                    validator.RejectingBill -= ValidatorOnRejectingBill;
                     validator.RejectingBill += ValidatorOnRejectingBill;
+                    validator.ReturningBill -= ValidatorOnReturningBill;
                     validator.ReturningBill += ValidatorOnReturningBill;
+                    validator.SmartEmptied -= ValidatorOnSmartEmptied;
                     validator.SmartEmptied += ValidatorOnSmartEmptied;
+                    validator.SmartEmptying -= ValidatorOnSmartEmptying;
                     validator.SmartEmptying += ValidatorOnSmartEmptying;
+                    validator.BillTransferedToStacker -= OnBillTransferedToStacker;
                     validator.BillTransferedToStacker += OnBillTransferedToStacker;
+                    validator.ErrorDuringPayout -= OnErrorDuringPayout;
                     validator.ErrorDuringPayout += OnErrorDuringPayout;
+                    validator.HopperJammed -= ValidatorHopperJammed;
                     validator.HopperJammed += ValidatorHopperJammed;
+                    validator.VlaidatorBlocked -= VlaidatorBlocked;
                     validator.VlaidatorBlocked += VlaidatorBlocked;
 
 
