@@ -145,8 +145,8 @@ namespace Dispatcher.Xaml.BratavexUni
             {
                 var periods = Serializer.ExtractObject<List<Period>>(Variables["entertainment_periods"].ToString());
                 // Only the first period's sessions are passed to the next page. An empty period
-                // list makes First throw.
-                Variables["entertainments_list"] = periods.First().Entertainments;
+                // list passes no sessions.
+                Variables["entertainments_list"] = periods.Select(p => p.Entertainments).FirstOrDefault();
                 UIDispatcher.LoadPage("BratavexUni/SeanceSelect", fromHistory: true);
             }
         }
