@@ -106,7 +106,7 @@ namespace Dispatcher.Xaml.Cashout
         public override void TimerTimeout()
         {
             Logger.Info("Закриття видачі по таймауту...");
-            ModuleContext.PaymentsReceiver.ClosePayout();
+            ModuleContext.PaymentsReceiver?.ClosePayout();
             UIDispatcher.LoadFinalPage(ClientServiceManager.ClientServices);
         }
 
