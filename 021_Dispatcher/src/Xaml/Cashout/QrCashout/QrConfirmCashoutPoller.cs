@@ -54,7 +54,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout
                     response.IsErrorMessage, response.NeedEndPoll);
             }
 
-            else if (response.NeedEndPoll)
+            else if (response?.NeedEndPoll == true)
             {
                 // NeedEndPoll with an empty or repeated message shows generic error 2827.
                 UIDispatcher.ShowInfoMessageBox(
