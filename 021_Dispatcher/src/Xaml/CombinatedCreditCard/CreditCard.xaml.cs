@@ -25,9 +25,13 @@ namespace Dispatcher.Xaml.CombinatedCreditCard
 
         private void CreditCard_Loaded(object sender, RoutedEventArgs e)
         {
-            // Detached on first run, so this setup happens once even if the page is loaded into
-            // the tree again.
+            // Detached on each run and reattached by Unloaded, so this setup happens once per
+            // time the page is loaded into the tree.
             Loaded -= CreditCard_Loaded;
+            Unloaded -= CreditCard_Unloaded;
+            Unloaded += CreditCard_Unloaded;
+            RemoveHandler(PreviewMouseUpEvent, _previewMouseUpHandler);
+            AddHandler(PreviewMouseUpEvent, _previewMouseUpHandler, true);
             if (_vm != null)
             {
                 // Removing before adding keeps a single subscription.
@@ -50,6 +54,7 @@ namespace Dispatcher.Xaml.CombinatedCreditCard
             }
 
             RemoveHandler(PreviewMouseUpEvent, _previewMouseUpHandler);
+            Loaded += CreditCard_Loaded;
         }
 
         private void Vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
