@@ -175,7 +175,7 @@ namespace Dispatcher.Xaml.Communal
             SaveCommand = new RelayCommand(Save);
 
         
-            PagingСounters = new PagingItems<CounterView>(GetCounterViews(CommunalUtility.Counters), 2)
+            PagingСounters = new PagingItems<CounterView>(GetCounterViews(CommunalUtility?.Counters ?? Enumerable.Empty<Counter>()), 2)
             {
                 AfterNextAction = PageChanged,
                 AfterPreviousAction = PageChanged
