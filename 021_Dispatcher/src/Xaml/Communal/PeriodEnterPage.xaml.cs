@@ -49,13 +49,13 @@ namespace Dispatcher.Xaml.Communal
 
         public void SaveCommandExecute(object o)
         {
-            var address = _communalInfo == null ? ClientServiceManager.CurrentItem.CommunalInfoContext: null;
-            // Dates are written only to the CommunalInfo passed to the constructor. The dialog
-            // closes in every case.
-            if (_communalInfo != null && this.GetPeriod(out DateTime dateFrom, out DateTime dateTo))
+            var address = _communalInfo ?? ClientServiceManager.CurrentItem.CommunalInfoContext;
+            // Dates are written to the CommunalInfo passed to the constructor, or else to the
+            // current client context. The dialog closes in every case.
+            if (address != null && this.GetPeriod(out DateTime dateFrom, out DateTime dateTo))
             {
-                _communalInfo.DateFrom = dateFrom;
-                _communalInfo.DateTo = dateTo;
+                address.DateFrom = dateFrom;
+                address.DateTo = dateTo;
             }
             UIDispatcher.CloseDialogWindow();
         }
