@@ -150,7 +150,7 @@ namespace Dispatcher.Xaml.CreditCard
         {
             // Next also requires a card still present in the reader, not only a complete and
             // agreed form.
-            return this.IsComplete && this.IsAgreed && ModuleContext.PaymentsReceiver.CardReader.Device.HasCard;
+            return this.IsComplete && this.IsAgreed && (ModuleContext.PaymentsReceiver?.CardReader?.Device.HasCard ?? false);
         }
 
         private void ExecuteNext(object o)
