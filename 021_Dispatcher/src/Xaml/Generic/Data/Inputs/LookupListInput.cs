@@ -31,7 +31,8 @@ namespace Dispatcher.Xaml.Generic.Data.Inputs
                 _selectedItem = value;
                 // The selection writes Value without raising LivePropertyChanged, so picking an
                 // item does not start a new filter pass.
-                SilentSetInputValue(value.Val);
+                if (value != null)
+                    SilentSetInputValue(value.Val);
                 OnPropertyChanged("IsInputComplete");
             }
         }
