@@ -16,8 +16,11 @@ namespace Dispatcher.Xaml.Generic.Data.Inputs
                 _value = value;
                 // Removing before adding keeps a single handler when the same list is assigned
                 // again.
-                Value.ListChanged -= SourceListOnListChanged;
-                Value.ListChanged += SourceListOnListChanged;
+                if (_value != null)
+                {
+                    Value.ListChanged -= SourceListOnListChanged;
+                    Value.ListChanged += SourceListOnListChanged;
+                }
                 OnPropertyChanged("Value");
             }
         }
