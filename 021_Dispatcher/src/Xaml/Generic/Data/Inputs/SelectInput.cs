@@ -26,7 +26,7 @@ namespace Dispatcher.Xaml.Generic.Data.Inputs
                 _selectedItem = value;
                 // Picking an item copies its Val into Value. Writing Value directly leaves
                 // SelectedItem unchanged, so completion depends only on a pick.
-                SilentSetInputValue(value.Val);
+                SilentSetInputValue(value?.Val);
                 OnPropertyChanged("IsInputComplete");
             }
         }
