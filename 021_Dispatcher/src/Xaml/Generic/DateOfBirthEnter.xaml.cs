@@ -44,6 +44,9 @@ namespace Dispatcher.Xaml.Generic
 
             SetBindingToDateOfBirthInput();
 
+            SetLastCommand();
+
+            if (NextCommand == WindowCommands.Validate)
             NextCommand = new RelayCommand(o =>
                             {
                                 // A one-shot action taken through TryPopVariable. When present and
@@ -59,12 +62,11 @@ namespace Dispatcher.Xaml.Generic
                                 }
                             });
 
+            if (BackCommand == WindowCommands.LoadPreviousPage)
             BackCommand = new RelayCommand(o =>
                                             {
                                                 Helpers.UIDispatcher.GoToPreviousPage(null, true);
                                             });
-
-            SetLastCommand();
         }
         /// <summary>
         /// XAML and bindings call SetValue directly. Only assignments through this setter update
