@@ -265,7 +265,19 @@ namespace Dispatcher.Xaml.Generic.ViewModels
                 () => responseData = SendGetFieldsRequest())
                 .ContinueWith(o =>
                 {
-                    // A faulted request also ends here, because responseData keeps its default.
+                    // A faulted request is logged and the wait window is closed.
+                    if (o.IsFaulted)
+                    {
+                        foreach (Exception exception in o.Exception.InnerExceptions)
+                        {
+                            Logger.Error("Помилка у фоні", exception);
+                        }
+
+                        Utilities.Run.OnUiThread(context, () => CloseDialogWindow());
+
+                        return;
+                    }
+
                     if (responseData == null)
                     {
                         return;
@@ -316,6 +328,8 @@ namespace Dispatcher.Xaml.Generic.ViewModels
                         {
                             Logger.Error("Помилка у фоні", exception);
                         }
+
+                        Utilities.Run.OnUiThread(context, () => CloseDialogWindow());
 
                         return;
                     }
