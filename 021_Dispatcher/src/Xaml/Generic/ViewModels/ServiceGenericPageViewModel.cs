@@ -176,8 +176,8 @@ namespace Dispatcher.Xaml.Generic.ViewModels
         protected override ValidationResponseData SendGetFieldsRequest()
         {
             //Валидация
-            RequisitesValidator.BeginValidate(new ValidationParam("generic_retrieve_properties") { ShowValidationScreen = true });
             _validationFinishedEvent.Reset();
+            RequisitesValidator.BeginValidate(new ValidationParam("generic_retrieve_properties") { ShowValidationScreen = true });
 
             // Waits up to 40 seconds for InvokedValidationFinished; on timeout the result is null,
             // and that null is also stored as the last response, so a later save finds nothing to
@@ -203,6 +203,7 @@ namespace Dispatcher.Xaml.Generic.ViewModels
             PageVM.Variables["generic_list_key", VariableType.Local] = key;
             PageVM.Variables["generic_list_filter", VariableType.Local] = filter;
             //Валидация
+            _validationFinishedEvent.Reset();
             RequisitesValidator.BeginValidate(new ValidationParam("generic_retrieve_live_values") { ShowValidationScreen = true });
             if (!_validationFinishedEvent.WaitOne(TimeSpan.FromSeconds(40)))//для того чтобы знать пока он не получит все поля
             {
@@ -255,6 +256,7 @@ namespace Dispatcher.Xaml.Generic.ViewModels
                 }
             }
 
+            _validationFinishedEvent.Reset();
             RequisitesValidator.BeginValidate(new ValidationParam("generic_properties_validation") { ShowValidationScreen = true });
             if (!_validationFinishedEvent.WaitOne(TimeSpan.FromSeconds(40)))//для того чтобы знать пока он не получит все поля
             {
