@@ -92,8 +92,8 @@ namespace Dispatcher.Xaml
         }
 
         /// <summary>
-        /// Zero means not yet computed. The first read needs userAgreement loaded, because
-        /// GetPageHeight reads its font.
+        /// Zero means not yet computed. GetPageHeight reads the font of userAgreement, or of a
+        /// default TextBlock when none is loaded.
         /// </summary>
         public double PageHight
         {
@@ -102,7 +102,7 @@ namespace Dispatcher.Xaml
                 if (_pageHight > 0)
                     return _pageHight;
 
-                _pageHight = GetPageHeight(userAgreement);
+                _pageHight = GetPageHeight(userAgreement ?? new TextBlock());
                 return _pageHight;
             }
         }
@@ -142,7 +142,9 @@ namespace Dispatcher.Xaml
                             int realLength = match.Length - leadingSpaces;
                             string cleanText = match.Value.Trim();
                             // Text between the previous match and this one becomes a plain run. A
-                            // match starting before lastIndex adds no gap text.
+                            // match starting before lastIndex overlaps a previous link and is skipped.
+                            if (realIndex < lastIndex)
+                                continue;
                             if (realIndex > lastIndex)
                                 newInlines.Add(new Run(run.Text.Substring(lastIndex, realIndex - lastIndex)));
 
