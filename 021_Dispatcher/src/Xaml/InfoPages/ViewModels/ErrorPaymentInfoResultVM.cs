@@ -105,7 +105,7 @@ namespace Dispatcher.Xaml.InfoPages.ViewModels
         {
             if (Payments == null)
                 return false;
-            if (Payments.Count > 1)
+            if (Payments.Count != 1)
                 return false;
 
             Payment payment = this.Payments.Single();
