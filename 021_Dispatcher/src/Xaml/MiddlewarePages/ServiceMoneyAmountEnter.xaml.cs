@@ -67,7 +67,6 @@ namespace Dispatcher.Xaml.MiddlewarePages
 			// with a non-fixed price.
 			ClientServiceManager.CurrentItem.UserMoneyCash = null;
 			ClientServiceManager.CurrentItem.UserMoneyInput = null;
-			AddHandler(ClearAllButton.ClearedEvent, new RoutedEventHandler(SumClearedTarget));
 			EnsureCorrectCommissionProcessor();
 		}
 		/// <summary>
