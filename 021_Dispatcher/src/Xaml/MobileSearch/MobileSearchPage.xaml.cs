@@ -186,6 +186,7 @@ namespace Dispatcher.Xaml.MobileSearch
 					}
 					NotifyPropertyChanged("SelectedService");
 					NotifyPropertyChanged("IsServiceSelected");
+					NotifyPropertyChanged("IsCalculatorEnabled");
 				}
 			}
 		}
