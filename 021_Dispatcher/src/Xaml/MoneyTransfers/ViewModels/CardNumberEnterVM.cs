@@ -364,6 +364,7 @@ namespace Dispatcher.Xaml.MoneyTransfers.ViewModels
             {
                 ClearCardData();
             }
+            _lastCard = Text;
         }
 
         private void ClearByCardreader(string cardrederValue)
