@@ -402,7 +402,8 @@ namespace Dispatcher.Xaml.MultiplyServices
             
             // The only usable method is the POS one, so the terminal is checked first. The result
             // arrives in PosButtonInitializeComplete.
-            if (paymentMethods.Count() == 1 && PaymentMethodExtensions.PayMethodType(paymentMethods.FirstOrDefault()) == PaymentMethodTypes.Pos.GetId())
+            if (paymentMethods.Count() == 1 && PaymentMethodExtensions.PayMethodType(paymentMethods.FirstOrDefault()) == PaymentMethodTypes.Pos.GetId()
+                && PosButton != null)
             {
                 Logger.Info("Доступно лише 1 метод POS, перевіряємо його доступність...");
                 PosButton.InitializeComplete += PosButtonInitializeComplete;
