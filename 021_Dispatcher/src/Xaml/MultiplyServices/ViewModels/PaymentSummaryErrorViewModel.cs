@@ -106,7 +106,7 @@ namespace Dispatcher.Xaml.MultiplyServices.ViewModels
                     return;
 
                 _printPaymentsModel = value;
-                NotifyPropertyChanged("MainPaymentId");
+                NotifyPropertyChanged("PrintPaymentsModel");
             }
         }
 
