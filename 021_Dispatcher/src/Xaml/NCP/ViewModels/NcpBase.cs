@@ -377,10 +377,14 @@ bool needCloseValidationWindow = true)
                                            , TimeSpan? timeout = null)
         {
             // With no timeout this blocks the caller until any previous poll has ended.
-            if (!_checkNcp.WaitOne())
+            lock (_checkNcp)
             {
-                onFailedCallback?.Invoke();
-                return;
+                if (!_checkNcp.WaitOne())
+                {
+                    onFailedCallback?.Invoke();
+                    return;
+                }
+                _checkNcp.Reset();
             }
             // A fresh exit event is created for each poll.
             _exit = new ManualResetEvent(false);
@@ -447,8 +451,7 @@ bool needCloseValidationWindow = true)
                 }
             }
 
-            // Released before cleanup so a waiting CheckNcpStatus can start its poll.
-            _checkNcp.Set();
+            // Released by the cleanup once this poll is closed, so a waiting CheckNcpStatus can then start its poll.
             CloseNcpStatusPollerThread();
         }
 
@@ -458,16 +461,25 @@ bool needCloseValidationWindow = true)
         /// </summary>
         private static void CloseNcpStatusPollerThread()
         {
+            var exit = _exit;
+            var pollerThread = _checkNcpStatusPollerThread;
             Run.OnBackgroundThread(() =>
             {
-                _exit?.Set();
-
-                if (_checkNcpStatusPollerThread != null && _checkNcpStatusPollerThread.IsAlive)
+                try
                 {
-                    _checkNcpStatusPollerThread.Abort();
-                }
+                    exit?.Set();
 
-                _exit?.Close();
+                    if (pollerThread != null && pollerThread.IsAlive)
+                    {
+                        pollerThread.Abort();
+                    }
+
+                    exit?.Close();
+                }
+                finally
+                {
+                    _checkNcp.Set();
+                }
 
             }, 2);
         }
