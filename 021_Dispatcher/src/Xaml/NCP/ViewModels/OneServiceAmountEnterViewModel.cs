@@ -181,7 +181,7 @@ namespace Dispatcher.Xaml.NCP.ViewModels
             {
                 //Если сумма оплаты больше максимальный суммы для данного платежа, то
                 //возможно проверить, то пользователь будет проверен
-                if (ModuleContext.ClientServiceManager.CanBeVerified)
+                if (CanBeVerified)
                 {
                     WindowCommands.LoadStartVerificationPage.Execute(null);
                     return;
