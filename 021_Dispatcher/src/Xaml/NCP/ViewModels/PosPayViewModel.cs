@@ -317,6 +317,7 @@ namespace Dispatcher.Xaml.NCP.ViewModels
 
                     if (!isTerminalOpened)
                     {
+                        lastOperation = new PaymentOperationResult(false, new Interfaces.PosTerminal.Models.PaymentInfo());
                         lastOperation.Data.ResponseCode = "2003";
                         lastOperation.Result = false;
                     }
