@@ -17,9 +17,9 @@ namespace Dispatcher.Xaml.PaymentBatch.Converters
             var isGlobalInfoReceived = values[2] as bool?;
             var isError = values[3] as bool?;
 
-            // Only an explicit false for the error flag disables the box here. A null error flag
+            // Only an explicit true for the error flag disables the box here. A null error flag
             // does not.
-            if (isGlobalInfoReceived == true || isError == false)
+            if (isGlobalInfoReceived == true || isError == true)
             {
                 return false;
             }
