@@ -344,7 +344,7 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
 
             sb.AppendLine(ModuleContext.LanguageContext.Translate(1674));
 
-            UIDispatcher.ShowTextMessageBox(1836, 30, true);
+            UIDispatcher.ShowTextMessageBox(sb.ToString(), 30, true, false, true);
         }
 
         private void ValidateInner()
@@ -530,7 +530,7 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
 
             // Every path clears IsDelivery on all items and restores the amounts of the one that
             // had it, so at most one item is ever the delivery item.
-            if (!service.IsDelivery)
+            if (service.IsDelivery)
             {
                 Paging.AllItems.Foreach(x =>
                 {
