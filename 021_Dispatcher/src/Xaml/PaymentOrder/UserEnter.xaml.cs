@@ -109,7 +109,6 @@ namespace Dispatcher.Xaml.PaymentOrder
             this.ClientServiceManager.CurrentItem.UserMoneyCash = null;
             this.ClientServiceManager.CurrentItem.UserMoneyInput = null;
 
-            this.AddHandler(ClearAllButton.ClearedEvent, new RoutedEventHandler(this.SumClearedTarget));
             this.EnsureCorrectCommissionProcessor();
         }
 
