@@ -21,6 +21,8 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.Models
         private IDBKioskData kioskData;
         private Timer timer;
         private int _interval;
+        private readonly object pollLock = new object();
+        private bool pollStopped;
         private IDBKioskData KioskData => kioskData ?? (kioskData = DependencyManager.Resolve<IDBKioskData>());
         public MessagePoller()
         {
@@ -34,12 +36,20 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.Models
 
         public void StartPoll()
         {
-            timer?.Start();
+            lock (pollLock)
+            {
+                pollStopped = false;
+                timer?.Start();
+            }
         }
 
         public void StopPoll()
         {
-            timer?.Stop();
+            lock (pollLock)
+            {
+                pollStopped = true;
+                timer?.Stop();
+            }
         }
 
         private void MessagePoll(object sender, ElapsedEventArgs e)
@@ -48,7 +58,7 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.Models
             try
             {
                 // The timer is stopped for the request so a slow reply cannot overlap the next
-                // tick. The finally block restarts it unless ending was requested.
+                // tick. The finally block restarts it unless ending was requested or StopPoll was called.
                 timer?.Stop();
                 using (var pollingService = ModuleContext.ConnectionManager.MessagePollerService)
                 {
@@ -78,9 +88,12 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.Models
             }
             finally
             {
-                if (!needEndPoll)
+                lock (pollLock)
                 {
-                    timer?.Start();
+                    if (!needEndPoll && !pollStopped)
+                    {
+                        timer?.Start();
+                    }
                 }
             }
         }
