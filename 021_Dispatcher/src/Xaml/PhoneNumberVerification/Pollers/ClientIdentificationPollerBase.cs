@@ -59,8 +59,9 @@ namespace Dispatcher.Xaml.PhoneNumberVerification.Pollers
             {
                 Logger.Info("Клієнта ідетифіковано.");
                 ClientServiceContext.IsClientConfirmed = response.ClientConfirmed;
-                ClientServiceManager.CurrentItem[
-                    "client_cns_id", VariableType.InternalVariable] = response.ClientCnsId;
+                if (response.ClientCnsId != 0)
+                    ClientServiceManager.CurrentItem[
+                        "client_cns_id", VariableType.InternalVariable] = response.ClientCnsId;
                 ClientServiceManager.CurrentItem[
                     "client_confirmed", VariableType.VariableBridge] = "1";
                 ClientServiceManager.GlobalVariables.RemoveVariable("InProcessIdentificationForChangeService");
