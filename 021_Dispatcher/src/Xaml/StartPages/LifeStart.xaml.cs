@@ -11,6 +11,7 @@ namespace Dispatcher.Xaml.StartPages
         /// </summary>
         public LifeStart()
         {
+            InitializeComponent();
         }
 
         private void StartTap(object sender, RoutedEventArgs e)
