@@ -113,7 +113,7 @@ namespace Dispatcher.Xaml.Verification.ViewModels
                 Run.OnBackgroundThread(() => ModuleContext.RemoteController.DownloadVerificationMultimedia());
             }
 
-            VerificationMethods = methods.Select(vm => new VerificationMethodModel
+            VerificationMethods = methods?.Select(vm => new VerificationMethodModel
             {
                 TextHeader = vm.TextHeader,
                 VerificationTypeId = vm.VerificationTypeId,
