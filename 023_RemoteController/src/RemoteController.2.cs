@@ -153,6 +153,7 @@ namespace RemoteController
                                                           service.ServiceId,
                                                           ConnectionManager.CurrentInterfaceTrafficUsage);
                                         serviceUpdated++;
+                                        existing[service.ServiceId] = service.ServiceHash;
                                     }
                                 }
                                 catch (CommunicationObjectFaultedException exc)
@@ -324,7 +325,7 @@ namespace RemoteController
                 Logger.InfoFormat("Оновлення сервісів... Об'єм трафіку після завершення операції: {0}", ConnectionManager.CurrentInterfaceTrafficUsage);
 
                 // Status is sent and the final update is posted even when nothing needed updating.
-                // Errors other than cancellation go to the catch below, which only logs them.
+                // Errors other than cancellation go to the catch below, which reports the command as failed.
                 SetCommandStatus(client);
                 PostServicesUpdated(true);
             }
@@ -335,6 +336,12 @@ namespace RemoteController
             catch (Exception exc)
             {
                 Logger.Error("Помилка під час оновлення сервісів. " + exc.Message, exc);
+                if (command != null)
+                {
+                    command.ExecutedSuccess = false;
+                    command.ErrorMessage = exc.Message;
+                    SetCommandStatus(client);
+                }
             }
         }
 
