@@ -399,8 +399,9 @@ namespace RemoteController
                 return;
             }
             // Payments are re-enabled only with no failed connections, or when offline work is
-            // allowed, and always only with server permission.
-            if ((_abortiveAttemptsCount == 0 || AllowOfflineWork))
+            // allowed and failed connections remain below RetryCount, and always only with server
+            // permission.
+            if ((_abortiveAttemptsCount == 0 || (AllowOfflineWork && _abortiveAttemptsCount < Settings.NetworkSettings.RetryCount)))
             {
                 if (serverAllowReceivePayments)
                 {
