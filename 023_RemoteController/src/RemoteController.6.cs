@@ -130,7 +130,7 @@ namespace RemoteController
 
                 // A null list reaches the provider as an empty list.
                 ServiceInfoProvider.UpdateServicesInTechnicalBrake(technicalBreaksServices ?? new List<ServiceTechnicalBreak>());
-                ServicesInTechnicalBrake = technicalBreaksServices?.Select(x => x.ServiceId);
+                ServicesInTechnicalBrake = (technicalBreaksServices ?? new List<ServiceTechnicalBreak>()).Select(x => x.ServiceId);
                 PostServicesUpdated(true);
             }
             catch (Exception ex)
@@ -244,7 +244,8 @@ namespace RemoteController
 
                 // Moves the upper bound to the last millisecond of the day, so a date given at
                 // midnight includes that whole day.
-                dateTo = dateTo.AddDays(1).AddMilliseconds(-1);
+                if (dateTo.Date < DateTime.MaxValue.Date)
+                    dateTo = dateTo.AddDays(1).AddMilliseconds(-1);
 
                 var takeScreenShot = args["TakeScreenshot"];
                 var systemLog = args["systemEventLog"];
@@ -443,7 +444,7 @@ namespace RemoteController
                 // The language is applied before the UI settings are copied, because SetLanguage
                 // returns early once Settings.UISettings.Language already holds the requested
                 // value; copying first would skip the change.
-                if (!string.IsNullOrEmpty(args.UiConfiguration.Language))
+                if (!string.IsNullOrEmpty(args.UiConfiguration?.Language))
                     SetLanguage(args.UiConfiguration.Language, args.UserId);
 
                 UpdateSettings(args.NetworkConfiguration, Settings.NetworkSettings);
