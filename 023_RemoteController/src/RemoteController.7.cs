@@ -168,6 +168,7 @@ namespace RemoteController
                 {
                     command.ExecutedSuccess = false;
                     command.ErrorMessage = exc.Message;
+                    SetCommandStatus(client);
                 }
             }
         }
