@@ -95,8 +95,12 @@ namespace RemoteController
                 ad.UpdateProgressChanged += AdUpdateProgressChanged;
                 ad.UpdateAsync();
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Error("Помилка під час оновлення: " + ex.Message, ex);
+                SendMessageToUpdateSoftwareProgress(ex.Message);
+                inUpdateProcess = false;
+                command.ExecutedSuccess = false;
                 UpdateEvent.Set();
             }
         }
