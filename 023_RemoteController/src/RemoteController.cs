@@ -347,9 +347,6 @@ namespace RemoteController
             RunProcessElevated("ipfw", "add allow all from 203.0.113.69 to any 10050 in keep-state setup");
             RunProcessElevated("ipfw", "add allow all from me to 203.0.113.69 10051 out keep-state setup");
 
-            ////Блокировка всего остального
-            RunProcessElevated("ipfw", "add 65534 deny all from any to any");
-
             //Если задан адрес POS устройства разрешаем соединить с этом устройством
             if (!string.IsNullOrEmpty(Settings.DeviceSettings.PosIpAddress)
                 && System.Net.IPAddress.TryParse(Settings.DeviceSettings.PosIpAddress, out _))
@@ -359,8 +356,16 @@ namespace RemoteController
                 RunProcessElevated("ipfw", "add allow all from me to " + Settings.DeviceSettings.PosIpAddress + " keep-state");
             }
 
-            //Загружаем и включаем правила с сервера
-            FirewallHelper.ApplyInOutRulesXp(GetRulesFromServer(client));
+            try
+            {
+                //Загружаем и включаем правила с сервера
+                FirewallHelper.ApplyInOutRulesXp(GetRulesFromServer(client));
+            }
+            finally
+            {
+                ////Блокировка всего остального
+                RunProcessElevated("ipfw", "add 65534 deny all from any to any");
+            }
         }
 
         private void ApplyRules(IUpdatesService client)
