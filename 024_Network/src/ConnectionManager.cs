@@ -774,7 +774,10 @@ namespace Network
                         var modem = new ModemInterface(device);
                         modem.SetDataProvider(this);
                         modem.Initialize();
-                        _interfaces.Add(new NetworkInterfaceWrapper(modem));
+                        lock (_interfaces)
+                        {
+                            _interfaces.Add(new NetworkInterfaceWrapper(modem));
+                        }
                         Logger.Info("Добавлен модем " + modem.FullName);
                     });
                     // Priorities and order are recomputed only when something was added.
