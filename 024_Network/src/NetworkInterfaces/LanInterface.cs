@@ -45,7 +45,7 @@ namespace Network.NetworkInterfaces
 
         public NetworkInterfaceType NetworkInterfaceType
         {
-            get { return _networkInterface.NetworkInterfaceType; }
+            get { return _networkInterface?.NetworkInterfaceType ?? NetworkInterfaceType.Unknown; }
         }
 
         public string FullName
@@ -398,14 +398,14 @@ namespace Network.NetworkInterfaces
 
         protected bool Equals(LanInterface other)
         {
-            // GetHashCode uses only the adapter. That stays consistent, since equal objects share
-            // an adapter.
-            return Equals(dataProvider, other.dataProvider) && Equals(PhysicalInterface, other.PhysicalInterface);
+            // GetHashCode uses only the name. That stays consistent, since equal objects share
+            // a name.
+            return Equals(dataProvider, other.dataProvider) && string.Equals(Name, other.Name);
         }
 
         public override int GetHashCode()
         {
-            return PhysicalInterface?.GetHashCode() ?? 0;
+            return Name?.GetHashCode() ?? 0;
         }
         #endregion
 
