@@ -77,14 +77,14 @@ namespace Network.Poll
                 // block restarts it.
                 _timer?.Stop();
 
-                using (IPollerService<Request, Response> pollerService = PollerService)
+                IPollerService<Request, Response> pollerService = PollerService;
                 {
                     Request request = GetRequest.Invoke();
                     // A null request skips this round, but the finally block still restarts the
                     // timer.
                     if (request == null || Disposed)
                         return;
-                    Response responce = PollerService.Poll(request);
+                    Response responce = pollerService.Poll(request);
 
                     if (responce != null && !Disposed)
                     {
