@@ -271,7 +271,7 @@ namespace Network.ServiceClients
         {
             if (properties == null) throw new ArgumentNullException(nameof(properties));
             return CheckResponse(_sender.PostSafe<VerificationLiveFieldsResponse, VerificationLiveFieldsRequest>(
-                "/v1.0/Kiosk/Payment/Verification/ValidateFields",
+                "/v1.0/Kiosk/Payment/Verification/LiveFields",
                 new VerificationLiveFieldsRequest
                 {
                     VerificationId = verificationId,
@@ -948,7 +948,7 @@ namespace Network.ServiceClients
 
         public OutValidateArgs PhoneNumberVerificationRequest(InValidateArgs inRequestArgs)
         {
-            return _sender.Post<OutValidateArgs, InValidateArgs>("/v1.0/Kiosk/Payment/Validate/Zip", inRequestArgs);
+            return _sender.Post<OutValidateArgs, InValidateArgs>("/v1.0/Kiosk/ClientVerification/PhoneNumberVerification", inRequestArgs);
         }
 
         public OutValidateArgs PhoneNumberVerificationRequestZip(byte[] inRequestArgs)
