@@ -523,18 +523,19 @@ namespace Network.ServiceClients
             if (CurrentAddressIdx != -1 &&
                 Addresses.Length > 1)
             {
-                if (CurrentAddressIdx < Addresses.Length - 1)
-                    CurrentAddressIdx++;
-                else
-                    CurrentAddressIdx = 0;
-                var newAddress = Addresses[CurrentAddressIdx];
-                if (newAddress.ConnectAfter != null &&
-                    newAddress.ConnectAfter > 0 &&
-                    DateTime.Now <= LastOnline.AddMinutes(newAddress.ConnectAfter.Value))
+                Address newAddress;
+                var attempts = 0;
+                do
                 {
-                    ChangeActiveAddress();
-                    return;
-                }
+                    if (CurrentAddressIdx < Addresses.Length - 1)
+                        CurrentAddressIdx++;
+                    else
+                        CurrentAddressIdx = 0;
+                    newAddress = Addresses[CurrentAddressIdx];
+                } while (++attempts < Addresses.Length &&
+                         newAddress.ConnectAfter != null &&
+                         newAddress.ConnectAfter > 0 &&
+                         DateTime.Now <= LastOnline.AddMinutes(newAddress.ConnectAfter.Value));
                 if(_client != null)
                     _client.BaseUrl = newAddress.Uri;
             }
