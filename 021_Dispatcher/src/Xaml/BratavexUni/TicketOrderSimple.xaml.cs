@@ -50,6 +50,9 @@ namespace Dispatcher.Xaml.BratavexUni
                 return;
             }
 
+            // Entries from an earlier order are deleted first, so fewer zones leave none behind.
+            UserVariables.RemoveWhere(o => o.Name.StartsWith("zone_id_") || o.Name.StartsWith("seats_count_"));
+
             foreach (var zone in vm.Zones)
             {
                 // Zones with zero or negative counts are skipped, so indexes stay contiguous.
