@@ -152,7 +152,7 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels
 
             // The abandoned flag is set before the payout is closed.
             ClientService["moved_to_main_menu"] = "1";
-            ModuleContext.PaymentsReceiver.ClosePayout();
+            ModuleContext.PaymentsReceiver?.ClosePayout();
             
             WindowCommands.GoToMainMenu.Execute(context);
         }
@@ -164,7 +164,7 @@ namespace Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels
         {
             Logger.Info("Вихід на головне меню по тaймауту...");            
             ClientService["moved_to_main_menu"] = "1";
-            ModuleContext.PaymentsReceiver.ClosePayout();
+            ModuleContext.PaymentsReceiver?.ClosePayout();
         }
     }
 }

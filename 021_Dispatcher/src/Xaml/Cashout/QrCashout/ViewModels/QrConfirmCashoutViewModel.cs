@@ -107,7 +107,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout.ViewModels
 
             // The abandoned flag is set before the payout is closed.
             ClientService["moved_to_main_menu"] = "1";
-            ModuleContext.PaymentsReceiver.ClosePayout();
+            ModuleContext.PaymentsReceiver?.ClosePayout();
             
             WindowCommands.GoToMainMenu.Execute(context);
         }
@@ -119,7 +119,7 @@ namespace Dispatcher.Xaml.Cashout.QrCashout.ViewModels
         {
             Logger.Info("Вихід на головне меню по тaймауту...");            
             ClientService["moved_to_main_menu"] = "1";
-            ModuleContext.PaymentsReceiver.ClosePayout();
+            ModuleContext.PaymentsReceiver?.ClosePayout();
         }
 
         /// <summary>
