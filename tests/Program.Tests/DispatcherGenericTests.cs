@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Input;
 using Dispatcher.Xaml.Generic.Data.Inputs;
 using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.GenericPageProperties;
 using Garvifen.BusinessObjects.GenericPageProperties.Properties;
 using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Verification;
 using Network.ServiceClients.Base;
@@ -78,6 +79,19 @@ namespace Program.Tests
             Assert.False(next.CanExecute(null));
             period.End.Date = "31.03.2021";
             Assert.True(next.CanExecute(null));
+        }
+
+        [Fact]
+        public void AChoiceCanBeClearedAfterAPick()
+        {
+            var select = new SelectInput { SelectedItem = new LiveValue { Key = "1", Val = "Day" } };
+            var lookup = new LookupListInput { SelectedItem = new LiveValue { Key = "1", Val = "Day" } };
+
+            select.SelectedItem = null;
+            lookup.SelectedItem = null;
+
+            Assert.False(select.IsInputComplete);
+            Assert.False(lookup.IsInputComplete);
         }
     }
 }
