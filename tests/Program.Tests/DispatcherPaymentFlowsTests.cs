@@ -4,9 +4,13 @@ using System.Runtime.Serialization;
 using ClientServices;
 using Dispatcher.Controls;
 using Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels;
+using Dispatcher.Xaml.CreditCard;
+using Dispatcher.Xaml.InfoPages.ParameterModels;
+using Dispatcher.Xaml.InfoPages.ViewModels;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
 using Dispatcher.Xaml.WebWindow.Models;
 using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Interfaces.ClientService;
 using Interfaces.Modules;
@@ -112,6 +116,35 @@ namespace Program.Tests
             var context = typeof(Dispatcher.App).Assembly.GetType("Dispatcher.Context.ModuleContext", true);
             foreach (var field in new[] { "_paymentsReceiver", "_clientServiceManager", "_clientServiceContext" })
                 context.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        [Fact]
+        public void PayingAgainIsOffWhenThePaymentIsNotFound()
+        {
+            var result = new ErrorPaymentInfoResultVM(new PaymentInfoResultModel { Payments = new List<Payment>() });
+
+            Assert.False(result.PaymentFound);
+            Assert.False(result.PayAgainCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void CardPageNextIsOffOnAKioskWithoutACardReader()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.Add(Fake.Of<IPaymentsReceiver>());
+                ForgetModules();
+                try
+                {
+                    var page = new CardReaderVM { IsComplete = true };
+
+                    Assert.False(page.NextCommand.CanExecute(null));
+                }
+                finally
+                {
+                    ForgetModules();
+                }
+            }
         }
     }
 }
