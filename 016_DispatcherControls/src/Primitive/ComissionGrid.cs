@@ -61,7 +61,7 @@ namespace Dispatcher.Controls.Primitive
 		}
 
 		/// <summary>
-		/// These handlers are attached only here and removed on the first Unloaded. Update runs
+		/// These handlers are attached here and on each Loaded, and removed on Unloaded. Update runs
 		/// once before any property is set, so it sees the manager's current item.
 		/// </summary>
 		public ComissionGrid()
@@ -71,6 +71,23 @@ namespace Dispatcher.Controls.Primitive
 			if (_paymentsReceiver != null)
 				_paymentsReceiver.BillAccepted += OnBillAccepted;
 			Update();
+			Loaded += ComissionGridLoaded;
+			Unloaded += ComissionGridUnloaded;
+		}
+
+		private void ComissionGridLoaded(object sender, RoutedEventArgs e)
+		{
+			if (LanguageContext != null)
+			{
+				LanguageContext.PropertyChanged -= OnLanguageChanged;
+				LanguageContext.PropertyChanged += OnLanguageChanged;
+			}
+			if (_paymentsReceiver != null)
+			{
+				_paymentsReceiver.BillAccepted -= OnBillAccepted;
+				_paymentsReceiver.BillAccepted += OnBillAccepted;
+			}
+			Unloaded -= ComissionGridUnloaded;
 			Unloaded += ComissionGridUnloaded;
 		}
 
