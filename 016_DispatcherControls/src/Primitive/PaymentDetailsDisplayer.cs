@@ -115,7 +115,8 @@ namespace Dispatcher.Controls.Primitive
 		public PaymentDetailsDisplayer()
 		{
 			// The handler is removed on unload so the language context no longer references this
-			// control.
+			// control, and attached again when the control is loaded again.
+			Loaded += PaymentDetailsDisplayer_Loaded;
 			Unloaded += PaymentDetailsDisplayer_Unloaded;
 
 			ShowPaymentDetails = new RelayCommand(ExecuteShowPaymentDetails);
@@ -131,6 +132,17 @@ namespace Dispatcher.Controls.Primitive
 			base.OnInitialized(e);
 			// The list is built once on initialization and rebuilt afterwards on language changes.
 			Update();
+		}
+
+		private void PaymentDetailsDisplayer_Loaded(object sender, RoutedEventArgs e)
+		{
+			if (LanguageContext != null)
+			{
+				LanguageContext.PropertyChanged -= OnLanguageChanged;
+				LanguageContext.PropertyChanged += OnLanguageChanged;
+			}
+			Unloaded -= PaymentDetailsDisplayer_Unloaded;
+			Unloaded += PaymentDetailsDisplayer_Unloaded;
 		}
 
 		private void PaymentDetailsDisplayer_Unloaded(object sender, RoutedEventArgs e)
