@@ -63,6 +63,7 @@ namespace Dispatcher.Controls.Primitive
 				LanguageContext.PropertyChanged += OnLanguageChanged;
 			}
 
+			Loaded += ServiceNameDisplayerLoaded;
 			Unloaded += ServiceNameDisplayerUnloaded;
 		}
 
@@ -153,6 +154,15 @@ namespace Dispatcher.Controls.Primitive
 		{
 			// Any language context property change triggers a refresh, not just a culture change.
 			RefreshValue();
+		}
+
+		private void ServiceNameDisplayerLoaded(object sender, RoutedEventArgs e)
+		{
+			if (LanguageContext != null)
+			{
+				LanguageContext.PropertyChanged -= OnLanguageChanged;
+				LanguageContext.PropertyChanged += OnLanguageChanged;
+			}
 		}
 
 		private void ServiceNameDisplayerUnloaded(object sender, RoutedEventArgs e)
