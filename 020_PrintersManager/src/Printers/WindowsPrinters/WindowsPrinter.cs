@@ -847,10 +847,18 @@ namespace PrintersManager.Printers.WindowsPrinters
 		}
 		protected override void TopPaddingFeedPaper()
 		{
-			// Runs TopPadding + 1 times, each an unbuffered print.
+			// Runs TopPadding + 1 times: a buffered line break with UseCommands, otherwise an
+			// unbuffered print.
 			for (int i = 0; i <= TopPadding; i++)
 			{
-				SendString(string.Empty, false);
+				if (UseCommands)
+				{
+					PrintText(Environment.NewLine, false);
+				}
+				else
+				{
+					SendString(string.Empty, false);
+				}
 			}
 		}
 		#endregion
