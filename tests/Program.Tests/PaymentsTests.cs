@@ -240,6 +240,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Services_paid_together_are_stored_under_the_payment_of_the_first()
+        {
+            var receiver = StartReceiver();
+            _context.LoadServiceOnly(Service(101, 5m));
+            _clientServices.AddVariable(new ClientServiceData(Service(102, 5m)));
+            var items = _clientServices.ClientServices.ToList();
+
+            receiver.OpenAllCurrentItems();
+
+            Assert.All(items, item => Assert.Equal(items[0].PayId, _db.GetPayment(item.PayId).ParentPayID));
+        }
+
+        [Fact]
         public void An_encashment_with_the_cassette_taken_out_closes_it_on_the_server_and_locally_and_prints_the_check()
         {
             var cassetteId = CassetteWithBills(200m, 200m, 50m);

@@ -69,6 +69,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ConditionInALoopThatHoldsOnALaterPassKeepsItsLineBreak()
+        {
+            var printers = SearchPrinters(_printerName, PrintQueueStatus.None);
+            const string template = "<check><for start_value=\"1\" end_value=\"3\"><is_equal value1=\"%paid[i]%\" value2=\"1\">%row[i]%</is_equal>\r\n</for>Разом</check>";
+            var rows = new StringDictionary { { "paid1", "0" }, { "row1", "Рядок 1" }, { "paid2", "1" }, { "row2", "Рядок 2" } };
+
+            new CheckPrint().PrintCheck(printers, template, rows, true);
+
+            var lines = Received(_printerName).Split('\n').Select(l => l.Trim('\r', '\0')).ToList();
+            Assert.Contains("Рядок 2", lines);
+            Assert.Contains("Разом", lines);
+            Assert.DoesNotContain(lines, l => l.Contains("Рядок 1"));
+        }
+
+        [Fact]
         public void PrinterOutOfPaperAtSearchIsNotHandedOut()
         {
             Assert.Empty(SearchPrinters(_printerName, PrintQueueStatus.PaperOut));

@@ -78,6 +78,22 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void BillOutsideTheTableIsLeftUnreportedAndPollingGoesOn()
+        {
+            using (var device = new CcnetDevice())
+            using (var run = new ValidatorRun(device))
+            {
+                run.OpenAndEnable();
+
+                // The device's table holds positions 0 to 8 only.
+                device.Then(new[] { Accepting }, new[] { Escrow, (byte)20 }, new[] { Idling }, new[] { CassetteRemoved });
+
+                run.WaitFor("cassette removed");
+                Assert.DoesNotContain(run.Log, x => x.StartsWith("escrow"));
+            }
+        }
+
         /// <summary>
         /// One validator on the device's port, with its events written to Log.
         /// </summary>
