@@ -23,6 +23,11 @@ namespace Dispatcher.Xaml.Parking
 
         #endregion
 
+        public ParkingEnter()
+        {
+            InitializeComponent();
+        }
+
         #region Обработчики событий
 
         private void ParkingEnterPage_Loaded(object sender, RoutedEventArgs e)
