@@ -1,13 +1,17 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using ClientServices;
 using Dispatcher.Controls;
+using Dispatcher.Controls.Primitive;
 using Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels;
 using Dispatcher.Xaml.CreditCard;
 using Dispatcher.Xaml.InfoPages.ParameterModels;
 using Dispatcher.Xaml.InfoPages.ViewModels;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
+using Dispatcher.Xaml.PaymentBatch.ViewModels;
+using PaymentItem = Dispatcher.Xaml.PaymentBatch.ViewModels.PaymentItem;
 using Dispatcher.Xaml.WebWindow.Models;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
@@ -145,6 +149,26 @@ namespace Program.Tests
                     ForgetModules();
                 }
             }
+        }
+
+        [Fact]
+        public void TheChangeButtonMakesAnItemTheChangeItemAndAPressOnItAgainUndoesIt()
+        {
+            var delivery = new bool[2];
+            var items = Enumerable.Range(0, 2).Select(i => new PaymentItem
+            {
+                ClientService = Fake.Of<IClientService>(("get_IsDelivery", a => delivery[i]), ("set_IsDelivery", a => delivery[i] = (bool)a[0]))
+            }).ToList();
+            var list = (PaymentsListViewModel)FormatterServices.GetUninitializedObject(typeof(PaymentsListViewModel));
+            typeof(PaymentsListViewModel).GetProperty("Paging").SetValue(list, new PagingItems<PaymentItem>(items, 5));
+            void Press(int i) => typeof(PaymentsListViewModel).GetMethod("ChangeCommandClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { items[i] });
+
+            Press(0);
+            Assert.Equal(new[] { true, false }, delivery);
+            Press(1);
+            Assert.Equal(new[] { false, true }, delivery);
+            Press(1);
+            Assert.Equal(new[] { false, false }, delivery);
         }
     }
 }

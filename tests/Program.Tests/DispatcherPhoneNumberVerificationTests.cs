@@ -57,5 +57,31 @@ namespace Program.Tests
                 }
             }
         }
+
+        [Fact]
+        public void A_confirmation_without_an_id_is_validated_with_the_id_given_before()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.AddClientServiceFakes();
+                var manager = scope.Add<IClientServiceManager>(new ClientServiceManager());
+                scope.Add<IClientServiceContext>(new ClientServiceContext()).LoadServiceOnly(new ServiceInfo
+                {
+                    Service = new Service { ServiceID = 101, Activated = true, PayMin = 1m, PayMax = 1000m },
+                    PayCommissions = new List<Commission>()
+                });
+                object validatedId = null;
+                scope.Add(Fake.Of<IRequisitesValidator>(("BeginValidate", args => validatedId = manager.CurrentItem["client_cns_id"])));
+
+                using (var poller = new ClientIdentificationPollerBase<TelegramIdentifcationRequest, TelegramIdentifcationResponse>(
+                           3600, Fake.Of<IPollerService<TelegramIdentifcationRequest, TelegramIdentifcationResponse>>()))
+                {
+                    poller.ReceiveMessage(new TelegramIdentifcationResponse { ClientCnsId = 77 });
+                    poller.ReceiveMessage(new TelegramIdentifcationResponse { ClientConfirmed = true });
+
+                    Assert.Equal(77L, validatedId);
+                }
+            }
+        }
     }
 }
