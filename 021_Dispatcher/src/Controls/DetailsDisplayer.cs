@@ -41,8 +41,8 @@ namespace Dispatcher.Controls
         private const int _itemsOnPage = 3;
         /// <summary>
         /// Static because the ListBox class handler is static. The most recently constructed
-        /// instance owns it, and unloading any instance clears it until another one is constructed.
-        /// A click in the meantime does nothing.
+        /// instance owns it, and unloading that instance clears it until another one is
+        /// constructed. A click in the meantime does nothing.
         /// </summary>
         private static SelectService Selector;
         private PagingItems<ServiceItem> _pagingService;
@@ -152,7 +152,8 @@ namespace Dispatcher.Controls
 
         private void DetailsDisplayer_Unloaded(object sender, RoutedEventArgs e)
         {
-            Selector = null;
+            if (Selector?.Target == this)
+                Selector = null;
             // After unload, neither Loaded nor VariablesChanged reloads this instance.
             Loaded -= DetailsDisplayerLoaded;
             _clientServiceManager.VariablesChanged -= UpdateServices;
