@@ -96,8 +96,9 @@ namespace Dispatcher.Helpers.Router
             }
 
             var idx = Array.IndexOf(startPage, currentPage);
-            // Going back from the first page of the sequence returns to the default page.
-            if (idx != 0)
+            // Going back from the first page of the sequence, or from a page outside it, returns
+            // to the default page.
+            if (idx > 0)
             {
                 UIDispatcher.LoadPage(startPage[idx - 1]);
             }
