@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using Dispatcher.PageContext;
 using Garvifen.BusinessObjects.PR;
+using Interfaces.ClientService;
 using Utilities;
 using Xunit;
 
@@ -6,8 +10,9 @@ namespace Program.Tests
 {
     /// <summary>
     /// The entry checks of the payment screens (card number, IBAN and tax number pages) and the
-    /// receiver states in which a card read is ignored.
+    /// receiver states in which a card read is ignored; the services page's group strip.
     /// </summary>
+    [Collection("DependencyManager")]
     public class PaymentScreensTests
     {
         [Theory]
@@ -53,6 +58,34 @@ namespace Program.Tests
         public void CardReadIsIgnoredWhileMoneyIsTaken(PrState state, bool blocked)
         {
             Assert.Equal(blocked, state.IsBlockedNfcReadPrState());
+        }
+
+        /// <summary>Outside multi-service mode eight slots show seven groups and Others, which pages on.</summary>
+        [Fact]
+        public void OthersOnTheServicesPageReachesEveryGroupThenTheFirstAgain()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.Add(Fake.Of<IClientServiceContext>());
+                DispatcherMobileTests.ForgetResolved();
+                try
+                {
+                    var page = (ServicesPageContext)FormatterServices.GetUninitializedObject(typeof(ServicesPageContext));
+                    page.DisplayGroupCount = 8;
+                    page.GroupsCount = 15;
+                    var offsets = new List<int>();
+                    for (var i = 0; i < 3; i++)
+                    {
+                        page.GroupId = ServicesPageContext.OthersGroupId;
+                        offsets.Add(page.GroupOffset);
+                    }
+                    Assert.Equal(new[] { 7, 14, 0 }, offsets);
+                }
+                finally
+                {
+                    DispatcherMobileTests.ForgetResolved();
+                }
+            }
         }
     }
 }
