@@ -8,6 +8,7 @@ using ClientServices;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
+using Garvifen.BusinessObjects.СustomerRatings;
 using Garvifen.Terminal.Modules;
 using Interfaces;
 using Interfaces.DB;
@@ -154,6 +155,51 @@ namespace Program.Tests
             Assert.Equal(111, layer.DbVersion);
             var damaged = layer.GetLastEvent(EventSource.SystemAgent, EventCode.DbDamaged);
             Assert.StartsWith("БД повреждена", damaged.BinData);
+        }
+
+        [Fact]
+        public void An_evaluation_period_keeps_its_stored_start_when_clients_are_counted()
+        {
+            var layer = _terminal.Open();
+            layer.UpdateEvaluationConfig(new EvaluationConfig { RatingType = 1, IntervalBetweenClients = 2, IsEnabled = true });
+
+            // The first read starts the period and stores its start.
+            var config = layer.GetCofigs().Single();
+            Assert.Equal(config.StartTime, layer.GetCofigs().Single().StartTime);
+
+            layer.ResetTerminalEvaluationCounter(config);
+            config.CientIntervalCounter++;
+            layer.UpdateTerminalEvaluationCounter(config);
+
+            var counted = layer.GetCofigs().Single();
+            Assert.Equal(1, counted.CientIntervalCounter);
+            Assert.Equal(config.StartTime, counted.StartTime);
+        }
+
+        [Fact]
+        public void Service_parameters_nested_two_deep_or_without_their_parent_are_read_and_left_out()
+        {
+            var layer = _terminal.Open();
+            // Root 10 with child 11 and grandchild 12 under it; 13 points at a parent that is missing.
+            layer.ExecuteOtherQuery(@"INSERT INTO SERVICE_PARAMS (serv_id, page_param_id, parent_page_param_id, page_param_type, page_param_name, varchar_value)
+                VALUES (101, 10, NULL, 1, 'Form', ''), (101, 11, 10, 1, 'Field', ''), (101, 12, 11, 1, 'Part', ''), (101, 13, 99, 1, 'Lost', '')");
+
+            var read = System.Threading.Tasks.Task.Run(() => layer.ServiceDataDictionary);
+
+            Assert.True(read.Wait(TimeSpan.FromSeconds(10)));
+            var root = (ServiceParameter)Assert.Single(read.Result[101]);
+            Assert.Equal(10, root.ParameterId);
+            Assert.Equal(new[] { 11 }, root.InnerParameters.Select(p => p.ParameterId));
+        }
+
+        [Fact]
+        public void A_deactivated_button_is_read_back_as_deactivated()
+        {
+            var layer = _terminal.Open();
+
+            layer.UpdateButtonsInfo(new ButtonInfo { ID = 7, GroupId = 1, Name = "Utilities", TypeID = 1, Activated = false });
+
+            Assert.False(layer.GetButtonInfo(7).Activated);
         }
 
         private static ServiceInfo Water(params Commission[] commissions)
