@@ -488,11 +488,14 @@ namespace Garvifen.Terminal.Modules
                 Logger.DebugFormat("Додаємо видану купюру в БД (payoutId={0}, denom={1}", payoutId, denomination);
                 // As in OpenPayout, a transaction started here belongs to the caller, who must
                 // commit or roll it back.
+                bool ownsTransaction = transaction == null;
                 if (transaction == null)
                 {
                     transaction = Connection.BeginTransaction();
                 }
                 var lastCassId = LastOpenCassetteId;
+                try
+                {
                 // Takes the oldest stacked bill of this denomination and type in the currently
                 // open cassette that is held for payout (is_in_payout = 1) and not yet linked to
                 // any payout, and links it to this payout. Only one row moves per call.
@@ -526,6 +529,16 @@ namespace Garvifen.Terminal.Modules
 
                         updateCommand.ExecuteNonQuery();
                     }
+                }
+                }
+                catch
+                {
+                    if (ownsTransaction)
+                    {
+                        transaction.Rollback();
+                        transaction.Dispose();
+                    }
+                    throw;
                 }
 
                 Logger.DebugFormat("Купюра в БД добавлена (payoutId={0}, denom={1}", payoutId, denomination);
