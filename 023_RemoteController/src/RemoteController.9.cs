@@ -469,6 +469,7 @@ namespace RemoteController
                 {
                     command.ExecutedSuccess = false;
                     command.ErrorMessage = ex.Message;
+                    SetCommandStatus(client);
                 }
             }
         }
