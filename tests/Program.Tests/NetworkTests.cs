@@ -134,6 +134,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void With_every_other_address_still_waiting_out_its_delay_a_failing_request_stays_on_its_address()
+        {
+            using (var server = new StandInKioskApi((path, body) => path.EndsWith("/Auth/Token") ? (200, TokenJson) : (200, "1")))
+            {
+                // The kiosk was online just now, so both addresses wait five minutes before they are tried again.
+                var dead = new Address(1, "dead", "http://127.0.0.1:" + StandInKioskApi.FreePort() + "/api", ServiceTypes.MainKioskApi, null, null, 1, 5);
+                var live = new Address(2, "live", server.BaseUrl, ServiceTypes.MainKioskApi, null, null, 2, 5);
+                using (TestEnvironment.Create(server.BaseUrl, dead, live))
+                    Assert.IsNotType<StackOverflowException>(Record.Exception(() => TestEnvironment.CreateClient(new PersonalAreaSession(), 1001).Ping()));
+
+                Assert.Empty(server.Requests);
+                Assert.Contains(TestEnvironment.AddressStates, a => a.Id == 1 && a.Reachable == false);
+            }
+        }
+
+        [Fact]
         public void Modem_answers_an_AT_command_sent_through_SendCommand()
         {
             using (var device = new PtyModem { ["AT+CSQ"] = "+CSQ: 21,99" })
