@@ -97,6 +97,18 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void An_update_of_services_whose_hashes_cannot_be_fetched_is_reported_as_failed()
+        {
+            var status = Run("UpdateService",
+                new KioskCommand { KioskCommandID = 9, CommandID = (int)Enu_Command.UpdateService, RawArgs = "services_to_update=101;" },
+                (path, body) => throw new InvalidOperationException("no hashes"));
+
+            Assert.Equal(9, status.KioskCommandID);
+            Assert.False(status.ExecutedSuccess);
+            Assert.False(string.IsNullOrEmpty(status.ErrorMessage));
+        }
+
+        [Fact]
         public void A_service_sent_by_the_services_command_opens_with_its_commission_and_entry_page()
         {
             var service = new ServiceInfo
