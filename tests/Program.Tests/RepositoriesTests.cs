@@ -139,6 +139,21 @@ namespace Program.Tests
             Assert.Null(provider.Get(AdPlace.OP223_PayInfo));
         }
 
+        [Fact]
+        public void A_place_with_only_tagged_ads_has_no_ad_to_show_while_no_tag_is_set()
+        {
+            var now = DateTime.Now;
+            var tagged = Ad(5, now.AddDays(-1), now.AddDays(1));
+            tagged.Tags = "promo";
+            var carousel = new AdCarousel(new List<TerminalAd> { tagged });
+
+            Assert.False(carousel.ContainsAd(AdPlace.Default, null));
+            Assert.Null(carousel.TakeFor(AdPlace.Default, null));
+            carousel.Tags = new List<string> { "promo" };
+            Assert.True(carousel.ContainsAd(AdPlace.Default, null));
+            Assert.Equal(50, carousel.TakeFor(AdPlace.Default, null).AdDataId);
+        }
+
         private static TerminalAd Ad(int id, DateTime from, DateTime to)
         {
             return new TerminalAd
