@@ -215,11 +215,14 @@ namespace Utilities.DataStructures
 
         public void RemoveWhere(Func<Variable, bool> expr)
         {
-            // ToArray snapshots the matches so the list is not modified while Where is enumerating
-            // it.
-            foreach (var variable in Variables.Where(expr).ToArray())
+            lock (lockObj)
             {
-                Variables.Remove(variable);
+                // ToArray snapshots the matches so the list is not modified while Where is
+                // enumerating it.
+                foreach (var variable in Variables.Where(expr).ToArray())
+                {
+                    Variables.Remove(variable);
+                }
             }
         }
 
@@ -235,7 +238,8 @@ namespace Utilities.DataStructures
         }
 
         /// <summary>
-        /// Static, so every instance shares this one lock; only the indexers and Remove take it.
+        /// Static, so every instance shares this one lock; only the indexers, Remove and RemoveWhere
+        /// take it.
         /// </summary>
         private static object lockObj = new object();
     }
