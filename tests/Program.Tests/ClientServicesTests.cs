@@ -6,6 +6,7 @@ using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using ClientServices;
 using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.KioskApi.Contracts.Responses.Update;
 using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Interfaces;
@@ -66,6 +67,47 @@ namespace Program.Tests
                 Assert.Equal("4411", service.AccNumProperties["acc_number"]);
                 // The variables that the database layer stores as the payment's parameters.
                 Assert.Contains("iban", service.Variables.Where(v => v.VarType.IsIsPaymentParam()).Select(v => v.Name));
+            }
+        }
+
+        [Fact]
+        public void Bound_totals_follow_a_changed_amount_and_cash_inserted_counts_against_a_known_amount()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.AddClientServiceFakes();
+                var manager = new ClientServiceManager();
+                var context = new ClientServiceContext();
+                scope.Add<IClientServiceManager>(manager);
+                scope.Add<IClientServiceContext>(context);
+                context.LoadServiceOnly(Service(101, 5m));
+                var changed = new List<string>();
+                manager.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+                manager.CurrentItem.UserMoneyInput = 100m;
+                manager.CurrentItem.UserMoneyCash = 105m;
+                manager.CurrentItem.TotalCashSum = 40m;
+
+                Assert.Contains(nameof(manager.TotalPaySum), changed);
+                Assert.Contains(nameof(manager.TotalPaySumWithCommission), changed);
+                Assert.Equal(65m, manager.CurrentItem.MinRequiredCash);
+            }
+        }
+
+        [Fact]
+        public void A_verified_payment_method_lifts_the_limit_from_the_start()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.Add(Fake.Of<IPaymentMethodTypeProvider>(
+                    ("GetPaymentMethodType", a => new PaymentMethodType { IsPaymentMethodVerified = true })));
+                scope.Add(Fake.Of<IDBKioskData>());
+                var info = Service(101, 5m);
+                info.Service.PayMaxVerified = 5000m;
+
+                var service = new ClientServiceData(info);
+
+                Assert.Equal(5000m, service.Service.Service.PayMax);
             }
         }
 
