@@ -95,6 +95,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Going_back_from_the_bank_entry_page_without_an_iban_stays_on_the_page()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.AddClientServiceFakes();
+                var manager = scope.Add<IClientServiceManager>(new ClientServiceManager());
+                var context = scope.Add<IClientServiceContext>(new ClientServiceContext());
+                context.LoadServiceOnly(Service(101, 5m));
+                manager.CurrentItem.EntryPage = "BNK/UserEnter";
+
+                Assert.Equal(string.Empty, context.GetPreviousPage(manager.CurrentItem));
+
+                manager.CurrentItem["iban"] = "UA213223130000026007233566001";
+                Assert.Equal("BNK/IbanEnterPage", context.GetPreviousPage(manager.CurrentItem));
+            }
+        }
+
+        [Fact]
         public void A_verified_payment_method_lifts_the_limit_from_the_start()
         {
             using (var scope = new TestContainer())
