@@ -1,12 +1,20 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using ClientServices;
 using Dispatcher.Controls;
+using Dispatcher.Controls.Primitive;
 using Dispatcher.Xaml.Cashout.MonoQrCashout.ViewModels;
+using Dispatcher.Xaml.CreditCard;
+using Dispatcher.Xaml.InfoPages.ParameterModels;
+using Dispatcher.Xaml.InfoPages.ViewModels;
 using Dispatcher.Xaml.MultiplyServices.ViewModels;
+using Dispatcher.Xaml.PaymentBatch.ViewModels;
+using PaymentItem = Dispatcher.Xaml.PaymentBatch.ViewModels.PaymentItem;
 using Dispatcher.Xaml.WebWindow.Models;
 using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.Payments;
 using Garvifen.BusinessObjects.Service;
 using Interfaces.ClientService;
 using Interfaces.Modules;
@@ -112,6 +120,55 @@ namespace Program.Tests
             var context = typeof(Dispatcher.App).Assembly.GetType("Dispatcher.Context.ModuleContext", true);
             foreach (var field in new[] { "_paymentsReceiver", "_clientServiceManager", "_clientServiceContext" })
                 context.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        [Fact]
+        public void PayingAgainIsOffWhenThePaymentIsNotFound()
+        {
+            var result = new ErrorPaymentInfoResultVM(new PaymentInfoResultModel { Payments = new List<Payment>() });
+
+            Assert.False(result.PaymentFound);
+            Assert.False(result.PayAgainCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void CardPageNextIsOffOnAKioskWithoutACardReader()
+        {
+            using (var scope = new TestContainer())
+            {
+                scope.Add(Fake.Of<IPaymentsReceiver>());
+                ForgetModules();
+                try
+                {
+                    var page = new CardReaderVM { IsComplete = true };
+
+                    Assert.False(page.NextCommand.CanExecute(null));
+                }
+                finally
+                {
+                    ForgetModules();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheChangeButtonMakesAnItemTheChangeItemAndAPressOnItAgainUndoesIt()
+        {
+            var delivery = new bool[2];
+            var items = Enumerable.Range(0, 2).Select(i => new PaymentItem
+            {
+                ClientService = Fake.Of<IClientService>(("get_IsDelivery", a => delivery[i]), ("set_IsDelivery", a => delivery[i] = (bool)a[0]))
+            }).ToList();
+            var list = (PaymentsListViewModel)FormatterServices.GetUninitializedObject(typeof(PaymentsListViewModel));
+            typeof(PaymentsListViewModel).GetProperty("Paging").SetValue(list, new PagingItems<PaymentItem>(items, 5));
+            void Press(int i) => typeof(PaymentsListViewModel).GetMethod("ChangeCommandClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { items[i] });
+
+            Press(0);
+            Assert.Equal(new[] { true, false }, delivery);
+            Press(1);
+            Assert.Equal(new[] { false, true }, delivery);
+            Press(1);
+            Assert.Equal(new[] { false, false }, delivery);
         }
     }
 }
