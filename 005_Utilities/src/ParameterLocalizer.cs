@@ -38,91 +38,91 @@ namespace Utilities
             switch (stringValue)
             {
                 case "tel_number":
-                    catcher.Uid = 1419;
+                    catcher.Uid = Uids.TelNumber;
                     break;
                 case "acc_number":
-                    catcher.Uid = 1666;
+                    catcher.Uid = Uids.AccNumberParam;
                     break;
                 case "tran_dest":
-                    catcher.Uid = 1007;
+                    catcher.Uid = Uids.TranDest;
                     break;
                 case "credit_mfo":
-                    catcher.Uid = 1005;
+                    catcher.Uid = Uids.CreditMfo;
                     break;
                 case "dest_okpo":
-                    catcher.Uid = 1004;
+                    catcher.Uid = Uids.DestOkpo;
                     break;
                 case "recipient_name":
-                    catcher.Uid = 1433;
+                    catcher.Uid = Uids.RecipientName;
                     break;
                 case "recipient_inn":
-                    catcher.Uid = 1434;
+                    catcher.Uid = Uids.RecipientInn;
                     break;
                 case "credit_account_number":
-                    catcher.Uid = 1006;
+                    catcher.Uid = Uids.CreditAccountNumber;
                     break;
                 case "dest_name":
-                    catcher.Uid = 1003;
+                    catcher.Uid = Uids.DestName;
                     break;
                 case "payer_name":
                 case "payer_fio":
-                    catcher.Uid = 1002;
+                    catcher.Uid = Uids.PayerName;
                     break;
                 case "additional_parameter1":
-                    catcher.Uid = 1667;
+                    catcher.Uid = Uids.AdditionalParameter1;
                     break;
                 case "date_from":
-                    catcher.Uid = 1313;
+                    catcher.Uid = Uids.DateFrom;
                     break;
                 case "date_to":
-                    catcher.Uid = 1314;
+                    catcher.Uid = Uids.DateTo;
                     break;
                 case "bank_name":
-                    catcher.Uid = 10106;
+                    catcher.Uid = Uids.BankName;
                     break;
                 case "card_number":
-                    catcher.Uid = 779;
+                    catcher.Uid = Uids.CardNumber;
                     break;
                 case "receiver_phone":
                 case "dest_phone_number":
-                    catcher.Uid = 2363;
+                    catcher.Uid = Uids.ReceiverPhone;
                     break;
                 case "payer_phone_number":
                 case "sender_phone":
-                    catcher.Uid = 2362;
+                    catcher.Uid = Uids.SenderPhone;
                     break;
                 case "iban":
-                    catcher.Uid = 2364;
+                    catcher.Uid = Uids.Iban;
                     break;
                 case "display_data_override":
-                    catcher.Uid = 2393;
+                    catcher.Uid = Uids.DisplayDataOverride;
                     catcher.Priority = 100;
                     break;
                 case "dest_bank_mfo":
-                    catcher.Uid = 2394;
+                    catcher.Uid = Uids.DestBankMfo;
                     break;
                 case "dest_bank_name":
-                    catcher.Uid = 2395;
+                    catcher.Uid = Uids.DestBankName;
                     break;
                 case "_dv_dest_account_number":
-                    catcher.Uid = 2396;
+                    catcher.Uid = Uids.DestAccountNumber;
                     break;
                 case "_display_data_":
-                    catcher.Uid = 2397;
+                    catcher.Uid = Uids.DisplayDataKey;
                     catcher.Priority = 100;
                     break;
                 case "familnyj_message":
-                    catcher.Uid = 2398;
+                    catcher.Uid = Uids.FamilnyjMessage;
                     catcher.Priority = 100;
                     break;
                 case "unpaid_amount":
-                    catcher.Uid = 2435;
+                    catcher.Uid = Uids.UnpaidAmount;
                     break;
                 case "pay_id":
-                    catcher.Uid = 2434;
+                    catcher.Uid = Uids.PayId;
                     break;
                 case "serv_name":
-                    catcher.Uid = 2436;
+                    catcher.Uid = Uids.ServName;
                     catcher.Priority = 999;
                     break;
                 default:
