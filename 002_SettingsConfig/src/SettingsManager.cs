@@ -910,9 +910,9 @@ namespace SettingsConfig
                     // from the temporary and backup copies were only logged.
                     throw;
                 }
-                using (var stringWriter = new StringReader(Base64Helper.Base64URLDecode(settingBackup)))
+                using (var stringReader = new StringReader(Base64Helper.Base64URLDecode(settingBackup)))
                 {
-                    return serializer.Deserialize(stringWriter) as Settings;
+                    return serializer.Deserialize(stringReader) as Settings;
                 }
             }
         }
