@@ -386,12 +386,12 @@ namespace ClientServices
             return false;
         }
 
-        public void AddChangeService(IClientService variable, bool needOnlineValidation = true)
+        public void AddChangeService(IClientService service, bool needOnlineValidation = true)
         {
             // The payer confirmation is filled in before the duplicate check, so it is present
             // even when the bill is returned.
-            ClientServiceManager.FillClientConfirmation(variable); // Заполнение сервиса на сдачу подтверждением плательщика.
-            if (CheckServiceWithFollowingDetails(variable))
+            ClientServiceManager.FillClientConfirmation(service); // Заполнение сервиса на сдачу подтверждением плательщика.
+            if (CheckServiceWithFollowingDetails(service))
             {
                 CashValidator.ReturnBill();
                 return;
@@ -412,7 +412,7 @@ namespace ClientServices
                     // This flag is true only while ValidateAndSetOverrideParams runs for a change
                     // service.
                     IsValidationForChangeService = true;
-                    var result = RequisitesValidator.ValidateAndSetOverrideParams(variable);
+                    var result = RequisitesValidator.ValidateAndSetOverrideParams(service);
                     IsValidationForChangeService = false;
                     if (result == null || !result.ValidateResult)
                     {
@@ -425,7 +425,7 @@ namespace ClientServices
                     // For example, a 500 bill with MaxPossibleCash 120 gives 380. That amount must
                     // lie within PayMin..RealPayMax, or the bill is returned.
                     var changeSum = PaymentsReceiver.CurrentDenomination.GetValueOrDefault() - ClientServiceManager.MaxPossibleCash;
-                    if (changeSum > variable.RealPayMax || changeSum < variable.PayMin)
+                    if (changeSum > service.RealPayMax || changeSum < service.PayMin)
                     {
                         UIManager.ShowInfoMessageBox(2625, 10, false, null, null);
                         CashValidator.ReturnBill();
@@ -437,31 +437,31 @@ namespace ClientServices
                     // seen by this instance.
                     if (OnlyOneBillForChange)
                     {
-                        variable["OnlyOneBillForChange"] = "1";
+                        service["OnlyOneBillForChange"] = "1";
                         PaymentsReceiver.InWaitClosePayments = true;
                     }
 
                     // When the client must be verified first, this returns true and the callback
                     // runs later. The callback lifts UseMaxNonIdentifiedSum and passes
                     // needConfirmClient = true, which keeps the receive page from being loaded.
-                    if (UIManager.CheckIfYouNeedToVerifyClientForChangeService(variable, () =>
+                    if (UIManager.CheckIfYouNeedToVerifyClientForChangeService(service, () =>
                     {
-                        variable.Service.Service.UseMaxNonIdentifiedSum = false;
-                        AddChangeServiceInternal(variable, loadMultiplyServicesPage, true);
+                        service.Service.Service.UseMaxNonIdentifiedSum = false;
+                        AddChangeServiceInternal(service, loadMultiplyServicesPage, true);
                     }))
                     {
                         return;
                     }
                 }
-                AddChangeServiceInternal(variable, loadMultiplyServicesPage);
+                AddChangeServiceInternal(service, loadMultiplyServicesPage);
             });
         }
 
-        private void AddChangeServiceInternal(IClientService variable, bool loadMultiplyServicesPage, bool needConfirmClient = false)
+        private void AddChangeServiceInternal(IClientService service, bool loadMultiplyServicesPage, bool needConfirmClient = false)
         {
             // A null service undoes the multi-service flag set just above and returns the bill.
             IsMultiService = true;
-            if (variable == null)
+            if (service == null)
             {
                 IsMultiService = false;
                 Logger.InfoFormat("Сервис для сдачи пустой");
@@ -469,9 +469,9 @@ namespace ClientServices
             }
             else
             {
-                Logger.InfoFormat("Добавлен сервис для сдачи {0}", variable);
+                Logger.InfoFormat("Добавлен сервис для сдачи {0}", service);
 
-                variable.PaymentSource = PaymentSource.ChangeService;
+                service.PaymentSource = PaymentSource.ChangeService;
                 if (ClientServiceManager.ClientServices.Any(cs => cs.IsVerified) && VerificationInfo != null)
                 {
                     // This is the verified limit still unused, floored at zero. For example,
@@ -480,10 +480,10 @@ namespace ClientServices
                     // is already set.
                     var maxPossiblePaySum = Math.Max(VerificationInfo.TotalPayMax - ClientServiceManager.ClientServices.Sum(x => x.TotalPaySum), 0M);
 
-                    if (variable.Service.Service.PayMax != null)
+                    if (service.Service.Service.PayMax != null)
                     {
-                        variable.Service.Service.PayMax = Math.Min(maxPossiblePaySum, (variable.Service.Service.PayMax.Value));
-                        Logger.InfoFormat("Встановлюємо PayMax = {0:N2} (на основі Verification.TotalPayMax) для сервісу решти {1}.", variable.Service.Service.PayMax, variable);
+                        service.Service.Service.PayMax = Math.Min(maxPossiblePaySum, (service.Service.Service.PayMax.Value));
+                        Logger.InfoFormat("Встановлюємо PayMax = {0:N2} (на основі Verification.TotalPayMax) для сервісу решти {1}.", service.Service.Service.PayMax, service);
                     }
                 }
                 // This applies only to the first change service of a non-multi session whose
@@ -505,7 +505,7 @@ namespace ClientServices
                     }
                 }
 
-                ClientServiceManager.AddVariable(variable);
+                ClientServiceManager.AddVariable(service);
                 // The bill is stacked only outside these validator states. Otherwise the service
                 // stays added and only a log line is written.
                 if (!_notAllowStackBillSates.Contains(CashValidator.CurrentState))
@@ -588,14 +588,14 @@ namespace ClientServices
             return GetValidationPage(ClientServiceManager.CurrentItem, out dummy);
         }
 
-        public string GetValidationPage(IClientService variable, out bool? isBackProcess)
+        public string GetValidationPage(IClientService service, out bool? isBackProcess)
         {
             var page = string.Empty;
             isBackProcess = null;
             var isKnownEntryPage = true;
             // Known entry pages map to their next page, some depending on the current screen's
             // class name. An empty string means no validation page.
-            switch (variable.EntryPage)
+            switch (service.EntryPage)
             {
                 case "Skarb/CredentialsEnter":
                     page = "Skarb/SkarbResult";
@@ -639,8 +639,8 @@ namespace ClientServices
                     {
                         page = "MoneyTransfers/SmsConfirm";
                         // bool.ToString() stores the text "True".
-                        variable["NeedShowDetailsOnSmsPage"] = true.ToString();
-                        variable["NeedSetLastCommandsOnPreviousPage"] = true.ToString();
+                        service["NeedShowDetailsOnSmsPage"] = true.ToString();
+                        service["NeedSetLastCommandsOnPreviousPage"] = true.ToString();
                     }
                     else if (UIManager.ScreenPage.GetType().Name == "SmsConfirm")
                     {
@@ -651,13 +651,13 @@ namespace ClientServices
                 case "MoneyTransfers/ReceiveTransfer":
                     // The current screen or the Verification.InitialPage variable selects the
                     // step, so either can drive this flow.
-                    if (UIManager.ScreenPage.GetType().Name == "SmsConfirm" || variable.HasVariable("Verification.InitialPage", "MoneyTransfers/SmsConfirm"))
+                    if (UIManager.ScreenPage.GetType().Name == "SmsConfirm" || service.HasVariable("Verification.InitialPage", "MoneyTransfers/SmsConfirm"))
                     {
-                        variable["ClientService.RequireOnlineValidation"] = true.ToString();
+                        service["ClientService.RequireOnlineValidation"] = true.ToString();
                         UpdateOverrideUids(new Dictionary<string, string> { { "sub_header", 2471.ToString() } });
                         page = "MoneyTransfers/CardRegistration";
                     }
-                    else if (UIManager.ScreenPage.GetType().Name == "CardRegistration" || variable.HasVariable("Verification.InitialPage", "MoneyTransfers/CardRegistration"))
+                    else if (UIManager.ScreenPage.GetType().Name == "CardRegistration" || service.HasVariable("Verification.InitialPage", "MoneyTransfers/CardRegistration"))
                     {
                         page = "MoneyTransfers/TransferAmount";
                     }
@@ -668,14 +668,14 @@ namespace ClientServices
                     break;
 
                 case "MoneyTransfers/SendTransfer":
-                    if (variable.HasVariable("NeedEnterPhoneNumber", true.ToString()))
+                    if (service.HasVariable("NeedEnterPhoneNumber", true.ToString()))
                     {
                         page = "Generic/PhoneEnter";
-                        variable["RequireProcessingAgreement"] = true;
-                        variable["phone_property_override"] = "payer_phone_number";
+                        service["RequireProcessingAgreement"] = true;
+                        service["phone_property_override"] = "payer_phone_number";
                         // The flag is removed so the phone page is shown once. Single throws
                         // unless exactly one case-insensitive match exists.
-                        variable.Variables.Remove(variable.Variables.Single(x => string.Equals(x.Name, "NeedEnterPhoneNumber", StringComparison.InvariantCultureIgnoreCase)));
+                        service.Variables.Remove(service.Variables.Single(x => string.Equals(x.Name, "NeedEnterPhoneNumber", StringComparison.InvariantCultureIgnoreCase)));
                     }
                     break;
 
@@ -683,15 +683,15 @@ namespace ClientServices
                 case "Communal/CommunalAccountEnter":
                     // Order matters: the select-value template wins over change-service validation
                     // and the communal template.
-                    if (variable.HasVariable("communal_select_value_page_template"))
+                    if (service.HasVariable("communal_select_value_page_template"))
                     {
                         page = "Communal/SelectValuePage";
                     }
-                    else if (variable.HasVariable("ValidationForCommunalChangeService"))
+                    else if (service.HasVariable("ValidationForCommunalChangeService"))
                     {
                         page = "Communal/CommunalItemsList";
                     }
-                    else if (variable.HasVariable("communal_template"))
+                    else if (service.HasVariable("communal_template"))
                     {
                         page = "Communal/CommunalItemsList";
                     }
@@ -706,28 +706,28 @@ namespace ClientServices
             // yields no page stops further checks.
             if (!isKnownEntryPage)
             {
-                if (variable.HasVariable("counters_input_xml"))
+                if (service.HasVariable("counters_input_xml"))
                 {
                     page = "Gioc/DataEnter";
                 }
-                else if (variable.HasNotNullVariable("utilities_input_xml") && !string.IsNullOrEmpty(variable["utilities_input_xml"].ToString()))
+                else if (service.HasNotNullVariable("utilities_input_xml") && !string.IsNullOrEmpty(service["utilities_input_xml"].ToString()))
                 {
                     page = "Utilities/CounterList";
                 }
-                else if (variable.HasNotNullVariable("orders"))
+                else if (service.HasNotNullVariable("orders"))
                 {
                     page = "MiddlewarePages/OrdersList";
                 }
-                else if (variable.HasNotNullVariable("orders_products"))
+                else if (service.HasNotNullVariable("orders_products"))
                 {
                     page = "MiddlewarePages/OrdersProductsList";
                 }
-                else if (variable.HasNotNullVariable("amountenter"))
+                else if (service.HasNotNullVariable("amountenter"))
                 {
                     bool amountEnter;
                     // A false or unparseable amountenter leaves the page empty, and later rules
                     // are not tried.
-                    if (bool.TryParse(variable["amountenter"].ToString(), out amountEnter))
+                    if (bool.TryParse(service["amountenter"].ToString(), out amountEnter))
                     {
                         if (amountEnter)
                         {
@@ -735,50 +735,50 @@ namespace ClientServices
                         }
                     }
                 }
-                else if (variable.HasVariable("sms_data"))
+                else if (service.HasVariable("sms_data"))
                 {
                     page = "SmsConfirmPage/SmsConfirmPage";
                 }
-                else if (variable.HasVariable("need_confirm_phone"))
+                else if (service.HasVariable("need_confirm_phone"))
                 {
                     page = "PhoneConfirmPage/PhoneConfirmPage";
                 }
-                else if (variable.HasVariable("counters_list"))
+                else if (service.HasVariable("counters_list"))
                 {
                     page = "MultiplyServices/CountersValidationInfo";
                 }
-                else if (variable.HasVariable("familnyj_payment_amount"))
+                else if (service.HasVariable("familnyj_payment_amount"))
                 {
                     page = "MultiplyServices/FamilnyjBalanceValidationInfo";
                 }
-                else if (variable.HasVariable("familnyj_message"))
+                else if (service.HasVariable("familnyj_message"))
                 {
                     page = "MultiplyServices/FamilnyjValidationInfo";
                 }
                 else
                 {
-                    if (variable.HasVariable("need_to_open_payment_template_page"))
+                    if (service.HasVariable("need_to_open_payment_template_page"))
                     {
                         if (!string.IsNullOrEmpty(ServiceDictionary.GetValue<string>("Template")) ||
-                            variable.Variables.HasVariable("payment_template") ||
-                            variable.Variables.HasReservVariable("payment_template"))
+                            service.Variables.HasVariable("payment_template") ||
+                            service.Variables.HasReservVariable("payment_template"))
                         {
                             page = "PaymentTemplate/UserEnter";
                             // The flag is moved to reserve so the next call does not reopen the
                             // template page.
-                            variable.Variables.MoveToReserv("need_to_open_payment_template_page");
+                            service.Variables.MoveToReserv("need_to_open_payment_template_page");
                             return page;
                         }
                     }
-                    if (variable.HasVariable("communal_select_value_page_template"))
+                    if (service.HasVariable("communal_select_value_page_template"))
                     {
                         page = "Communal/SelectValuePage";
                     }
-                    else if (variable.HasVariable("communal_template"))
+                    else if (service.HasVariable("communal_template"))
                     {
                         // Until the service is validated, the current item's cached communal info
                         // is dropped so it is rebuilt.
-                        if (!variable.HasNotNullVariable("CommunalValidated"))
+                        if (!service.HasNotNullVariable("CommunalValidated"))
                         {
                             ClientServiceManager.CurrentItem.CommunalInfoContext = null;
                         }
@@ -790,7 +790,7 @@ namespace ClientServices
             return page;
         }
 
-        public string GetPreviousPage(IClientService variable)
+        public string GetPreviousPage(IClientService service)
         {
             var page = string.Empty;
             if (ClientServiceManager.CurrentItem.EntryPage == "BNK/UserEnter")

@@ -152,7 +152,7 @@ namespace Interfaces.ClientService
         /// <summary>
         /// Добавить обязательную услугу в список выбора пользователя
         /// </summary>
-        void AddChangeService(IClientService variable, bool needOnlineValidation = true);
+        void AddChangeService(IClientService service, bool needOnlineValidation = true);
 
         void InvalidateLastService();
 
@@ -160,8 +160,8 @@ namespace Interfaces.ClientService
         /// <summary>
         /// isBackProcess is nullable, so a caller must handle null as well as true and false.
         /// </summary>
-        string GetValidationPage(IClientService variable, out bool? isBackProcess);
-        string GetPreviousPage(IClientService variable);
+        string GetValidationPage(IClientService service, out bool? isBackProcess);
+        string GetPreviousPage(IClientService service);
 
         /// <summary>
         /// Попытка загрузки услуги по Uid
