@@ -378,7 +378,7 @@ namespace ClientServices
                     Logger.Debug("Сервіс із введеними реквізитами наявний у списку платежів.");
                     // Returning true tells AddChangeService to hand the bill back without
                     // validating.
-                    UIManager.ShowInfoMessageBox(2652, 10, true, null, null);
+                    UIManager.ShowInfoMessageBox(Uids.ServiceWithTheEnteredDetailsIsAvailable, 10, true, null, null);
                     return true;
                 }
             }
@@ -654,7 +654,7 @@ namespace ClientServices
                     if (UIManager.ScreenPage.GetType().Name == "SmsConfirm" || service.HasVariable("Verification.InitialPage", "MoneyTransfers/SmsConfirm"))
                     {
                         service["ClientService.RequireOnlineValidation"] = true.ToString();
-                        UpdateOverrideUids(new Dictionary<string, string> { { "sub_header", 2471.ToString() } });
+                        UpdateOverrideUids(new Dictionary<string, string> { { "sub_header", Uids.VelriTroTransfers.ToString() } });
                         page = "MoneyTransfers/CardRegistration";
                     }
                     else if (UIManager.ScreenPage.GetType().Name == "CardRegistration" || service.HasVariable("Verification.InitialPage", "MoneyTransfers/CardRegistration"))

@@ -964,7 +964,7 @@ namespace ClientServices
                 var catIsDefined = service.CommonCategoryId.ToString().TryParseEnum(out CommonServiceCategory category);
                 var errorStr = $"Перевищено ліміт кількості платежів по категорії {service.CommonCategoryId}{(catIsDefined ? $" ({category})" : string.Empty)}.";
                 Logger.Error(errorStr);
-                message = _languageContext.TranslateWithDefault(2766, "Перевищено допустимий ліміт кількості платежів по категорії сервісу.");
+                message = _languageContext.TranslateWithDefault(Uids.CountCommonCategoryLimitExceeded, "Перевищено допустимий ліміт кількості платежів по категорії сервісу.");
                 return false;
             }
             return true;
@@ -994,7 +994,7 @@ namespace ClientServices
                     var errorStr = $"Доступна сума для внесення по категорії {service.CommonCategoryId}{(catIsDefined ? $" ({category})" : string.Empty)} "
                             + $"менша мінімальної по сервісу PayMaxCategory : {limit.AvaliablePayMaxForCommonCatrgory:N2}₴ PayMin: {service.PayMin:N2}₴.";
                     Logger.Error(errorStr);
-                    message = _languageContext.TranslateWithDefault(2767, "Перевищено допустимий ліміт суми платежів по категорії сервісу.");
+                    message = _languageContext.TranslateWithDefault(Uids.AmountCommonCategoryLimitExceeded, "Перевищено допустимий ліміт суми платежів по категорії сервісу.");
                     return false;
                 }
             }
