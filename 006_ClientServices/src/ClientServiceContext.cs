@@ -584,8 +584,7 @@ namespace ClientServices
 
         public string GetValidationPage()
         {
-            bool? dummy;
-            return GetValidationPage(ClientServiceManager.CurrentItem, out dummy);
+            return GetValidationPage(ClientServiceManager.CurrentItem, out _);
         }
 
         public string GetValidationPage(IClientService service, out bool? isBackProcess)
