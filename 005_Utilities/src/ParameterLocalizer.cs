@@ -27,112 +27,112 @@ namespace Utilities
         {
             // A database entry takes precedence. The built-in keys below apply only when it
             // returns null.
-            var catcher = DetailsProvider.GetUidForDetailsKey(stringValue);
+            var info = DetailsProvider.GetUidForDetailsKey(stringValue);
 
-            if (catcher != null) return catcher;
+            if (info != null) return info;
 
-            catcher = new PaymentDetailsDictionaryInfo();
+            info = new PaymentDetailsDictionaryInfo();
             // Some keys share a UID, such as payer_name and payer_fio. Only the display-data keys
             // and serv_name set Priority. No built-in case sets LocalizedUid, so
             // GetLocalizedParameter translates the UID instead.
             switch (stringValue)
             {
                 case "tel_number":
-                    catcher.Uid = Uids.TelNumber;
+                    info.Uid = Uids.TelNumber;
                     break;
                 case "acc_number":
-                    catcher.Uid = Uids.AccNumberParam;
+                    info.Uid = Uids.AccNumberParam;
                     break;
                 case "tran_dest":
-                    catcher.Uid = Uids.TranDest;
+                    info.Uid = Uids.TranDest;
                     break;
                 case "credit_mfo":
-                    catcher.Uid = Uids.CreditMfo;
+                    info.Uid = Uids.CreditMfo;
                     break;
                 case "dest_okpo":
-                    catcher.Uid = Uids.DestOkpo;
+                    info.Uid = Uids.DestOkpo;
                     break;
                 case "recipient_name":
-                    catcher.Uid = Uids.RecipientName;
+                    info.Uid = Uids.RecipientName;
                     break;
                 case "recipient_inn":
-                    catcher.Uid = Uids.RecipientInn;
+                    info.Uid = Uids.RecipientInn;
                     break;
                 case "credit_account_number":
-                    catcher.Uid = Uids.CreditAccountNumber;
+                    info.Uid = Uids.CreditAccountNumber;
                     break;
                 case "dest_name":
-                    catcher.Uid = Uids.DestName;
+                    info.Uid = Uids.DestName;
                     break;
                 case "payer_name":
                 case "payer_fio":
-                    catcher.Uid = Uids.PayerName;
+                    info.Uid = Uids.PayerName;
                     break;
                 case "additional_parameter1":
-                    catcher.Uid = Uids.AdditionalParameter1;
+                    info.Uid = Uids.AdditionalParameter1;
                     break;
                 case "date_from":
-                    catcher.Uid = Uids.DateFrom;
+                    info.Uid = Uids.DateFrom;
                     break;
                 case "date_to":
-                    catcher.Uid = Uids.DateTo;
+                    info.Uid = Uids.DateTo;
                     break;
                 case "bank_name":
-                    catcher.Uid = Uids.BankName;
+                    info.Uid = Uids.BankName;
                     break;
                 case "card_number":
-                    catcher.Uid = Uids.CardNumber;
+                    info.Uid = Uids.CardNumber;
                     break;
                 case "receiver_phone":
                 case "dest_phone_number":
-                    catcher.Uid = Uids.ReceiverPhone;
+                    info.Uid = Uids.ReceiverPhone;
                     break;
                 case "payer_phone_number":
                 case "sender_phone":
-                    catcher.Uid = Uids.SenderPhone;
+                    info.Uid = Uids.SenderPhone;
                     break;
                 case "iban":
-                    catcher.Uid = Uids.Iban;
+                    info.Uid = Uids.Iban;
                     break;
                 case "display_data_override":
-                    catcher.Uid = Uids.DisplayDataOverride;
-                    catcher.Priority = 100;
+                    info.Uid = Uids.DisplayDataOverride;
+                    info.Priority = 100;
                     break;
                 case "dest_bank_mfo":
-                    catcher.Uid = Uids.DestBankMfo;
+                    info.Uid = Uids.DestBankMfo;
                     break;
                 case "dest_bank_name":
-                    catcher.Uid = Uids.DestBankName;
+                    info.Uid = Uids.DestBankName;
                     break;
                 case "_dv_dest_account_number":
-                    catcher.Uid = Uids.DestAccountNumber;
+                    info.Uid = Uids.DestAccountNumber;
                     break;
                 case "_display_data_":
-                    catcher.Uid = Uids.DisplayDataKey;
-                    catcher.Priority = 100;
+                    info.Uid = Uids.DisplayDataKey;
+                    info.Priority = 100;
                     break;
                 case "familnyj_message":
-                    catcher.Uid = Uids.FamilnyjMessage;
-                    catcher.Priority = 100;
+                    info.Uid = Uids.FamilnyjMessage;
+                    info.Priority = 100;
                     break;
                 case "unpaid_amount":
-                    catcher.Uid = Uids.UnpaidAmount;
+                    info.Uid = Uids.UnpaidAmount;
                     break;
                 case "pay_id":
-                    catcher.Uid = Uids.PayId;
+                    info.Uid = Uids.PayId;
                     break;
                 case "serv_name":
-                    catcher.Uid = Uids.ServName;
-                    catcher.Priority = 999;
+                    info.Uid = Uids.ServName;
+                    info.Priority = 999;
                     break;
                 default:
                     // An unknown key gets no UID. Its label is the translation of the key, with
                     // the key itself as fallback text.
-                    catcher.LocalizedUid = LanguageContext.Translate(stringValue, stringValue);
+                    info.LocalizedUid = LanguageContext.Translate(stringValue, stringValue);
                     break;
             }
 
-            return catcher;
+            return info;
         }
 
         /// <summary>
