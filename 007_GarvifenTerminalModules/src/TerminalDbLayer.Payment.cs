@@ -57,11 +57,11 @@ namespace Garvifen.Terminal.Modules
                         sqLiteCommand.Parameters.Add("@bill_type_id", DbType.Int32);
                         sqLiteCommand.Parameters["@bill_type_id"].Value = (int)billType;
                         sqLiteCommand.Parameters.Add("@unsuccessful_tries", DbType.Int32);
-                        sqLiteCommand.Parameters["@unsuccessful_tries"].Value = (object)unsuccessfulTries;
+                        sqLiteCommand.Parameters["@unsuccessful_tries"].Value = unsuccessfulTries;
                         sqLiteCommand.Parameters.Add("@fake", DbType.Boolean);
-                        sqLiteCommand.Parameters["@fake"].Value = (object)fake;
+                        sqLiteCommand.Parameters["@fake"].Value = fake;
                         sqLiteCommand.Parameters.Add("@is_in_payout", DbType.Boolean);
-                        sqLiteCommand.Parameters["@is_in_payout"].Value = (object)storedInPayout;
+                        sqLiteCommand.Parameters["@is_in_payout"].Value = storedInPayout;
                         sqLiteCommand.ExecuteNonQuery();
 
                         // Totals are overwritten, not added to. cashAmount, payAmount and
