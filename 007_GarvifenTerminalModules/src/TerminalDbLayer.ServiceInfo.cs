@@ -116,9 +116,7 @@ namespace Garvifen.Terminal.Modules
                                                                                      return null;
                                                                                  }
 
-                                                                                 var serviceInfo = GetServiceInfo(serviceId.Value);
-
-                                                                                 return serviceInfo;
+                                                                                 return GetServiceInfo(serviceId.Value);
                                                                              }), 720
                                                 );
         }
@@ -187,9 +185,7 @@ namespace Garvifen.Terminal.Modules
                                                                                      return null;
                                                                                  }
 
-                                                                                 var serviceInfo = GetServiceInfo(serviceId.Value);
-
-                                                                                 return serviceInfo;
+                                                                                 return GetServiceInfo(serviceId.Value);
                                                                              }), 720
                                                 );
         }

@@ -697,9 +697,7 @@ LEFT JOIN LANGUAGES_DICTONARY ld
 
                             // The query returns one has_service value of 0 or 1. An unknown
                             // buttonId gives an empty tree and therefore false.
-                            var exists = DbValueHelper.SafeObjValue<int>(com.ExecuteScalar()) > 0;
-
-                            return exists;
+                            return DbValueHelper.SafeObjValue<int>(com.ExecuteScalar()) > 0;
                         }
                     }
                     );

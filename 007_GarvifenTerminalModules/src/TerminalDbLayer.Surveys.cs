@@ -62,8 +62,7 @@ namespace Garvifen.Terminal.Modules
                 command.Parameters.Add("@need_to_send", DbType.Boolean).Value = serviceStatistic.NeedToSend;
                 // The rowid comes back as a 64-bit value. Convert.ToInt32 throws OverflowException
                 // if it ever exceeds int.MaxValue.
-                var result = Convert.ToInt32(command.ExecuteScalar());
-                return result;
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
