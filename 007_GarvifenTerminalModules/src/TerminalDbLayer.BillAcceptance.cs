@@ -132,10 +132,10 @@ namespace Garvifen.Terminal.Modules
                 {
                     // The delete and the inserts share one transaction, so the table is either
                     // fully replaced or left as it was.
-                    using (var t = Connection.BeginTransaction())
+                    using (var transaction = Connection.BeginTransaction())
                     {
                         //уділяємо старую інформацію
-                        using (var cmd = new SQLiteCommand("DELETE FROM BILL_ACCEPT_INFO", Connection, t))
+                        using (var cmd = new SQLiteCommand("DELETE FROM BILL_ACCEPT_INFO", Connection, transaction))
                         {
                             cmd.ExecuteNonQuery();
                         }
@@ -146,7 +146,7 @@ namespace Garvifen.Terminal.Modules
                         // every denomination.
                         if (infos != null)
                         {
-                            using (var cmd = new SQLiteCommand("INSERT INTO BILL_ACCEPT_INFO(denomination,can_accept, save_in_payout) VALUES(@denomination, @canAccept, @save_in_payout);", Connection, t))
+                            using (var cmd = new SQLiteCommand("INSERT INTO BILL_ACCEPT_INFO(denomination,can_accept, save_in_payout) VALUES(@denomination, @canAccept, @save_in_payout);", Connection, transaction))
                             {
                                 foreach (var info in infos)
                                 {
@@ -158,7 +158,7 @@ namespace Garvifen.Terminal.Modules
                             }
                         }
 
-                        t.CheckAndCommit(true);
+                        transaction.CheckAndCommit(true);
                         // Listeners are raised only after the commit, so they always read the new
                         // rows. Nothing is raised when the call fails.
                         OnBillAcceptInfosUtpdated();

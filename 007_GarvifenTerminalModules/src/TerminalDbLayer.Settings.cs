@@ -348,7 +348,7 @@ namespace Garvifen.Terminal.Modules
                 sql.Append(" set           need_to_send = 0, last_send_date = datetime('now', 'localtime')");
                 sql.Append(" where         [KIOSK_STATISTICS].[kiosk_statistic_id] = @kiosk_statistic_id");
 
-                using (var c = Connection.BeginTransaction())
+                using (var transaction = Connection.BeginTransaction())
                 {
                     // Each id is updated separately. An id that has no row changes nothing.
                     foreach (var item in kStatistics)
@@ -364,7 +364,7 @@ namespace Garvifen.Terminal.Modules
                             command.ExecuteNonQuery();
                         }
                     }
-                    c.CheckAndCommit(true);
+                    transaction.CheckAndCommit(true);
                 }
             }
         }

@@ -707,10 +707,10 @@ namespace Garvifen.Terminal.Modules
             }
             catch (SQLiteException ex)
             {
-                bool b = ex.ErrorCode.ToString().TryParseEnum(out SQLiteErrorCode c);
+                bool isKnownCode = ex.ErrorCode.ToString().TryParseEnum(out SQLiteErrorCode errorCode);
                 // Newlines are replaced so the whole message stays on one line of the event text.
                 // The enum name is appended only when the code parses.
-                EventManager.AddToEventLogAndForceSend(EventSource.SystemAgent, EventCode.DbDamaged, $"SQLiteErrorCode: {ex.ErrorCode}{(b ? $" ({c})" : string.Empty)}. {ex.Message.Replace(Environment.NewLine, " ")}");
+                EventManager.AddToEventLogAndForceSend(EventSource.SystemAgent, EventCode.DbDamaged, $"SQLiteErrorCode: {ex.ErrorCode}{(isKnownCode ? $" ({errorCode})" : string.Empty)}. {ex.Message.Replace(Environment.NewLine, " ")}");
                 throw new SqliteException(ex.Message, ex);
             }
         }

@@ -161,12 +161,12 @@ namespace Garvifen.Terminal.Modules
                 (isCart ? "AND (s.is_excluded_from_cart IS NULL OR s.is_excluded_from_cart != 1)" : string.Empty),
                 payMethodId != 0 ? string.Format("AND EXISTS (SELECT com.serv_id FROM COMMISSIONS_EX com WHERE com.serv_id=sb.serv_id AND com.pay_method_id = {0} LIMIT 1)", payMethodId) : string.Empty);
 
-            var t = GetServiceDefinitionWrapper(sql, limitPageSize, filter, withoutPayMethodId, includePayoutService, enablePayoutService, false);
-            foreach (var sd in t)
+            var newServices = GetServiceDefinitionWrapper(sql, limitPageSize, filter, withoutPayMethodId, includePayoutService, enablePayoutService, false);
+            foreach (var sd in newServices)
             {
                 sd.IsNewService = true;
             }
-            return t;
+            return newServices;
         }
 
         /// <summary>
@@ -216,12 +216,12 @@ namespace Garvifen.Terminal.Modules
                         // leaves 8 regular slots, and pageSize 3 with newServicesCount 5 leaves 0.
                         var regularServicesLimit = Math.Max(pageSize - newServicesCount, 0);
 
-                        var t = GetServiceDefinitionsTop(regularServicesLimit, filter, payMethodId, withoutPayMethodId, includePayoutService, enablePayoutService, isCart);
+                        var services = GetServiceDefinitionsTop(regularServicesLimit, filter, payMethodId, withoutPayMethodId, includePayoutService, enablePayoutService, isCart);
                         
                         // Passing the regular list as the exclusion list keeps a service or button
                         // from appearing in both parts. New items always come after regular ones.
-                        t.AddRange(GetNewServiceDefinitionsTop(newServicesCount, t, filter, payMethodId, withoutPayMethodId, includePayoutService, enablePayoutService, isCart));
-                        return t;
+                        services.AddRange(GetNewServiceDefinitionsTop(newServicesCount, services, filter, payMethodId, withoutPayMethodId, includePayoutService, enablePayoutService, isCart));
+                        return services;
                     });
                 }
                 catch (Exception ex)
