@@ -32,7 +32,7 @@ namespace Garvifen.Terminal.Modules
         /// </summary>
         /// <param name="withoutPayMethod">Возвращает сервис по умолчанию, за исключением при оплате определенным методом</param>
         /// <returns></returns>
-        private ServiceInfo GetDefaultDefaultCardReplenishmentService(int withoutPayMethod = 0)
+        private ServiceInfo GetDefaultCardReplenishmentService(int withoutPayMethod = 0)
         {
             // The pay-method exclusion sits in the JOIN's ON clause, so it removes commission rows
             // before the match. A service whose only commissions use the excluded method yields no

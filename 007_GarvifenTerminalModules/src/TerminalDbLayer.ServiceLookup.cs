@@ -432,7 +432,7 @@ LEFT JOIN LANGUAGES_DICTONARY ld
                 {
                     // With no BIN match, the default card top-up service is returned, filtered by
                     // the same excluded method.
-                    return GetDefaultDefaultCardReplenishmentService(withoutPayMethod);
+                    return GetDefaultCardReplenishmentService(withoutPayMethod);
                 }
 
                 return GetServiceInfo(servId.Value);
@@ -539,7 +539,7 @@ LEFT JOIN LANGUAGES_DICTONARY ld
                 {
                     // With no prefix match, or a null card number bound as '', this falls back to
                     // the default card top-up service.
-                    return GetDefaultDefaultCardReplenishmentService(withoutPayMethod);
+                    return GetDefaultCardReplenishmentService(withoutPayMethod);
                 }
 
                 return GetServiceInfo(servId.Value);
@@ -557,7 +557,7 @@ LEFT JOIN LANGUAGES_DICTONARY ld
             {
                 // Falls back to the default card top-up service when the id is not positive, has
                 // another entry page, or has only the excluded method.
-                return GetServiceByIdAndEntryPage(serviceId, CreditCardEntryPage, withoutPayMethod) ?? GetDefaultDefaultCardReplenishmentService(withoutPayMethod);
+                return GetServiceByIdAndEntryPage(serviceId, CreditCardEntryPage, withoutPayMethod) ?? GetDefaultCardReplenishmentService(withoutPayMethod);
             });
         }
 
