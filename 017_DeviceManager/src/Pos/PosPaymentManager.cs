@@ -356,7 +356,7 @@ namespace DeviceManager.Pos
                 needSerial = true;
             }
             // The lookup uses the serial just read, which is null if reading failed.
-            var item = _dBKioskDeviceManager.GetKioskDevicesBySerial(12, LastSerial);
+            var item = _dBKioskDeviceManager.GetKioskDevicesBySerial((int)DeviceType.Pos, LastSerial);
             if (item != null)
             {
                 // The serial is re-read and the interaction time refreshed when the record has no
@@ -376,7 +376,7 @@ namespace DeviceManager.Pos
                         // A removed device is re-added and looked up again, so the update targets
                         // the new record.
                         _dBKioskDeviceManager.AddToKioskDevices((DeviceType)item.DeviceTypeID, item.DeviceModel, item.DeviceSerial, item.DeviceDescription,false);
-                        item = _dBKioskDeviceManager.GetKioskDevicesBySerial(12, item.DeviceSerial);
+                        item = _dBKioskDeviceManager.GetKioskDevicesBySerial((int)DeviceType.Pos, item.DeviceSerial);
                     }
 
                     if (item != null)
