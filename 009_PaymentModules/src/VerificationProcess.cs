@@ -109,29 +109,29 @@ namespace PaymentModules
 
             foreach (var service in verifiedServices)
             {
-                var ucs = _clientServiceManager[service.PayId];
+                var clientService = _clientServiceManager[service.PayId];
                 // First throws if no category group lists this PayId, so every verified service
                 // must belong to one of the returned groups.
-                var soL = groups.First(x => x.PaymentsLimitGroup.Contains(_clientServiceManager[service.PayId]));
-                ucs.SetVerificationLimitGroup(soL);
+                var limitGroup = groups.First(x => x.PaymentsLimitGroup.Contains(_clientServiceManager[service.PayId]));
+                clientService.SetVerificationLimitGroup(limitGroup);
  
                 // обновить ограничения оплаты
-                if (!ValidationDataKey.NonOverrideablePaySums.Any(ucs.HasNotNullVariable))
+                if (!ValidationDataKey.NonOverrideablePaySums.Any(clientService.HasNotNullVariable))
                 {
                     // The server override replaces the pay max only when none of the
                     // non-overrideable pay-sum variables is set on the service.
-                    ucs.PayMaxOverride = service.PayMaxOverride;
+                    clientService.PayMaxOverride = service.PayMaxOverride;
                 }                
                 // This runs even when the step above was skipped. The gateway variable caps the
                 // server value: server 5000 and gateway 3000 give 3000. If the variable is not a
                 // decimal, the pay max is left as it was.
-                if (ucs.HasNotNullVariable("gateway_pay_max_override"))
+                if (clientService.HasNotNullVariable("gateway_pay_max_override"))
                 {
                     if (service.PayMaxOverride.HasValue)
                     {
-                        var variable = ucs.Variables.First(v => v.Name == "gateway_pay_max_override");
+                        var variable = clientService.Variables.First(v => v.Name == "gateway_pay_max_override");
                         var value = variable.ToNullableDecimal();
-                        if (value.HasValue)  ucs.PayMaxOverride = Math.Min(service.PayMaxOverride.Value, value.Value);
+                        if (value.HasValue)  clientService.PayMaxOverride = Math.Min(service.PayMaxOverride.Value, value.Value);
                     }
                 }
             }

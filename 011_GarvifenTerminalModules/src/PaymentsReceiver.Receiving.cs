@@ -445,7 +445,7 @@ namespace Garvifen.Terminal.Modules
 
             foreach (var pi in properties)
             {
-                var varb = serviceVariable.Variables.FirstOrDefault(var => var.Name == pi.Name);
+                var variable = serviceVariable.Variables.FirstOrDefault(var => var.Name == pi.Name);
 
                 var method = pi.GetGetMethod();
                 // Properties without a public getter are skipped.
@@ -453,10 +453,10 @@ namespace Garvifen.Terminal.Modules
 
                 var val = method.Invoke(paymentInfo, null);
 
-                if (varb != null)
+                if (variable != null)
                 {
-                    varb.Value = val;
-                    varb.VarType = VariableType.Current;
+                    variable.Value = val;
+                    variable.VarType = VariableType.Current;
                 }
                 else
                 {

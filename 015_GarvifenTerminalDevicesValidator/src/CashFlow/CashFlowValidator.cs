@@ -900,13 +900,13 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
             PortName = "-1";
             var ports = SerialPortManager.AvaliablePorts;
 
-            foreach (var __port in ports)
+            foreach (var portName in ports)
             {
                 // Only ports this process could reserve are probed. The reservation on the port
                 // that opened is kept and released in Dispose.
-                if (SerialPortManager.ReservePort(__port))
+                if (SerialPortManager.ReservePort(portName))
                 {
-                    billAcceptor.Open(__port, PupMode);
+                    billAcceptor.Open(portName, PupMode);
                     if (IsOpen)
                     {
                         break;
@@ -915,7 +915,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
                     {
                         // A port that failed to open is released and the acceptor is closed before
                         // the next port is tried.
-                        SerialPortManager.ReleasePort(__port);
+                        SerialPortManager.ReleasePort(portName);
                         billAcceptor.Close();
                     }
                 }
