@@ -63,7 +63,7 @@ namespace Garvifen.Terminal.Modules
 
                     // Set before any rejection check, so it holds the last escrowed denomination
                     // even when the note is returned.
-                    CurrentDenomination = (decimal)e.Denomination;
+                    CurrentDenomination = e.Denomination;
 
                     // A note arriving while the previous one is still being marked in the payout
                     // module is always returned.
@@ -427,7 +427,7 @@ namespace Garvifen.Terminal.Modules
                 PayoutContextManager.ChangePayout(CurrentItem.PayoutId, (int)PayoutStatus.IsInProcess, CurrentItem.TotalPaySum, CurrentItem.DispensedAmount, ncpId);
             }
 
-            OnBillDispensing((decimal)bill.UlDenomination);
+            OnBillDispensing(bill.UlDenomination);
         }
 
         private void ValidatorOnBillDispensed(object sender, DispensingBillEventArgs e)
@@ -456,7 +456,7 @@ namespace Garvifen.Terminal.Modules
                 }
             }
 
-            OnBillDispensed((decimal)(bill?.UlDenomination ?? CurrentItem.DispensedAmount));
+            OnBillDispensed(bill?.UlDenomination ?? CurrentItem.DispensedAmount);
         }
 
         private void ValidatorOnNoteHeldInBezel(object sender, NoteHeldInBezelEventArgs e)

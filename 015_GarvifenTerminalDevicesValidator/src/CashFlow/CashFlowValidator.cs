@@ -502,7 +502,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashFlow
         {
             // BillInfo looks the current note up in the bill table. A note missing from the table
             // ends in a ValidatorException from GetBillInfo(int).
-            var _arg = new BillStackedEventArgs((decimal)BillInfo.UlDenomination, BillInfo.ValidatorCurrency, BillType.Banknote, false);
+            var _arg = new BillStackedEventArgs(BillInfo.UlDenomination, BillInfo.ValidatorCurrency, BillType.Banknote, false);
             m_AsyncOperation.Post(m_OnBillStackedCallback, _arg);
         }
 
