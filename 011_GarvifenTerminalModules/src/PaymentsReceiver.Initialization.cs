@@ -340,7 +340,7 @@ namespace Garvifen.Terminal.Modules
             UpdateComPorts();
             var comPortConfigParam = DeviceType.BILL_ACCEPTOR + "ComPort";
             // The reset handler at ValidatorOnResetedEvent skips bill routing while this is true.
-            ValidatorNotIsNotInit = true;
+            ValidatorNotInitialized = true;
             try
             {
                 InsertSecureModeEvent();
@@ -511,7 +511,7 @@ namespace Garvifen.Terminal.Modules
         {
             try
             {
-                if (!ValidatorNotIsNotInit)
+                if (!ValidatorNotInitialized)
                 {
                     SetBillsRouting();
                     UpdatePayoutAvailableBills();

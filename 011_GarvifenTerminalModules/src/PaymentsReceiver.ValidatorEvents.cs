@@ -705,9 +705,9 @@ namespace Garvifen.Terminal.Modules
             Logger.Info("Устройство заблокировано");
             _moveAllBillsFromPayoutToStackerEvent.Set();
             // The first Disabled event after start raises the initialized event once.
-            if (ValidatorNotIsNotInit)
+            if (ValidatorNotInitialized)
             {
-                ValidatorNotIsNotInit = false;
+                ValidatorNotInitialized = false;
                 OnValidatorInitialized();
             }
         }

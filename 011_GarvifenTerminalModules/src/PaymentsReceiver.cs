@@ -84,7 +84,7 @@ namespace Garvifen.Terminal.Modules
         private volatile bool _needClosePayments;
         private IClientServiceManager _clientServiceManager;
         private IClientServiceContext _clientServiceContext;
-        private volatile bool ValidatorNotIsNotInit = true;
+        private volatile bool ValidatorNotInitialized = true;
         private static DateTime _lastValidatorReInitialization;
         protected readonly PrState[] MovingStates = { PrState.PR_PAYRECV, PrState.PR_PAYM, PrState.PR_PAYMNCHARGE, };
         private ILanguageContext _languageContext;
