@@ -446,19 +446,19 @@ namespace Dispatcher.Controls.Inputs
 
         private static void OnDisplayPatternChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var emaskedTextBox = d as ExtTextBox;
-            if (emaskedTextBox != null)
+            var maskedTextBox = d as ExtTextBox;
+            if (maskedTextBox != null)
             {
                 // The pattern changes the displayed form, so Text is rebuilt from InnerText.
-                emaskedTextBox._innerCoerced = true;
-                emaskedTextBox.CoerceValue(TextProperty);
+                maskedTextBox._innerCoerced = true;
+                maskedTextBox.CoerceValue(TextProperty);
                 // Forces MaskChar to be derived again from the new pattern.
-                emaskedTextBox._maskChar = null;
+                maskedTextBox._maskChar = null;
                 string str = e.NewValue as string;
                 // Assigning the normalized pattern re-enters this callback. The recursion ends
                 // once the replaced pattern equals the stored one, because WPF does not call the
                 // callback for an unchanged value.
-                emaskedTextBox.DisplayPattern = str?.Replace(str.GetPatternChar('•'), '•');
+                maskedTextBox.DisplayPattern = str?.Replace(str.GetPatternChar('•'), '•');
             }
         }
 

@@ -462,7 +462,7 @@ namespace Dispatcher.Controls.Inputs
 
         private void UpdateIsComplete()
         {
-            bool isIsFull = false;
+            bool isComplete = false;
             // The test runs against the displayed content, template literals included, so
             // CompleteMask must be written for the shown form.
             string value = Content.SafeString();
@@ -470,14 +470,14 @@ namespace Dispatcher.Controls.Inputs
             {
                 try
                 {
-                    isIsFull = Regex.IsMatch(value, CompleteMask);
+                    isComplete = Regex.IsMatch(value, CompleteMask);
                 }
                 catch (ArgumentException argumentException)
                 {
                     logger.ErrorFormat("Невалидные параматры с базы данных для CompleteMask {0}", argumentException.Message);   
                 }
             }
-            IsComplete = isIsFull;
+            IsComplete = isComplete;
         }
 
         private bool CanProceed(string value)

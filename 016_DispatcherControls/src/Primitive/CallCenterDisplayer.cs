@@ -65,8 +65,8 @@ namespace Dispatcher.Controls.Primitive
 				// spare numbers are ignored. With 3 codes and 1 number, all three get that number.
 				// The check above returns early when codes exist but no number does, so index 0
 				// is always present here.
-				string civility = phoneNumbersBefore12.Length - 1 >= iterator ? phoneNumbersBefore12[iterator] : phoneNumbersBefore12[0];
-				phoneNumbers.Add(new PhoneNumberDisplay { OperatorCode = operatorCode, PhoneNumber = civility });
+				string phoneNumber = phoneNumbersBefore12.Length - 1 >= iterator ? phoneNumbersBefore12[iterator] : phoneNumbersBefore12[0];
+				phoneNumbers.Add(new PhoneNumberDisplay { OperatorCode = operatorCode, PhoneNumber = phoneNumber });
 				iterator++;
 			}
 

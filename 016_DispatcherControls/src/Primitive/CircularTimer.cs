@@ -225,11 +225,11 @@ namespace Dispatcher.Controls.Primitive
 			//Compute Value for ProgressBar
 			TimeSpan currentInterval = DateTime.Now - _startTime;
 			double newCurrentValue = MaxValue - currentInterval.TotalMilliseconds;
-			bool timeIsending = false;
+			bool timeIsEnding = false;
 
 			if (currentInterval.TotalSeconds >= _endingTime)
 			{
-				timeIsending = true;
+				timeIsEnding = true;
 			}
 
 			TimerValue = _interval - currentInterval;
@@ -252,9 +252,9 @@ namespace Dispatcher.Controls.Primitive
 
 			Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
 			{
-				if (TimeIsEnding != timeIsending)
+				if (TimeIsEnding != timeIsEnding)
 				{
-					TimeIsEnding = timeIsending;
+					TimeIsEnding = timeIsEnding;
 				}
 
 				// Exact comparison holds because CurrentValue was set to 0 and MinValue is 0.0.

@@ -352,7 +352,7 @@ namespace Dispatcher.Controls.Primitive
 				comissions = comissions.OrderBy(x => x.AmountFrom ?? 0).ToArray();
 				// An empty list becomes one fee-free row, so the list is never empty and Last()
 				// below cannot throw.
-				var vizualComiss = new List<VisualComission>(comissions.Any()
+				var visualComissions = new List<VisualComission>(comissions.Any()
 					? comissions.Select(GetTextComission)
 					:/*возвращает нулевую комиссию*/ new[] { GetTextComission() });
 
@@ -361,14 +361,14 @@ namespace Dispatcher.Controls.Primitive
 				if (clientServiceVariable.UsedCommission != null)
 				{
 					VisualComission selectedComission =
-						vizualComiss.Where(o => o.CommissionID == clientServiceVariable.UsedCommission.CommissionID)
+						visualComissions.Where(o => o.CommissionID == clientServiceVariable.UsedCommission.CommissionID)
 							.FirstOrDefault();
 					if (selectedComission != null)
 						selectedComission.IsSelected = true;
 				}
 				//Last для кнопки OK
-				vizualComiss.Last().IsLast = true;
-				ItemsSource = vizualComiss;
+				visualComissions.Last().IsLast = true;
+				ItemsSource = visualComissions;
 			}
 			catch (Exception ex)
 			{

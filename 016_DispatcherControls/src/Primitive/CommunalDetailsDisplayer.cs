@@ -112,14 +112,14 @@ namespace Dispatcher.Controls.Primitive
 			// appear.
 			foreach (var item in Details.Take(5))
 			{
-				var loaclizationInfo = ParameterLocalizer.GetLocalizedParameter(item.Key, item.Key);
-				if (!string.IsNullOrEmpty(loaclizationInfo.LocalizedUid))
+				var localizationInfo = ParameterLocalizer.GetLocalizedParameter(item.Key, item.Key);
+				if (!string.IsNullOrEmpty(localizationInfo.LocalizedUid))
 					itemsSource.Add(new DetailsData
 					{
-						Name = loaclizationInfo.LocalizedUid,
+						Name = localizationInfo.LocalizedUid,
 						Key = item.Key,
 						Value = item.Value.TrimStart(),
-						Priority = loaclizationInfo.Priority
+						Priority = localizationInfo.Priority
 					});
 			}
 			// Highest priority comes first, and a null priority counts as 0. Entries with equal

@@ -134,7 +134,7 @@ namespace Dispatcher.Controls.Primitive
 				maskedProperties.Add("serv_name", payment.ServiceNane);
 			}
 
-			var datails = new List<DetailsData>();
+			var details = new List<DetailsData>();
 
 			// The amount row gets priority -100 and the id row 1000, so after the descending sort
 			// the id comes first and the amount last, unless a parameter's priority falls outside
@@ -145,8 +145,8 @@ namespace Dispatcher.Controls.Primitive
 			var payIdLoc = ParameterLocalizer.GetLocalizedParameter("pay_id");
 
 			//первые два, не важно какие значения могут быть, захардкодены
-			datails.Add(new DetailsData() { Name = unpaidAmountLoc.LocalizedUid, Value = $"{payment.PayAmount.ToString("N2", ConverterHelper.Culture)} грн", Priority = -100 });
-			datails.Add(new DetailsData() { Name = payIdLoc.LocalizedUid, Value = $"{payment.PayID}", Priority = 1000 });
+			details.Add(new DetailsData() { Name = unpaidAmountLoc.LocalizedUid, Value = $"{payment.PayAmount.ToString("N2", ConverterHelper.Culture)} грн", Priority = -100 });
+			details.Add(new DetailsData() { Name = payIdLoc.LocalizedUid, Value = $"{payment.PayID}", Priority = 1000 });
 
 			// Seven properties are taken before rows without a localized name are dropped, so
 			// fewer than seven may appear.
@@ -155,19 +155,19 @@ namespace Dispatcher.Controls.Primitive
 				var paramLoc = ParameterLocalizer.GetLocalizedParameter(maskedProperty.Key);
 				if (!string.IsNullOrEmpty(paramLoc.LocalizedUid))
 				{
-					datails.Add(new DetailsData() { Name = paramLoc.LocalizedUid, Value = $"{maskedProperty.Value.TrimStart()}", Priority = paramLoc.Priority });
+					details.Add(new DetailsData() { Name = paramLoc.LocalizedUid, Value = $"{maskedProperty.Value.TrimStart()}", Priority = paramLoc.Priority });
 				}
 			}
 
-			datails = datails.OrderByDescending(x => x.Priority).ToList();
+			details = details.OrderByDescending(x => x.Priority).ToList();
 
-			if (datails.Any())
+			if (details.Any())
 			{
 				// Only the final row after sorting carries IsLast.
-				datails.Last().IsLast = true;
+				details.Last().IsLast = true;
 			}
 
-			ItemsSource = datails;
+			ItemsSource = details;
 		}
 
 		private void OnLanguageChanged(object sender, PropertyChangedEventArgs e)

@@ -251,15 +251,15 @@ namespace Dispatcher.Controls.Buttons.Keyboard
 
 			// The order must match DisabledSymbolsConverter's indices: 0 is Content, 1 is the
 			// allowed symbols, 2 is IsEnabledKey.
-			var isEnabledBinging = new MultiBinding
+			var isEnabledBinding = new MultiBinding
 			{
 				Converter = new DisabledSymbolsConverter()
 			};
 
-			isEnabledBinging.Bindings.Add(contentBinding);
-			isEnabledBinging.Bindings.Add(allowedSymbolsBinding);
-			isEnabledBinging.Bindings.Add(isEnabledKeyBinding);
-			BindingOperations.SetBinding(this, IsEnabledProperty, isEnabledBinging);
+			isEnabledBinding.Bindings.Add(contentBinding);
+			isEnabledBinding.Bindings.Add(allowedSymbolsBinding);
+			isEnabledBinding.Bindings.Add(isEnabledKeyBinding);
+			BindingOperations.SetBinding(this, IsEnabledProperty, isEnabledBinding);
 		}
 	}
 

@@ -136,18 +136,18 @@ namespace Dispatcher.Controls.Lottery.NumberDisplay
                 {
                     var target = ActiveCombinations;
 
-                    var numberDisplayues = host.Children.OfType<NumberDisplay>().ToArray();
+                    var numberDisplays = host.Children.OfType<NumberDisplay>().ToArray();
 
                     // No-op when the active count already matches. This covers
                     // UpdateCombinationsInfo writing back the count it just measured.
-                    if (numberDisplayues.Count(o => o.IsActive) == target)
+                    if (numberDisplays.Count(o => o.IsActive) == target)
                     {
                         return;
                     }
 
-                    for (var i = 0; i < numberDisplayues.Length; i++)
+                    for (var i = 0; i < numberDisplays.Length; i++)
                     {
-                        var currentDisplay = numberDisplayues[i];
+                        var currentDisplay = numberDisplays[i];
 
                         if (i < target)
                         {
@@ -316,18 +316,18 @@ namespace Dispatcher.Controls.Lottery.NumberDisplay
                 return;
             }
 
-            var actived = host.Children.OfType<NumberDisplay>().ToArray();
+            var displays = host.Children.OfType<NumberDisplay>().ToArray();
 
-            if (actived.Length > ItemsCount)
+            if (displays.Length > ItemsCount)
             {
-                foreach (var numberDisplay in actived.Skip(ItemsCount))
+                foreach (var numberDisplay in displays.Skip(ItemsCount))
                 {
                     host.Children.Remove(numberDisplay);
                 }
             }
             else
             {
-                for (var i = actived.Length; i < ItemsCount; i++)
+                for (var i = displays.Length; i < ItemsCount; i++)
                 {
                     var numberDisplay = new NumberDisplay
                     {
