@@ -303,7 +303,7 @@ namespace Dispatcher.Controls.Inputs
         /// removal leaves the indices still to be checked in place. A real character that happens
         /// to equal a literal at its position is removed too.
         /// </summary>
-        private string UnsrtipMask(string value)
+        private string UnstripMask(string value)
         {
             string text = value ?? string.Empty;
             string mask = DisplayPattern ?? string.Empty;
@@ -411,7 +411,7 @@ namespace Dispatcher.Controls.Inputs
             // literals. Single keystrokes are appended as they are.
             if (value.Length > 1)
             {
-                value = UnsrtipMask(value);
+                value = UnstripMask(value);
             }
 
             if (string.IsNullOrEmpty(value))
