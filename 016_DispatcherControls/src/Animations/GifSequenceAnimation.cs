@@ -241,11 +241,10 @@ namespace Dispatcher.Controls.Animations
 					var frameIndex = (startFrameIndex + i) % FrameCount;
 					if (!frameCache.ContainsKey(frameIndex))
 					{
-						var tmp = frameIndex - 1;
 						// The file number is frameIndex padded to two digits: 7 gives frame07.png
 						// and 12 gives frame12.png. FramePath must form an absolute URI, otherwise
 						// the catch below runs.
-						var uri = new Uri($"{FramePath}/frame{(tmp + 1 <= 9 ? "0" : string.Empty)}{tmp + 1}.png", UriKind.Absolute);
+						var uri = new Uri($"{FramePath}/frame{(frameIndex <= 9 ? "0" : string.Empty)}{frameIndex}.png", UriKind.Absolute);
 						frameCache[frameIndex] = new BitmapImage(uri);
 					}
 				}
