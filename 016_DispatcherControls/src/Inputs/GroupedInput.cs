@@ -203,7 +203,7 @@ namespace Dispatcher.Controls.Inputs
 
                 // The pattern's placeholder character becomes '•', which CanProceed strips before
                 // matching.
-                DisplayPattern = DisplayPattern?.Replace(MaskHelpers.GetPatternChar(DisplayPattern, DefaultMaskChar), '•');
+                DisplayPattern = DisplayPattern?.Replace(MaskHelpers.GetPatternChar(DisplayPattern, DefaultMaskChar), DefaultMaskChar);
                 var parts = Split(DisplayPattern, DigitCount);
 
                 for (int i = 0; i < Inputs.Length; i++)
@@ -283,7 +283,7 @@ namespace Dispatcher.Controls.Inputs
         {
             // With a display pattern, '•' placeholders are removed so only typed digits meet
             // ProcessMask. Empty input or a missing mask always passes.
-            var checkValue = string.IsNullOrEmpty(DisplayPattern) ? value : value.Replace('•'.ToString(), string.Empty);
+            var checkValue = string.IsNullOrEmpty(DisplayPattern) ? value : value.Replace(DefaultMaskChar.ToString(), string.Empty);
             if (string.IsNullOrEmpty(checkValue) || string.IsNullOrEmpty(ProcessMask))
             {
                 return true;
@@ -464,7 +464,7 @@ namespace Dispatcher.Controls.Inputs
             if (args.Property == DigitCountProperty)
             {
                 // Changing DigitCount overwrites DisplayPattern with that many '•'.
-                DisplayPattern = new string('•', DigitCount);
+                DisplayPattern = new string(DefaultMaskChar, DigitCount);
             }
 
             if (args.Property != InputTextProperty)
