@@ -248,7 +248,7 @@ namespace RemoteController
                                             // MultimediaNotFoundException on the third pass. Other
                                             // errors are only logged.
                                             if (exc is MultimediaNotFoundException)
-                                                EventManager.AddToEventLog(EventSource.AdService, (EventCode)1601, $"ServId:{serviceId};");
+                                                EventManager.AddToEventLog(EventSource.AdService, EventCode.ServiceNotDownloaded, $"ServId:{serviceId};");
                                         }
                                     }
                                     finally
@@ -263,7 +263,7 @@ namespace RemoteController
                                         {
                                             foreach (var multimedia in resultableMultimedia)
                                             {
-                                                EventManager.AddToEventLog(EventSource.AdService, (EventCode)1600, $"ServId:{serviceId};{multimedia.MultimediaId}={multimedia.DownloadResultId};{multimedia.ErrorMessage};");
+                                                EventManager.AddToEventLog(EventSource.AdService, EventCode.MultimediaDownloadError, $"ServId:{serviceId};{multimedia.MultimediaId}={multimedia.DownloadResultId};{multimedia.ErrorMessage};");
                                             }
                                         }
                                     }
