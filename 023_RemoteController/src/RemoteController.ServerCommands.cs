@@ -370,7 +370,7 @@ namespace RemoteController
                                         ExecuteRequiredCommand(UpdateUiResources, client, command);
                                         break;
                                     case (int)Enu_Command.UpdateNfcSettings:
-                                        ExecuteRequiredCommand(UpdateNfсSettings, client, command);
+                                        ExecuteRequiredCommand(UpdateNfcSettings, client, command);
                                         break;
                                     case (int)Enu_Command.ReinitializePrinters:
                                         ExecuteRequiredCommand(ReinitializePrinters, client);
