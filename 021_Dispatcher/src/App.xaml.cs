@@ -335,8 +335,8 @@ namespace Dispatcher
                         // 06:30 local time today.
                         var biosTime = DateTime.Today;
                         biosTime = biosTime.AddMinutes(ModuleContext.Settings.NetworkSettings.BiosRestartMinutesTimespan);
-                        var truncBioSTime = biosTime.ToUniversalTime();
-                        ModuleContext.RemoteController.SetSystemTime(truncBioSTime, false);
+                        var biosTimeUtc = biosTime.ToUniversalTime();
+                        ModuleContext.RemoteController.SetSystemTime(biosTimeUtc, false);
                         Logger.Info("Выключение терминала...");
                         WindowsController.ExitWindows(RestartOptions.ShutDown, true);
                         break;

@@ -377,16 +377,16 @@ namespace Dispatcher.Controls
 
         private void TakePayments(PaymentItem currItem = null)
         {
-            var rec2 = new List<PaymentItem>();
+            var paymentItems = new List<PaymentItem>();
             // Middle pages give up one slot. Example: on page 1 of 3, the skip is 1*7+1 = 8 and
             // the take is 7.
             var count = (_receiptsCount + (CanNext && CanPrevious ? -1 : 0));
 
-            rec2.AddRange(
+            paymentItems.AddRange(
             PaymentsItmesList.Skip(_currentPage * (count + (CanNext == false ? -1 : 0)) + (_currentPage > 0 ? 1 : 0))
                 .Take(count)
             );
-            PaymentsItmes = rec2;
+            PaymentsItmes = paymentItems;
             // This can be null when no item on the page has a receipt.
             CurrentItem = currItem ?? PaymentsItmes.FirstOrDefault(x => !string.IsNullOrEmpty(x.Payment.Receipt));
             NotifyButtons();

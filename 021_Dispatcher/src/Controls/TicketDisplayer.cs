@@ -261,7 +261,7 @@ namespace Dispatcher.Controls
             var matches = System.Text.RegularExpressions.Regex.Matches(receipt, Constants.BARCODE);
             foreach (System.Text.RegularExpressions.Match match in matches)
             {
-                string text = "<br><center><img src=\"" + GetBarodeInBase64(match.Groups[1].Value) + "\" alt=\"barcode\"/></center>";
+                string text = "<br><center><img src=\"" + GetBarcodeInBase64(match.Groups[1].Value) + "\" alt=\"barcode\"/></center>";
                 // Replace swaps every copy of the matched tag at once, so a repeated identical tag
                 // finds nothing left on later matches.
                 receipt = receipt.Replace(match.Groups[0].Value, text);
@@ -270,7 +270,7 @@ namespace Dispatcher.Controls
             var matchesC = System.Text.RegularExpressions.Regex.Matches(receipt, Constants.BARCODE_TYPE_C);
             foreach (System.Text.RegularExpressions.Match match in matchesC)
             {
-                string text = "<br><center><img src=\"" + GetBarodeInBase64(match.Groups[1].Value) + "\" alt=\"barcodeTypeC\"/></center>";
+                string text = "<br><center><img src=\"" + GetBarcodeInBase64(match.Groups[1].Value) + "\" alt=\"barcodeTypeC\"/></center>";
                 receipt = receipt.Replace(match.Groups[0].Value, text);
             }
 
@@ -307,7 +307,7 @@ namespace Dispatcher.Controls
                 return new Bitmap(bitMap, new Size((int)(bitMap.Width / 1.5), (int)(bitMap.Height / 1.5)));
         }
 
-        private static string GetBarodeInBase64(string text)
+        private static string GetBarcodeInBase64(string text)
         {
             return string.Format("data:image/png;base64, {0}", Convert.ToBase64String(BitmapToBytes(GetBarcode128(text))));
         }

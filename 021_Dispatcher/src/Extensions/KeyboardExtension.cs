@@ -278,13 +278,13 @@ namespace Dispatcher.Extensions
             };
             // Binds to the indexer of UserVariables. For example, "payer_inn" becomes the path
             // "[payer_inn]". The PropertyChanged trigger writes on every keystroke.
-            var binging = new Binding
+            var binding = new Binding
             {
                 Path = new PropertyPath("[" + propertyName + "]"),
                 Source = Context.ModuleContext.ClientServiceContext.UserVariables,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
-            BindingOperations.SetBinding(input, System.Windows.Controls.TextBox.TextProperty, binging);
+            BindingOperations.SetBinding(input, System.Windows.Controls.TextBox.TextProperty, binding);
 
             // When no next action is given, the current page is validated.
             nextCallback ??= () => WindowCommands.Validate.Execute(null);

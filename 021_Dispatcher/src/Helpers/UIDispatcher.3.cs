@@ -237,7 +237,7 @@ public static partial class UIDispatcher
     /// <summary>
     /// Same as the generic ShowDialogWindow, but the page goes to the popup-for-popup layer.
     /// </summary>
-    static public void ShowDialShowDialogWindowForPopupogWindow<T>(string page, T parameter, bool blurBackground = true, bool useInvertedBackground = false)
+    static public void ShowDialogWindowForPopup<T>(string page, T parameter, bool blurBackground = true, bool useInvertedBackground = false)
         where T : IPageParameter
     {
         Run.OnUiThread(null, delegate

@@ -2071,12 +2071,12 @@ namespace Dispatcher.ServiceMenu
         private void FillDeviceControls()
         {
             var s = ModuleContext.Settings;
-            var gsprSettiongs = ModuleContext.SettingsManager.GprsSettings;
+            var gprsSettings = ModuleContext.SettingsManager.GprsSettings;
 
             GPRSModemBrand.Items.Clear();
             GPRSModemBrand.Items.Add("Auto");
 
-            foreach (var item in gsprSettiongs.Settings)
+            foreach (var item in gprsSettings.Settings)
             {
                 GPRSModemBrand.Items.Add(item.Name);
             }

@@ -37,8 +37,8 @@ namespace Dispatcher.Helpers.Router
                             if (i != Context.ModuleContext.ClientServiceManager.LastItemIndex)
                             {
                                 var temp = Context.ModuleContext.ClientServiceManager.ClientServices[i];
-                                var time = Context.ModuleContext.ClientServiceManager.LastItem;
-                                Context.ModuleContext.ClientServiceManager.ClientServices[i] = time;
+                                var last = Context.ModuleContext.ClientServiceManager.LastItem;
+                                Context.ModuleContext.ClientServiceManager.ClientServices[i] = last;
                                 Context.ModuleContext.ClientServiceManager.LastItem = temp;
                             }
                         }
