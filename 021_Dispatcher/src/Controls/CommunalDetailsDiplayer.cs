@@ -146,17 +146,16 @@ namespace Dispatcher.Controls
 
         private void Previous()
         {
-            // Clamped at the first page. Page n shows items 3n+1 to 3n+3, and the literal 3
-            // matches ItemsOnPage.
+            // Clamped at the first page. Page n shows items 3n+1 to 3n+3.
             _currentPage = _currentPage - 1 < 0 ? 0 : _currentPage - 1;
-            ServiceItems = _serviceItems.Skip(_currentPage*3).Take(3);
+            ServiceItems = _serviceItems.Skip(_currentPage*ItemsOnPage).Take(ItemsOnPage);
         }
 
         private void Next()
         {
             // Clamped at _countPage, the index of the last page.
             _currentPage = _currentPage + 1 > _countPage ? _countPage : _currentPage + 1;
-            ServiceItems = _serviceItems.Skip(_currentPage*3).Take(3);
+            ServiceItems = _serviceItems.Skip(_currentPage*ItemsOnPage).Take(ItemsOnPage);
         }
 
         public IEnumerable<ServiceItem> ServiceItems
