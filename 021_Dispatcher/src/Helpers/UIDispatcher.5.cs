@@ -513,7 +513,7 @@ namespace Dispatcher.Helpers
 
                 // A GroupId of -1 is treated as the favorites list; any other value counts as a
                 // group.
-                if (context.GroupId == -1)
+                if (context.GroupId == ServicesPageContext.TopGroupId)
                 {
                     curClientService.PaymentSource |= PaymentSource.Favorites;
                 }
