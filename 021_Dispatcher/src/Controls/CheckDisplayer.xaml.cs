@@ -258,9 +258,9 @@ namespace Dispatcher.Controls
             var item = PaymentsItmesList.FirstOrDefault(x => x.Payment.PayID == payId);
             // A payment without a receipt can never be made active.
             if (string.IsNullOrEmpty(item?.Payment?.Receipt)) return;
-            var page = (int)(item.Number <= _receiptsCount
+            var page = item.Number <= _receiptsCount
                 ? 0
-                : Math.Min((item.Number - _receiptsCount - 1) / (_receiptsCount - 1) + 1, _pageSize - 1));
+                : Math.Min((item.Number - _receiptsCount - 1) / (_receiptsCount - 1) + 1, _pageSize - 1);
             if (page != _currentPage)
             {
                 _currentPage = page;
