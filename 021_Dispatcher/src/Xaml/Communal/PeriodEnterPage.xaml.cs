@@ -49,13 +49,13 @@ namespace Dispatcher.Xaml.Communal
 
         public void SaveCommandExecute(object o)
         {
-            var address = _communalInfo ?? ClientServiceManager.CurrentItem.CommunalInfoContext;
+            var communalInfo = _communalInfo ?? ClientServiceManager.CurrentItem.CommunalInfoContext;
             // Dates are written to the CommunalInfo passed to the constructor, or else to the
             // current client context. The dialog closes in every case.
-            if (address != null && this.GetPeriod(out DateTime dateFrom, out DateTime dateTo))
+            if (communalInfo != null && this.GetPeriod(out DateTime dateFrom, out DateTime dateTo))
             {
-                address.DateFrom = dateFrom;
-                address.DateTo = dateTo;
+                communalInfo.DateFrom = dateFrom;
+                communalInfo.DateTo = dateTo;
             }
             UIDispatcher.CloseDialogWindow();
         }
