@@ -108,8 +108,7 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
         public void Initialize()
         {
             // The batch is looked up in page variables first, then in the global variables.
-            var paymentsBatch = (Variables.ValueFor<PaymentsBatch>("payment_batch") ?? ClientServiceManager.GlobalVariables.ValueFor<PaymentsBatch>("payment_batch"));
-            var batch = paymentsBatch;
+            var batch = Variables.ValueFor<PaymentsBatch>("payment_batch") ?? ClientServiceManager.GlobalVariables.ValueFor<PaymentsBatch>("payment_batch");
 
             // Without a batch nothing loads, Paging stays null and Next stays disabled.
             if (batch?.Payments == null)
@@ -390,10 +389,9 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
                 else
                 {
                     var lastService = this.Paging?.AllItems?.LastOrDefault(x => !x.ClientService.UserMoneyInput.HasValue);
-                    var servToOpen = lastService;
-                    if (servToOpen != null)
+                    if (lastService != null)
                     {
-                        Run.OnUiThread(null, () => MoneyCashClick(servToOpen), DispatcherPriority.Normal);
+                        Run.OnUiThread(null, () => MoneyCashClick(lastService), DispatcherPriority.Normal);
                     }
                 }
 
@@ -574,17 +572,16 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
         private void MoneyCashClick(object parameter)
         {
             var item = parameter as PaymentItem;
-            var container = item;
-            if (container == null)
+            if (item == null)
             {
                 return;
             }
 
             // The keyboard is offered only for free-amount items that are not taking change.
             // ListChanged makes the next Next validate again.
-            if (!container.ClientService.IsFixedPriceReal && !container.ClientService.IsDelivery)
+            if (!item.ClientService.IsFixedPriceReal && !item.ClientService.IsDelivery)
             {
-                UIDispatcher.ShowMoneyInputKeyboard(container.ClientService, null, null, null, null, false);
+                UIDispatcher.ShowMoneyInputKeyboard(item.ClientService, null, null, null, null, false);
                 ListChanged = true;
             }
         }
@@ -592,13 +589,12 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
         private void RepeatPaymentClick(object parameter)
         {
             var item = parameter as PaymentItem;
-            var container = item;
-            if (container == null)
+            if (item == null)
             {
                 return;
             }
 
-            UIDispatcher.ShowRepeatPaymentMessageBox(container.ClientService);
+            UIDispatcher.ShowRepeatPaymentMessageBox(item.ClientService);
             ListChanged = true;
         }
 
@@ -671,14 +667,13 @@ namespace Dispatcher.Xaml.PaymentBatch.ViewModels
         private static bool CanMoneyCashClickExecute(object parameter)
         {
             var item = parameter as PaymentItem;
-            var container = item;
-            if (container == null)
+            if (item == null)
             {
                 return false;
             }
 
             // Unvalidated items cannot have their amount edited through the command.
-            return !container.ClientService.IsFixedPriceReal && container.IsValidated;
+            return !item.ClientService.IsFixedPriceReal && item.IsValidated;
         }
     }
 }

@@ -13,8 +13,7 @@ namespace Dispatcher.Xaml.Survey.Converters
     /// </summary>
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      var data = value as string;
-      return !string.IsNullOrEmpty(data);
+      return !string.IsNullOrEmpty(value as string);
     }
 
     /// <summary>
@@ -22,8 +21,7 @@ namespace Dispatcher.Xaml.Survey.Converters
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      var converted = value as string;
-      return converted;
+      return value as string;
     }
   }
 }
