@@ -38,8 +38,8 @@ namespace Dispatcher.Xaml.MultiplyServices
 
 		public SingleServiceReceiveMoney()
 		{
-			// The pay method becomes the terminal unless one is already set whose type is 1.
-			if (ClientServiceContext.PayMethod == 0 || ClientServiceContext.PayMethod.PayMethodType() != 1)
+			// The pay method becomes the terminal unless one is already set whose type is cash.
+			if (ClientServiceContext.PayMethod == 0 || ClientServiceContext.PayMethod.PayMethodType() != PaymentMethodTypes.Cash.GetId())
 			{
 				ClientServiceContext.PayMethod = PaymentMethod.PaymentTerminal.GetId();
 			}
