@@ -92,8 +92,8 @@ namespace Dispatcher.Xaml.MultiplyServices.ViewModels
             {
                 // A missing or empty property leaves the button enabled. Only the exact value "0"
                 // disables it.
-                var disabed = _dbKioskData.GetKioskProperty(KioskPropertyKeys.KeyNotificationsEnabled);
-                return string.IsNullOrEmpty(disabed) || disabed != "0";
+                var notificationsEnabled = _dbKioskData.GetKioskProperty(KioskPropertyKeys.KeyNotificationsEnabled);
+                return string.IsNullOrEmpty(notificationsEnabled) || notificationsEnabled != "0";
             }
         }
 
