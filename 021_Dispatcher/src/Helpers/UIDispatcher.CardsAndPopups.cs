@@ -47,7 +47,7 @@ namespace Dispatcher.Helpers
 			// past this check signals the event again at the end.
 			if (validationInProgress || !_onCardInserted.WaitOne(0))
 			{
-				Logger.Warn(string.Format("Потік {0} ще не завершив роботу. Відсканована карка буде проігнорована.\nResult:{1}{2}.", validationInProgress ? "валідації" : "обробки номеру карти", e?.Result, e?.Result == OperationResult.Success ? string.Format(", PAN:{0}, Issuer:{1}", e.Value?.Number?.HidePan(), e.Value?.Issuer) : string.Empty));
+				Logger.Warn(string.Format("Потік {0} ще не завершив роботу. Відсканована карка буде проігнорована.\nResult:{1}{2}.", validationInProgress ? "валідації" : "обробки номеру карти", e?.Result, e?.Result == OperationResult.Success ? string.Format(", PAN:{0}, Issuer:{1}", MaskPanForLog(e.Value?.Number), e.Value?.Issuer) : string.Empty));
 				return;
 			}
 			try
