@@ -78,19 +78,17 @@ namespace Network.Poll
                 _timer?.Stop();
 
                 IPollerService<Request, Response> pollerService = PollerService;
-                {
-                    Request request = GetRequest.Invoke();
-                    // A null request skips this round, but the finally block still restarts the
-                    // timer.
-                    if (request == null || Disposed)
-                        return;
-                    Response responce = pollerService.Poll(request);
+                Request request = GetRequest.Invoke();
+                // A null request skips this round, but the finally block still restarts the
+                // timer.
+                if (request == null || Disposed)
+                    return;
+                Response responce = pollerService.Poll(request);
 
-                    if (responce != null && !Disposed)
-                    {
-                        ReceiveMessage.Invoke(responce);
-                        needEndPoll = responce.NeedEndPoll;
-                    }
+                if (responce != null && !Disposed)
+                {
+                    ReceiveMessage.Invoke(responce);
+                    needEndPoll = responce.NeedEndPoll;
                 }
             }
             catch (Exception exception)
