@@ -1,6 +1,10 @@
+using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
+using Network.ServiceClients.Model;
 using Utilities;
+using Utilities.DataStructures;
 using Utilities.GenCode128;
 using Xunit;
 
@@ -44,6 +48,37 @@ namespace Program.Tests
         public void MaskHelperFindsTheMaskCharacter(string pattern, char expected)
         {
             Assert.Equal(expected, MaskHelpers.GetPatternChar(pattern, '•'));
+        }
+
+        [Fact]
+        public void ConcurrentItemBuildsAnEmptyValueOnceForTwoReaders()
+        {
+            // Both readers must pass the wait before either resets it, a short window, so the
+            // pair is started together on many fresh items.
+            for (var round = 0; round < 500; round++)
+            {
+                var calls = 0;
+                var item = new ConcurrentItem<ShortToken>(() =>
+                {
+                    Interlocked.Increment(ref calls);
+                    Thread.Sleep(1);
+                    return new ShortToken { AccessToken = Guid.NewGuid() };
+                });
+                using (var start = new Barrier(2))
+                {
+                    var readers = new[]
+                    {
+                        new Thread(() => { start.SignalAndWait(); item.Get(); }),
+                        new Thread(() => { start.SignalAndWait(); item.Get(); })
+                    };
+                    foreach (var reader in readers)
+                        reader.Start();
+                    foreach (var reader in readers)
+                        reader.Join();
+                }
+
+                Assert.Equal(1, calls);
+            }
         }
     }
 }

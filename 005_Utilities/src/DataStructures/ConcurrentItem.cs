@@ -11,6 +11,7 @@ namespace Utilities.DataStructures
     {
         private readonly Func<T> _valueFactory;
         private readonly ManualResetEvent _writeLock = new ManualResetEvent(true);
+        private readonly object _refreshLock = new object();
         private T _data;
 
         public ConcurrentItem(Func<T> valueFactory)
@@ -43,23 +44,26 @@ namespace Utilities.DataStructures
                 return;
             }
 
-            _writeLock.WaitOne();
-
-            try
+            lock (_refreshLock)
             {
-                _writeLock.Reset();
+                _writeLock.WaitOne();
 
-                // Checked again after waiting, because another thread may have replaced the value
-                // meanwhile.
-                if (_data == null || _data.Equals(refreshVal))
+                try
                 {
-                    _data = _valueFactory();
+                    _writeLock.Reset();
+
+                    // Checked again after waiting, because another thread may have replaced the
+                    // value meanwhile.
+                    if (_data == null || _data.Equals(refreshVal))
+                    {
+                        _data = _valueFactory();
+                    }
                 }
-            }
-            finally
-            {
-                // Set in finally so waiting readers are released even if the factory throws.
-                _writeLock.Set();
+                finally
+                {
+                    // Set in finally so waiting readers are released even if the factory throws.
+                    _writeLock.Set();
+                }
             }
         }
     }
