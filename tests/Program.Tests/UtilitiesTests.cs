@@ -80,5 +80,15 @@ namespace Program.Tests
                 Assert.Equal(1, calls);
             }
         }
+
+        [Fact]
+        public void ExpirationListDropsAnItemAfterItsOwnLifetime()
+        {
+            var list = new ExpirationList<string>();
+            list.Add("header", 0);
+            Thread.Sleep(50);
+
+            Assert.False(list.Any());
+        }
     }
 }

@@ -6,7 +6,7 @@ namespace Utilities.DataStructures
     public class PersonalAreaConstants
     {
         /// <summary>
-        /// Lifetime of an ExpirationItem, counted from the last assignment of its Value.
+        /// Default lifetime of an ExpirationItem, counted from the last assignment of its Value.
         /// </summary>
         public const int CacheExpirationTimeMinutes = 10;
     }

@@ -10,6 +10,9 @@ namespace Utilities.DataStructures
         private DateTime _expirationTime;
         private T _value;
 
+        // Read when Value is assigned, so it is set before Value.
+        public int ExpirationTimeMinutes { get; set; } = PersonalAreaConstants.CacheExpirationTimeMinutes;
+
         public T Value
         {
             get
@@ -33,7 +36,7 @@ namespace Utilities.DataStructures
 
         public void RefreshExpirationTime()
         {
-            _expirationTime = DateTime.Now.AddMinutes(PersonalAreaConstants.CacheExpirationTimeMinutes);
+            _expirationTime = DateTime.Now.AddMinutes(ExpirationTimeMinutes);
         }
     }
 }

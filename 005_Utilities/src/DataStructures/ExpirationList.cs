@@ -4,8 +4,8 @@ using System.Linq;
 namespace Utilities.DataStructures
 {
     /// <summary>
-    /// Values that each expire CacheExpirationTimeMinutes after being added. Expired entries are
-    /// purged before most reads and writes.
+    /// Values that each expire the minutes given to Add (CacheExpirationTimeMinutes unless given)
+    /// after being added. Expired entries are purged before most reads and writes.
     /// </summary>
     public class ExpirationList<T>
     {
@@ -29,6 +29,7 @@ namespace Utilities.DataStructures
 
             _storage.Add(new ExpirationItem<T>
             {
+                ExpirationTimeMinutes = expirationTimeMinutes,
                 Value = value
             });
         }
