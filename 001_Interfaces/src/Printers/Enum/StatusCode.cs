@@ -1,12 +1,12 @@
 namespace Interfaces.Printers.Enum
 {
     /// <summary>
-    /// All values fit in one byte, from 0x00 to 0x09.
+    /// All values fit in one byte, from 0x00 to 0x0A.
     /// </summary>
     public enum StatusCode
     {
         StatusOK = 0x00,
-        StatusError = 0x00,
+        StatusError = 0x0A,
         StatusOpenError = 0x01,
         StatusReadError = 0x02,
         StatusWriteError = 0x03,
