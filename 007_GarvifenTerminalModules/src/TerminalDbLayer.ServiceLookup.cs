@@ -682,6 +682,7 @@ LEFT JOIN LANGUAGES_DICTONARY ld
                                        OR c.pay_method_id IS NULL) 
                                       AND (s.in_technical_brake <> 1
                                            OR s.in_technical_brake IS NULL)
+                                      AND COALESCE(s.serv_id, ssb.serv_id) IS NOT NULL
                             ) THEN 1 ELSE 0 END AS has_service;
                             ";
 

@@ -202,6 +202,20 @@ namespace Program.Tests
             Assert.False(layer.GetButtonInfo(7).Activated);
         }
 
+        [Fact]
+        public void A_button_without_services_is_not_enabled_beside_one_with_a_service()
+        {
+            var layer = _terminal.Open();
+            layer.UpdateButtonsInfo(new ButtonInfo { ID = 7, GroupId = 1, Name = "Utilities", TypeID = 1, Activated = true });
+            layer.UpdateButtonsInfo(new ButtonInfo { ID = 8, GroupId = 1, Name = "Internet", TypeID = 1, Activated = true });
+            var water = Water(new Commission { ServiceID = 101, CommissionSum = 5m, PaymentMethod = PaymentMethod.Cash.GetId() });
+            water.Service.ParentButtonId = 7;
+            layer.UpdateServiceData(water, "hash-101");
+
+            Assert.True(layer.GetIsEnabledButton(7));
+            Assert.False(layer.GetIsEnabledButton(8));
+        }
+
         private static ServiceInfo Water(params Commission[] commissions)
         {
             return new ServiceInfo
