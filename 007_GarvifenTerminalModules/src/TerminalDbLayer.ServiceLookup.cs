@@ -118,7 +118,7 @@ namespace Garvifen.Terminal.Modules
    SERVICES_BUTTONS
 LEFT JOIN LANGUAGES_DICTONARY ld
    ON ld.lang_dict_id = SERVICES_BUTTONS.lang_dict_id WHERE 
-   (SERVICES_BUTTONS.[button_id] in ("+ buttonsParams + ")) ";
+   (SERVICES_BUTTONS.[button_id] in ("+ buttonsParams + ")) GROUP BY SERVICES_BUTTONS.[button_id]";
                     // The capacity follows the requested count. Unknown ids add no entry, so the
                     // list can be shorter.
                     var buttonInfoS = new List<ButtonInfo>(buttons.Count());

@@ -216,6 +216,18 @@ namespace Program.Tests
             Assert.False(layer.GetIsEnabledButton(8));
         }
 
+        [Fact]
+        public void Two_buttons_asked_together_come_back_each_with_its_own_name()
+        {
+            var layer = _terminal.Open();
+            layer.UpdateButtonsInfo(new ButtonInfo { ID = 7, GroupId = 1, Name = "Utilities", TypeID = 1, Activated = true });
+            layer.UpdateButtonsInfo(new ButtonInfo { ID = 8, GroupId = 1, Name = "Internet", TypeID = 1, Activated = true });
+
+            var buttons = layer.GetButtonInfos(new[] { 7, 8 });
+
+            Assert.Equal(new[] { "Utilities", "Internet" }, buttons.OrderBy(b => b.ID).Select(b => b.Name));
+        }
+
         private static ServiceInfo Water(params Commission[] commissions)
         {
             return new ServiceInfo
