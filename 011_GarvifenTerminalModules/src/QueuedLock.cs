@@ -13,8 +13,8 @@ namespace Garvifen.Terminal.Modules
 
         public void Enter()
         {
-            int myTicket = Interlocked.Increment(ref _ticketsCount);
             Monitor.Enter(InnerLock);
+            int myTicket = Interlocked.Increment(ref _ticketsCount);
             try
             {
                 while (myTicket != _ticketToRide)
