@@ -648,11 +648,12 @@ namespace Garvifen.Terminal.Modules
                 Logger.InfoFormat("Поиск UsePrinterManager = {0}", Settings.PrintersSettings.UsePrinterManager);
 
                 var printerFactory = DependencyManager.Resolve<IPrinterFactory>();
-                // Printers from a previous search are closed and removed before the new search, so
-                // Printers holds only what this search found.
-                ClearPrinters();
                 try
                 {
+                    // Printers from a previous search are closed and removed before the new
+                    // search, so Printers holds only what this search found. An exception that
+                    // ClearPrinters lets out skips the search and is caught below.
+                    ClearPrinters();
                     var printers = printerFactory.SearchPrinters();
                     foreach (var printer in printers)
                     {

@@ -283,6 +283,23 @@ namespace Program.Tests
             Assert.All(CheckLines(cassetteId), line => Assert.Contains(line.Replace(" ", "&nbsp;"), html));
         }
 
+        [Fact]
+        public void A_printer_search_after_a_printer_whose_close_fails_ends_and_lets_printers_be_searched_again()
+        {
+            // Here the connection is initialized, so the search does not wait for it.
+            using (var scope = new TestContainer())
+            {
+                scope.Add(Fake.Of<IConnectionManager>(("get_InitializationHandle", a => new ManualResetEvent(true))));
+                var receiver = new PaymentsReceiver();
+                receiver.Printers.Add(Fake.Of<IPrinter>(("Close", a => throw new InvalidOperationException("The port is gone."))));
+
+                // On a pool thread, as SearchPrinters runs it.
+                Task.Run(() => receiver.AutoSearchPrinters()).Wait();
+
+                Assert.True(receiver.CanSearchPrinter);
+            }
+        }
+
         /// <summary>
         /// The open cassette after the bills are paid in one payment, closed; the receiver rests.
         /// </summary>
