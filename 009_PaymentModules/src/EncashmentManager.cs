@@ -366,13 +366,14 @@ namespace PaymentModules
                 // printer.
                 if (!Settings.PrintersSettings.WorkWithoutPrinter)
                     PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.ET_PR_PRINTER_ERROR, set: true, needToUpdateLastErrorType: true);
+                return false;
             }
             return true;
         }
 
         /// <summary>
-        /// Prints EncashCheckCount copies, so 0 or a negative count prints nothing. Every exception
-        /// is logged and swallowed, so callers never see a failure from here.
+        /// Prints EncashCheckCount copies, so 0 or a negative count prints nothing. A PrinterException
+        /// is logged and passed on to the caller; every other exception is logged and swallowed.
         /// </summary>
         private void PrintEncashCheck(ICheckPrint checkPrint, string userName, string userLogin, long cassetteId)
         {
@@ -396,6 +397,7 @@ namespace PaymentModules
             catch (PrinterException e)
             {
                 Logger.ErrorFormat("{0}. Статус: {1}", e.Message, e.StatusCode);
+                throw;
             }
             catch (Encashment.Providers.InvalidContextParamsException e)
             {

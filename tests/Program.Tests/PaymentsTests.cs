@@ -27,9 +27,11 @@ using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Device;
 using Interfaces.Device.CoinAcceptor;
+using Interfaces.Event;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
 using Interfaces.Printers;
+using Interfaces.Printers.Enum;
 using Interfaces.RequisitesValidation;
 using Interfaces.Statistic;
 using Interfaces.UI;
@@ -281,6 +283,19 @@ namespace Program.Tests
             var html = new EncashmentManager().GetEncashCheckForEmail(cassetteId, 7, "Collector", "collector");
 
             Assert.All(CheckLines(cassetteId), line => Assert.Contains(line.Replace(" ", "&nbsp;"), html));
+        }
+
+        [Fact]
+        public void A_printer_failing_while_printing_the_encashment_check_is_reported_and_logged()
+        {
+            var cassetteId = CassetteWithBills(200m, 50m);
+            DependencyManager.Resolve<IPaymentsReceiver>().Printers.Add(Fake.Of<IPrinter>(
+                ("get_PrinterState", a => PrinterState.OK),
+                ("get_FontSettings", a => new FontSettings()),
+                ("PrintText", a => throw new PrinterException(StatusCode.FailCommand))));
+
+            Assert.False(new EncashmentManager().PrintEncashCheck(7, "Collector", "collector", cassetteId));
+            Assert.NotNull(_db.GetLastEvent(EventSource.SPF_Application_SRC, EventCode.EVENT_CODE_13820));
         }
 
         [Fact]
