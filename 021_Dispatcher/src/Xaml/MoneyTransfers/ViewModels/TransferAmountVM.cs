@@ -93,6 +93,8 @@ namespace Dispatcher.Xaml.MoneyTransfers.ViewModels
                         catch (Exception e)
                         {
                             Logger.Error(e.Message, e);
+                            UIDispatcher.ShowValidationErrorMessage();
+                            return;
                         }
 
                         UIDispatcher.LoadPage("MoneyTransfers/TransferSentSuccessfully");
