@@ -39,6 +39,9 @@ namespace EventsSender
         private Thread senderThread;
         private ManualResetEvent senderEvent;
         private ManualResetEvent forceSenderEvent;
+        // Held for the whole of a send pass, so a forced pass and a background pass never run at
+        // once.
+        private readonly object sendPassLock = new object();
         private IConnectionManager connectionManager;
 
         public IConnectionManager ConnectionManager
@@ -158,17 +161,23 @@ namespace EventsSender
         /// </summary>
         public void ForceSendEventsToServer()
         {
+            bool passTaken = false;
             try
             {
                 // While reset, the background loop skips its passes, so the forced send runs on
-                // the caller's thread. A pass that had already started before the reset still runs
-                // to the end.
+                // the caller's thread. When a pass is already running, the forced send leaves the
+                // records to it and to the next pass: waiting for it could deadlock with a caller
+                // that holds the database lock the running pass needs.
                 forceSenderEvent.Reset();
                 log.Info("Force send events to server");
-                SendAllInternal();
+                Monitor.TryEnter(sendPassLock, ref passTaken);
+                if (passTaken)
+                    SendAllInternal();
             }
             finally
             {
+                if (passTaken)
+                    Monitor.Exit(sendPassLock);
                 // Restored in finally so that a failed forced send does not stop periodic sending
                 // for good.
                 forceSenderEvent.Set();
@@ -271,10 +280,14 @@ namespace EventsSender
             do
             {
                 // WaitOne(0) only tests the signal and does not block. A forced send that is
-                // running keeps it reset.
+                // running keeps it reset, and one that began after this test holds the pass lock
+                // until it ends.
                 if (forceSenderEvent.WaitOne(0))
                 {
-                    SendAllInternal();
+                    lock (sendPassLock)
+                    {
+                        SendAllInternal();
+                    }
                 }
             } while (!senderEvent.WaitOne(TimeSpan.FromSeconds(10), false));
         }

@@ -8,6 +8,10 @@ using Garvifen.BusinessObjects.Kiosk;
 using Garvifen.BusinessObjects.Statistic;
 using Interfaces.DB;
 using Interfaces.Event;
+using log4net;
+using log4net.Appender;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace Program.Tests
@@ -98,6 +102,65 @@ namespace Program.Tests
             Assert.Equal(2, SentVotes(survey).Select(v => v.AnswerGuid).Distinct().Count());
             Assert.Equal(2, SentVotes(survey).Length);
             Assert.Equal(1, SentLocks(lockId));
+        }
+
+        [Fact]
+        public void AForcedSendWhileThePassIsSendingSendsEachEventOnce()
+        {
+            var text = "once " + Guid.NewGuid();
+            _events.AddToEventLog(EventSource.Dispatcher, EventCode.UserAction, text);
+
+            var pause = new PauseBeforeSendingEvents();
+            var hierarchy = (Hierarchy)LogManager.GetRepository();
+            var logger = (Logger)hierarchy.GetLogger("EventsSender");
+            var configured = hierarchy.Configured;
+            hierarchy.Configured = true;
+            logger.AddAppender(pause);
+            try
+            {
+                using (var sender = new EventsSender.EventsSender())
+                {
+                    sender.Initialize();
+                    // The background pass has read the event and is about to send it.
+                    Assert.True(pause.Reached.WaitOne(TimeSpan.FromSeconds(30)));
+                    sender.ForceSendEventsToServer();
+                    pause.Release.Set();
+                    Assert.True(WaitFor(() => Received(text) && !Unsent(text)));
+                }
+            }
+            finally
+            {
+                pause.Release.Set();
+                logger.RemoveAppender(pause);
+                hierarchy.Configured = configured;
+            }
+
+            Assert.Single(_terminal.Server.Archived<List<EventLog>>(NewEventLogPath).SelectMany(x => x), e => e.BinData == text);
+        }
+
+        /// <summary>
+        /// Holds the sender's own thread once, where it logs that it sends the events it has read, until released.
+        /// </summary>
+        private sealed class PauseBeforeSendingEvents : IAppender
+        {
+            public ManualResetEvent Reached { get; } = new ManualResetEvent(false);
+
+            public ManualResetEvent Release { get; } = new ManualResetEvent(false);
+
+            public string Name { get; set; }
+
+            public void Close()
+            {
+            }
+
+            public void DoAppend(LoggingEvent loggingEvent)
+            {
+                if (Thread.CurrentThread.Name == "EventsSender" && loggingEvent.RenderedMessage.StartsWith("Отправка событий") && !Reached.WaitOne(0))
+                {
+                    Reached.Set();
+                    Release.WaitOne(TimeSpan.FromSeconds(30));
+                }
+            }
         }
 
         private SurveyVoteData[] SentVotes(string survey)
