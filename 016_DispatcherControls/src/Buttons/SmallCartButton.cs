@@ -4,8 +4,7 @@ using Dispatcher.Controls.Base;
 namespace Dispatcher.Controls.Buttons
 {
 	/// <summary>
-	/// Small button whose look comes from the skin's style for this type; VerificationButton
-	/// takes the same style.
+	/// Small button whose look comes from the skin's style for this type.
 	/// </summary>
 	public class SmallCartButton : BaseButton
 	{

@@ -26,7 +26,7 @@ namespace Dispatcher.Controls.Buttons
 		static VerificationButton()
 		{
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(VerificationButton),
-				new FrameworkPropertyMetadata(typeof(SmallCartButton)));
+				new FrameworkPropertyMetadata(typeof(VerificationButton)));
 		}
 
 		public CornerRadius CornerRadius
