@@ -158,7 +158,7 @@ namespace Dispatcher.Xaml
                                         : "";
 
                             // Ищем первый пробел слева от match.Index
-                            int reversedIndex = run.Text.LastIndexOf("\u00A0\u202F", realIndex);
+                            int reversedIndex = run.Text.LastIndexOfAny(new[] { ' ', '\t', '\r', '\n', '\u00A0', '\u202F' }, realIndex);
 
                             // Проверяем: символ пройден до match.Index и имеет пробел (или tab, или перевод строки)
                             var paymentcode = reversedIndex <= match.Index && reversedIndex >= 0
