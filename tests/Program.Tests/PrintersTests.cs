@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Printing;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Garvifen.BusinessObjects.Printers;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Printers.Other;
+using Printers.Printers.Winspu;
 using PrintersManager;
 using SettingsConfig;
 using Utilities;
@@ -104,6 +107,24 @@ namespace Program.Tests
             Assert.Throws<InvalidOperationException>(() =>
                 new CheckPrint().PrintCheck(new List<IPrinter> { printer }, Template, new StringDictionary(), true));
             Assert.Empty(Win32.GetDocuments(_printerName));
+        }
+
+        [Fact]
+        public void WinspuClosedAfterItsCableIsPulledStopsItsStatusThread()
+        {
+            // Off the test's synchronization context, which would wait for the operation that the
+            // printer starts for its events.
+            var printer = Task.Run(() => new Winspu("usb")).Result;
+            printer.Open();
+            printer.Init();
+            var statusThread = (Thread)typeof(Winspu).GetField("statusCodeThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printer);
+            // The cable is pulled: the device no longer reports open.
+            printer.printer.ClosePort();
+
+            printer.Close();
+
+            // A thread left running would next wait on the closed exit event and end the process.
+            Assert.False(statusThread.IsAlive);
         }
     }
 }

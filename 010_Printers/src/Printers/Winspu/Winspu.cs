@@ -374,22 +374,23 @@ namespace Printers.Printers.Winspu
 
         #region IDisposable Members
         /// <summary>
-        /// Device cleanup runs only when open, but the wait handles are always closed. Open
-        /// recreates only exitEvent.
+        /// The status thread is stopped before the wait handles are closed, even when the device
+        /// no longer reports open. Device cleanup runs only when open. Open recreates only
+        /// exitEvent.
         /// </summary>
         public void Dispose()
         {
+            if (this.statusCodeThread != null && this.statusCodeThread.IsAlive)
+            {
+                exitEvent.Set();
+                // If the thread does not stop within two seconds, its reference is still
+                // dropped, and a later Init starts a new thread.
+                this.statusCodeThread.Join(TimeSpan.FromSeconds(2));
+                this.statusCodeThread = null;
+            }
+
             if (this.IsOpen)
             {
-
-                if (this.statusCodeThread != null && this.statusCodeThread.IsAlive)
-                {
-                    exitEvent.Set();
-                    // If the thread does not stop within two seconds, its reference is still
-                    // dropped, and a later Init starts a new thread.
-                    this.statusCodeThread.Join(TimeSpan.FromSeconds(2));
-                    this.statusCodeThread = null;
-                }
 
                 ((IDisposable)printer).Dispose();
                 SetDefaultPrinterStates();
