@@ -11,6 +11,7 @@ using Garvifen.BusinessObjects.Printers;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Printers.Other;
+using Printers.PrinterTypes;
 using Printers.Printers.Winspu;
 using PrintersManager;
 using SettingsConfig;
@@ -125,6 +126,29 @@ namespace Program.Tests
 
             // A thread left running would next wait on the closed exit event and end the process.
             Assert.False(statusThread.IsAlive);
+        }
+
+        [Fact]
+        public void TextWithOneLineBreakPrintedAsImageDrawsBothLines()
+        {
+            var printer = Task.Run(() => new Winspu("usb")).Result;
+            printer.Open();
+            printer.Init();
+            Assert.True(SpinWait.SpinUntil(() => printer.PrinterState == PrinterState.Ready, 5000));
+            printer.PrinterTextAsImage = true;
+            var sent = ((USBPrinter)printer.printer).Sent;
+
+            printer.PrintTextAsImage("A" + Environment.NewLine + "B", false);
+            printer.PrintImage();
+            var oneText = sent.Last(c => c[0] == 29 && c[1] == 118);
+            printer.PrintTextAsImage("A" + Environment.NewLine, false);
+            printer.PrintTextAsImage("B" + Environment.NewLine, false);
+            printer.PrintImage();
+            var lineByLine = sent.Last(c => c[0] == 29 && c[1] == 118);
+            printer.Close();
+
+            // The raster image of the two lines is the one that printing them line by line gives.
+            Assert.Equal(lineByLine, oneText);
         }
     }
 }

@@ -532,9 +532,9 @@ namespace Printers.Interface
             if (printText.Contains(Environment.NewLine))
             {
                 IEnumerable<string> strings = printText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-                // More than two parts means at least two breaks, and each part becomes its own
-                // row.
-                if (strings.Count() > 2)
+                // More than two parts means at least two breaks. Each part becomes its own row,
+                // as do both parts of one break with text on either side, as in "A\r\nB".
+                if (strings.Count() > 2 || strings.All(o => !string.IsNullOrEmpty(o)))
                 {
                     foreach (var str in strings)
                     {
@@ -544,8 +544,8 @@ namespace Printers.Interface
                 }
                 else
                 {
-                    // One break, as in "Total\r\n", gives "Total" and "". Only the first non-empty
-                    // part is drawn, followed by a new row.
+                    // One break with an empty part, as in "Total\r\n", gives "Total" and "". Only
+                    // the first non-empty part is drawn, followed by a new row.
                     Draw(strings.FirstOrDefault(o => !string.IsNullOrEmpty(o)), true);
                     return;
                 }                
