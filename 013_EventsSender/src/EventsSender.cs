@@ -161,6 +161,13 @@ namespace EventsSender
         /// </summary>
         public void ForceSendEventsToServer()
         {
+            // Before Initialize, or after Uninitialize, there are no events to signal; the first
+            // pass after Initialize sends the records.
+            if (!IsInitialized)
+            {
+                return;
+            }
+
             bool passTaken = false;
             try
             {

@@ -105,6 +105,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AForcedSendBeforeTheSenderStartsLeavesTheEventsToItsFirstPass()
+        {
+            var text = "early " + Guid.NewGuid();
+            _events.AddToEventLog(EventSource.Dispatcher, EventCode.UserAction, text);
+
+            using (var sender = new EventsSender.EventsSender())
+            {
+                sender.ForceSendEventsToServer();
+                sender.Initialize();
+                Assert.True(WaitFor(() => Received(text) && !Unsent(text)));
+            }
+        }
+
+        [Fact]
         public void AForcedSendWhileThePassIsSendingSendsEachEventOnce()
         {
             var text = "once " + Guid.NewGuid();
