@@ -179,12 +179,16 @@ namespace EventsSender
                 log.Info("Force send events to server");
                 Monitor.TryEnter(sendPassLock, ref passTaken);
                 if (passTaken)
+                {
                     SendAllInternal();
+                }
             }
             finally
             {
                 if (passTaken)
+                {
                     Monitor.Exit(sendPassLock);
+                }
                 // Restored in finally so that a failed forced send does not stop periodic sending
                 // for good.
                 forceSenderEvent.Set();
